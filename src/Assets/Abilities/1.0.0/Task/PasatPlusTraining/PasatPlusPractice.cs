@@ -1,0 +1,22 @@
+using UnityEngine;
+using GeneralTask.Trial;
+using GeneralTask.Algorithm;
+using GeneralTask.Keeby;
+using GeneralTask.Trial.Stimulus.Answer;
+using DG.Tweening;
+using TMPro;
+using UnityEngine.CrashReportHandler;
+using Utils.LanguageConversionData;
+
+namespace PasatPlusTraining 
+{
+	public class PasatPlusPractice
+	{
+		private bool isPractice = true;
+		private int incorrectPracticeAnswers;
+		private int correctPracticeAnswers;
+		private bool isRemedial;
+		private bool hasCompletedRemedial;
+		private int practiceSessionNumber;
+	}
+}

@@ -1,0 +1,23 @@
+using System;
+using UnityEngine;
+using GeneralTask.Algorithm;
+
+namespace PasatPlusTraining
+{
+	public class PasatPlusTrainingProperties
+    {
+        public enum CueType
+        {
+            Single,
+            Divided,
+            MAX,
+        }
+
+        public enum ResponseType
+        {
+            NumPad,
+            MultipleChoice,
+            MAX
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace PasatPlusTraining
+{
+	public class PasatPlusTrialTiming
+	{
+	}
+}

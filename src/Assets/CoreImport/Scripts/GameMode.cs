@@ -1,0 +1,11 @@
+public enum GameMode
+{
+    None,
+    Span,
+    NBack,
+    JalveMex,
+    NBackSkinned,
+    MovieBreak,
+    AudioBreak,
+    MAX
+}

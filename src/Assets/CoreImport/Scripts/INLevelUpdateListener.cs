@@ -1,0 +1,4 @@
+public interface INLevelUpdateListener
+{
+    void UpdateNLevel(int nLevel);
+}

@@ -1,0 +1,7 @@
+public enum IntervalStyle
+{
+    Sterile,
+    Cartoon,
+    Stylish,
+    MAX
+}

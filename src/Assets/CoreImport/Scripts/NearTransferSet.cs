@@ -1,0 +1,9 @@
+public enum NearTransferSet
+{
+    Animals,
+    FruitsAndVeggies,
+    Vehicles,
+    AudioTones,
+    AudioLetters,
+    MAX,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Types of note progression.
+/// </summary>
+public enum NoteProgression {
+    Chromatic,
+    Scale,
+    Arpeggio,
+    MAX
+}

@@ -1,0 +1,13 @@
+using RALNOFEN.IO;
+using KnowledgeBuilder;
+using UnityEngine;
+
+namespace KnowledgeBuilder
+{
+	public class KBChoiceRecord : KBGeneralTask.DataSource.ITaskDataSourceRecord
+	{
+		public string choiceIndexLabel;
+
+		public string choiceText;
+	}
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace KnowledgeBuilder
+{
+	public class KBChoicesConfig : KBGeneralTask.IGeneralAffordanceConfig
+	{
+		public List<KBChoiceRecord> choices;
+	}
+}

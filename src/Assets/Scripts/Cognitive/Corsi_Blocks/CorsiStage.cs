@@ -1,0 +1,11 @@
+namespace Cognitive.CorsiBlocks
+{
+    public enum CorsiStage
+    {
+        ForwardPractice,    // Like Forward Sequence
+        ForwardSequence,
+        ReversePractice,
+        ReverseSequence,
+        MAX
+    }
+}

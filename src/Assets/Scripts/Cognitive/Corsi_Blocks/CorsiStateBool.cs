@@ -1,0 +1,8 @@
+namespace Cognitive.CorsiBlocks
+{
+    public enum CorsiStateBool
+    {
+        SplitActive,
+        MAX
+    }
+}

@@ -1,0 +1,11 @@
+namespace Cognitive.CorsiBlocks
+{
+    public enum CorsiStimulusType
+    {
+        Blocks,
+        Gophers,
+        DogsAndMonkeys,
+        DogsAndGophers,
+        MAX
+    }
+}

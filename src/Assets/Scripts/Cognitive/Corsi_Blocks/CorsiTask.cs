@@ -1,0 +1,10 @@
+namespace Cognitive.CorsiBlocks
+{
+    public enum CorsiTask
+    {
+        SimpleCorsi,
+        ComplexCorsi,
+        SequencingCorsi,
+        MAX
+    }
+}

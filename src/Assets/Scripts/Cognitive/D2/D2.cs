@@ -1,0 +1,10 @@
+namespace D2
+{
+    public enum Mode
+    {
+        Letters,
+        MonkeysOnly,
+        DogsAndMonkeys,
+        MAX
+    }
+}

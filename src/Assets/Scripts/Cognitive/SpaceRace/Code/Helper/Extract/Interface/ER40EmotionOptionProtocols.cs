@@ -1,0 +1,7 @@
+namespace EvvoNex
+{
+    public interface IQuitPanelViewDelegate
+    {
+        void UserClickedQuit();
+    }
+}

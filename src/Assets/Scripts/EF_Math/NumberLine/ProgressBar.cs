@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace EvvoNexNumberLine
+{
+  public class ProgressBar : MonoBehaviour
+  {
+    [SerializeField] private Image progress;
+
+    public void ChangeFillPercent(float percentFilled)
+    {
+      progress.fillAmount = percentFilled;
+    }
+  }
+}

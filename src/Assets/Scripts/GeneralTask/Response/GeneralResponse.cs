@@ -1,0 +1,11 @@
+using GeneralTask.Logger;
+
+namespace GeneralTask.Response
+{
+    /// <summary>
+    /// Contains the results of a response.
+    /// </summary>
+    public interface IResponseOutput
+    {
+    }
+}

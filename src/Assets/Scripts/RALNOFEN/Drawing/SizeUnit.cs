@@ -1,0 +1,9 @@
+namespace RALNOFEN.Drawing
+{
+    public enum SizeUnit
+    {
+        Inches,
+        Centimeters,
+        Pixels
+    }
+}

@@ -1,0 +1,9 @@
+namespace AVDAT
+{
+    public enum AVDATLanguage
+    {
+        English,
+        Spanish,
+        MAX
+    }
+}

@@ -1,0 +1,10 @@
+using RALNOFEN.Parameters;
+
+namespace Stimuli.Synthesized
+{
+    [PropertyGroupTitle("Pulse Duration", "")]
+    public interface IPulseDuration : IPropertyGroup
+    {
+        double GetPulseDuration();
+    }
+}

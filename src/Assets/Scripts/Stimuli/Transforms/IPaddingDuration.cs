@@ -1,0 +1,11 @@
+using RALNOFEN.Parameters;
+
+
+namespace Stimuli.Transforms
+{
+    [PropertyGroupTitle("Padding Duration", "")]
+    public interface IPaddingDuration : IPropertyGroup
+    {
+        double GetDuration();
+    }
+}

@@ -1,0 +1,13 @@
+using Stimuli;
+using UnityEngine;
+
+namespace NumericalStroop
+{
+    public class NumericalStroopControllerConfig
+    {
+        public NumericalStroopControllerViewElements viewElements;
+        public NumericalStroopTaskStageInfo baseStageInfo;
+        public RALNOFEN.Scripting.GlobalRuntimeContext scriptContext;
+        public bool studyMode;
+    }
+}

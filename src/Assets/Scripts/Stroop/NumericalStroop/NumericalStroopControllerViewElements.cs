@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace NumericalStroop
+{
+    public class NumericalStroopControllerViewElements : MonoBehaviour
+    {
+        public NumericalStroopEngine tempTaskEngine;
+    }
+}

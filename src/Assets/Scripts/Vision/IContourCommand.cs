@@ -1,0 +1,14 @@
+namespace Vision
+{
+    public interface IContourCommand
+    {
+        float OrientationJitter { get; }
+        float SpatialJitter { get; }
+        int TargetGaborCount { get; }
+
+        void Initialize();
+
+        bool TrySpawnTarget(int argument, bool force);
+        bool TrySpawnDistractor(int argument, bool force);
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace KnowledgeBuilder
+{
+    public class KBTutorialConfig
+    {
+        public KBTutorialViewElements viewElements;
+    }
+
+}

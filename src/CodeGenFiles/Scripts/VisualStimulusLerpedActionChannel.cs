@@ -1,0 +1,6 @@
+using UnityEngine;
+
+
+using RALNOFEN.MonoUtility.Interpolation;
+
+public class VisualStimulusLerpedActionChannel : LerpedComponentActionChannel<VisualStimulus> { }

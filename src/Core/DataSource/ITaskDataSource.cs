@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace KBGeneralTask.DataSource
+{
+    public class ITaskDataSource
+    {
+    }
+
+    public class ITaskDataSourceRecord
+    {
+    }
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace KBGeneralTask.Trial
+{
+    public class GeneralTrialOutput : IGeneralTrialOutput
+    {
+        public Response.IResponseOutput responseOutput;
+    }
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace KBGeneralTask.Presenter
+{
+    public class IGeneralStimulusConfig
+    {
+    }
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace KBGeneralTask.Response
+{
+    public class GeneralResponseConfig : IGeneralResponseConfig
+    {
+    }
+
+}

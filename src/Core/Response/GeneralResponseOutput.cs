@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace KBGeneralTask.Response
+{
+    public class GeneralResponseOutput : IResponseOutput
+    {
+        public IResponderOutput responderOutput;
+    }
+
+}

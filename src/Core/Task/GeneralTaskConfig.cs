@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace KBGeneralTask.Task
+{
+    public class GeneralTaskConfig : IGeneralTaskConfig
+    {
+    }
+
+}

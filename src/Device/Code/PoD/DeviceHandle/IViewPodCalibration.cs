@@ -1,0 +1,24 @@
+using System;
+using System.Collections.Generic;
+
+namespace Pod
+{
+    public enum FrequencySource
+    {
+        PureTone,
+        NarrowBand,
+        BroadBand,
+        Oscillator,
+    }
+
+    public interface IViewPodCalibration
+    {
+        string GetCalibrationDate();
+
+        SortedSet<Double> GetFrequencies(FrequencySource frequencySource);
+
+        List<(string padValue, string earValue, string spl)> GetLevels(FrequencySource frequencySource, double selectedFrequency);
+
+        double GetLargestError(FrequencySource frequencySource, double selectedFrequency);
+    }
+}

@@ -1,0 +1,7 @@
+namespace GeneralTask.Logger
+{
+    public class GeneralSummaryLoggerRecord : IGeneralSummaryLoggerRecord
+    {
+        public IGeneralTaskAccumulatorOutput accumulatorOutput;
+    }
+}

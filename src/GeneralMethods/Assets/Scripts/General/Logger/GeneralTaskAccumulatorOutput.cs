@@ -1,0 +1,6 @@
+namespace GeneralTask.Logger
+{
+    public class GeneralTaskAccumulatorOutput : IGeneralTaskAccumulatorOutput
+    {
+    }
+}

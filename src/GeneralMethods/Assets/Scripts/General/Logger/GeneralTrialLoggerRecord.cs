@@ -1,0 +1,9 @@
+using GeneralTask.Trial;
+
+namespace GeneralTask.Logger
+{
+    public class GeneralTrialLoggerRecord : IGeneralTrialLoggerRecord
+    {
+        public IGeneralTrialOutput trialOutput;
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GeneralTask.Task
+{
+	public class GeneralTaskConfig : IGeneralTaskConfig
+	{
+
+	}
+}

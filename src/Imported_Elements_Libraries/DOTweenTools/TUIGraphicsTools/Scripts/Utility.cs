@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace EmbeddedConfigs {
+
+	public class ExpandableAttribute : PropertyAttribute
+    {
+        
+	}
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace IxtaVo
+{
+
+public class RunningSpanControllerViewElements: MonoBehaviour
+{
+	public RunningSpanEngine tempTaskEngine;
+}
+}

@@ -1,0 +1,92 @@
+using System;
+using RALNOFEN.Audio;
+using RALNOFEN.Mathematics;
+using RALNOFEN.Parameters;
+
+namespace Stimuli
+{
+	[DoubleFieldDisplay("Value", "Base Frequency", 250, min: 0, max: 100000, "Hz")]
+	[DoubleFieldDisplay("FilterLowerBound", "Filter Lower Bound", 200, min: 0, max: 100000, "Hz")]
+	[DoubleFieldDisplay("FilterUpperBound", "Filter Upper Bound", 20000, min: 0, max: 100000, "Hz")]
+	[IntFieldDisplay("HarmonicCount", "Harmonic Count", 10, min: 0, max: 100000, "tones")]
+	[EnumDropdownDisplay("AmplitudeDistribution", "Amplitude Distribution", 0, "AmplitudeDistributionChoices")]
+	[EnumDropdownDisplay("AmplitudeFactor", "Amplitude Factor", 2, "AmplitudeFactorChoices")]
+	[PropertyChoiceTitle("Harmonic Complex (Fixed)")]
+	public class FixedHarmonicComplexCarrierComposition : SimpleValueStore<double>, ICarrierComposition, IRandomizer
+	{
+		private Func<Random> randomizerGetter;
+		[DisplayInputField("FilterLowerBound")]
+		public double FilterLowerBound { get; set; }
+		[DisplayInputField("FilterUpperBound")]
+		public double FilterUpperBound { get; set; }
+
+		[DisplayInputField("HarmonicCount")]
+		public int HarmonicCount { get; set; }
+
+		[DisplayInputFieldKey("FilterLowerBound")]
+		public string FilterLowerBoundKey { get; set; }
+
+		[DisplayInputFieldKey("FilterUpperBound")]
+		public string FilterUpperBoundKey { get; set; }
+
+		[DisplayInputFieldKey("HarmonicCount")]
+		public string HarmonicCountKey { get; set; }
+
+		[DisplayInputField("AmplitudeDistribution")]
+		public AmplitudeDistribution AmplitudeDistribution { get; set; }
+
+		[DisplayInputField("AmplitudeFactor")]
+		public AmplitudeFactor AmplitudeFactor { get; set; }
+
+        [AppendSelection(typeof(Stimuli.Synthesized.SineWaveform), typeof(Stimuli.Synthesized.SquareWaveform), typeof(Stimuli.Synthesized.TriangleWaveform))]
+        public Stimuli.Synthesized.IWaveform Waveform { get; set; }
+
+		CarrierScheme ICarrierComposition.CarrierScheme => CarrierScheme.ToneCollection;
+
+		IBGCStream ICarrierComposition.GetCarrierStream(bool target)
+		{
+			return Waveform.GetStream(GetCarrierTones(target));
+		}
+
+		ComplexCarrierTone ICarrierComposition.GetCarrierTone(bool target)
+		{
+			throw new NotSupportedException();
+		}
+
+		Stimuli.Synthesized.IWaveform ICarrierComposition.GetWaveform()
+		{
+			return Waveform;
+		}
+
+		public System.Collections.Generic.IEnumerable<ComplexCarrierTone> GetCarrierTones(bool target)
+		{
+			var fundamentalFreq = Value;
+			var firstIndex = 1;
+			var upperbound = HarmonicCount + 1;
+			if (fundamentalFreq < FilterLowerBound)
+			{
+				//adjust the first component to be fundamentalFreq >= FilterLowerBound
+				firstIndex = (int)Math.Ceiling(FilterLowerBound / fundamentalFreq);
+				upperbound = HarmonicCount;
+			}
+			for (int i = 0; i < upperbound; i++)
+			{
+				var freq = fundamentalFreq * (i + firstIndex);
+				//exclude components with higher freq than FilterUpperBound
+				if (freq > FilterUpperBound) yield break;
+				yield return new ComplexCarrierTone(
+					freq,
+					Complex64.FromPolarCoordinates(
+						AmplitudeFactor.GetFactor(freq) *
+						AmplitudeDistribution.GetFactor(Randomizer),
+						Math.PI * 2 * Randomizer.NextDouble()));
+			}
+		}
+
+		protected Random Randomizer => randomizerGetter.Invoke();
+
+		void IRandomizer.AssignRandomizer(Func<Random> randomizerGetter) => this.randomizerGetter = randomizerGetter;
+
+	}
+
+}

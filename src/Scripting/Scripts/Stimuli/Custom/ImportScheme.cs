@@ -1,0 +1,8 @@
+namespace Stimuli.Custom
+{
+    [RALNOFEN.Parameters.PropertyGroupTitle("Import Scheme", "")]
+    public interface IImportScheme : RALNOFEN.Parameters.IPropertyGroup
+    {
+        string GetFilepath(bool target);
+    }
+}

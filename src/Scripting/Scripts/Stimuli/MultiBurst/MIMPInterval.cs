@@ -1,0 +1,13 @@
+namespace Stimuli.MultiBurst
+{
+    /// <summary>
+    /// Describe the mirroring behavior during an interval
+    /// </summary>
+    public enum IntervalMirroring
+    {
+        None = 0, // The maskers do not apply to the target in anyway
+        TargetExclusion = 1, // Targets are never included in the masker set
+        MaskerSelection = 2, // Maskers are selected from the target set
+        MAX
+    }
+}

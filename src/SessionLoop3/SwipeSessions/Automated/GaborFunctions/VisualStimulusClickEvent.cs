@@ -1,0 +1,8 @@
+using RALNOFEN.MonoUtility.Interaction;
+
+namespace GaborFunctions
+{
+    public class VisualStimulusClickEvent : ClickComponentChannel<VisualStimulus>
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GeneralTask.Presenter
+{
+	public class IGeneralStimulusConfig
+	{
+	}
+}

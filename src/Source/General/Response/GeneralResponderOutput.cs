@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GeneralTask.Response
+{
+    public class GeneralResponderOutput : IResponderOutput
+    {
+        public float startTime;
+        public float elapsedTime;
+    }
+}

@@ -1,0 +1,6 @@
+namespace GeneralTask.Response
+{
+    public class GeneralResponseConfig : IGeneralResponseConfig
+    {
+    }
+}

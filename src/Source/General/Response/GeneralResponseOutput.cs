@@ -1,0 +1,7 @@
+namespace GeneralTask.Response
+{
+	public class GeneralResponseOutput : IResponseOutput
+	{
+		public IResponderOutput responderOutput;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Vision
+{
+    public interface IAlgorithmListener
+    {
+        void AdjustParameter(float newValue);
+        void NoAdjustment();
+        float GetParameterStartValue();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Vision
+{
+    public interface IProgressListener
+    {
+        void SetValue(int value);
+    }
+}

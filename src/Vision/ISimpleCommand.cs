@@ -1,0 +1,8 @@
+namespace Vision
+{
+    public interface ISimpleCommand
+    {
+        void Initialize();
+        bool TryExecute();
+    }
+}
