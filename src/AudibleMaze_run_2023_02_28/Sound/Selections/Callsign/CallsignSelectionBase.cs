@@ -5,31 +5,6 @@ using UnityEngine;
 
 namespace Stimuli.SpatialRelease
 {
-    /// <summary>
-    /// Represents the selected calls.
-    /// </summary>
-    public enum Callsign
-    {
-        Charlie,
-        Ringo,
-        Tiger,
-        Arrow,
-        Laker,
-        Eagle,
-        Hopper,
-        Baron,
-        MAX,
-    }
-
-    /// <summary>
-    /// Represents a set of selected callsign, or a selection-logic responsible for selecting Callsigns.
-    /// </summary>
-    public interface ICallsignSelection
-    {
-        List<Callsign> GetCallsigns();
-        Callsign GetCallsign();
-    }
-
     [PropertyChoiceTitle("Match Target")]
     public class MatchTargetCallsign : StimulusPropertyGroup, IMaskerCallsignSelection
     {

@@ -1,0 +1,37 @@
+// Stand-in for UnityEngine.SerializeField and UnityEngine.RequireComponent (Unity engine). SerializeField marks a field that
+// Instantiate copies and that gets a placeholder when null; RequireComponent makes AddComponent add the named components first.
+using System;
+
+namespace UnityEngine
+{
+    // No AttributeUsage, as in Unity: the app also puts it on a property, where it has no effect.
+    public sealed class SerializeField : Attribute
+    {
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
+    public sealed class RequireComponent : Attribute
+    {
+        public Type m_Type0;
+        public Type m_Type1;
+        public Type m_Type2;
+
+        public RequireComponent(Type requiredComponent)
+        {
+            m_Type0 = requiredComponent;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+        }
+
+        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3)
+        {
+            m_Type0 = requiredComponent;
+            m_Type1 = requiredComponent2;
+            m_Type2 = requiredComponent3;
+        }
+    }
+}

@@ -1,0 +1,71 @@
+// Stand-in for UnityEngine.Component (Unity engine): something attached to a GameObject; the lookups go to its GameObject.
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        private GameObject owner;
+
+        // Lifecycle state kept by the frame loop (UnityEngine.StandIn.Engine).
+        internal bool awoken;
+        internal bool live;
+        internal bool started;
+        internal bool startQueued;
+
+        public Component()
+        {
+            owner = Engine.TakePendingOwner();
+        }
+
+        public GameObject gameObject => owner;
+
+        public Transform transform => owner?.transform;
+
+        public string tag
+        {
+            get => owner.tag;
+            set => owner.tag = value;
+        }
+
+        internal void SetOwner(GameObject go)
+        {
+            owner = go;
+        }
+
+        public T GetComponent<T>()
+        {
+            return owner.GetComponent<T>();
+        }
+
+        public Component GetComponent(System.Type type)
+        {
+            return owner.GetComponent(type);
+        }
+
+        public T[] GetComponents<T>()
+        {
+            return owner.GetComponents<T>();
+        }
+
+        public T GetComponentInChildren<T>(bool includeInactive = false)
+        {
+            return owner.GetComponentInChildren<T>(includeInactive);
+        }
+
+        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        {
+            return owner.GetComponentsInChildren<T>(includeInactive);
+        }
+
+        public T GetComponentInParent<T>()
+        {
+            return owner.GetComponentInParent<T>();
+        }
+
+        public bool CompareTag(string tag)
+        {
+            return owner.CompareTag(tag);
+        }
+    }
+}
