@@ -628,7 +628,7 @@ namespace Integrations.SLM
                 LogDebug($"PUT '{url}' '{body}'");
             }
 
-            Utility.Rest.PutRequest(url, headers, body, (webRequestResponse) => webRequestCompleted.SetResult(webRequestResponse));
+            RALNOFEN.Web.Utility.Rest.PutRequest(url, headers, body, (webRequestResponse) => webRequestCompleted.SetResult(webRequestResponse));
 
             return webRequestCompleted.Task.ContinueWith(
                 completedTask => completedTask.GetAwaiter().GetResult(),
@@ -647,7 +647,7 @@ namespace Integrations.SLM
                 LogDebug($"POST '{url}' '{body}'");
             }
 
-            Utility.Rest.PostRequest(url, headers, body, (webRequestResponse) => webRequestCompleted.SetResult(webRequestResponse));
+            RALNOFEN.Web.Utility.Rest.PostRequest(url, headers, body, (webRequestResponse) => webRequestCompleted.SetResult(webRequestResponse));
 
             return webRequestCompleted.Task.ContinueWith(
                 completedTask => completedTask.GetAwaiter().GetResult(),

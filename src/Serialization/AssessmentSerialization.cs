@@ -2,7 +2,6 @@ using RALNOFEN.IO;
 using LightJson;
 using System.Collections.Generic;
 using System.Linq;
-using Utilities;
 using Stimuli;
 using System.IO;
 using UnityEngine;

@@ -57,7 +57,7 @@ namespace Stimuli.SpatialRelease
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    using (HttpResponseMessage response = await client.GetAsync(location))
+                    using (HttpResponseMessage response = await client.GetAsync(RALNOFEN.Web.Web.Resolve(location)))
                     {
                         if (response.IsSuccessStatusCode)
                         {

@@ -70,7 +70,7 @@ namespace Stimuli.ER40
 			try
 			{
 				using ( var client = new HttpClient() )
-				using ( var response = await client.GetAsync( dataPath ) )
+				using ( var response = await client.GetAsync( RALNOFEN.Web.Web.Resolve( dataPath ) ) )
 				{
 					if ( !response.IsSuccessStatusCode )
 						throw new WebException( $"Failed to retrieve ER40 resource: {response}" );

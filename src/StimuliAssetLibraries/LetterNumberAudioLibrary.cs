@@ -57,7 +57,7 @@ namespace Stimuli.LetterNumber
 			try
 			{
 				using ( var client = new HttpClient() )
-				using ( var response = await client.GetAsync( dataPath ) )
+				using ( var response = await client.GetAsync( RALNOFEN.Web.Web.Resolve( dataPath ) ) )
 				{
 					if ( !response.IsSuccessStatusCode )
 						throw new WebException( $"Failed to retrieve DichoticSentences resource: {response}" );

@@ -217,7 +217,7 @@ namespace ACT
             try
             {
                 using (HttpClient client = new HttpClient())
-                using (HttpResponseMessage response = await client.GetAsync(address))
+                using (HttpResponseMessage response = await client.GetAsync(RALNOFEN.Web.Web.Resolve(address)))
                 {
                     if (response.IsSuccessStatusCode)
                     {

@@ -80,7 +80,7 @@ namespace AVDAT
             try
             {
                 using (HttpClient client = new HttpClient())
-                using (HttpResponseMessage response = await client.GetAsync(address))
+                using (HttpResponseMessage response = await client.GetAsync(RALNOFEN.Web.Web.Resolve(address)))
                 {
                     if (response.IsSuccessStatusCode)
                     {

@@ -71,7 +71,7 @@ namespace Stimuli.DigitSequence
             {
                 using (HttpClient client = new HttpClient())
                 {
-                    using (HttpResponseMessage response = await client.GetAsync(resource))
+                    using (HttpResponseMessage response = await client.GetAsync(RALNOFEN.Web.Web.Resolve(resource)))
                     {
                         if (response.IsSuccessStatusCode)
                         {

@@ -1,5 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Drawing;
+using RALNOFEN.Localization;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;

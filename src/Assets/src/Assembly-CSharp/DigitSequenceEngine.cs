@@ -1,5 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
+using RALNOFEN.Localization;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;

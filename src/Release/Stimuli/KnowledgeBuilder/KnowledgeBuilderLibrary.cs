@@ -49,7 +49,7 @@ namespace Stimuli.KnowledgeBuilder
             {
                 using (var stimuliClient = new HttpClient())
                 {
-                    using (var response = await stimuliClient.GetAsync(new Uri(address)))
+                    using (var response = await stimuliClient.GetAsync(RALNOFEN.Web.Web.Resolve(new Uri(address))))
                     {
                         if (!response.IsSuccessStatusCode)
                         {

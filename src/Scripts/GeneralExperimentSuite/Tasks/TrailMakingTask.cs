@@ -1,6 +1,7 @@
 using ACT.TrailMaking;
 using ACT.Utility;
 using RALNOFEN.Drawing;
+using RALNOFEN.Localization;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
 using RALNOFEN.UI.Dialogs;

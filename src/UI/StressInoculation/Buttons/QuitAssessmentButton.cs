@@ -1,7 +1,7 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using RALNOFEN.Users.PlayerData;
+using static RALNOFEN.Users.PlayerData;
 
 public class QuitAssessmentButton : MonoBehaviour {
     private Button button;

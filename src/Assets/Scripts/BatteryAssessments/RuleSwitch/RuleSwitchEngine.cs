@@ -26,7 +26,6 @@ using RALNOFEN.IO.Bridge;
 using RALNOFEN.Scripting.UI;
 using RALNOFEN.UI.Elements;
 using RALNOFEN.Studies.SkeeballStudy;
-using RALNOFEN.Localization.SystemTweens;
 using LightJson;
 
 public partial class RuleSwitchEngine : ModePanel

@@ -1,7 +1,8 @@
 using RALNOFEN.Extensions;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
-using RALNOFEN.Users.PlayerData;
+using static RALNOFEN.Users.PlayerData;
+using RALNOFEN.Localization;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,5 @@
 using System;
+using RALNOFEN.Mathematics;
 using UnityEngine;
 
 namespace Vision

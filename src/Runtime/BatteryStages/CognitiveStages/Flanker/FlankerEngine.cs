@@ -9,7 +9,6 @@ using LightJson;
 using static RALNOFEN.Mathematics.GeneralMath;
 using static RALNOFEN.DataStructures.Extensions;
 using RALNOFEN.Utility;
-using RALNOFEN.Collections;
 using Stimuli;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Panels;

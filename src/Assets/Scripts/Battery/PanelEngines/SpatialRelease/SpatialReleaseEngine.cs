@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using LightJson;
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
+using RALNOFEN.Localization;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Utility;
 using RALNOFEN.Parameters;

@@ -14,6 +14,7 @@ using RALNOFEN.Utility;
 using RALNOFEN.Effects;
 using RALNOFEN.Audio;
 using Strings = RALNOFEN.Localization.PanelStrings;
+using RALNOFEN.Localization;
 using System.Linq;
 using RALNOFEN.DataHandling;
 using RALNOFEN.UI.Dialogs;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using RALNOFEN.IO;
 using RALNOFEN.MonoUtility;
+using RALNOFEN.Settings;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Web;
 using LightJson;
@@ -645,7 +646,7 @@ public class ModulesUI : SubFrame
 
     private void CheckBatteryDownloads()
     {
-        Web.Utility.Rest.GetRequest(MANIFEST_ADDRESS, 
+        RALNOFEN.Web.Utility.Rest.GetRequest(MANIFEST_ADDRESS, 
                                     AWSServer.Header(),
                                     AcquiredBatteryManifest,
                                     0);

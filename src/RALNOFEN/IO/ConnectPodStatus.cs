@@ -1,0 +1,10 @@
+namespace RALNOFEN.IO
+{
+    public enum ConnectPodStatus
+    {
+        Success,
+        NoPairedPodFound,
+        PairedPodServiceError,
+        PairedPodCouldNotConnect
+    }
+}
