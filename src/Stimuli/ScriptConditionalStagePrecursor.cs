@@ -1,4 +1,3 @@
-using RALNOFEN.Audio.Music;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;

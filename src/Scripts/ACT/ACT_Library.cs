@@ -7,8 +7,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Accumulators;
-using RALNOFEN.Audio.Convolvers;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Audio.Windowing;
 using RALNOFEN.IO;

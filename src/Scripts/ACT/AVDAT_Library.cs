@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Accumulators;
 using RALNOFEN.Audio.Windowing;
 using RALNOFEN.IO;
 using RALNOFEN.IO.Compression;

@@ -1,7 +1,5 @@
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Envelope;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Playback;
 using RALNOFEN.Extensions;
 using RALNOFEN.IO;
 using RALNOFEN.IO.LSL;

@@ -1,4 +1,3 @@
-using RALNOFEN.Audio.Music;
 using RALNOFEN.Parameters;
 using RALNOFEN.Stages;
 using System.Collections.Generic;

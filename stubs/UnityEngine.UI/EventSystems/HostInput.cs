@@ -1,11 +1,13 @@
 // Host hook (not part of Unity): pointer and keyboard actions that the host program and tests perform on UI objects,
 // standing in for a user's touches. Handlers are found as Unity's ExecuteEvents does: the nearest object from the
 // target upwards with an active, enabled component implementing the handler interface; all such components on that
-// object get the event; an exception in a handler is logged, as ExecuteEvents does. An object receives pointer input only when it is active in the hierarchy and no enabled
+// object get the event; an exception in a handler is logged, as ExecuteEvents does. The handlers run with the frame
+// loop's SynchronizationContext current, so that 'async void' handlers continue on the frame loop. An object receives pointer input only when it is active in the hierarchy and no enabled
 // CanvasGroup on it or above it has blocksRaycasts == false. Each action returns whether it reached the object.
 using System;
 using System.Collections.Generic;
 using TMPro;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
@@ -14,6 +16,11 @@ namespace UnityEngine.EventSystems
     {
         // A pointer down, up and click on the target (pointer id 0, at the centre of its rect).
         public static bool Click(GameObject target)
+        {
+            return FrameSynchronizationContext.Instance.Within(() => ClickNow(target));
+        }
+
+        private static bool ClickNow(GameObject target)
         {
             if (!ReceivesRaycasts(target))
             {
@@ -30,6 +37,11 @@ namespace UnityEngine.EventSystems
         // A press on the target, a drag by delta, and a release where the drop lands (the target itself unless
         // dropTarget is given): begin drag, drag, pointer up, drop, end drag, with pointerDrag = the dragged object.
         public static bool Drag(GameObject target, Vector2 delta, GameObject dropTarget = null)
+        {
+            return FrameSynchronizationContext.Instance.Within(() => DragNow(target, delta, dropTarget));
+        }
+
+        private static bool DragNow(GameObject target, Vector2 delta, GameObject dropTarget)
         {
             if (!ReceivesRaycasts(target))
             {
@@ -57,6 +69,11 @@ namespace UnityEngine.EventSystems
         // Typing into an InputField on (or under) the target: the text is set, then onEndEdit runs as on Enter.
         public static bool Type(GameObject target, string text)
         {
+            return FrameSynchronizationContext.Instance.Within(() => TypeNow(target, text));
+        }
+
+        private static bool TypeNow(GameObject target, string text)
+        {
             InputField field = Find<InputField>(target);
             if (field == null || !field.IsActive() || !field.IsInteractable() || !ReceivesRaycasts(field.gameObject))
             {
@@ -69,6 +86,11 @@ namespace UnityEngine.EventSystems
 
         // Picking the option whose text is `option` in a Dropdown or TMP_Dropdown on (or under) the target.
         public static bool Select(GameObject target, string option)
+        {
+            return FrameSynchronizationContext.Instance.Within(() => SelectNow(target, option));
+        }
+
+        private static bool SelectNow(GameObject target, string option)
         {
             Dropdown dropdown = Find<Dropdown>(target);
             if (dropdown != null && dropdown.IsActive() && dropdown.IsInteractable())

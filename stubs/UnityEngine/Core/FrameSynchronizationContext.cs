@@ -21,6 +21,27 @@ namespace UnityEngine.StandIn
             SetSynchronizationContext(this);
         }
 
+        // Runs the action with this context current on the calling thread and puts the thread's own context back afterwards,
+        // so that app code started by a frame or a host action continues on the frame loop without leaving a test's thread on it.
+        internal T Within<T>(Func<T> action)
+        {
+            SynchronizationContext previous = Current;
+            if (previous == this)
+            {
+                return action();
+            }
+            loopThreadId = Environment.CurrentManagedThreadId;
+            SetSynchronizationContext(this);
+            try
+            {
+                return action();
+            }
+            finally
+            {
+                SetSynchronizationContext(previous);
+            }
+        }
+
         public override void Post(SendOrPostCallback d, object state)
         {
             lock (gate)

@@ -45,24 +45,23 @@ namespace UnityEngine.StandIn
             {
                 return null;
             }
-            if (System.Threading.SynchronizationContext.Current == null)
+            // So that an 'async void' message started outside a frame (AddComponent, a host action) still continues on the frame loop.
+            return FrameSynchronizationContext.Instance.Within(() =>
             {
-                // So that an 'async void' message started before the first frame still continues on the frame loop.
-                FrameSynchronizationContext.Instance.Install();
-            }
-            try
-            {
-                return method.Invoke(target, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                Debug.LogException(e.InnerException ?? e);
-            }
-            catch (Exception e)
-            {
-                Debug.LogException(e);
-            }
-            return null;
+                try
+                {
+                    return method.Invoke(target, null);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException ?? e);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+                return null;
+            });
         }
 
         private static MethodInfo Find(Type type, string name)

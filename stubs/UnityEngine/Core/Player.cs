@@ -16,7 +16,8 @@ namespace UnityEngine.StandIn
         // The root GameObjects, in creation order (scene roots included).
         public static IReadOnlyList<GameObject> Roots => Engine.RootList.FindAll(go => !go.destroyed);
 
-        // Makes the frame loop's SynchronizationContext current on the calling thread (Step does it too).
+        // Makes the frame loop's SynchronizationContext current on the calling thread for good (the host's loop thread);
+        // Step and the host actions make it current only while they run.
         public static void Install()
         {
             FrameSynchronizationContext.Instance.Install();
@@ -26,17 +27,20 @@ namespace UnityEngine.StandIn
         // then coroutines, then end-of-frame coroutines; then deferred destroys.
         public static void Step()
         {
-            Install();
-            Time.AdvanceFrame();
-            Raise(FrameStarted);
-            FrameSynchronizationContext.Instance.Drain();
-            Engine.RunScheduled();
-            Engine.RunStarts();
-            Engine.RunUpdates();
-            Coroutines.RunFrame();
-            Coroutines.RunEndOfFrame();
-            Engine.RunDestroys();
-            Raise(FrameEnded);
+            FrameSynchronizationContext.Instance.Within(() =>
+            {
+                Time.AdvanceFrame();
+                Raise(FrameStarted);
+                FrameSynchronizationContext.Instance.Drain();
+                Engine.RunScheduled();
+                Engine.RunStarts();
+                Engine.RunUpdates();
+                Coroutines.RunFrame();
+                Coroutines.RunEndOfFrame();
+                Engine.RunDestroys();
+                Raise(FrameEnded);
+                return true;
+            });
         }
 
         // Steps as many frames as the given seconds of unscaled time take (at least one for a positive duration).

@@ -1,4 +1,3 @@
-using RALNOFEN.Audio.Music;
 using RALNOFEN.IO;
 using RALNOFEN.IO.Compression;
 using RALNOFEN.MonoUtility;

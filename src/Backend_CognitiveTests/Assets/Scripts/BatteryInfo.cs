@@ -10,7 +10,6 @@ using Convert = System.Convert;
 
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Attributes;
 using RALNOFEN.Parameters.Exceptions;
 
 // New namespace for int pltype
@@ -23,11 +22,8 @@ using ACT.TrailMaking;
 using ACT.WordList;
 
 // ExPrESS Suite imports
-using ExPrESS.Serialization;
-using ExPrESS.Helpers;
 
 // Kinematic Battery
-using KBCodebase.KBStageInfo;
 
 namespace Stimuli
 {

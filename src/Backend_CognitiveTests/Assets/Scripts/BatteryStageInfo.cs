@@ -8,9 +8,7 @@ using Convert = System.Convert;
 
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Attributes;
 using RALNOFEN.Utility;
-using ExPrESS.Helpers;
 
 using LightJson;
 using LightJson.Serialization;
@@ -23,7 +21,6 @@ using ACT.WordList;
 using Stimuli.PL;
 using Stimuli.Pod;
 
-using KBCodebase.KBStageInfo;
 
 namespace Stimuli
 {

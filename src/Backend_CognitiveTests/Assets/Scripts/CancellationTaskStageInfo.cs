@@ -8,14 +8,10 @@ using Convert = System.Convert;
 
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Attributes;
 using RALNOFEN.Utility;
-using ExPrESS.Helpers;
 
 using LightJson;
 using LightJson.Serialization;
-using ExPrESS.IO;
-using ExPrESS.Serialization;
 using RALNOFEN.Parameters.Exceptions;
 
 using D2Engine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Attributes;
 using RALNOFEN.Scripting;
 
 using Convert = System.Convert;

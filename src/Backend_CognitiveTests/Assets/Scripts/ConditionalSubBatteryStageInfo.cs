@@ -8,16 +8,12 @@ using Convert = System.Convert;
 
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Attributes;
 using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Utility;
-using ExPrESS.Helpers;
 
 using LightJson;
 using LightJson.Serialization;
 using System.Linq;
-using ExPrESS.IO;
-using ExPrESS.Serialization;
 
 namespace Stimuli
 {

@@ -7,7 +7,6 @@ using UnityEngine;
 
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
-using RALNOFEN.Audio.Transforms;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Mathematics.Primitive;
 

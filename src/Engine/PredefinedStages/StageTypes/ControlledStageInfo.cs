@@ -60,7 +60,7 @@ namespace Stimuli
 					{
 						if (!template.CouldStepTo(0))
 						{
-							throw new Exceptions.ParameterizedCompositionException("Non-linked Template linked unable to be set to step 0", template.controlledParameter.GetGroupPath(true));
+							throw new RALNOFEN.Parameters.Exceptions.ParameterizedCompositionException("Non-linked Template linked unable to be set to step 0", template.controlledParameter.GetGroupPath(true));
 						}
 						template.StepTo(0);
 					}
@@ -71,7 +71,7 @@ namespace Stimuli
 				}
 				else
 				{
-					throw new Exceptions.ParameterizedCompositionException($"Template linked to non-existing controller: {controllerCluster.Key}", controllerCluster.First().controlledParameter.GetGroupPath(true));
+					throw new RALNOFEN.Parameters.Exceptions.ParameterizedCompositionException($"Template linked to non-existing controller: {controllerCluster.Key}", controllerCluster.First().controlledParameter.GetGroupPath(true));
 				}
 			}
 

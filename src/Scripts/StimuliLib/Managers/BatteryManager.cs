@@ -5,7 +5,6 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Reports;
 using RALNOFEN.Scripting;
-using RALNOFEN.Scripting.Members;
 using RALNOFEN.Settings;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Users;

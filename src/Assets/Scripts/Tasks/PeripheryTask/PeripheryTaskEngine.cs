@@ -14,9 +14,7 @@ using static Stimuli.PL.PLTaskType;
 using static UnityEngine.KeyCode;
 
 using RALNOFEN.Audio;
-using RALNOFEN.Audio.Sequencing;
 using RALNOFEN.Audio.Synthesis;
-using RALNOFEN.Audio.Test;
 using RALNOFEN.Audio.Windowing;
 using RALNOFEN.Scripting;
 using RALNOFEN.Utility;

@@ -1,7 +1,6 @@
 using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Audiometry;
-using RALNOFEN.Audio.Visualization;
 using RALNOFEN.Localization;
 using RALNOFEN.Mobile.Localization;
 using RALNOFEN.Parameters;

@@ -11,7 +11,7 @@ namespace Stimuli.Pod
     /// </summary>
     [PropertyChoiceTitle("New Pod Stage")]
     [PropertyChoiceInfo("Add a new Pod stage.")]
-    [StringFieldDisplay("StageName", "Stage Name", value: "")]
+    [StringFieldDisplay("StageName", "Stage Name", emptyFieldValue: "")]
     [EnumDropdownDisplay("PodStage", "Pod Stage Type", (int) PodStage.Initialize, "GetPodStageList")]
     public class CreateNewPodStageInfo : BatteryStageInfo
     {

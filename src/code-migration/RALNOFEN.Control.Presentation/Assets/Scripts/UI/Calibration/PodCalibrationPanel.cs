@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Audiometry;
-using RALNOFEN.Audio.Visualization;
 using RALNOFEN.Settings;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Utility;

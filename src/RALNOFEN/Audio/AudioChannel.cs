@@ -1,0 +1,9 @@
+namespace RALNOFEN.Audio
+{
+    public enum AudioChannel
+    {
+        Left = 0,
+        Right,
+        Both
+    }
+}
