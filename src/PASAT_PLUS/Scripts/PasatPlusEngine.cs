@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using RALNOFEN.MainControl;
 using RALNOFEN.Audio;
 using RALNOFEN.Localization;
 using RALNOFEN.Scripting;

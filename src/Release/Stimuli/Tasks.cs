@@ -1,5 +1,3 @@
-using RALNOFEN.TestBattery;
-using RALNOFEN.TestBattery.ProcessControl;
 using RALNOFEN.Parameters;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace Stimuli
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Reflection;
 using System.Collections.Generic;
 using LightJson;
-using Stimuli.Scripting;
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Exceptions;

@@ -1,5 +1,4 @@
 using RALNOFEN.Audio;
-using RALNOFEN.UI.MonoBehaviours;
 using RALNOFEN.Utility;
 using UnityEngine;
 

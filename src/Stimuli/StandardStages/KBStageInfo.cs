@@ -1,8 +1,5 @@
 using RALNOFEN.Extensions.Linq;
-using RALNOFEN.MonoBehaviours.Controllers;
 using RALNOFEN.Parameters;
-using RALNOFEN.Stages;
-using RALNOFEN.Userdata;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using RALNOFEN.Stages;
 using System.Collections.Generic;
 
 namespace Stimuli

@@ -1,11 +1,9 @@
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using RALNOFEN.Stages;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using System;
 using System.Collections.Generic;
-using static Stimuli.ParameterExtensions;
 
 namespace Stimuli
 {

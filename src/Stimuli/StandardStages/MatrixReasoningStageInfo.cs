@@ -1,5 +1,4 @@
 using RALNOFEN.Parameters;
-using RALNOFEN.Stages;
 using System.Collections.Generic;
 
 namespace Stimuli

@@ -1,8 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Properties;
-using RALNOFEN.Parameters.Values;
 using System.Collections.Generic;
 
 namespace Stimuli.Synthesized

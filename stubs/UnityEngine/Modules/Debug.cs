@@ -5,9 +5,6 @@ namespace UnityEngine
 {
     public static class Debug
     {
-        // Host hook (not Unity API): raised for every message, so hosts and tests can capture what the app logs.
-        public static event Action<LogType, string> Logged;
-
         public static void Log(object message)
         {
             Write(LogType.Log, Format(message));
@@ -46,7 +43,6 @@ namespace UnityEngine
         private static void Write(LogType type, string text)
         {
             Console.Error.WriteLine(type == LogType.Log ? text : type + ": " + text);
-            Logged?.Invoke(type, text);
         }
     }
 }

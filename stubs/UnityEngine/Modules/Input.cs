@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Input (Unity engine): the legacy input polled in Update. There is no keyboard, mouse or touch
-// screen; the host presses keys and buttons through the hooks below, and what it pressed lasts until the frame ends.
+// screen; the host presses keys through the hook below, and a pressed key lasts until the frame ends.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -10,36 +10,16 @@ namespace UnityEngine
     {
         private static readonly object Gate = new object();
         private static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
-        private static readonly HashSet<int> ButtonsDown = new HashSet<int>();
-        private static Touch[] currentTouches = Array.Empty<Touch>();
-        private static Vector3 pointer;
 
         static Input()
         {
             Player.FrameEnded += EndFrame;
         }
 
-        public static Vector3 mousePosition
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    return pointer;
-                }
-            }
-        }
+        // No mouse and no touch screen: the pointer rests at the origin and no finger is down.
+        public static Vector3 mousePosition => Vector3.zero;
 
-        public static Touch[] touches
-        {
-            get
-            {
-                lock (Gate)
-                {
-                    return (Touch[])currentTouches.Clone();
-                }
-            }
-        }
+        public static Touch[] touches => Array.Empty<Touch>();
 
         public static bool GetKeyDown(KeyCode key)
         {
@@ -51,10 +31,7 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            lock (Gate)
-            {
-                return ButtonsDown.Contains(button);
-            }
+            return false;
         }
 
         // Host hook (not Unity API): the key reads as pressed this frame (GetKeyDown is true until the frame ends).
@@ -66,32 +43,11 @@ namespace UnityEngine
             }
         }
 
-        // Host hook (not Unity API): moves the pointer to a screen position and presses a mouse button there this frame
-        // (0 = left); GetMouseButtonDown is true until the frame ends.
-        public static void PressMouseButton(int button, Vector2 position)
-        {
-            lock (Gate)
-            {
-                pointer = position;
-                ButtonsDown.Add(button);
-            }
-        }
-
-        // Host hook (not Unity API): the fingers now on the screen, indexed by pointer id; they stay until replaced.
-        public static void SetTouches(params Touch[] fingers)
-        {
-            lock (Gate)
-            {
-                currentTouches = fingers == null ? Array.Empty<Touch>() : (Touch[])fingers.Clone();
-            }
-        }
-
         private static void EndFrame()
         {
             lock (Gate)
             {
                 KeysDown.Clear();
-                ButtonsDown.Clear();
             }
         }
     }

@@ -14,7 +14,7 @@ using LightJson;
 using LightJson.Serialization;
 using RALNOFEN.Parameters.Exceptions;
 
-using D2Engine;
+using static D2Engine;
 
 namespace Stimuli
 {

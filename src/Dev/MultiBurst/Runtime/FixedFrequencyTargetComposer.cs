@@ -5,7 +5,6 @@ using UnityEngine;
 
 using RALNOFEN.Parameters;
 using RALNOFEN.Audio;
-using RALNOFEN.Mathematics.Primitive;
 
 namespace Stimuli.MultiBurst
 {

@@ -224,7 +224,7 @@ namespace Stimuli.PL.YesNoTask
         double IYesNoTask.OrientationCenter => this.Orientations.GetOrientationCenter();
         double IYesNoTask.OrientationDelta => this.Orientations.GetOrientationDelta();
 
-        (double pLeft, double pRight) IYesNoTask.GetFlankerOrientation(double targetOrientation) =>
+        (double Left, double Right) IYesNoTask.GetFlankerOrientation(double targetOrientation) =>
             this.FlankerOrientation.GetOrientation(targetOrientation);
 
         double IYesNoTask.GetFlankerContrast(double targetContrast) => this.FlankerContrast.GetContrast(targetContrast);
@@ -232,7 +232,7 @@ namespace Stimuli.PL.YesNoTask
         double IYesNoTask.GetFlankerSpatialFrequency(double targetSpatialFrequency) =>
             this.FlankerSpatialFrequency.GetSpatialFrequency(targetSpatialFrequency);
 
-        (double gLeft, double gRight) IYesNoTask.GetFlankerPhases(double targetPhase) =>
+        (double Left, double Right) IYesNoTask.GetFlankerPhases(double targetPhase) =>
             this.FlankerPhase.GetPhases(targetPhase);
 
         double IYesNoTask.GetFlankerSeparation() => this.FlankerSeparation.GetSeparation();

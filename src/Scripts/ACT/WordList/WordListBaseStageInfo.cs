@@ -1,7 +1,6 @@
 using RALNOFEN.Extensions.Linq;
 using RALNOFEN.Parameters;
 using Newtonsoft.Json;
-using RALNOFEN.Formats;
 using Stimuli;
 
 namespace ACT.WordList

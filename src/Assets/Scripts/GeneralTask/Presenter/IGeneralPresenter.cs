@@ -1,5 +1,4 @@
 using System;
-using GenericTask.Metadata;
 using UnityEngine;
 
 namespace GeneralTask.Presenter

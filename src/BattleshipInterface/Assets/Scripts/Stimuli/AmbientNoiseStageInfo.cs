@@ -2,7 +2,6 @@ using System;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Audiometry;
 using RALNOFEN.Localization;
-using RALNOFEN.Mobile.Localization;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 
 using RALNOFEN.Parameters;
-using RALNOFEN.Scenes;
 using RALNOFEN.Scripting;
 using UnityEngine;
 

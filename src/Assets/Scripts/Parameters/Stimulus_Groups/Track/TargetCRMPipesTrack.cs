@@ -3,7 +3,6 @@ using RALNOFEN.Parameters;
 using Stimuli.SpatialRelease;
 using Stimuli.Transforms;
 using System.Collections.Generic;
-using Stimuli.SquareWords;
 using UnityEngine.UIElements;
 
 namespace Stimuli.SpatialRelease

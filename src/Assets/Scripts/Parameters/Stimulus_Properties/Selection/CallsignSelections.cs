@@ -10,20 +10,11 @@ namespace Stimuli.SpatialRelease
         [DisplayInputField("Callsign")]
         public Callsign Callsign { get; set; }
 
+        public static List<ValueNamePair> GetCallsignChoices() => SelectionValues.Choices<Callsign>(x => x.ToCleanString(TalkerLanguage.English));
+
         Callsign ICallsignSelection.GetCallsign() => Callsign;
 
         List<Callsign> ICallsignSelection.GetCallsigns() => new List<Callsign> { Callsign };
-
-        public static List<ValueNamePair> GetCallsignChoices()
-        {
-            var choices = new List<ValueNamePair>();
-            for (Callsign item = 0; item < Callsign.MAX; item++)
-            {
-                choices.Add(new ValueNamePair((int)item, item.ToCleanString(TalkerLanguage.English)));
-            }
-
-            return choices;
-        }
     }
 
     [PropertyChoiceTitle("Custom Random Callsign")]
@@ -38,113 +29,65 @@ namespace Stimuli.SpatialRelease
     [BoolDisplay("Tiger", "Tiger", true)]
     [BoolDisplay("Eagle", "Eagle", true)]
     [BoolDisplay("Baron", "Baron", true)]
-    public class CustomRandomCallsign : RandomizingStimulusPropertyGroup, ICallsignSelection
+    public class CustomRandomCallsign : CustomRandomSelection<Callsign>, ICallsignSelection
     {
-        private readonly bool[] included = new bool[(int)Callsign.MAX];
-        private Callsign current = Callsign.MAX;
-        private bool drawn;
-
-        [DisplayInputField("GenerationFrequency")]
-        public GenerationPhase GenerationFrequency { get; set; }
-
-        [DisplayInputField("ExcludePrevious")]
-        public bool ExcludePrevious { get; set; }
-
         [DisplayInputField("Charlie")]
         public bool Charlie
         {
-            get => included[(int)Callsign.Charlie];
-            set => included[(int)Callsign.Charlie] = value;
+            get => Includes(Callsign.Charlie);
+            set => Include(Callsign.Charlie, value);
         }
 
         [DisplayInputField("Ringo")]
         public bool Ringo
         {
-            get => included[(int)Callsign.Ringo];
-            set => included[(int)Callsign.Ringo] = value;
+            get => Includes(Callsign.Ringo);
+            set => Include(Callsign.Ringo, value);
         }
 
         [DisplayInputField("Laker")]
         public bool Laker
         {
-            get => included[(int)Callsign.Laker];
-            set => included[(int)Callsign.Laker] = value;
+            get => Includes(Callsign.Laker);
+            set => Include(Callsign.Laker, value);
         }
 
         [DisplayInputField("Hopper")]
         public bool Hopper
         {
-            get => included[(int)Callsign.Hopper];
-            set => included[(int)Callsign.Hopper] = value;
+            get => Includes(Callsign.Hopper);
+            set => Include(Callsign.Hopper, value);
         }
 
         [DisplayInputField("Arrow")]
         public bool Arrow
         {
-            get => included[(int)Callsign.Arrow];
-            set => included[(int)Callsign.Arrow] = value;
+            get => Includes(Callsign.Arrow);
+            set => Include(Callsign.Arrow, value);
         }
 
         [DisplayInputField("Tiger")]
         public bool Tiger
         {
-            get => included[(int)Callsign.Tiger];
-            set => included[(int)Callsign.Tiger] = value;
+            get => Includes(Callsign.Tiger);
+            set => Include(Callsign.Tiger, value);
         }
 
         [DisplayInputField("Eagle")]
         public bool Eagle
         {
-            get => included[(int)Callsign.Eagle];
-            set => included[(int)Callsign.Eagle] = value;
+            get => Includes(Callsign.Eagle);
+            set => Include(Callsign.Eagle, value);
         }
 
         [DisplayInputField("Baron")]
         public bool Baron
         {
-            get => included[(int)Callsign.Baron];
-            set => included[(int)Callsign.Baron] = value;
+            get => Includes(Callsign.Baron);
+            set => Include(Callsign.Baron, value);
         }
 
-        private List<Callsign> GetOptions()
-        {
-            var options = new List<Callsign>();
-            for (Callsign item = 0; item < Callsign.MAX; item++)
-            {
-                if (included[(int)item])
-                {
-                    options.Add(item);
-                }
-            }
-
-            return options;
-        }
-
-        private Callsign Draw()
-        {
-            List<Callsign> options = GetOptions();
-            if (ExcludePrevious && options.Count > 1)
-            {
-                options.Remove(current);
-            }
-
-            current = options.GetRandomElement(Randomizer);
-            drawn = true;
-            return current;
-        }
-
-        public override void InitiatePhase(GenerationPhase phase)
-        {
-            if (RovingSchedule.Redraws(GenerationFrequency, phase))
-            {
-                Draw();
-            }
-        }
-
-        Callsign ICallsignSelection.GetCallsign()
-        {
-            return GenerationFrequency == GenerationPhase.Immediate || !drawn ? Draw() : current;
-        }
+        Callsign ICallsignSelection.GetCallsign() => GetSelection();
 
         List<Callsign> ICallsignSelection.GetCallsigns() => GetOptions();
     }
@@ -160,105 +103,65 @@ namespace Stimuli.SpatialRelease
     [BoolDisplay("Tiger", "Tiger", true)]
     [BoolDisplay("Eagle", "Eagle", true)]
     [BoolDisplay("Baron", "Baron", true)]
-    public class CustomRandomSimpleCallsign : RandomizingStimulusPropertyGroup, ICallsignSelection
+    public class CustomRandomSimpleCallsign : CustomRandomSimpleSelection<Callsign>, ICallsignSelection
     {
-        private readonly bool[] included = new bool[(int)Callsign.MAX];
-        private Callsign current = Callsign.MAX;
-        private bool drawn;
-
-        [DisplayInputField("GenerationFrequency")]
-        public GenerationPhase GenerationFrequency { get; set; }
-
         [DisplayInputField("Charlie")]
         public bool Charlie
         {
-            get => included[(int)Callsign.Charlie];
-            set => included[(int)Callsign.Charlie] = value;
+            get => Includes(Callsign.Charlie);
+            set => Include(Callsign.Charlie, value);
         }
 
         [DisplayInputField("Ringo")]
         public bool Ringo
         {
-            get => included[(int)Callsign.Ringo];
-            set => included[(int)Callsign.Ringo] = value;
+            get => Includes(Callsign.Ringo);
+            set => Include(Callsign.Ringo, value);
         }
 
         [DisplayInputField("Laker")]
         public bool Laker
         {
-            get => included[(int)Callsign.Laker];
-            set => included[(int)Callsign.Laker] = value;
+            get => Includes(Callsign.Laker);
+            set => Include(Callsign.Laker, value);
         }
 
         [DisplayInputField("Hopper")]
         public bool Hopper
         {
-            get => included[(int)Callsign.Hopper];
-            set => included[(int)Callsign.Hopper] = value;
+            get => Includes(Callsign.Hopper);
+            set => Include(Callsign.Hopper, value);
         }
 
         [DisplayInputField("Arrow")]
         public bool Arrow
         {
-            get => included[(int)Callsign.Arrow];
-            set => included[(int)Callsign.Arrow] = value;
+            get => Includes(Callsign.Arrow);
+            set => Include(Callsign.Arrow, value);
         }
 
         [DisplayInputField("Tiger")]
         public bool Tiger
         {
-            get => included[(int)Callsign.Tiger];
-            set => included[(int)Callsign.Tiger] = value;
+            get => Includes(Callsign.Tiger);
+            set => Include(Callsign.Tiger, value);
         }
 
         [DisplayInputField("Eagle")]
         public bool Eagle
         {
-            get => included[(int)Callsign.Eagle];
-            set => included[(int)Callsign.Eagle] = value;
+            get => Includes(Callsign.Eagle);
+            set => Include(Callsign.Eagle, value);
         }
 
         [DisplayInputField("Baron")]
         public bool Baron
         {
-            get => included[(int)Callsign.Baron];
-            set => included[(int)Callsign.Baron] = value;
+            get => Includes(Callsign.Baron);
+            set => Include(Callsign.Baron, value);
         }
 
-        private List<Callsign> GetOptions()
-        {
-            var options = new List<Callsign>();
-            for (Callsign item = 0; item < Callsign.MAX; item++)
-            {
-                if (included[(int)item])
-                {
-                    options.Add(item);
-                }
-            }
-
-            return options;
-        }
-
-        private Callsign Draw()
-        {
-            List<Callsign> options = GetOptions();
-            current = options.GetRandomElement(Randomizer);
-            drawn = true;
-            return current;
-        }
-
-        public override void InitiatePhase(GenerationPhase phase)
-        {
-            if (RovingSchedule.Redraws(GenerationFrequency, phase))
-            {
-                Draw();
-            }
-        }
-
-        Callsign ICallsignSelection.GetCallsign()
-        {
-            return GenerationFrequency == GenerationPhase.Immediate || !drawn ? Draw() : current;
-        }
+        Callsign ICallsignSelection.GetCallsign() => GetSelection();
 
         List<Callsign> ICallsignSelection.GetCallsigns() => GetOptions();
     }

@@ -10,73 +10,20 @@ namespace Stimuli.SpatialRelease
         [DisplayInputField("Color")]
         public SelectionColor Color { get; set; }
 
+        public static List<ValueNamePair> GetColorChoices() => SelectionValues.Choices<SelectionColor>(x => x.ToCleanString());
+
         SelectionColor IColorSelection.GetSelectionColor() => Color;
 
         List<SelectionColor> IColorSelection.GetSelectionColors() => new List<SelectionColor> { Color };
-
-        public static List<ValueNamePair> GetColorChoices()
-        {
-            var choices = new List<ValueNamePair>();
-            for (SelectionColor item = 0; item < SelectionColor.MAX; item++)
-            {
-                choices.Add(new ValueNamePair((int)item, item.ToCleanString()));
-            }
-
-            return choices;
-        }
     }
 
     [PropertyChoiceTitle("Random Color")]
     [PropertyChoiceInfo("Any color, drawn anew at the generation frequency.")]
     [EnumDropdownDisplay("GenerationFrequency", "Generation Frequency", 2, "GenFreq23")]
     [BoolDisplay("ExcludePrevious", "Exclude Previous", true)]
-    public class RandomColorSelection : RandomizingStimulusPropertyGroup, IColorSelection
+    public class RandomColorSelection : RandomSelection<SelectionColor>, IColorSelection
     {
-        private SelectionColor current = SelectionColor.MAX;
-        private bool drawn;
-
-        [DisplayInputField("GenerationFrequency")]
-        public GenerationPhase GenerationFrequency { get; set; }
-
-        [DisplayInputField("ExcludePrevious")]
-        public bool ExcludePrevious { get; set; }
-
-        private static List<SelectionColor> GetOptions()
-        {
-            var options = new List<SelectionColor>();
-            for (SelectionColor item = 0; item < SelectionColor.MAX; item++)
-            {
-                options.Add(item);
-            }
-
-            return options;
-        }
-
-        private SelectionColor Draw()
-        {
-            List<SelectionColor> options = GetOptions();
-            if (ExcludePrevious && options.Count > 1)
-            {
-                options.Remove(current);
-            }
-
-            current = options.GetRandomElement(Randomizer);
-            drawn = true;
-            return current;
-        }
-
-        public override void InitiatePhase(GenerationPhase phase)
-        {
-            if (RovingSchedule.Redraws(GenerationFrequency, phase))
-            {
-                Draw();
-            }
-        }
-
-        SelectionColor IColorSelection.GetSelectionColor()
-        {
-            return GenerationFrequency == GenerationPhase.Immediate || !drawn ? Draw() : current;
-        }
+        SelectionColor IColorSelection.GetSelectionColor() => GetSelection();
 
         List<SelectionColor> IColorSelection.GetSelectionColors() => GetOptions();
     }
@@ -89,85 +36,37 @@ namespace Stimuli.SpatialRelease
     [BoolDisplay("Red", "Red", true)]
     [BoolDisplay("White", "White", true)]
     [BoolDisplay("Green", "Green", true)]
-    public class CustomRandomColorSelection : RandomizingStimulusPropertyGroup, IColorSelection
+    public class CustomRandomColorSelection : CustomRandomSelection<SelectionColor>, IColorSelection
     {
-        private readonly bool[] included = new bool[(int)SelectionColor.MAX];
-        private SelectionColor current = SelectionColor.MAX;
-        private bool drawn;
-
-        [DisplayInputField("GenerationFrequency")]
-        public GenerationPhase GenerationFrequency { get; set; }
-
-        [DisplayInputField("ExcludePrevious")]
-        public bool ExcludePrevious { get; set; }
-
         [DisplayInputField("Blue")]
         public bool Blue
         {
-            get => included[(int)SelectionColor.Blue];
-            set => included[(int)SelectionColor.Blue] = value;
+            get => Includes(SelectionColor.Blue);
+            set => Include(SelectionColor.Blue, value);
         }
 
         [DisplayInputField("Red")]
         public bool Red
         {
-            get => included[(int)SelectionColor.Red];
-            set => included[(int)SelectionColor.Red] = value;
+            get => Includes(SelectionColor.Red);
+            set => Include(SelectionColor.Red, value);
         }
 
         [DisplayInputField("White")]
         public bool White
         {
-            get => included[(int)SelectionColor.White];
-            set => included[(int)SelectionColor.White] = value;
+            get => Includes(SelectionColor.White);
+            set => Include(SelectionColor.White, value);
         }
 
         [DisplayInputField("Green")]
         public bool Green
         {
-            get => included[(int)SelectionColor.Green];
-            set => included[(int)SelectionColor.Green] = value;
+            get => Includes(SelectionColor.Green);
+            set => Include(SelectionColor.Green, value);
         }
 
-        private List<SelectionColor> GetOptions()
-        {
-            var options = new List<SelectionColor>();
-            for (SelectionColor item = 0; item < SelectionColor.MAX; item++)
-            {
-                if (included[(int)item])
-                {
-                    options.Add(item);
-                }
-            }
-
-            return options;
-        }
-
-        private SelectionColor Draw()
-        {
-            List<SelectionColor> options = GetOptions();
-            if (ExcludePrevious && options.Count > 1)
-            {
-                options.Remove(current);
-            }
-
-            current = options.GetRandomElement(Randomizer);
-            drawn = true;
-            return current;
-        }
-
-        public override void InitiatePhase(GenerationPhase phase)
-        {
-            if (RovingSchedule.Redraws(GenerationFrequency, phase))
-            {
-                Draw();
-            }
-        }
-
-        SelectionColor IColorSelection.GetSelectionColor()
-        {
-            return GenerationFrequency == GenerationPhase.Immediate || !drawn ? Draw() : current;
-        }
+        SelectionColor IColorSelection.GetSelectionColor() => GetSelection();
 
         List<SelectionColor> IColorSelection.GetSelectionColors() => GetOptions();
     }
@@ -179,77 +78,37 @@ namespace Stimuli.SpatialRelease
     [BoolDisplay("Red", "Red", true)]
     [BoolDisplay("White", "White", true)]
     [BoolDisplay("Green", "Green", true)]
-    public class CustomRandomSimpleColorSelection : RandomizingStimulusPropertyGroup, IColorSelection
+    public class CustomRandomSimpleColorSelection : CustomRandomSimpleSelection<SelectionColor>, IColorSelection
     {
-        private readonly bool[] included = new bool[(int)SelectionColor.MAX];
-        private SelectionColor current = SelectionColor.MAX;
-        private bool drawn;
-
-        [DisplayInputField("GenerationFrequency")]
-        public GenerationPhase GenerationFrequency { get; set; }
-
         [DisplayInputField("Blue")]
         public bool Blue
         {
-            get => included[(int)SelectionColor.Blue];
-            set => included[(int)SelectionColor.Blue] = value;
+            get => Includes(SelectionColor.Blue);
+            set => Include(SelectionColor.Blue, value);
         }
 
         [DisplayInputField("Red")]
         public bool Red
         {
-            get => included[(int)SelectionColor.Red];
-            set => included[(int)SelectionColor.Red] = value;
+            get => Includes(SelectionColor.Red);
+            set => Include(SelectionColor.Red, value);
         }
 
         [DisplayInputField("White")]
         public bool White
         {
-            get => included[(int)SelectionColor.White];
-            set => included[(int)SelectionColor.White] = value;
+            get => Includes(SelectionColor.White);
+            set => Include(SelectionColor.White, value);
         }
 
         [DisplayInputField("Green")]
         public bool Green
         {
-            get => included[(int)SelectionColor.Green];
-            set => included[(int)SelectionColor.Green] = value;
+            get => Includes(SelectionColor.Green);
+            set => Include(SelectionColor.Green, value);
         }
 
-        private List<SelectionColor> GetOptions()
-        {
-            var options = new List<SelectionColor>();
-            for (SelectionColor item = 0; item < SelectionColor.MAX; item++)
-            {
-                if (included[(int)item])
-                {
-                    options.Add(item);
-                }
-            }
-
-            return options;
-        }
-
-        private SelectionColor Draw()
-        {
-            List<SelectionColor> options = GetOptions();
-            current = options.GetRandomElement(Randomizer);
-            drawn = true;
-            return current;
-        }
-
-        public override void InitiatePhase(GenerationPhase phase)
-        {
-            if (RovingSchedule.Redraws(GenerationFrequency, phase))
-            {
-                Draw();
-            }
-        }
-
-        SelectionColor IColorSelection.GetSelectionColor()
-        {
-            return GenerationFrequency == GenerationPhase.Immediate || !drawn ? Draw() : current;
-        }
+        SelectionColor IColorSelection.GetSelectionColor() => GetSelection();
 
         List<SelectionColor> IColorSelection.GetSelectionColors() => GetOptions();
     }

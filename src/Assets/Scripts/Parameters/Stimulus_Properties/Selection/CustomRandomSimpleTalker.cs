@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using RALNOFEN.Parameters;
 using Stimuli.SpatialRelease;
-using Stimuli.SquareWords;
 using UnityEngine;
 
 namespace Stimuli.SpatialRelease

@@ -1,6 +1,5 @@
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Reflection;
 using RALNOFEN.Scripting;
 
 namespace Stimuli.Pod {
