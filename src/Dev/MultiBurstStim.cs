@@ -6,7 +6,6 @@ using UnityEngine;
 using RALNOFEN.Parameters;
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
-using RALNOFEN.Mathematics.Primitive;
 using RALNOFEN.IO;
 using Stimuli.Transforms;
 using Stimuli.Synthesized;

@@ -8,7 +8,6 @@ using UnityEngine;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Mathematics;
-using RALNOFEN.Mathematics.Primitive;
 
 namespace Stimuli.MultiBurst
 {

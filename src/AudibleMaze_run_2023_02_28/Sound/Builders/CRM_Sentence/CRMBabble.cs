@@ -1,7 +1,6 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Textual;
 using System;
 using System.Collections.Generic;
 using RALNOFEN.DataStructures.Generic;

@@ -1,4 +1,3 @@
-using RALNOFEN.Analysis; 
 using RALNOFEN.Parameters; 
 using System.Collections.Generic; 
 using UnityEngine; 
