@@ -34,11 +34,6 @@ namespace UnityEngine
             }
         }
 
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().FullName + ")";

@@ -28,11 +28,6 @@ namespace UnityEngine.StandIn
             return go;
         }
 
-        public static bool IsPlaceholder(GameObject go)
-        {
-            return go != null && go.isPlaceholder;
-        }
-
         internal static void Fill(Component component)
         {
             Type type = component.GetType();

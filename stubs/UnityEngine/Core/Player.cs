@@ -1,5 +1,5 @@
 // Part of the UnityEngine stand-in (not a Unity type): the host hook that drives the simulated player loop. The host program
-// and the tests call Step/Run to move frames; other stand-ins subscribe to FrameStarted/FrameEnded.
+// and the tests call Step/Run to move frames; other stand-ins subscribe to FrameEnded.
 using System;
 using System.Collections.Generic;
 
@@ -7,9 +7,6 @@ namespace UnityEngine.StandIn
 {
     public static class Player
     {
-        // After time has moved, before anything else of the frame (tweens, audio and animators tick here).
-        public static event Action FrameStarted;
-
         // After the end-of-frame coroutines and the deferred destroys (per-frame input is cleared here).
         public static event Action FrameEnded;
 
@@ -30,7 +27,6 @@ namespace UnityEngine.StandIn
             FrameSynchronizationContext.Instance.Within(() =>
             {
                 Time.AdvanceFrame();
-                Raise(FrameStarted);
                 FrameSynchronizationContext.Instance.Drain();
                 Engine.RunScheduled();
                 Engine.RunStarts();

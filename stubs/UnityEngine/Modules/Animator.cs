@@ -8,7 +8,6 @@ namespace UnityEngine
     public class Animator : Behaviour
     {
         private readonly Dictionary<int, bool> bools = new Dictionary<int, bool>();
-        private int stateHash;
         private double stateStart;
 
         // A stable id for a parameter or state name (CRC-32 of its UTF-8 bytes).
@@ -40,13 +39,12 @@ namespace UnityEngine
 
         public void Play(string stateName)
         {
-            stateHash = StringToHash(stateName);
             stateStart = Time.timeAsDouble;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            return new AnimatorStateInfo(stateHash, (float)(Time.timeAsDouble - stateStart));
+            return new AnimatorStateInfo((float)(Time.timeAsDouble - stateStart));
         }
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.SceneManagement
 
         public string name => SceneManager.Find(handle)?.Name;
 
-        public bool isLoaded => SceneManager.Find(handle)?.Loaded ?? false;
-
         public bool IsValid()
         {
             return SceneManager.Find(handle) != null;

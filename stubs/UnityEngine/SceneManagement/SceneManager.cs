@@ -12,7 +12,6 @@ namespace UnityEngine.SceneManagement
         {
             internal int Handle;
             internal string Name;
-            internal bool Loaded;
             internal readonly List<GameObject> Roots = new List<GameObject>();
         }
 
@@ -107,7 +106,6 @@ namespace UnityEngine.SceneManagement
                     }
                 }
             }
-            data.Loaded = true;
             root.SetActive(true);
         }
 
@@ -117,7 +115,6 @@ namespace UnityEngine.SceneManagement
             {
                 Object.Destroy(root);
             }
-            data.Loaded = false;
             scenes.Remove(data);
         }
     }

@@ -3,16 +3,13 @@ namespace UnityEngine
 {
     public struct AnimatorStateInfo
     {
-        private readonly int stateHash;
         private readonly float stateTime;
 
-        internal AnimatorStateInfo(int shortNameHash, float normalizedTime)
+        internal AnimatorStateInfo(float normalizedTime)
         {
-            stateHash = shortNameHash;
             stateTime = normalizedTime;
         }
 
-        public int shortNameHash => stateHash;
         public float normalizedTime => stateTime;
     }
 }

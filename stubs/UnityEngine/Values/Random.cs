@@ -6,15 +6,6 @@ namespace UnityEngine
         private static readonly object Gate = new object();
         private static System.Random generator = new System.Random();
 
-        // Unity's reseeding call; hosts and tests use it to make a run repeatable.
-        public static void InitState(int seed)
-        {
-            lock (Gate)
-            {
-                generator = new System.Random(seed);
-            }
-        }
-
         // A float in [0, 1], both ends included.
         public static float value
         {
