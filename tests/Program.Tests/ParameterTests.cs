@@ -5,6 +5,7 @@ using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Scripting;
 using ACT.TrailMaking;
 using Stimuli;
+using Stimuli.DigitSequence;
 using Xunit;
 
 namespace Program.Tests
@@ -81,6 +82,18 @@ namespace Program.Tests
             Assert.Equal("left", precursor.ValueAKey);
             Assert.False(precursor.RunOnEquality);
             Assert.Same(loaded, precursor.GetParent());
+        }
+
+        [Fact]
+        public void ChoiceOfAnUntitledClassLoadsAsThatClass()
+        {
+            var stimulus = Initialized<DigitSequenceStimulus>();
+            stimulus.DigitCount = Initialized<ControlledDigitCount>();
+
+            var loaded = new DigitSequenceStimulus();
+            loaded.Deserialize(JsonValue.Parse(stimulus.Serialize().ToString()).AsJsonObject);
+
+            Assert.IsType<ControlledDigitCount>(loaded.DigitCount);
         }
 
         [Fact]

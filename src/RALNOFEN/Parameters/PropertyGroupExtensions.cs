@@ -185,7 +185,7 @@ namespace RALNOFEN.Parameters
                     case GroupMemberKind.Choice:
                         if (value is IPropertyGroup child)
                         {
-                            data[member.SerializationKey] = child.Serialize();
+                            data[member.SerializationKey] = SerializeChoice(child);
                         }
                         break;
 
@@ -195,7 +195,7 @@ namespace RALNOFEN.Parameters
                             var array = new JsonArray();
                             foreach (IPropertyGroup item in list.OfType<IPropertyGroup>())
                             {
-                                array.Add(item.Serialize());
+                                array.Add(SerializeChoice(item));
                             }
                             data[member.SerializationKey] = array;
                         }
@@ -203,6 +203,18 @@ namespace RALNOFEN.Parameters
                 }
             }
 
+            return data;
+        }
+
+        // A group in a choice slot or a list is saved with the "Type" that loads it back as its own class, also when
+        // the class has no choice title of its own (a subclass of a titled class would otherwise load as its base).
+        private static JsonObject SerializeChoice(IPropertyGroup group)
+        {
+            JsonObject data = group.Serialize();
+            if (!data.ContainsKey(PropertyGroupSchema.TypeKey))
+            {
+                data[PropertyGroupSchema.TypeKey] = PropertyGroupSchema.GetTypeName(group.GetType());
+            }
             return data;
         }
 
