@@ -5,7 +5,6 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;
-using RALNOFEN.UI.Elements;
 using RALNOFEN.Utility;
 using LightJson;
 using System;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using KnowledgeBuilder;
-using RALNOFEN.Scripting.Information;
 namespace KnowledgeBuilder {
     public class KBDifficultyAlgorithm : IGeneralAlgorithm
     {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using KBGeneralTask.Task;
 using KBGeneralTask;
-using RALNOFEN.Scripting.Information;
 using KBGeneralTask.Presenter;
 using KnowledgeBuilder.Trial;
 using KBGeneralTask.Response;

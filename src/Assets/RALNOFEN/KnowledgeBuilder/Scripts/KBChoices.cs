@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using KnowledgeBuilder;
 using TMPro;
 using System.Collections.Generic;
-using KnowledgeBuilder.UI;
 
 namespace KnowledgeBuilder
 {

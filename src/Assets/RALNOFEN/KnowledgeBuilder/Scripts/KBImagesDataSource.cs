@@ -1,5 +1,4 @@
 using RALNOFEN.Localization;
-using RALNOFEN.UI.Cursor;
 using KnowledgeBuilder;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using RALNOFEN.Localization;
 using RALNOFEN.UI.Panels;
 using KnowledgeBuilder;
-using KnowledgeBuilder.UI;
 using Stimuli;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Users;
-using KnowledgeBuilder.UI;
 
 namespace KnowledgeBuilder
 {

@@ -1,0 +1,9 @@
+namespace KBGeneralTask.Presenter
+{
+    /// <summary>
+    /// Specifies optional presenter parameters for <see cref="IGeneralPresenter"/>.
+    /// </summary>
+    public interface IGeneralPresenterConfig
+    {
+    }
+}

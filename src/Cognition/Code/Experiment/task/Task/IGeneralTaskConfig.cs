@@ -1,0 +1,9 @@
+namespace KBGeneralTask.Task
+{
+    /// <summary>
+    /// Specifies parameters for an <see cref="IGeneralTaskController"/>.
+    /// </summary>
+    public interface IGeneralTaskConfig
+    {
+    }
+}
