@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using RALNOFEN.Audio.Audiometry;
-using RALNOFEN.Debug;
 using RALNOFEN.Localization;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
