@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using RALNOFEN.Audio;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.View;
 using Stimuli;
 using Stimuli.MultiBurst;
 using UnityEngine;
@@ -16,16 +15,6 @@ namespace Program.Tests
     [Collection("ProgramEnvironment")]
     public class StimulusChoiceTests : IDisposable
     {
-        private sealed class GroupView : StimulusView
-        {
-            protected override Type FallbackSetupMethodsClass { get; } = typeof(SetupMethods);
-
-            public void VisualizeGroup(IPropertyGroup group, Transform widgetArea)
-            {
-                VisualizePropertyGroup(group, widgetArea, () => SpawnPropertyWidgets(group, widgetArea));
-            }
-        }
-
         public StimulusChoiceTests()
         {
             Player.Reset();
@@ -74,7 +63,7 @@ namespace Program.Tests
             var band = new BandCarrierDistribution();
             band.InitializeProperties();
             var widgetArea = new GameObject("Widget Area", typeof(RectTransform));
-            new GameObject("View").AddComponent<GroupView>().VisualizeGroup(band, widgetArea.transform);
+            new GameObject("View").AddComponent<StimulusViewTests.StageView>().VisualizeStage(band, widgetArea.transform);
 
             Dropdown factor = widgetArea.GetComponentsInChildren<Dropdown>().Single(x => x.name == "Amplitude Factor");
 

@@ -16,7 +16,7 @@ namespace Program.Tests
     public class StimulusViewTests : IDisposable
     {
         /// <summary>The battery editor's use of the view: the whole stage, drawn into a widget area.</summary>
-        private sealed class StageView : StimulusView
+        internal sealed class StageView : StimulusView
         {
             protected override Type FallbackSetupMethodsClass { get; } = typeof(SetupMethods);
 

@@ -792,7 +792,7 @@ namespace RALNOFEN.Parameters
                     return s;
                 case Enum e:
                     return Convert.ToInt32(e, CultureInfo.InvariantCulture);
-                case IConvertible number when IsNumber(value.GetType()):
+                case IConvertible number when ScriptValues.IsNumeric(value.GetType()):
                     return number.ToDouble(CultureInfo.InvariantCulture);
                 default:
                     return value.ToString();
@@ -824,18 +824,12 @@ namespace RALNOFEN.Parameters
                 }
                 return true;
             }
-            if (IsNumber(type))
+            if (ScriptValues.IsNumeric(type))
             {
                 value = type == typeof(int) ? saved.AsInteger : Convert.ChangeType(saved.AsNumber, type, CultureInfo.InvariantCulture);
                 return true;
             }
             return false;
-        }
-
-        private static bool IsNumber(Type type)
-        {
-            return type == typeof(int) || type == typeof(double) || type == typeof(float) || type == typeof(long)
-                || type == typeof(short) || type == typeof(byte) || type == typeof(decimal) || type == typeof(uint);
         }
 
         #endregion

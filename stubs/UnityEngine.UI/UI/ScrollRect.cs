@@ -11,12 +11,6 @@ namespace UnityEngine.UI
         private RectTransform m_Content;
         private RectTransform m_Viewport;
 
-        public RectTransform content
-        {
-            get { return m_Content; }
-            set { m_Content = value; }
-        }
-
         public RectTransform viewport
         {
             get { return m_Viewport; }

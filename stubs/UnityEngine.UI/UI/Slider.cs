@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Slider (uGUI package): a value kept within minValue..maxValue (0..1 by default).
+// Stand-in for UnityEngine.UI.Slider (uGUI package): a value kept within 0..1 (Unity's default range).
 namespace UnityEngine.UI
 {
     public class Slider : Selectable
@@ -6,18 +6,6 @@ namespace UnityEngine.UI
         private float m_MinValue;
         private float m_MaxValue = 1f;
         private float m_Value;
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; m_Value = ClampValue(m_Value); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; m_Value = ClampValue(m_Value); }
-        }
 
         public virtual float value
         {

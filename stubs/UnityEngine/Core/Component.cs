@@ -22,12 +22,6 @@ namespace UnityEngine
 
         public Transform transform => owner?.transform;
 
-        public string tag
-        {
-            get => owner.tag;
-            set => owner.tag = value;
-        }
-
         internal void SetOwner(GameObject go)
         {
             owner = go;
@@ -36,16 +30,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();
-        }
-
-        public Component GetComponent(System.Type type)
-        {
-            return owner.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return owner.GetComponents<T>();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)
@@ -61,11 +45,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return owner.GetComponentInParent<T>();
-        }
-
-        public bool CompareTag(string tag)
-        {
-            return owner.CompareTag(tag);
         }
     }
 }

@@ -104,12 +104,10 @@ namespace UnityEngine.StandIn
             }
             foreach (RequireComponent require in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != null && required != type && go.FindComponent(required) == null)
                 {
-                    if (required != null && required != type && go.FindComponent(required) == null)
-                    {
-                        AddComponent(go, Placeholders.Concrete(required) ?? required);
-                    }
+                    AddComponent(go, Placeholders.Concrete(required) ?? required);
                 }
             }
             Component component = CreateComponent(go, type);

@@ -27,14 +27,6 @@ namespace UnityEngine
             Coroutines.Stop(this, routine);
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this)
-            {
-                routine.Stop();
-            }
-        }
-
         public void StopAllCoroutines()
         {
             Coroutines.StopAll(this);

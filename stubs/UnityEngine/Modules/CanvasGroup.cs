@@ -5,6 +5,5 @@ namespace UnityEngine
     {
         public float alpha { get; set; } = 1f;
         public bool blocksRaycasts { get; set; } = true;
-        public bool interactable { get; set; } = true;
     }
 }

@@ -14,13 +14,6 @@ namespace UnityEngine
         {
         }
 
-        public Material(Material source)
-        {
-            floats = new Dictionary<string, float>(source.floats);
-            colors = new Dictionary<string, Color>(source.colors);
-            name = source.name;
-        }
-
         public void SetFloat(string name, float value)
         {
             floats = new Dictionary<string, float>(floats) { [name] = value };

@@ -27,11 +27,6 @@ namespace UnityEngine
             return Load(path, typeof(T)) as T;
         }
 
-        public static Object Load(string path)
-        {
-            return Load(path, typeof(Object));
-        }
-
         public static T[] LoadAll<T>(string path) where T : Object
         {
             var found = new List<T>();

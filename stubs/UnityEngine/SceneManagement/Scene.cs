@@ -16,13 +16,6 @@ namespace UnityEngine.SceneManagement
 
         internal int Handle => handle;
 
-        public string name => SceneManager.Find(handle)?.Name;
-
-        public bool IsValid()
-        {
-            return SceneManager.Find(handle) != null;
-        }
-
         public GameObject[] GetRootGameObjects()
         {
             SceneManager.SceneData data = SceneManager.Find(handle);

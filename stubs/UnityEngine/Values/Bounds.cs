@@ -15,9 +15,7 @@ namespace UnityEngine
             boxExtents = size * 0.5f;
         }
 
-        public Vector3 center => boxCenter;
         public Vector3 size => boxExtents * 2f;
-        public Vector3 extents => boxExtents;
 
         public Vector3 min => boxCenter - boxExtents;
         public Vector3 max => boxCenter + boxExtents;

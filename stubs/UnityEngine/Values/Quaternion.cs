@@ -59,11 +59,6 @@ namespace UnityEngine
             return FromBasis(r, u, f);
         }
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
-        }
-
         public static Quaternion Inverse(Quaternion rotation)
         {
             float n = rotation.x * rotation.x + rotation.y * rotation.y + rotation.z * rotation.z + rotation.w * rotation.w;

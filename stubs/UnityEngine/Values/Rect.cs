@@ -19,11 +19,6 @@ namespace UnityEngine
             rectHeight = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
         public float x
         {
             get => xMinimum;
@@ -55,7 +50,6 @@ namespace UnityEngine
 
         public Vector2 size => new Vector2(rectWidth, rectHeight);
         public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
 
         public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
         public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);

@@ -9,16 +9,12 @@ namespace RALNOFEN.Parameters.Exceptions
     {
         public readonly string keyName;
         public readonly string keyPath;
-        public readonly Type keyType;
-        public readonly Type existingType;
 
         public KeyMismatchException(string keyName, string keyPath, Type keyType, Type existingType, string message)
             : base(message)
         {
             this.keyName = keyName;
             this.keyPath = keyPath;
-            this.keyType = keyType;
-            this.existingType = existingType;
         }
     }
 }
