@@ -1,6 +1,7 @@
 // Stand-in for the app's web servers: module and image downloads, the standards store, the study server and the
 // sound-level meter. The app reaches it when PROGRAM_SERVER is set (see RALNOFEN.Web.Web.Resolve).
 //   dotnet run --project stubs/Server -- --root DIR --port N
+//   dotnet run --project stubs/Server -- --make DIR    (writes the app's downloads into DIR, see DataMaker)
 // GET /a/b answers the file DIR/a/b (404 when missing). POST and PUT keep their body in DIR/posted/ and answer the
 // file DIR/a/b when there is one (a canned reply, e.g. for the meter's /Remote/Data), else a small JSON receipt.
 using System;
@@ -29,8 +30,15 @@ namespace StandInServer
                 {
                     port = int.Parse(args[++i]);
                 }
+                else if (args[i] == "--make")
+                {
+                    DataMaker.Make(Path.GetFullPath(args[++i]));
+                    return 0;
+                }
             }
             root = Path.GetFullPath(root);
+            string posted = Path.Combine(root, "posted");
+            postedCount = Directory.Exists(posted) ? Directory.GetFiles(posted).Length : 0;
 
             using (var listener = new HttpListener())
             {
