@@ -129,9 +129,9 @@ namespace Stimuli
 		{
 			return new List<ValueNamePair>
 			{
-				new ValueNamePair((int)CorsiMode.FullSequence, "Full"),
-				new ValueNamePair((int)CorsiMode.Forward, "Forward"),
-				new ValueNamePair((int)CorsiMode.Backward, "Backward"),
+				new ValueNamePair((int)CorsiMode.Full, "Full"),
+				new ValueNamePair((int)CorsiMode.Basic, "Forward"),
+				new ValueNamePair((int)CorsiMode.BasicBackwards, "Backward"),
 			};
 		}
 
@@ -150,9 +150,9 @@ namespace Stimuli
 		{
 			return new List<ValueNamePair>
 			{
-				new ValueNamePair((int)CorsiTask.Simple, "Simple"),
-				new ValueNamePair((int)CorsiTask.Complex, "Complex"),
-				new ValueNamePair((int)CorsiTask.Sequencing, "Sequencing"),
+				new ValueNamePair((int)CorsiTask.SimpleCorsi, "Simple"),
+				new ValueNamePair((int)CorsiTask.ComplexCorsi, "Complex"),
+				new ValueNamePair((int)CorsiTask.SequencingCorsi, "Sequencing"),
 			};
 		}
     }

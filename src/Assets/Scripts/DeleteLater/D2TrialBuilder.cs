@@ -182,7 +182,7 @@ public class D2TrialBuilder : MonoBehaviour
         {
             bool currentTargetLocation = targetLocations[i];
 
-            GameObject char_go = Instantiate(d2Button);
+            GameObject char_go = Instantiate(this.d2Button);
             char_go.GetComponentInChildren<Text>().fontSize = StimulusSize;
 
 

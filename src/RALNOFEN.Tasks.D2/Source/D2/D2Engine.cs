@@ -1,41 +1,24 @@
 using System;
 using System.Collections.Generic;
 
-using RALNOFEN.App;
 using RALNOFEN.IO;
 using RALNOFEN.Audio;
 using RALNOFEN.Utility;
-using RALNOFEN.Core;
-using RALNOFEN.DataGeneration;
 using RALNOFEN.Localization;
-using RALNOFEN.Scripts;
 using RALNOFEN.UI.Panels;
-using RALNOFEN.UI.Panels.Buttons;
-using RALNOFEN.Debugging;
-using RALNOFEN.IO.Data;
-using RALNOFEN.IO.Databasing;
-using RALNOFEN.Scripts.Loggers;
 using RALNOFEN.Users;
-using RALNOFEN.LogWriting;
 
 using RALNOFEN.Mathematics;
 using RALNOFEN.StateMachine;
 
 using UnityEngine;
 using UnityEngine.EventSystems;
-using RALNOFEN.UI.Panels.TMPs;
 using TMPro;
 using RALNOFEN.Scripting;
-using RALNOFEN.Modulation;
 using DG.Tweening;
 using RALNOFEN.Study;
-using PellaRen.Clinical.Core;
-using RALNOFEN.Tasks;
-using RALNOFEN.IO.General;
 using LightJson;
 using UnityEngine.UI;
-using RALNOFEN.IO.LogFile;
-using RALNOFEN.Debugger;
 using RALNOFEN.Parameters;
 
 public partial class D2Engine : ModePanel, IPointerClickHandler

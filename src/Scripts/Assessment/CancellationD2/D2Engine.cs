@@ -1,6 +1,5 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Mathematics;
-using RALNOFEN.MonoBehaviours.Logging;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Panels;
@@ -24,6 +23,9 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         DogsAndMonkeys,
         MonkeysOnly,
         MAX,
+        // Other names the parts use for the letter set; Letters keeps its saved value and name.
+        AlphabetOnly = Letters,
+        Text = Letters,
     }
 
     /// <summary>
