@@ -1,7 +1,6 @@
 using RALNOFEN.IO;
 using RALNOFEN.IO.Compression;
 using RALNOFEN.MonoUtility;
-using RALNOFEN.Scripting.Types;
 using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using LightJson;
