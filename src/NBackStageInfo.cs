@@ -153,7 +153,7 @@ namespace Stimuli
             return new List<ValueNamePair>()
             {
                 new ValueNamePair((int)NearTransferSet.Animals, "Animals"),
-                new ValueNamePair((int)NearTransferSet.Fruit_Veg, "Fruits and Veggies"),
+                new ValueNamePair((int)NearTransferSet.FruitsAndVeggies, "Fruits and Veggies"),
                 new ValueNamePair((int)NearTransferSet.Vehicles,   "Vehicles"),
                 new ValueNamePair((int) NearTransferSet.AudioTones, "Audio Tones"),
                 new ValueNamePair((int) NearTransferSet.AudioLetters, "Audio Letters")

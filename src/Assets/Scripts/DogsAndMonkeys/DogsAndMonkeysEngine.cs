@@ -8,10 +8,9 @@ using System.Collections.Generic;
 using LightJson;
 using System.Linq;
 using Cognitive;
-using Cognitive.Stimuli;
+using Stimuli;
 using RALNOFEN.Scripting;
 using RALNOFEN.Parameters;
-using RALNOFEN.Scripting.Types;
 using RALNOFEN.Users;
 using System;
 

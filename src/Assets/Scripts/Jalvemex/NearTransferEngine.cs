@@ -5,17 +5,14 @@ using UnityEngine.EventSystems;
 using System.Linq;
 using UnityEngine.Networking;
 using System;
-using Jalvemex.AssessmentProviders;
 using TMPro;
 using RALNOFEN.Scripting;
 using Stimuli;
 using Stimuli.LetterNumber;
-using RALNOFEN.Debugging;
 using LightJson;
 using RALNOFEN.Users;
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
-using RALNOFEN.Analysis.Visualization;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Localization;
 

@@ -11,21 +11,13 @@ using RALNOFEN.Utility;
 using RALNOFEN.IO;
 using RALNOFEN.Audio;
 using RALNOFEN.UI;
-using RALNOFEN.Analysis;
-using static Stimuli;
+using Stimuli;
 using static RuleSwitchEngine;
-using RALNOFEN.Studies.SimpsonsSurvey;
-using RALNOFEN.Video;
 using RALNOFEN.StateMachine;
 using RALNOFEN.Localization;
 using RALNOFEN.UI.Panels;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using RALNOFEN.Randomization;
-using RALNOFEN.IO.Bridge;
-using RALNOFEN.Scripting.UI;
-using RALNOFEN.UI.Elements;
-using RALNOFEN.Studies.SkeeballStudy;
 using LightJson;
 
 public partial class RuleSwitchEngine : ModePanel
@@ -227,7 +219,7 @@ public partial class RuleSwitchEngine : ModePanel
 
     public enum FirstAssessment { Shapes, Colors, MAX }
 
-    public enum StimType { Shapes, CatsAndDogs, MAX }
+    public enum StimType { Shapes, CatsAndDogs, MAX, Animals = CatsAndDogs }
 
     public enum Stage { Greeting, ColorPractice, ColorRemedial, ShapePractice, ShapeRemedial, MixedPractice, MixedRemedial, MixedAssessment, MAX }
 

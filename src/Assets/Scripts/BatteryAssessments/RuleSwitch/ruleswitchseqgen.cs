@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Mathematics;
-using RALNOFEN.Randomization;
 using static RuleSwitchEngine;
 
 public partial class RuleSwitchEngine

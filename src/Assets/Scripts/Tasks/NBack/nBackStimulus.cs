@@ -1,4 +1,3 @@
-using RALNOFEN.MultiSensory;
 using RALNOFEN.Audio;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,14 +3,13 @@ using RALNOFEN.Users;
 using UnityEngine;
 using RALNOFEN.Audio;
 
-using RALNOFEN.Mobile;
 using RALNOFEN.Parameters;
 using System;
 using RALNOFEN.UI.Panels;
 using Stimuli;
+using PreBuiltNoise = Stimuli.PreBuiltNoise;
 using RALNOFEN.Scripting;
 using RALNOFEN.Localization;
-using RALNOFEN.UI.Navigation;
 using RALNOFEN.Utility;
 using System.Linq;
 using RALNOFEN.IO;

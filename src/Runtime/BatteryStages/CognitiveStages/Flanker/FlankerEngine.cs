@@ -914,7 +914,7 @@ public partial class FlankerEngine : ModePanel
 
     public enum StimType
     {
-        Arrows, CatsAndDogs, MAX
+        Arrows, CatsAndDogs, MAX, CatsDogs = CatsAndDogs
     }
 
     #endregion

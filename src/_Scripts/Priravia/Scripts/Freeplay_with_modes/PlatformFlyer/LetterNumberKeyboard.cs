@@ -3,15 +3,15 @@ using UnityEngine.UI;
 
 public class LetterNumberKeyboard : MonoBehaviour
 {
-    public enum KeyboardStatus
+    public enum Status
     {
-        Closed,
+        Done,
         OpenLetters,
         OpenNumbers,
         MAX
     }
 
-    public KeyboardStatus status { get; private set; }
+    public Status status { get; private set; }
 
     [SerializeField] private LetterNumberKey[] keys;
 
@@ -108,7 +108,7 @@ public class LetterNumberKeyboard : MonoBehaviour
         numberPad.SetActive(false);
 
         Visible(keyboard);
-        status = KeyboardStatus.OpenLetters;
+        status = Status.OpenLetters;
         
         ResetText();
         ResetDone();
@@ -121,7 +121,7 @@ public class LetterNumberKeyboard : MonoBehaviour
         letterPad.SetActive(false);
 
         Visible(keyboard);
-        status = KeyboardStatus.OpenNumbers;
+        status = Status.OpenNumbers;
         
         ResetText();
         ResetDone();
@@ -136,7 +136,7 @@ public class LetterNumberKeyboard : MonoBehaviour
         numberPad.SetActive(false);
         letterPad.SetActive(false);
 
-        status = KeyboardStatus.Closed;
+        status = Status.Done;
     }
 
     public void ResetText()
