@@ -14,6 +14,7 @@ namespace StandInServer
         public static void Make(string root)
         {
             WriteCognitive(root);
+            WriteCognitive2(root);
             WriteMath(root);
             WriteAct(root);
             WriteAuditory(root);
@@ -23,6 +24,7 @@ namespace StandInServer
         }
 
         static partial void WriteCognitive(string root);
+        static partial void WriteCognitive2(string root);
         static partial void WriteMath(string root);
         static partial void WriteAct(string root);
         static partial void WriteAuditory(string root);
