@@ -6,6 +6,6 @@ public enum StimulusType
     NonTarget,
     Target,
     Lure,
-    LessThanN,
-    MAX
+    MAX, // the n-back list generator draws the types before MAX; LessThanN marks the trials before the n-th
+    LessThanN
 }
