@@ -37,7 +37,7 @@ public class PasatPlusEngine : ModePanel {
         MAX
     };
     public enum CueType { Single, Divided, MAX };
-    public enum TrialBlock { FirstBlock, SecondBlock, MAX };
+    public enum TrialBlock { FirstBlock, SecondBlock, MAX, round1 = FirstBlock };
     public enum ResponseType { NumPad, MultipleChoice, MAX };
 
     [Header("Testing")]

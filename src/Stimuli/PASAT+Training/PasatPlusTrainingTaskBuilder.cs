@@ -1,28 +1,16 @@
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Filters;
 using RALNOFEN.Scripting;
-using RALNOFEN.Mechanics.TrialStructures;
-using RALNOFEN.Mechanics;
-using RALNOFEN.MultiThreading;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
-using RALNOFEN.Parameters.Scripting;
-using RALNOFEN.Randomization;
-using RALNOFEN.Randomization.Sequences;
 using RALNOFEN.UI;
 using RALNOFEN.Users;
 using RALNOFEN.Utility;
 using GeneralTask;
 using GeneralTask.Logger;
-using GeneralTask.Logger.SummaryLoggers;
-using GeneralTask.Logger.TrialLoggers;
 using GeneralTask.Presenter;
-using GeneralTask.Presenter.PresentationMethod;
-using GeneralTask.Presenter.Stimulus;
 using GeneralTask.Response;
 using GeneralTask.Task;
-using GeneralTask.Task.FeedbackMethod;
-using GeneralTask.Response.ResponseMethod;
 using PasatPlusTraining;
 
 public class PasatPlusTrainingTaskBuilder : IGeneralTaskBuilder

@@ -1,12 +1,9 @@
 using UnityEngine;
 using GeneralTask.Trial;
 using GeneralTask.Algorithm;
-using GeneralTask.Keeby;
-using GeneralTask.Trial.Stimulus.Answer;
 using DG.Tweening;
 using TMPro;
 using UnityEngine.CrashReportHandler;
-using Utils.LanguageConversionData;
 
 namespace PasatPlusTraining 
 {

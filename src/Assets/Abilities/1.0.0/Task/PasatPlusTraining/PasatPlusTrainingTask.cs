@@ -1,8 +1,6 @@
-using GeneralTask.Task.Config;
 using GeneralTask.Algorithm;
 using GeneralTask.Task;
 using GeneralTask.Trial;
-using GeneralTask.Trial.Stimulus;
 
 namespace PasatPlusTraining
 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace GeneralTask.Logger
@@ -5,6 +6,9 @@ namespace GeneralTask.Logger
     public class GeneralTrialLogger : IGeneralTrialLogger
     {
         private List<IGeneralTrialLoggerRecord> _trialRecords = null;
+
+        /// <summary>Receives the collected records when the task ends, to write them to its log.</summary>
+        public Action<List<IGeneralTrialLoggerRecord>> RecordsFinalized { get; set; }
 
         public void AddRecord(IGeneralTrialLoggerRecord record)
         {
@@ -19,6 +23,7 @@ namespace GeneralTask.Logger
 
         public virtual void Finalize()
         {
+            RecordsFinalized?.Invoke(TrialRecords());
         }
     }
 }

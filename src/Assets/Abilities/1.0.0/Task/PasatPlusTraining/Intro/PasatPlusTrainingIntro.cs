@@ -1,8 +1,5 @@
 using System;
-using GeneralTask.Keeby;
 using GeneralTask.Trial;
-using GeneralTask.Trial.Stimulus;
-using GeneralTask.Trial.Stimulus.Answer;
 using UnityEngine;
 
 namespace PasatPlusTraining

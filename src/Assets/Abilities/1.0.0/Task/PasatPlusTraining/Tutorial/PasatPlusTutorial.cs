@@ -4,12 +4,8 @@ using UnityEngine;
 using GeneralTask.Trial;
 using UnityEngine.UI;
 using TMPro;
-using GeneralTask.Trial.Stimulus.Answer;
 using DG.Tweening;
 using ZENTANOR;
-using Utils.Unity;
-using Utils.Language;
-using GeneralTask.Task.Tutorial;
 
 namespace PasatPlusTraining
 {

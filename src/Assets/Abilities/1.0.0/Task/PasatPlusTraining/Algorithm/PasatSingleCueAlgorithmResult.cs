@@ -1,0 +1,9 @@
+using GeneralTask.Algorithm;
+
+namespace PasatPlusTraining
+{
+    public class PasatSingleCueAlgorithmResult : IGeneralAlgorithmResult
+    {
+        public int selectedNumber;
+    }
+}

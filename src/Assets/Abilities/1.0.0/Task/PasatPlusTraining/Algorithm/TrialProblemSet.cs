@@ -1,0 +1,7 @@
+namespace PasatPlusTraining
+{
+    public enum TrialProblemSet
+    {
+        Training
+    }
+}

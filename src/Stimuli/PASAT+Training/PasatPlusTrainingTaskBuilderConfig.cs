@@ -1,0 +1,9 @@
+using GeneralTask;
+using PasatPlusTraining;
+
+public class PasatPlusTrainingTaskBuilderConfig : IGeneralTaskBuilderConfig
+{
+    public PasatPlusResponseAffordanceElements responseElements;
+    public PasatPlusStimulusAffordanceElements stimulusElements;
+    public TutorialFeedback tutorialFeedback;
+}
