@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,6 +7,9 @@ namespace KBGeneralTask.Logger
     public class GeneralTrialLogger : IGeneralTrialLogger
     {
         private List<IGeneralTrialLoggerRecord> _trialRecords;
+
+        /// <summary>Receives the collected records when the task ends, to write them to its log.</summary>
+        public Action<List<IGeneralTrialLoggerRecord>> RecordsFinalized { get; set; }
 
 
         public void AddRecord(IGeneralTrialLoggerRecord record)
@@ -25,7 +29,7 @@ namespace KBGeneralTask.Logger
         // Specify destination for finalized output
         public virtual void Finalize()
         {
-            return;
+            RecordsFinalized?.Invoke(TrialRecords());
         }
     }
 

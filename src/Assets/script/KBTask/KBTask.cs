@@ -121,6 +121,17 @@ namespace KnowledgeBuilder
             _delayedTrial = null;
         }
 
+        protected override void LogTrialOutput(KBGeneralTask.Trial.IGeneralTrialOutput trialOutput)
+        {
+            KBDifficultyAlgorithmValue value = Algorithm.GetValue() as KBDifficultyAlgorithmValue;
+            TrialLogger?.AddRecord(new KBTrialLoggerRecord(){
+                trialOutput = trialOutput,
+                question = _trialRecord,
+                round = value.TrialIndex,
+                difficulty = value.DifficultyIndex
+            });
+        }
+
         private bool IsCorrect(KBResponseOutput resOut, KBTrialRecord trialRecord)
         {
             return resOut.selectedChoice == trialRecord.correctChoice;

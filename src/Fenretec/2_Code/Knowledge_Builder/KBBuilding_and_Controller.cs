@@ -1,4 +1,8 @@
+using System.Collections.Generic;
 using UnityEngine;
+using LightJson;
+using RALNOFEN.Study;
+using RALNOFEN.Utility;
 using KBGeneralTask.Task;
 using KBGeneralTask;
 using KBGeneralTask.Presenter;
@@ -20,7 +24,7 @@ namespace KnowledgeBuilder
     }
 
     /* The KnowledgeBuilderController loads the question data, runs the tutorial and then the task.*/
-    public class KnowledgeBuilderController
+    public class KnowledgeBuilderController : IKBDoneTaskViewDelegate
     {
         private KBBuilder _builder;
         private KBTask _task;
@@ -29,6 +33,8 @@ namespace KnowledgeBuilder
         private Stimuli.KBStageInfo _baseStageInfo;
         public KnowledgeBuilderControllerViewElements viewElements;
         private KBDataSource _dataSource;
+        private GeneralPartLog _log;
+        private double _startTime;
 
         private void BeginLoadData()
         {
@@ -78,6 +84,7 @@ namespace KnowledgeBuilder
         private void TaskDone(IGeneralTaskController controller)
         {
             KBDoneTaskView doneTaskView = new KBDoneTaskView();
+            doneTaskView.viewDelegate = this;
             doneTaskView.Present(viewElements.doneTaskViewElements);
             doneTaskView.ChangeDoneText("You are finished with the study.");
 
@@ -91,6 +98,8 @@ namespace KnowledgeBuilder
         {
             this._baseStageInfo = baseStageInfo;
             this._downloadCache = downloadCache;
+            _startTime = Epoch.Time;
+            _log = LogManager.CreateGeneralLog("KnowledgeBuilders", baseStageInfo.Serialize(), null);
 
             BeginLoadData();
         }
@@ -98,6 +107,47 @@ namespace KnowledgeBuilder
         public void End()
         {
             Debug.Log("[KnowledgeBuilderController] End\n");
+            _log?.CloseFile(true);
+            _log = null;
+        }
+
+        // IKBDoneTaskViewDelegate: the done panel's button ends the stage.
+        public void DoneSelected()
+        {
+            End();
+        }
+
+        private void LogTrials(List<KBGeneralTask.Logger.IGeneralTrialLoggerRecord> records)
+        {
+            int numCorrect = 0;
+            for (int i = 0; i < records.Count; i++)
+            {
+                var record = records[i] as KBTrialLoggerRecord;
+                var output = (record.trialOutput as KBGeneralTask.Trial.GeneralTrialOutput).responseOutput as KBResponseOutput;
+                bool isCorrect = output.selectedChoice == record.question.correctChoice;
+                numCorrect += isCorrect ? 1 : 0;
+                _log.LogJsonObject(new JsonObject
+                {
+                    { "trial_number", i },
+                    { "round", record.round },
+                    { "difficulty", record.difficulty },
+                    { "topic_id", record.question.prompt.topicID },
+                    { "question", record.question.prompt.promptText },
+                    { "question_index", record.question.questionIndex },
+                    { "selected_choice", output.selectedChoice },
+                    { "correct_choice", record.question.correctChoice },
+                    { "correctly_answered", isCorrect },
+                    { "reaction_time", (output.responderOutput as KBGeneralTask.Response.GeneralResponderOutput).elapsedTime }
+                });
+            }
+            LogManager.GetBatteryLog().LogJsonObject("KnowledgeBuilders", _startTime, new JsonObject
+            {
+                { "element", ProtocolManager.ElementNumber },
+                { "TotalTrials", records.Count },
+                { "Correct", numCorrect },
+                { "Incorrect", records.Count - numCorrect },
+                { "FinalDifficulty", (records[records.Count - 1] as KBTrialLoggerRecord).difficulty }
+            });
         }
 
         private void BuildTask()
@@ -116,6 +166,7 @@ namespace KnowledgeBuilder
             };
 
             _task = _builder.BuildTaskWithConfig(builderConfig) as KBTask;
+            (_task.TrialLogger as KBGeneralTask.Logger.GeneralTrialLogger).RecordsFinalized = LogTrials;
         }
     }
 }

@@ -11,9 +11,7 @@ using RALNOFEN.UI.Panels;
 using LightJson;
 using LightJson.Serialization;
 using UnityEngine.Networking;
-using RALNOFEN.Scripting.Information;
 using Stimuli;
-using RALNOFEN.Users.State;
 using UnityEngine.EventSystems;
 
 public class QuizManager : ModePanel

@@ -43,6 +43,7 @@ public class KBBuilder : IGeneralTaskBuilder
         IGeneralTaskController task = new KBTask()
                                             .Configure(taskConfig)
                                             .SetAlgorithm(difficultyAlgorithm.Initialize(difficultyConfig))
+                                            .SetTrialLogger(new KBGeneralTask.Logger.GeneralTrialLogger())
                                             .SetTrial(new KBTrial()
                                                 .SetResponse(new KBResponse()
                                                     .SetResponder(new GeneralResponder()
