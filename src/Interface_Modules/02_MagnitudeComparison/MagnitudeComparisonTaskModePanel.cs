@@ -1,11 +1,9 @@
 using UnityEngine;
 using RALNOFEN.Users;
-using RALNOFEN.Users.PlayerData;
+using static RALNOFEN.Users.PlayerData;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Scripting;
 using RALNOFEN.Study;
-using RALNOFEN.Study.Consent;
-using RALNOFEN.Data.Upload;
 using RALNOFEN.Parameters;
 using TMPro;
 using EmbeddedConfigs;

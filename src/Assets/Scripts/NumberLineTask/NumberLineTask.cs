@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using RALNOFEN.Utility;
 using UnityEngine.UI;
+using LightJson;
 
-using AssetPackage;
 using RALNOFEN.DataStructures.Generic;
 using static EvvoNexNumberLine.NumberLineNumberSets;
 
@@ -351,6 +351,22 @@ namespace EvvoNexNumberLine
 
       // Difficulty levels
       bool practice = engine.IsPracticeStage;
+
+      engine.Log.LogJsonObject(new JsonObject
+      {
+        { "Event", "Trial" },
+        { "Stage", practice ? "practice" : "test" },
+        { "Trial", TrialNumber },
+        { "NumberSet", numberSetForLogging.ToString() },
+        { "Number", textValue },
+        { "Value", value },
+        { "Selection", timedOut ? -1f : numberLine.Selection },
+        { "FirstSelection", firstAnswer },
+        { "PercentAbsoluteError", percentAbsoluteError },
+        { "Correct", correct },
+        { "TimedOut", timedOut },
+        { "ResponseTime", currentTime - presentationTime }
+      });
     }
 
     #endregion

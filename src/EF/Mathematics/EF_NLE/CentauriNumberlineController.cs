@@ -2,6 +2,8 @@ using System;
 using RALNOFEN.Scripting;
 using UnityEngine;
 using Stimuli;
+using LightJson;
+using RALNOFEN.Utility;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -11,6 +13,8 @@ namespace EvvoNexNumberLine
         {
                 NumberLineControllerConfig _config = null;
                 Action _controllerDone = null;
+                GeneralPartLog _log = null;
+                double _startTime;
 
                 public NumberLineController(NumberLineControllerConfig config) {
                         _config = config;
@@ -20,10 +24,14 @@ namespace EvvoNexNumberLine
                         _controllerDone = controllerDone;
 
                         //begin engine
-                        _config.viewElements.tempTaskEngine.PARTStart(EngineDone);
+                        _startTime = Epoch.Time;
+                        _log = LogManager.CreateGeneralLog("NumberLine", _config.baseStageInfo.Serialize(), _config.scriptContext.Serialize());
+                        _config.viewElements.tempTaskEngine.PARTStart(EngineDone, _log);
                 }
 
                 void EngineDone() {
+                        _log.CloseFile(true);
+                        LogManager.GetBatteryLog().LogJsonObject("NumberLine", _startTime, new JsonObject { { "Parameters", _config.baseStageInfo.Serialize() }, { "Log", _log.JsonFilename } });
                         End();
                 }
 

@@ -78,9 +78,12 @@ namespace EvvoNexNumberLine
 
         private bool _hasPARTStarted = false;
         private Action _engineDone = null;
-        public void PARTStart(Action engineDone)
+        public GeneralPartLog Log { get; private set; }
+
+        public void PARTStart(Action engineDone, GeneralPartLog log)
         {
             _engineDone = engineDone;
+            Log = log;
 
             startButton.onClick.AddListener(StartButtonClicked);
             submitButton.onClick.AddListener(SubmitButtonClicked);

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using RALNOFEN.Audio;
-using RALNOFEN.UI.Utility;
 using DG.Tweening;
 using RALNOFEN.Utility;
 using System.Linq;

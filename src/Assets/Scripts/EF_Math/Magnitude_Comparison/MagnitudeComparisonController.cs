@@ -4,6 +4,8 @@ using RALNOFEN.Scripting;
 using System;
 using EvvoNexMagnitude;
 using Stimuli;
+using LightJson;
+using RALNOFEN.Utility;
 
 namespace EvvoNexMagnitude
 {
@@ -11,6 +13,8 @@ namespace EvvoNexMagnitude
   {
     private MagnitudeComparisonControllerConfig _config;
     private Action _controllerDone;
+    private GeneralPartLog _log;
+    private double _startTime;
 
     public MagnitudeComparisonController(MagnitudeComparisonControllerConfig config)
     {
@@ -21,11 +25,15 @@ namespace EvvoNexMagnitude
     {
       _controllerDone = controllerDone;
 
-      _config.viewElements.tempTaskEngine.PARTStart(EngineDone);
+      _startTime = Epoch.Time;
+      _log = LogManager.CreateGeneralLog("MagnitudeComparison", _config.baseStageInfo.Serialize(), _config.scriptContext.Serialize());
+      _config.viewElements.tempTaskEngine.PARTStart(EngineDone, _log);
     }
 
     void EngineDone()
     {
+      _log.CloseFile(true);
+      LogManager.GetBatteryLog().LogJsonObject("MagnitudeComparison", _startTime, new JsonObject { { "Parameters", _config.baseStageInfo.Serialize() }, { "Log", _log.JsonFilename } });
       End();
     }
 

@@ -53,9 +53,12 @@ namespace EvvoNexMagnitude
     private bool _hasPARTStarted = false;
     private Action _engineDone;
 
-    public void PARTStart(Action engineDone)
+    public GeneralPartLog Log { get; private set; }
+
+    public void PARTStart(Action engineDone, GeneralPartLog log)
     {
       _engineDone = engineDone;
+      Log = log;
 
       startButton.onClick.AddListener(StartButtonClicked);
       submitButton.onClick.AddListener(SubmitButtonClicked);

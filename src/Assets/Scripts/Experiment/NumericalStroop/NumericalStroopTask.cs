@@ -1,3 +1,4 @@
+using LightJson;
 using RALNOFEN.DataStructures.Generic;
 using RALNOFEN.Extensions;
 using RALNOFEN.Utility;
@@ -683,8 +684,8 @@ public class NumericalStroopTask : MonoBehaviour
         leftCardStack.TopCard.MarkWrong();
         rightCardStack.TopCard.MarkWrong();
 
-        int leftNum = leftCardStack.TopCard.Value;
-        int rightNum = rightCardStack.TopCard.Value;
+        int leftNum = (int)leftCardStack.TopCard.Value;
+        int rightNum = (int)rightCardStack.TopCard.Value;
         
 
         LogTrial(timedOut:true, false);
@@ -694,7 +695,21 @@ public class NumericalStroopTask : MonoBehaviour
 
     public void LogEndOfTask()
     {
-
+        engine.Log.LogJsonObject(new JsonObject
+        {
+            { "Event", "EndOfTask" },
+            { "Trials", trialNumber },
+            { "CongruentCorrect", numCongruentCorrect },
+            { "CongruentIncorrect", numCongruentIncorrect },
+            { "IncongruentCorrect", numIncongruentCorrect },
+            { "IncongruentIncorrect", numIncongruentIncorrect },
+            { "NeutralCorrect", numNeutralCorrect },
+            { "NeutralIncorrect", numNeutralIncorrect },
+            { "Correct", numCorrect },
+            { "Incorrect", numIncorrect },
+            { "NoResponse", numNoResponse },
+            { "Duration", Epoch.Time - startTime }
+        });
     }
     IEnumerator WaitThenDestroy()
     {
@@ -718,8 +733,8 @@ public class NumericalStroopTask : MonoBehaviour
     {
         NumericalStroopCard leftCard = leftCardStack.TopCard;
         NumericalStroopCard rightCard = rightCardStack.TopCard;
-        int leftNum = leftCard.Value;
-        int rightNum = rightCard.Value;
+        int leftNum = (int)leftCard.Value;
+        int rightNum = (int)rightCard.Value;
 
         string practiceTest;
         if (engine.IsPracticeStage)
@@ -730,6 +745,22 @@ public class NumericalStroopTask : MonoBehaviour
         {
             practiceTest = "test";
         }
+        engine.Log.LogJsonObject(new JsonObject
+        {
+            { "Event", "Trial" },
+            { "Stage", practiceTest },
+            { "Trial", trialNumber },
+            { "Stimulus", leftCard.Stimulus.ToString() },
+            { "ProblemType", leftCard.ProblemType.ToString() },
+            { "LeftNumber", leftNum },
+            { "RightNumber", rightNum },
+            { "LeftSize", leftCard.StimSize.ToString() },
+            { "RightSize", rightCard.StimSize.ToString() },
+            { "Response", timedOut ? "none" : leftCard.IsSelected ? "left" : "right" },
+            { "TimedOut", timedOut },
+            { "Correct", answeredCorrectly },
+            { "ResponseTime", Epoch.Time - presentationTime }
+        });
     }
 }
 }

@@ -26,7 +26,7 @@ namespace NumericalStroop
             {
                 NumericalStroopCard cardClone = Instantiate(CardPrefab, transform);
                 cardClone.name = $"Card {cardsCreated++}";
-                cardClone.Initialize(values[i], true, stimulus, stimulusSizes[i], problemTypes[i], CardSize.Large, customCardImage);
+                cardClone.Initialize(values[i], true, stimulus, stimulusSizes[i], problemTypes[i], Card.CardSize.Large, customCardImage);
                 allCards.Add(cardClone);
             }
 

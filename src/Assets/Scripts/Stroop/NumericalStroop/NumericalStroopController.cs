@@ -1,5 +1,7 @@
 using System;
 using Stimuli;
+using LightJson;
+using RALNOFEN.Utility;
 using UnityEngine;
 
 namespace NumericalStroop
@@ -8,6 +10,8 @@ namespace NumericalStroop
     {
         private NumericalStroopControllerConfig _config;
         private System.Action _controllerDone;
+        private GeneralPartLog _log;
+        private double _startTime;
 
         public NumericalStroopController(NumericalStroopControllerConfig config)
         {
@@ -15,11 +19,15 @@ namespace NumericalStroop
         }
         public void Begin(Action controllerDone) { 
             _controllerDone = controllerDone;
-            _config.viewElements.tempTaskEngine.PARTStart(EngineDone);
+            _startTime = Epoch.Time;
+            _log = LogManager.CreateGeneralLog("NumericalStroop", _config.baseStageInfo.Serialize(), _config.scriptContext.Serialize());
+            _config.viewElements.tempTaskEngine.PARTStart(EngineDone, _log);
         }
 
         private void EngineDone()
         {
+            _log.CloseFile(true);
+            LogManager.GetBatteryLog().LogJsonObject("NumericalStroop", _startTime, new JsonObject { { "Parameters", _config.baseStageInfo.Serialize() }, { "Log", _log.JsonFilename } });
             End();
         }
 

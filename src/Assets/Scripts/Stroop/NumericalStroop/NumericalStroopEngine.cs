@@ -68,9 +68,12 @@ namespace NumericalStroop
     private bool _hasPARTStarted;
     private Action _engineDone;
         
-    public void PARTStart(Action engineDone)
+    public GeneralPartLog Log { get; private set; }
+
+    public void PARTStart(Action engineDone, GeneralPartLog log)
     {
         _engineDone = engineDone;
+        Log = log;
         
         startButton.onClick.AddListener(StartButtonClicked);
         submitButton.onClick.AddListener(SubmitButtonClicked);
@@ -289,6 +292,7 @@ namespace NumericalStroop
 
         void EndEnter()
         {
+            task.LogEndOfTask();
             _engineDone?.Invoke();
         }
 

@@ -1,14 +1,11 @@
 using UnityEngine;
-using RALNOFEN.UX;
 using Stimuli;
 using RALNOFEN.Scripting;
 using NumericalStroop;
-using RALNOFEN.Scripting.Information;
 using RALNOFEN.UI.Panels;
 using System;
 using RALNOFEN.Users;
 using RALNOFEN.Audio;
-using RALNOFEN.Scripting.Information;
 using EvvoNex;
 
 public class NumericalStroopTaskModePanel : ModePanel

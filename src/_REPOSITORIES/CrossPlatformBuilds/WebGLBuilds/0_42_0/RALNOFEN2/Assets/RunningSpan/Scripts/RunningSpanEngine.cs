@@ -3,6 +3,7 @@ using RALNOFEN.StateMachine;
 using RALNOFEN.Study;
 using RALNOFEN.Utility;
 using Cognitive.CorsiBlocks;
+using LightJson;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -201,14 +202,19 @@ namespace IxtaVo
         }
 
         bool _hasPARTStarted = false;
-        public void PARTStart()
+        private Action _engineDone;
+        private GeneralPartLog log;
+
+        public void PARTStart(Action engineDone, GeneralPartLog log)
         {
+            _engineDone = engineDone;
+            this.log = log;
             Debug.Log("[RunningSpanEngine] PARTStart\n");
             nextButton.onClick.AddListener(NextButtonClick);
             keyboard.ListenForKeystroke(UpdateInputDisplay);
             conditionOffset = ProtocolManager.SessionNumber;
 
-            algorithm = new RunningSpanAlgorithm(this, trialsPerLength: 1, initialSeqLength: 2, maxItems: 6, maxCantons: 6);
+            algorithm = new RunningSpanAlgorithm(this, block1Span: 2, block2Span: 3);
 
             runningSpanStateMachine = ConstructStateMachine();
             runningSpanStateMachine.Start();
@@ -325,6 +331,19 @@ namespace IxtaVo
                 algorithm.Answer(correct: false);
             }
 
+            log.LogJsonObject(new JsonObject
+            {
+                { "Event", "Trial" },
+                { "Stage", CurrentStage.ToString() },
+                { "Trial", TrialNumber },
+                { "Targets", NumberOfTargetStimuli },
+                { "Fillers", fillerString },
+                { "TargetSequence", targetString },
+                { "Response", responseString },
+                { "CorrectInCorrectSpot", correctResponsesInCorrectSpot },
+                { "CorrectInWrongSpot", correctResponsesInWrongSpot },
+                { "ResponseTime", Epoch.Time - trialStartTime }
+            });
             keyboard.Close();
             if (CurrentStage == Stage.Assessment) { TrialNumber++; }
 
@@ -940,6 +959,20 @@ namespace IxtaVo
 
             ShowEndPanel(true, String.Format("{0}", numCorrectResponsesInCorrectSpot));
             quitButtonPART.SetActive(true);
+            log.LogJsonObject(new JsonObject
+            {
+                { "Event", "EndOfTask" },
+                { "Trials", TrialNumber },
+                { "PerfectTrials", numPerfectTrials },
+                { "CorrectImperfectTrials", numCorrectImperfectTrials },
+                { "CorrectResponsesInCorrectSpot", numCorrectResponsesInCorrectSpot },
+                { "CorrectResponsesInWrongSpot", numCorrectResponsesInWrongSpot },
+                { "TotalTargets", totalTargets },
+                { "TotalFillers", totalFillers },
+                { "BestSpan", algorithm.BestScore },
+                { "Duration", Epoch.Time - assessmentStartTime }
+            });
+            _engineDone?.Invoke();
         }
 
         private void EndUpdate()
