@@ -3,6 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Stimuli;
 using Stimuli.Pod;
+using PreBuiltNoise = Stimuli.PreBuiltNoise;
+using RALNOFEN.Localization;
 using RALNOFEN.Utility;
 using RALNOFEN.Users;
 using RALNOFEN.UI;

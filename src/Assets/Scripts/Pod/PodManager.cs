@@ -637,6 +637,6 @@ namespace Stimuli.Pod
             }
         }
 
-        public enum InitializeResult { Success, NoPairedPodFound, PairedPodServiceError, PairedPodCouldNotConnect, ComPortFailed, InternalError }
+        public enum InitializeResult { Success, Pass = Success, NoPairedPodFound, PairedPodServiceError, PairedPodCouldNotConnect, ComPortFailed, InternalError }
     }
 }

@@ -17,7 +17,7 @@ namespace Pod
 
         SortedSet<Double> GetFrequencies(FrequencySource frequencySource);
 
-        List<(string padValue, string earValue, string spl)> GetLevels(FrequencySource frequencySource, double selectedFrequency);
+        List<(string levelText, string dataText1, string dataText2)> GetLevels(FrequencySource frequencySource, double selectedFrequency);
 
         double GetLargestError(FrequencySource frequencySource, double selectedFrequency);
     }

@@ -14,7 +14,7 @@ namespace Pod
 			return new SortedSet<double>();
 		}
 
-		public List<(string left, string right, string error)> GetLevels(FrequencySource frequencySource, double selectedFrequency)
+		public List<(string levelText, string dataText1, string dataText2)> GetLevels(FrequencySource frequencySource, double selectedFrequency)
 		{
 			return new List<(string left, string right, string error)>();
 		}

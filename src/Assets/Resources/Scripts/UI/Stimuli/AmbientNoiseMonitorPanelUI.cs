@@ -8,6 +8,7 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
+using Stimuli;
 
 /// <summary>
 /// No special configurators as of yet.
