@@ -7,7 +7,6 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
 using RALNOFEN.Study;
-using RALNOFEN.Study.Consent;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;

@@ -103,6 +103,36 @@ namespace RALNOFEN.Parameters
             return clip;
         }
 
+        /// <summary>
+        /// The plot of an interval's clip on one channel (both: their mean): its waveform, at most 1000 points, the
+        /// amplitude from -1 at the bottom to 1 at the top.
+        /// </summary>
+        public StimulusGraphic GenerateGraphic(int index, PlotType plotType, AudioChannel channel)
+        {
+            IBGCStream clip = GetClip(index);
+            var samples = new float[clip.TotalSamples];
+            int read = clip.Read(samples, 0, samples.Length);
+            clip.Reset();
+            int frames = read / clip.Channels;
+            int step = System.Math.Max(1, frames / 1000);
+            var points = new List<UnityEngine.Vector2>();
+            for (int frame = 0; frame < frames; frame += step)
+            {
+                float value = 0f;
+                int count = 0;
+                for (int c = 0; c < clip.Channels; c++)
+                {
+                    if (channel == AudioChannel.Both || (int)channel == c || clip.Channels == 1)
+                    {
+                        value += samples[frame * clip.Channels + c];
+                        count++;
+                    }
+                }
+                points.Add(new UnityEngine.Vector2((float)frame / System.Math.Max(1, frames - 1), 0.5f + 0.5f * value / System.Math.Max(1, count)));
+            }
+            return new StimulusGraphic(points.ToArray());
+        }
+
         /// <summary>The clips of every interval, in order.</summary>
         public IEnumerable<IBGCStream> GetClips()
         {

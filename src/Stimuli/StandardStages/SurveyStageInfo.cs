@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using RALNOFEN.Parameters;
 
 namespace Stimuli
@@ -10,6 +11,10 @@ namespace Stimuli
     [StringFieldDisplay("StageLabel", "Stage Label", "Survey")]
     public class SurveyStageInfo : GeneralBatteryStageInfo
     {
+        [PropertyGroupList("Questions", true)]
+        [AppendAddition(typeof(SurveyQuestionElement))]
+        public List<SurveyQuestionElement> Questions { get; set; }
+
         public override string DisplayStageTypeText => "Survey";
 
         public override string DisplayText => StageLabel;

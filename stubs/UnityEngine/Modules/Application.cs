@@ -49,5 +49,13 @@ namespace UnityEngine
         {
             return true;
         }
+
+        // Quitting ends the player: the host that steps the frames stops when this is set.
+        public static bool isQuitRequested { get; private set; }
+
+        public static void Quit()
+        {
+            isQuitRequested = true;
+        }
     }
 }

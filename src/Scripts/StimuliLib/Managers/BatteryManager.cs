@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Reports;

@@ -3,6 +3,7 @@ using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using static RALNOFEN.Users.PlayerData;
 using RALNOFEN.Localization;
+using RALNOFEN.Parameters;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,7 +5,9 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 using RALNOFEN.Artemis.Stimuli;
+using RALNOFEN.Parameters;
 using RALNOFEN.UI.Dialogs;
+using Stimuli;
 
 /// <summary>
 /// <c>MonoBehaviours</c> tied to the UI menu for creating a new custom battery stage.

@@ -6,14 +6,12 @@ using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
 using RALNOFEN.Artemis.Stimuli;
-using RALNOFEN.Artemis.Theme;
-using RALNOFEN.Cohort;
 using RALNOFEN.IO;
-using RALNOFEN.Logging;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
-using RALNOFEN.UI.Sidebar;
-using RALNOFEN.IO.Serialization;
+using Serialization;
+using Stimuli;
+using Theme;
 
 public class AssessmentSettingsUI : ModePanel
 {
