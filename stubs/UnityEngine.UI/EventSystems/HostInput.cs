@@ -3,7 +3,7 @@
 // target upwards with an active, enabled component implementing the handler interface; all such components on that
 // object get the event; an exception in a handler is logged, as ExecuteEvents does. The handlers run with the frame
 // loop's SynchronizationContext current, so that 'async void' handlers continue on the frame loop. An object receives pointer input only when it is active in the hierarchy and no enabled
-// CanvasGroup on it or above it has blocksRaycasts == false. Each action returns whether it reached the object.
+// CanvasGroup on it or above it has blocksRaycasts == false. A click or drag also presses the polled pointer (Input). Each action returns whether it reached the object.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -27,6 +27,7 @@ namespace UnityEngine.EventSystems
                 return false;
             }
             PointerEventData data = NewPointer(target);
+            Input.PressPointer(data.position);
             GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             GameObject clickHandler = GetEventHandler<IPointerClickHandler>(target);
             Execute<IPointerUpHandler>(pressed ?? clickHandler, h => h.OnPointerUp(data));
@@ -48,6 +49,7 @@ namespace UnityEngine.EventSystems
                 return false;
             }
             PointerEventData data = NewPointer(target);
+            Input.PressPointer(data.position);
             GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             GameObject dragged = GetEventHandler<IDragHandler>(target);
             data.pointerDrag = dragged;

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input (Unity engine): the legacy input polled in Update. There is no keyboard, mouse or touch
-// screen; the host presses keys through the hook below, and a pressed key lasts until the frame ends.
+// screen; the host presses keys and the pointer through the hooks below. A key or a pointer press reads as down for the
+// frame it happens in, as Unity's GetKeyDown and GetMouseButtonDown do; the pointer stays where it was last pressed.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -10,15 +11,27 @@ namespace UnityEngine
     {
         private static readonly object Gate = new object();
         private static readonly HashSet<KeyCode> KeysDown = new HashSet<KeyCode>();
+        private static bool mouseDown;
+        private static Vector3 pointer = Vector3.zero;
 
         static Input()
         {
             Player.FrameEnded += EndFrame;
         }
 
-        // No mouse and no touch screen: the pointer rests at the origin and no finger is down.
-        public static Vector3 mousePosition => Vector3.zero;
+        // Where the host last pressed the pointer (the origin until then).
+        public static Vector3 mousePosition
+        {
+            get
+            {
+                lock (Gate)
+                {
+                    return pointer;
+                }
+            }
+        }
 
+        // No touch screen: no finger is down.
         public static Touch[] touches => Array.Empty<Touch>();
 
         public static bool GetKeyDown(KeyCode key)
@@ -31,7 +44,10 @@ namespace UnityEngine
 
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            lock (Gate)
+            {
+                return button == 0 && mouseDown;
+            }
         }
 
         // Host hook (not Unity API): the key reads as pressed this frame (GetKeyDown is true until the frame ends).
@@ -43,11 +59,22 @@ namespace UnityEngine
             }
         }
 
+        // Host hook (not Unity API): the pointer moves to the position and button 0 is pressed this frame.
+        public static void PressPointer(Vector2 position)
+        {
+            lock (Gate)
+            {
+                pointer = position;
+                mouseDown = true;
+            }
+        }
+
         private static void EndFrame()
         {
             lock (Gate)
             {
                 KeysDown.Clear();
+                mouseDown = false;
             }
         }
     }
