@@ -382,7 +382,7 @@ public class DrawingTaskEngine : PortraitModePanel
         
         if (baseStageInfo is DrawingCopyStageInfo copyStageInfo)
         {
-            exampleImageContainerTransform.Rotate(0, 0, copyStageInfo.RotationAngle);
+            exampleImageContainerTransform.Rotate(0, 0, (float)copyStageInfo.RotationAngle);
             exampleImageContainerTransform.localScale = new Vector3(copyStageInfo.MirrorHorizontal ? -1 : 1, copyStageInfo.MirrorVertical ? -1 : 1, 1);
         }
         

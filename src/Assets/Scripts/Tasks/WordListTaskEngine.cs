@@ -2035,10 +2035,10 @@ public class WordListTaskEngine : PortraitModePanel
 					incorrect.gameObject.SetActive(false);
 				}
 
-				var correct = answerButton.transform.Find("Correct");
-				if (correct != null)
+				var correct2 = answerButton.transform.Find("Correct");
+				if (correct2 != null)
 				{
-					correct.gameObject.SetActive(false);
+					correct2.gameObject.SetActive(false);
 				}
 			}
 

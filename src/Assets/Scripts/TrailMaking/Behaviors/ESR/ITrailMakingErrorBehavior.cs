@@ -10,6 +10,7 @@ namespace ACT.TrailMaking
         None,           // Task shouldn't stop.
         TooManyErrors,  // The task stopped due to too many errors.
         TimesUp,        // The task stopped because time elapsed.
+        Continue = None, // The task goes on.
     }
 
     /// <summary>
