@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using ACT.TrailMaking;
+using ACT.WordList;
 using NVorbis;
 using RALNOFEN.Audio;
 using Xunit;
@@ -9,6 +11,47 @@ namespace Program.Tests
 {
     public class ActRulesTests
     {
+        [Fact]
+        public void TrailMakingStopsAtTheErrorLimit()
+        {
+            var behavior = new TrailMakingErrorBehaviorStop { MaximumErrors = 3, MaximumSeconds = 60, SoftStop = true };
+
+            Assert.Equal(TrailMakingStopType.Continue, behavior.ShouldStop(10, 2, out _));
+            Assert.False(behavior.ErrorVariable);
+            Assert.Equal(TrailMakingStopType.TooManyErrors, behavior.ShouldStop(10, 3, out bool softStop));
+            Assert.True(softStop);
+            Assert.True(behavior.ErrorVariable);
+        }
+
+        [Fact]
+        public void TrailMakingStopsWhenTimeIsUp()
+        {
+            var behavior = new TrailMakingErrorBehaviorStop { MaximumErrors = 3, MaximumSeconds = 60 };
+
+            Assert.Equal(TrailMakingStopType.Continue, behavior.ShouldStop(59.9, 0, out _));
+            Assert.Equal(TrailMakingStopType.TimesUp, behavior.ShouldStop(60, 0, out bool softStop));
+            Assert.False(softStop);
+        }
+
+        [Fact]
+        public void TrailMakingIgnoringErrorsNeverStops()
+        {
+            Assert.Equal(TrailMakingStopType.Continue, new TrailMakingErrorBehaviorIgnore().ShouldStop(1e6, 1000, out _));
+        }
+
+        [Fact]
+        public void WordListRecognitionCountsOnlyTheShownWordsAsSeen()
+        {
+            var asked = WordListPicker.GetRecognitionWordList(RecognitionWordOrderType.Standard).ToList();
+            var shown = WordListPicker.GetWordList(WordOrderType.Trial1).ToList();
+
+            Assert.Equal(20, asked.Count);
+            Assert.All(shown, word => Assert.True(WordListPicker.IsFixedWord(word)));
+            Assert.True(WordListPicker.IsFixedWord(" butter "));
+            Assert.Equal(10, asked.Count(WordListPicker.IsFixedWord));
+            Assert.False(WordListPicker.IsFixedWord("Church"));
+        }
+
         [Fact]
         public void OggRecordingReadsBackAsRecorded()
         {
