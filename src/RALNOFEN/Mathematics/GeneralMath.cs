@@ -25,7 +25,7 @@ namespace RALNOFEN.Mathematics
             return value > max ? max : value;
         }
 
-        public static double Clamp(double value, double min, double max)
+        public static double Clamp(this double value, double min, double max)
         {
             if (value < min)
             {

@@ -21,6 +21,8 @@ namespace Vision
         Gabor = 13,
         BroadGabor = 14,
         Random = 15,
+        NoiseCircle = 16,
+        ScratchyNoiseMasked = 17,
         MAX
     }
 }

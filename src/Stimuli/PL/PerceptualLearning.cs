@@ -25,7 +25,7 @@ namespace Stimuli.PL
     /// <summary>
     /// The type of response interface.
     /// </summary>
-    public enum ResponseType { Gabor = 0, Line = 1, Text = 2, MAX };
+    public enum ResponseType { Gabor = 0, Line = 1, Text = 2, Stimulus = 3, Arrow = 4, LandoltC = 5, MAX };
 
     /// <summary>
     /// The type of visual feedback.

@@ -14,12 +14,11 @@ using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Users;
 
 using Stimuli;
-using Experiment;
 using RALNOFEN.Utility;
 
 namespace Vision
 {
-	public class GaborContourTutorialEngine : GaborGridTask, IPointerClickHandler
+	public partial class GaborContourTutorialEngine : GaborGridTask, IPointerClickHandler
 	{
 		[Header("UI Elements")]
 		[SerializeField] GameObject explanationRoot;
@@ -163,7 +162,7 @@ namespace Vision
 				}
 
 				Gabor gabor = SpawnGabor(explanationContourGaborContainer);
-				InitializeGabor(gabor, 0.5f, orientation, DefaultOffset, DefaultSpatialFrequency);
+				InitializeGabor(gabor, 0.5f, orientation, DefaultOffset, DefaultSpatialFrequency, true);
 
 				gabor.RectTransform.anchorMin = new Vector2(0.5f, 0.5f);
 				gabor.RectTransform.anchorMax = new Vector2(0.5f, 0.5f);
@@ -219,7 +218,7 @@ namespace Vision
 			targetInducerList.Clear();
 			distractorInducerList.Clear();
 			ClearGabors();
-			Experiment.BatteryManager.AbortBattery();
+			BatteryManager.AbortBattery();
 		}
 
 		private void QuitTaskClick()
@@ -268,7 +267,8 @@ namespace Vision
 
 			for (int i = GABOR_REQUEST_LIST.Length - 1; i >= 0; i--)
 			{
-				CreateGabor(GABOR_REQUEST_LIST[i], GABOR_REQUEST_LIST[i].Target.HasValue ? FinalizeGabor : FinalizeDistractor);
+				if (GABOR_REQUEST_LIST[i].Target.HasValue) CreateGabor(GABOR_REQUEST_LIST[i], FinalizeGabor);
+				else CreateGabor(GABOR_REQUEST_LIST[i], FinalizeDistractor);
 			}
 
 			SubscribeFocus();

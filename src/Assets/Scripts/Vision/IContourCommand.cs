@@ -8,7 +8,7 @@ namespace Vision
 
         void Initialize();
 
-        bool TrySpawnTarget(int argument, bool force);
-        bool TrySpawnDistractor(int argument, bool force);
+        bool TrySpawnTarget(int argument, bool forceSpawn = false);
+        bool TrySpawnDistractor(int argument, bool forceSpawn = false);
     }
 }

@@ -17,28 +17,20 @@ using RALNOFEN.Audio;
 using RALNOFEN.IO;
 using RALNOFEN.Mathematics;
 using RALNOFEN.Parameters;
-using RALNOFEN.Parameters.Types;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.DataStructures.Generic;
 using RALNOFEN.Scripting;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.Users;
-using RALNOFEN.Users.Automation;
 using RALNOFEN.Utility;
 
 using Stimuli.PL;
-using Stimuli.PL.Mario;
-using Stimuli.PL.Manic;
 using Stimuli.PL.TL;
-using static Stimuli.PL.TL.TLTaskData;
 
 using PL;
-using PL.Mario;
-using PL.Manic;
 using PL.Periphery;
 using static PL.TL.TLTaskEngine;
-using static PL.Assessments;
 
 namespace PL.TL
 {

@@ -478,7 +478,7 @@ namespace PL.Periphery {
                 assessmentName = "CustomPeripheryTask";
             }
 
-            assessmentName = SanitizeForFilename(assessmentName, ' ', "CustomPeripheryTask");
+            assessmentName = RALNOFEN.IO.FilePath.SanitizeForFilename(assessmentName, ' ', "CustomPeripheryTask");
             trialLog = LogManager.CreateNewAssessmentLogFile(assessmentName, PLTaskType.PeripheryTask, assessment, scriptContext.Serialize());
             // Set state to begin
             newTaskState = TaskState.ITI;

@@ -42,7 +42,7 @@ namespace Vision {
       void ISimpleCommand.Initialize() { }
 
       bool ISimpleCommand.TryExecute()
-          => parent.AddRandomUnbiasedDistractor(DistractorType.Gabor);
+          => parent.AddRandomUnbiasedDistractor(DistractorType.Gabor, true);
     }
 
     protected partial class ContourSpawnCommand : IContourCommand {
