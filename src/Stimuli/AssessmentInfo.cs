@@ -9,6 +9,7 @@ using RALNOFEN.Parameters.Exceptions;
 using RALNOFEN.Scripting;
 using Stimuli.DigitSequence;
 using Stimuli.SpatialRelease;
+using Stimuli.Tasks;
 
 namespace Stimuli
 {
@@ -33,7 +34,9 @@ namespace Stimuli
         /// <summary>Whether the assessment is a downloaded standard one (saved apart, and not overwritten).</summary>
         public bool Standard { get; set; }
 
-        [AppendSelection(typeof(DigitSequenceTask))]
+        [AppendSelection(typeof(DigitSequenceTask), typeof(QAAQTask), typeof(CRMGridTask), typeof(CRMPipesTask),
+            typeof(SpaceRacePipesTask), typeof(REABXTask.REABXTask), typeof(DichoticSentencesTask), typeof(DialTask),
+            typeof(YesNoTask), typeof(OpenIntervalTask), typeof(CustomSelectionTask))]
         public ITaskConfiguration TaskConfiguration { get; set; }
 
         [AppendSelection(typeof(StimulusCollection))]

@@ -9,7 +9,6 @@ using DG.Tweening;
 using RALNOFEN.Audio;
 using RALNOFEN.IO;
 using RALNOFEN.Localization;
-using RALNOFEN.LogUtils;
 using RALNOFEN.Parameters;
 using RALNOFEN.Parameters.Algorithms;
 using RALNOFEN.Scripting;
@@ -1585,7 +1584,7 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
     }
 
     private IEnumerator DelayListenPressed() {
-        yield return new WaitForSeconds(crmPipesTask.audioToDistractionDelay());
+        yield return new WaitForSeconds((float)crmPipesTask.audioToDistractionDelay());
         if (!enableBoostPhase) {
             ListenPressed();
         }

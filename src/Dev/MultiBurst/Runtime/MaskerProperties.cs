@@ -23,7 +23,8 @@ namespace Stimuli.MultiBurst
             {
                 new ValueNamePair((int)IntervalMirroring.None, "None"),
                 new ValueNamePair((int)IntervalMirroring.TargetExclusion, "Target Exclusion"),
-                new ValueNamePair((int)IntervalMirroring.MaskerSelection, "Masker Selection")
+                new ValueNamePair((int)IntervalMirroring.MaskerSelection, "Masker Selection"),
+                new ValueNamePair((int)IntervalMirroring.Randomized, "Randomized")
             };
         }
 

@@ -107,7 +107,7 @@ namespace Stimuli.MultiBurst
             }
 
             // Randomize Maskers and Target Supported Tones:
-            if (targetInterval || Stimulus.MaskerProperties.GetIntervalMirroring () < IntervalMirroring.MaskerSelection)
+            if (targetInterval || Stimulus.MaskerProperties.GetIntervalMirroring () != IntervalMirroring.MaskerSelection)
             {
                 int[] targetChordMaskerPartitions = Stimulus.MaskerProperties.GetMaskerDistribution ().GetPartitions (toneMask.GetLength (1)).ToArray ();
                 int[] actualMaskerTonesByTemporalChord = new int[targetChordMaskerPartitions.Length];

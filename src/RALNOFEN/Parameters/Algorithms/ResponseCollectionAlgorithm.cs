@@ -26,6 +26,18 @@ namespace RALNOFEN.Parameters.Algorithms
             }
         }
 
+        /// <summary>Moves the linked parameters to the step a response is being chosen at.</summary>
+        public StepStatus PresentStep(int stepNumber)
+        {
+            if (!CouldStepTo(stepNumber))
+            {
+                return StepStatus.OutOfBounds;
+            }
+
+            MoveTo(stepNumber);
+            return StepStatus.Success;
+        }
+
         public abstract double GetOutputStepValue();
 
         protected override double GetThresholdStep()

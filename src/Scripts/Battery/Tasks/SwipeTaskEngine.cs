@@ -14,6 +14,8 @@ using RALNOFEN.Utility;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using Random = System.Random;
+using PreBuiltNoise = Stimuli.PreBuiltNoise;
+using REABXTask = Stimuli.REABXTask;
 
 public class SwipeTaskEngine : ModePanel
 {

@@ -1,3 +1,4 @@
+using PreBuiltNoise = Stimuli.PreBuiltNoise;
 using System;
 using System.Linq;
 using LightJson;

@@ -20,6 +20,7 @@ namespace Stimuli.Pod {
         private double mutingTaskStartTimestamp;
         private OscillatorState oscillatorState = OscillatorState.Stopped;
         private float endStimulusTime = -1.0f;
+        private bool muteAtOnce = false;
 
         public override bool IsPlaying => base.IsPlaying || IsOscillatorPlaying;
 
@@ -175,6 +176,13 @@ namespace Stimuli.Pod {
             }
         }
 
+        /// <summary>Stops playback; without fade-out an early-stopped pod oscillator is muted at once, not after the estimated latency.</summary>
+        public void Stop(bool invoke = false, bool fadeOut = true) {
+            muteAtOnce = !fadeOut;
+            Stop(invoke);
+            muteAtOnce = false;
+        }
+
         protected override void PlaybackEnded() {
             base.PlaybackEnded();
             if(PodManager.Initialized) {
@@ -186,7 +194,7 @@ namespace Stimuli.Pod {
                     // We're being stopped ahead of schedule, so halt the stimulus as close to perceived cessation time as possible.
                     oscillatorState = OscillatorState.Muting;
                     var latency = BaseSettingsMenu.GetSettingInt("PodEstimatedLatency");
-                    mutingTask = WaitThenMute(latency);
+                    mutingTask = muteAtOnce ? PodManager.SetMuteStateAsync(AudioChannel.Both, true) : WaitThenMute(latency);
                 }
                 mutingTaskStartTimestamp = Epoch.Time;
             }

@@ -7,7 +7,6 @@ using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
 using RALNOFEN.Settings;
 using RALNOFEN.UI;
-using RALNOFEN.UI.AssessmentSettings;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
@@ -295,10 +294,10 @@ public class CustomSelectionTaskEngine : ModePanel
 
                 return;
             case TaskState.ITI:
-                stateTimer = Time.time + customSelectionTask.InterTrialDuration;
+                stateTimer = Time.time + (float)customSelectionTask.InterTrialDuration;
                 break;
             case TaskState.ISI:
-                stateTimer = Time.time + customSelectionTask.InterStimulusDelay;
+                stateTimer = Time.time + (float)customSelectionTask.InterStimulusDelay;
                 break;
             case TaskState.AwaitingStimulusPreparation:
                 stimulus = stim.GetClips().First();

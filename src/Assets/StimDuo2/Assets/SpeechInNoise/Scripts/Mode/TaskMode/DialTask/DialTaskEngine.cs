@@ -4,7 +4,6 @@ using RALNOFEN.Audio;
 using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Scripting;
-using RALNOFEN.UI.AssessmentSettings;
 using RALNOFEN.UI.Dialogs;
 using RALNOFEN.UI.Panels;
 using RALNOFEN.Users;
@@ -234,7 +233,7 @@ public class DialTaskEngine : ModePanel
 
                 return;
             case TaskState.ITI:
-                stateTimer = Time.time + dialTask.InterTrialDuration;
+                stateTimer = Time.time + (float)dialTask.InterTrialDuration;
 
                 if (!algorithm.IsDone()) // Preparing the dial (reset step) can take a bit.
                 {
@@ -242,7 +241,7 @@ public class DialTaskEngine : ModePanel
                 }
                 break;
             case TaskState.ISI:
-                stateTimer = Time.time + dialTask.InterStimulusDuration;
+                stateTimer = Time.time + (float)dialTask.InterStimulusDuration;
                 break;
             case TaskState.Stimulus:
                 stimulus = stim.GetClips().First();
