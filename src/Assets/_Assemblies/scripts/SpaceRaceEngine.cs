@@ -324,6 +324,7 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
         boostRingSize = boostRingParticleEffectMain.startLifetime.constant;
 
         racerMovementScript = gameObject.AddComponent(typeof(RacerMovement)) as RacerMovement;
+        racerMovementScript.SetRacers(charlieRacer, tigerRacer, baronRacer, finishLine);
 
         enableExhaustiveLogging = BaseSettingsMenu.GetSettingBool("SpatialReleaseLogging");
         LogManager.ClearAllLogs();
