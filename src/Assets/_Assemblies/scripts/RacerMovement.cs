@@ -19,7 +19,7 @@ public class RacerMovement : MonoBehaviour
     private float finishLineY;
     private Vector3 charlieFrom, tigerFrom, baronFrom, charlieTo, tigerTo, baronTo;
     private bool solving = false;
-    private Coroutine movement;
+    private IEnumerator movement;
 
     public void SetRacers(GameObject charlieRacer, GameObject tigerRacer, GameObject baronRacer, GameObject finishLine)
     {
@@ -52,7 +52,8 @@ public class RacerMovement : MonoBehaviour
             StopCoroutine(movement);
         }
 
-        movement = StartCoroutine(Move(solving ? SolveDuration : MoveDuration));
+        movement = Move(solving ? SolveDuration : MoveDuration);
+        StartCoroutine(movement);
         solving = false;
     }
 
