@@ -13,7 +13,7 @@ using Xunit;
 namespace Program.Tests
 {
     // The auditory tasks' rules: the pipe boards, the space-race scorer and the task configurations.
-    public class AuditoryRulesTests
+    public partial class AuditoryRulesTests
     {
         private static readonly Type[] Configurations =
         {
