@@ -4,6 +4,7 @@ using RALNOFEN.Parameters;
 using System;
 using System.Collections.Generic;
 using RALNOFEN.DataStructures.Generic;
+using Windowing = RALNOFEN.Audio.Windowing;
 
 namespace Stimuli.SpatialRelease
 {
