@@ -159,6 +159,11 @@ namespace RALNOFEN.Parameters
             return GetRenderer<DigitSequenceRenderer>();
         }
 
+        public Stimuli.DichoticSentences.DichoticSentencesRenderer GetDSIRenderer()
+        {
+            return GetRenderer<Stimuli.DichoticSentences.DichoticSentencesRenderer>();
+        }
+
         public SpatialReleasePipesRenderer GetSRPipesRenderer()
         {
             return GetRenderer<SpatialReleasePipesRenderer>();

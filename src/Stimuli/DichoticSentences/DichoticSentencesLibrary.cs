@@ -15,6 +15,9 @@ namespace Stimuli.DichoticSentences
     /// </summary>
     public static class DichoticSentencesLibrary
     {
+        /// <summary>The recorded sentences of a language, as the task's response buttons list them.</summary>
+        public const int SentenceCount = 6;
+
         private const string BASE_ADDRESS = "https://downloads.example/PART/Modules";
         private static string _sentencesModuleDirectory = null;
         private static string SentencesModuleDirectory =>
@@ -83,6 +86,16 @@ namespace Stimuli.DichoticSentences
                 }
                 throw new Exception("Failed to acquire DichoticSentences stimuli", e);
             }
+        }
+
+        /// <summary>A recorded sentence (counted from 0), mono.</summary>
+        public static RALNOFEN.Audio.IBGCStream GetSentenceClip(SentenceLanguage language, int sentence)
+        {
+            if (!RALNOFEN.Audio.WaveEncoding.LoadRALNOFENStream(SentenceFilePath(language, sentence), out RALNOFEN.Audio.IBGCStream clip))
+            {
+                throw new FileNotFoundException("Dichotic sentence missing", SentenceFilePath(language, sentence));
+            }
+            return clip;
         }
 
         public static bool GetDichoticSentencesAvailable(SentenceLanguage language)

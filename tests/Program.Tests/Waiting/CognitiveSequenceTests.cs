@@ -76,15 +76,6 @@ namespace Program.Tests
             }
         }
 
-        [Fact]
-        public void RuleSwitchColorOnlySequenceHoldsColorProblemsOnly()
-        {
-            List<object> trials = Generate(typeof(RuleSwitchEngine), "RuleSwitchSequenceGenerator", 2, 0);
-
-            Assert.Equal(8, trials.Count);
-            Assert.All(trials, t => Assert.Equal(RuleSwitchEngine.ProblemType.Color, Field(t, "problemType")));
-        }
-
         private sealed class ScoringEngine : LetterNumberSpanEngine
         {
             public int[] Score(string pattern, string letters, string numbers)

@@ -17,7 +17,8 @@ namespace RALNOFEN.Artemis.Stimuli
     public class StimulusCollection : StimulusPropertyGroup
     {
         [PropertyGroupList("Stimuli", true)]
-        [AppendAddition(typeof(FrequencyModulationStimulus), typeof(DigitSequenceStimulus), typeof(SpatialReleasePipesStimulus))]
+        [AppendAddition(typeof(FrequencyModulationStimulus), typeof(DigitSequenceStimulus), typeof(SpatialReleasePipesStimulus),
+            typeof(global::Stimuli.DichoticSentences.DichoticSentencesStimulus))]
         public List<StimulusBase> Stimuli { get; set; }
 
         /// <summary>Transforms applied to the mix of the stimuli of each interval.</summary>

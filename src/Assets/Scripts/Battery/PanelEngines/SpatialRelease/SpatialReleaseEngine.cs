@@ -83,7 +83,7 @@ public class SpatialReleaseEngine : ModePanel
     private Stimuli.ICRMGridTask       CRMGridTask            = null;
     private IBinaryOutcomeAlgorithm    algorithm              = null;
     private StimulusCollectionRenderer stim                   = null;
-    private Stimuli.SpatialRelease.SpatialReleaseRenderer spatialReleaseStim = null;
+    private Stimuli.SpatialRelease.SpatialReleasePipesRenderer spatialReleaseStim = null;
     private GlobalRuntimeContext       scriptContext          = null;
     private IBGCStream                 stimulus               = null;
 
@@ -425,7 +425,7 @@ public class SpatialReleaseEngine : ModePanel
 
         // Cache the root stimulus collection (we have to do collection->list b/c params)
         stim              = assessment.StimulusCollection.ConstructSound(1);
-        spatialReleaseStim = stim.GetSRRenderer();
+        spatialReleaseStim = stim.GetSRPipesRenderer();
 
         // Setup and cache a new assessment log for logging later
         assessment.InitializeScripts(scriptContext);

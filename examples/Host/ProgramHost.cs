@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// The host's part of the program: the scene table (the panel each scene of MenuManager.GetScene holds), the
+    /// boot of the main scene with MenuManager, as the engine starts it, and the typed commands on the frame loop.
+    /// </summary>
+    public static class ProgramHost
+    {
+        private static readonly (string scene, string panel)[] Scenes =
+        {
+            ("TitleScene", "TitleScreenUI"),
+            ("SettingsMenuScene", "SettingsInnerPanel"),
+            ("BatteryEditorScene", "BatteryCustomizationUI"),
+            ("AssessmentEditorScene", "AssessmentSettingsUI"),
+            ("ManageEditorScene", "ManagePanelUI"),
+            ("ViewReportsScene", "ViewReportsPanelUI"),
+            ("InstructionsScene", "InstructionsPanelUI"),
+            ("SoundLevelWarningScene", "SoundLevelDialog"),
+            ("InputScene", "InputPanelUI"),
+            ("BreakScene", "BreakPanelUI"),
+            ("ReportScene", "ReportPanelUI"),
+            ("PodInitializationScene", "Pod.PodInitializationPanelUI"),
+            ("VisualizationScene", "VisualizationPanelUI"),
+            ("QAAQTaskScene", "QAAQTaskEngine"),
+            ("QCCQTaskScene", "QCCQTaskEngine"),
+            ("CRMGridTaskScene", "SpatialReleaseEngine"),
+            ("SwipeTaskScene", "SwipeTaskEngine"),
+            ("DialTaskScene", "DialTaskEngine"),
+            ("DichoticSentencesTaskScene", "DichoticSentencesTaskEngine"),
+            ("DigitSequenceTaskScene", "DigitSequenceEngine"),
+            ("YesNoTaskScene", "YesNoTaskEngine"),
+            ("OpenIntervalTaskScene", "OpenIntervalTaskEngine"),
+            ("CustomSelectionTaskScene", "CustomSelectionTaskEngine"),
+            ("CorsiTaskScene", "Cognitive.CorsiBlocks.NeoCorsiBlocksEngine"),
+            ("MatrixReasoningTaskScene", "Cognitive.MatrixReasoning.MatrixReasoningEngine"),
+            ("DogsAndMonkeysTaskScene", "Cognitive.DogsAndMonkeys.DogsAndMonkeysEngine"),
+            ("SurveyScene", "SurveyPanelUI"),
+            ("WordListScene", "WordListTaskEngine"),
+            ("DrawingScene", "DrawingTaskEngine"),
+            ("TrailMakingScene", "TrailMakingTaskEngine"),
+            ("QuestionScene", "QuestionTaskEngine"),
+            ("PipesScene", "PipesTaskEngine"),
+            ("AvdatScene", "AvdatTaskEngine"),
+            ("ReadingSpeedScene", "ReadingSpeedTaskEngine"),
+            ("SpaceRaceScene", "SpaceRaceEngine"),
+            ("SpaceRaceTutorialScene", "SpaceRaceEngineTutorial"),
+            ("D2", "D2Engine"),
+            ("LetterNumberSpan", "LetterNumberSpanEngine"),
+            ("Flanker", "FlankerEngine"),
+            ("nearTransferTask", "NearTransferEngine"),
+            ("RuleSwitch", "RuleSwitchEngine"),
+            ("PLAssessmentEditorScene", "PLAssessmentSettingsUI"),
+            ("PLABTaskScene", "PL.ABTaskEngine"),
+            ("PLYesNoTaskScene", "PL.YesNoTaskEngine"),
+            ("PLPeripheryTaskScene", "PeripheryTaskEngine"),
+            ("PLTLTaskScene", "TLTaskEngine"),
+            ("PLLandoltCTaskScene", "LandoltCTaskEngine"),
+            ("PLLuminanceScene", "PL.LuminanceCalibrationUI"),
+            ("PodViewCalibrationScene", "Pod.ViewPodCalibrationPanel"),
+            ("PASATPlusScene", "PasatPlusEngine"),
+            ("PASATPlusTrainingScene", "PasatPlusTrainingModePanel"),
+            ("MagnitudeComparisonTaskScene", "MagnitudeComparisonTaskModePanel"),
+            ("NumberLineTaskScene", "NumberLineTaskModePanel"),
+            ("RunningSpanTaskScene", "RunningSpanTaskModePanel"),
+            ("NumericalStroopTaskScene", "NumericalStroopTaskModePanel"),
+            ("VisionContourTaskScene", "Vision.GaborContourTaskEngine"),
+            ("VisionContourTutorialScene", "Vision.GaborContourTutorialEngine"),
+            ("ER40Scene", "ER40Engine"),
+            ("PodYesNoTaskScene", "PodYesNoTaskEngine"),
+            ("PodOpenIntervalTaskScene", "PodOpenIntervalTaskEngine"),
+            ("PodCustomSelectionTaskScene", "PodCustomSelectionTaskEngine"),
+            ("PodAmbientNoiseMonitoringScene", "AmbientNoiseMonitorPanelUI"),
+            ("ControlledEditorScene", "ControlledSettingsUI"),
+            ("KnowledgeBuildersScene", "KBModePanel"),
+        };
+
+        /// <summary>The MenuManager of the booted main scene.</summary>
+        public static MenuManager Menu { get; private set; }
+
+        /// <summary>
+        /// Registers the scene table and creates the main scene with MenuManager: its Awake opens the Settings screen,
+        /// which shows after a few frames.
+        /// </summary>
+        public static MenuManager Boot()
+        {
+            Player.Install();
+            foreach ((string scene, string panel) in Scenes)
+            {
+                SceneTable.Register(scene, FindPanelType(panel));
+            }
+
+            var main = new GameObject("Main");
+            main.AddComponent<RectTransform>();
+            main.AddComponent<EventSystem>();
+            Menu = main.AddComponent<MenuManager>();
+            Player.Run(0.5f);
+            return Menu;
+        }
+
+        /// <summary>The panel type by its full name, or by its simple name when that is unique among the panels.</summary>
+        private static Type FindPanelType(string name)
+        {
+            Type[] types = typeof(MenuManager).Assembly.GetTypes();
+            Type exact = types.FirstOrDefault(t => t.FullName == name);
+            if (exact != null)
+            {
+                return exact;
+            }
+            Type[] matches = types.Where(t => t.Name == name && typeof(MonoBehaviour).IsAssignableFrom(t)).ToArray();
+            if (matches.Length != 1)
+            {
+                throw new InvalidOperationException($"Panel type {name}: {matches.Length} matches");
+            }
+            return matches[0];
+        }
+
+        /// <summary>Every active UI element, one a line: [Kind] path "label".</summary>
+        public static List<string> Screen()
+        {
+            var lines = new List<string>();
+            foreach (GameObject root in Player.Roots)
+            {
+                Walk(root, root.name, lines);
+            }
+            return lines;
+        }
+
+        private static void Walk(GameObject go, string path, List<string> lines)
+        {
+            if (!go.activeSelf)
+            {
+                return;
+            }
+            string line = Describe(go, path);
+            if (line != null)
+            {
+                lines.Add(line);
+            }
+            foreach (Transform child in go.transform)
+            {
+                Walk(child.gameObject, path + "/" + child.name, lines);
+            }
+        }
+
+        private static string Describe(GameObject go, string path)
+        {
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                switch (c)
+                {
+                    case Button _:
+                        return $"[Button] {path} \"{Label(go)}\"";
+                    case InputField field:
+                        return $"[Input] {path} \"{field.text}\"";
+                    case Toggle toggle:
+                        return $"[Toggle] {path} {(toggle.isOn ? "on" : "off")}";
+                    case Dropdown dropdown:
+                        return $"[Dropdown] {path} \"{(dropdown.options.Count > dropdown.value ? dropdown.options[dropdown.value].text : "")}\"";
+                    case TMP_Dropdown tmpDropdown:
+                        return $"[Dropdown] {path} \"{(tmpDropdown.options.Count > tmpDropdown.value ? tmpDropdown.options[tmpDropdown.value].text : "")}\"";
+                    case Slider slider:
+                        return $"[Slider] {path} {slider.value.ToString(CultureInfo.InvariantCulture)}";
+                }
+            }
+            foreach (Component c in go.GetComponents<Component>())
+            {
+                if (c is Text text && !string.IsNullOrEmpty(text.text))
+                {
+                    return $"[Text] {path} \"{text.text}\"";
+                }
+                if (c is TMP_Text tmp && !string.IsNullOrEmpty(tmp.text))
+                {
+                    return $"[Text] {path} \"{tmp.text}\"";
+                }
+            }
+            return null;
+        }
+
+        private static string Label(GameObject go)
+        {
+            foreach (Text text in go.GetComponents<Text>().Concat(go.GetComponentsInChildren<Text>()))
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    return text.text;
+                }
+            }
+            foreach (TMP_Text text in go.GetComponents<TMP_Text>().Concat(go.GetComponentsInChildren<TMP_Text>()))
+            {
+                if (!string.IsNullOrEmpty(text.text))
+                {
+                    return text.text;
+                }
+            }
+            return "";
+        }
+
+        /// <summary>The active element whose label or name is the given one, or whose path ends with it.</summary>
+        public static GameObject Find(string name)
+        {
+            var found = new List<(GameObject go, string path)>();
+            foreach (GameObject root in Player.Roots)
+            {
+                Collect(root, root.name, found);
+            }
+            (GameObject go, string path) match = found.LastOrDefault(x => x.go.GetComponents<Selectable>().Any() && Label(x.go) == name);
+            if (match.go == null)
+            {
+                match = found.LastOrDefault(x => x.go.name == name || x.path.EndsWith("/" + name, StringComparison.Ordinal));
+            }
+            return match.go;
+        }
+
+        private static void Collect(GameObject go, string path, List<(GameObject, string)> found)
+        {
+            if (!go.activeSelf)
+            {
+                return;
+            }
+            found.Add((go, path));
+            foreach (Transform child in go.transform)
+            {
+                Collect(child.gameObject, path + "/" + child.name, found);
+            }
+        }
+
+        /// <summary>Runs one command line; returns false for quit. Afterwards the frames run for 0.1 s.</summary>
+        public static bool Execute(string line, Action<string> output)
+        {
+            string[] parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+            {
+                return true;
+            }
+            string argument = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0])
+            {
+                case "quit":
+                    return false;
+                case "screen":
+                    Screen().ForEach(output);
+                    return true;
+                case "wait":
+                    Player.Run(float.Parse(argument, CultureInfo.InvariantCulture));
+                    return true;
+                case "click":
+                    Report(HostInput.Click(Find(argument)), line, output);
+                    break;
+                case "key":
+                    Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), argument, true));
+                    break;
+                case "type":
+                case "select":
+                    {
+                        (GameObject target, string value) = SplitTarget(argument);
+                        Report(parts[0] == "type" ? HostInput.Type(target, value) : HostInput.Select(target, value), line, output);
+                        break;
+                    }
+                case "drag":
+                    {
+                        string[] words = argument.Split(' ');
+                        var delta = new Vector2(float.Parse(words[words.Length - 2], CultureInfo.InvariantCulture),
+                            float.Parse(words[words.Length - 1], CultureInfo.InvariantCulture));
+                        Report(HostInput.Drag(Find(string.Join(" ", words.Take(words.Length - 2))), delta), line, output);
+                        break;
+                    }
+                default:
+                    output($"unknown command: {parts[0]}");
+                    return true;
+            }
+            Player.Run(0.1f);
+            return !Application.isQuitRequested;
+        }
+
+        /// <summary>The element named by the longest prefix of the words that names one, and the rest as the value.</summary>
+        private static (GameObject, string) SplitTarget(string argument)
+        {
+            string[] words = argument.Split(' ');
+            for (int n = words.Length - 1; n >= 1; n--)
+            {
+                GameObject target = Find(string.Join(" ", words.Take(n)));
+                if (target != null)
+                {
+                    return (target, string.Join(" ", words.Skip(n)));
+                }
+            }
+            return (null, "");
+        }
+
+        private static void Report(bool reached, string line, Action<string> output)
+        {
+            if (!reached)
+            {
+                output($"not reached: {line}");
+            }
+        }
+    }
+}
