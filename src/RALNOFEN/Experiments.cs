@@ -1,8 +1,7 @@
 namespace RALNOFEN
 {
     /// <summary>
-    /// The app's experiment definitions. STMTask imports STMBlocks with `using static` and calls none of its
-    /// members, so none are written.
+    /// The app's experiment definitions.
     /// </summary>
     public static class Experiments
     {

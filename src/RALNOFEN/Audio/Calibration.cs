@@ -117,7 +117,7 @@ namespace RALNOFEN.Audio
             return (ReferenceRMS * Math.Pow(10.0, (levelSPL - left) / 20.0), ReferenceRMS * Math.Pow(10.0, (levelSPL - right) / 20.0));
         }
 
-        // Loads the file once per data folder (tests and runs may point PROGRAM_DATA elsewhere).
+        // Loads the file once per data folder, again when PROGRAM_DATA points elsewhere.
         private static void Load()
         {
             string path = FilePath;

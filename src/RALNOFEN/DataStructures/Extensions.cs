@@ -1,7 +1,7 @@
 namespace RALNOFEN.DataStructures
 {
     /// <summary>
-    /// Extension helpers of the data structures. FlankerEngine imports its static members and uses none of them.
+    /// Extension helpers of the data structures.
     /// </summary>
     public static class Extensions
     {

@@ -4,12 +4,12 @@ using System.Globalization;
 namespace RALNOFEN.IO
 {
     /// <summary>
-    /// The calls the app made into the operating system. Here there is no sound mixer and no paired
-    /// Bluetooth device: two settings stand in for them.
+    /// The calls the app makes into the operating system: the system volume and the paired pod's port,
+    /// each read from a setting.
     /// </summary>
     public static class NativeMethods
     {
-        /// <summary>Environment variable naming the serial port of the pod stand-in; no pod when unset.</summary>
+        /// <summary>Environment variable naming the serial port of the paired pod; no pod when unset.</summary>
         public const string PodPortVariable = "PROGRAM_POD";
 
         /// <summary>Environment variable holding the system volume (0 to 1); full volume when unset.</summary>

@@ -1,7 +1,7 @@
 namespace RALNOFEN.Localization
 {
     /// <summary>
-    /// The panels' shared strings. Named by ReadingSpeedTaskEngine's alias, which uses none of them.
+    /// The panels' shared strings.
     /// </summary>
     public static class PanelStrings
     {

@@ -1,7 +1,7 @@
 namespace RALNOFEN.Mathematics
 {
     /// <summary>
-    /// A random number source for programmers' use. Named by ReadingSpeedTaskEngine's alias, which uses none of its members.
+    /// A random number source for programmers' use.
     /// </summary>
     public class ProgrammerRng
     {
