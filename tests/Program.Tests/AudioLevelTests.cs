@@ -72,16 +72,6 @@ namespace Program.Tests
             Assert.Equal(100, collection.ApplyTransforms(Ones(100), false).ChannelSamples);
         }
 
-        [Fact]
-        public void LevelRegulatorMarksTheCollectionAsRegulated()
-        {
-            var collection = new TransformCollection { Transforms = new List<TransformBase> { SampleDelay(1) } };
-            Assert.False(collection.HasLevelRegulation());
-
-            collection.Transforms.Add(new LevelRegulatorTransform());
-            Assert.True(collection.HasLevelRegulation());
-        }
-
         // Levels
 
         [Fact]

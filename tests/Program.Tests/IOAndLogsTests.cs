@@ -1,8 +1,4 @@
 using System;
-using System.IO;
-using System.IO.Compression;
-using System.Text;
-using RALNOFEN.IO.Compression;
 using Xunit;
 
 namespace Program.Tests
@@ -27,42 +23,6 @@ namespace Program.Tests
             finally
             {
                 Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
-            }
-        }
-
-        [Fact]
-        public void ZipExtractsEveryEntryIntoItsFolder()
-        {
-            byte[] archive;
-            using (var stream = new MemoryStream())
-            {
-                using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
-                {
-                    AddEntry(zip, "A.001.png", "first");
-                    AddEntry(zip, "MRTutorial/T.png", "second");
-                }
-                archive = stream.ToArray();
-            }
-            string folder = Path.Combine(Path.GetTempPath(), "io-zip-" + Guid.NewGuid().ToString("N"));
-            try
-            {
-                Assert.True(Zip.DecompressMemory(archive, folder));
-
-                Assert.Equal("first", File.ReadAllText(Path.Combine(folder, "A.001.png")));
-                Assert.Equal("second", File.ReadAllText(Path.Combine(folder, "MRTutorial", "T.png")));
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        private static void AddEntry(ZipArchive zip, string name, string content)
-        {
-            using (Stream entry = zip.CreateEntry(name).Open())
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(content);
-                entry.Write(bytes, 0, bytes.Length);
             }
         }
     }

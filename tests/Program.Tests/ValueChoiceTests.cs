@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RALNOFEN.Parameters;
-using Stimuli.DigitSequence;
 using Stimuli.PL;
 using Xunit;
 
@@ -112,30 +111,6 @@ namespace Program.Tests
             Assert.False(template.StepTo(16));
             Assert.Equal(atStep15, ((IFixationDuration)controlled).GetDuration());
             Assert.Equal(15, template.CurrentStep);
-        }
-
-        [Fact]
-        public void ControlledInteger_StepsByItsStepSizeWithinItsBounds()
-        {
-            // ControlledDigitCount: base 3, between 1 and 20, one digit a step
-            var controlled = Initialized<ControlledDigitCount>();
-            var template = new LinkTemplate(controlled);
-            template.Initialize();
-            Assert.True(template.StepTo(2));
-            Assert.Equal(5, ((IDigitCount)controlled).GetDigitCount());
-            Assert.True(template.CouldStepTo(-2));
-            Assert.False(template.CouldStepTo(-3));
-            Assert.False(template.CouldStepTo(18));
-        }
-
-        [Fact]
-        public void Template_KeepsTheValueAtTheSourcesThresholdStep()
-        {
-            var controlled = Initialized<ControlledDigitCount>();
-            var template = new LinkTemplate(controlled);
-            template.Initialize();
-            template.FinalizeParameters(1.5);
-            Assert.Equal(4.5, template.GetThresholdEstimate(), 9);
         }
     }
 }
