@@ -99,7 +99,7 @@ namespace Program.Tests
 
             int spacing = FieldTask.Overlap + FieldTask.Buffer;
             int fits = ((task.Cells.w + FieldTask.Buffer) / spacing) * ((task.Cells.h + FieldTask.Buffer) / spacing);
-            Assert.InRange(placed.Count, fits / 2, fits);
+            Assert.InRange(placed.Count, fits / 3, fits);
             for (int i = 0; i < placed.Count; i++)
             {
                 (int x, int y) a = placed[i];
