@@ -16,7 +16,7 @@ namespace Host
     /// The host's part of the program: the scene table (the panel each scene of MenuManager.GetScene holds), the
     /// boot of the main scene with MenuManager, as the engine starts it, and the typed commands on the frame loop.
     /// </summary>
-    public static class ProgramHost
+    public static partial class ProgramHost
     {
         private static readonly (string scene, string panel)[] Scenes =
         {
@@ -96,17 +96,63 @@ namespace Host
         public static MenuManager Boot()
         {
             Player.Install();
+            var setups = new Dictionary<string, Action<Component>>();
+            SetupBattery(setups);
+            SetupCognitive(setups);
+            SetupMath(setups);
+            SetupAct(setups);
+            SetupAuditory(setups);
+            SetupVision(setups);
+            SetupPod(setups);
             foreach ((string scene, string panel) in Scenes)
             {
-                SceneTable.Register(scene, FindPanelType(panel));
+                setups.TryGetValue(scene, out Action<Component> setup);
+                SceneTable.Register(scene, FindPanelType(panel), setup);
             }
 
             var main = new GameObject("Main");
             main.AddComponent<RectTransform>();
             main.AddComponent<EventSystem>();
+            // The main scene's window manager (internal to the app), which the battery runner sets up for each battery.
+            main.AddComponent(typeof(MenuManager).Assembly.GetType("ACT.Utility.WindowManager"));
             Menu = main.AddComponent<MenuManager>();
             Player.Run(0.5f);
             return Menu;
+        }
+
+        // What each scene file would have set on its panel before Awake (structure, array lengths, values), by scene
+        // name; each task group's part of this class adds its scenes' setups.
+        static partial void SetupBattery(Dictionary<string, Action<Component>> setups);
+        static partial void SetupCognitive(Dictionary<string, Action<Component>> setups);
+        static partial void SetupMath(Dictionary<string, Action<Component>> setups);
+        static partial void SetupAct(Dictionary<string, Action<Component>> setups);
+        static partial void SetupAuditory(Dictionary<string, Action<Component>> setups);
+        static partial void SetupVision(Dictionary<string, Action<Component>> setups);
+        static partial void SetupPod(Dictionary<string, Action<Component>> setups);
+
+        /// <summary>Sets a serialized field of a component, as a scene file does.</summary>
+        public static void SetField(object component, string field, object value)
+        {
+            for (Type t = component.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
+                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    info.SetValue(component, value);
+                    return;
+                }
+            }
+            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
+        }
+
+        /// <summary>A new child object of the parent, with a RectTransform.</summary>
+        public static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.AddComponent<RectTransform>();
+            child.transform.SetParent(parent.transform, false);
+            return child;
         }
 
         /// <summary>The panel type by its full name, or by its simple name when that is unique among the panels.</summary>

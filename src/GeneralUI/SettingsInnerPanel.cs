@@ -71,8 +71,12 @@ public class SettingsInnerPanel : ModePanel
         ShowPage(currentPage != null ? currentPage : userIDMenu);
     }
 
+    /// <summary>The screen leaves: a page that still shows (a swipe away, not a scene switch) lets go of what it plays.</summary>
     public override void FocusLost()
     {
-        currentPage?.FocusLost();
+        if (currentPage != null && currentPage.gameObject.activeInHierarchy)
+        {
+            currentPage.FocusLost();
+        }
     }
 }

@@ -125,6 +125,7 @@ public class MenuManager : MonoBehaviour
 
     void Awake()
     {
+        RALNOFEN.Utility.Epoch.Init();
         modalDialog.Initialize();
         modalListDialog.Initialize();
 

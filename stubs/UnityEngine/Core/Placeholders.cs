@@ -1,7 +1,7 @@
 // Part of the UnityEngine stand-in (not a Unity type): blank placeholders for what unwritten scenes and prefabs would hold.
 // When a component is added, each null serialized reference of a UnityEngine.Object type gets a child object named after the
 // field (holding a component of the field's type, or blank; a prefab placeholder for a 'Prefab'/'Template' field), or a
-// blank asset; null serialized arrays and lists become empty
+// blank asset; a reference to an app component that the object or one above it holds is linked to that one; null serialized arrays and lists become empty
 // and null [Serializable] classes get an instance. A placeholder object answers GetComponent by adding what it lacks.
 using System;
 using System.Collections;
@@ -152,6 +152,16 @@ namespace UnityEngine.StandIn
             if (fieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(fieldType))
             {
                 Type concrete = fieldType == typeof(GameObject) ? fieldType : Concrete(fieldType);
+                // An app component that an object above already holds is the one the scene would have linked.
+                for (Transform t = owner.transform; concrete != null && concrete != typeof(GameObject)
+                    && fieldType.Assembly != typeof(Object).Assembly && t != null; t = t.parent)
+                {
+                    Component above = t.gameObject.FindComponent(fieldType);
+                    if (above != null)
+                    {
+                        return above;
+                    }
+                }
                 if (concrete == null || owner.placeholderDepth >= MaxDepth)
                 {
                     return null;

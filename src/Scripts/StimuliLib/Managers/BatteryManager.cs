@@ -562,6 +562,7 @@ public static class BatteryManager
                     try
                     {
                         scriptStageInfo.Execute(scriptContext);
+                        LogManager.LogControlled(scriptStageInfo, Time.time, scriptContext.Serialize());
                         return RunNextStage();
                     }
                     catch (ScriptRuntimeException ex)

@@ -16,6 +16,9 @@ public class InstructionsPanelUI : ModePanel
     [SerializeField] private Button quitButton = null;
 
     private StatusPanel statusPanel;
+    private Stimuli.InstructionsStageInfo stageInfo;
+    private RALNOFEN.Scripting.GlobalRuntimeContext scriptContext;
+    private double startTime;
 
     private void Awake()
     {
@@ -30,6 +33,9 @@ public class InstructionsPanelUI : ModePanel
 
     public void ShowInstructions(Stimuli.InstructionsStageInfo stageInfo, RALNOFEN.Scripting.GlobalRuntimeContext scriptContext)
     {
+        this.stageInfo = stageInfo;
+        this.scriptContext = scriptContext;
+        startTime = Time.time;
         headerText.text = stageInfo.HeaderText;
         bodyText.text = stageInfo.InstructionsText;
         continueButton.gameObject.SetActive(true);
@@ -46,8 +52,10 @@ public class InstructionsPanelUI : ModePanel
         statusPanel.gameObject.SetActive(false);
     }
 
+    /// <summary>The instructions were read: the battery log notes the stage, and the battery goes on.</summary>
     private void ContinueButtonPressed()
     {
+        LogManager.LogControlled(stageInfo, startTime, scriptContext.Serialize());
         BatteryManager.AdvanceBatteryStage();
     }
 
