@@ -42,6 +42,20 @@ namespace Program.Tests.Jobs
 
         public List<string> Screen => ProgramHost.Screen();
 
+        /// <summary>
+        /// Saves a battery of the given stages (as the battery editor saves one), then, from the settings screen, opens
+        /// it from Manage in the battery editor and runs it.
+        /// </summary>
+        public HostSession RunBattery(string name, params Stimuli.BatteryStageInfo[] stages)
+        {
+            var battery = new Stimuli.BatteryInfo(name, "", stages);
+            Assert.Equal(SaveDataResult.SavedNew, Serialization.BatterySerialization.AddBattery(battery));
+            return Do("click continueButton", "click manageButton", "click " + name, "click openButton", "click runButton", "wait 0.5");
+        }
+
+        /// <summary>Whether a line of the screen starts with the given text.</summary>
+        public bool Shows(string start) => Screen.Any(line => line.StartsWith(start, StringComparison.Ordinal));
+
         /// <summary>The lines of the newest log file whose name holds the given part, under the data folder.</summary>
         public string[] Log(string namePart)
         {
