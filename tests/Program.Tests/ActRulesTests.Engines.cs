@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    public class ActWaitingRulesTests
+    public class ActEngineRulesTests
     {
         [Fact]
         public void AvdatAnswerIsRightOnlyWithEveryDigitInPlace()

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // The auditory yes/no engine's decision rule (waits for the cycle: the engine needs BatteryManager and LogManager).
+    // The auditory yes/no engine's decision rule.
     public partial class AuditoryRulesTests
     {
         [Fact]

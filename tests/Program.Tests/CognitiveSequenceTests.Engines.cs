@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // The rules of the cognitive tasks whose engines are in the not-yet-built cycle: the dogs-and-monkeys and
-    // rule-switch sequence generators (private classes of their engines) and letter-number span scoring.
+    // The rules inside the cognitive engines: the dogs-and-monkeys and rule-switch sequence generators (private
+    // classes of their engines) and letter-number span scoring.
     public partial class CognitiveSequenceTests
     {
         private static List<object> Generate(Type engine, string generator, params int[] counts)

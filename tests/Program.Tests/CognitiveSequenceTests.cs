@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Program.Tests
 {
-    // Rules of the cognitive tasks: the n-back trial lists and level algorithm (plus, in Waiting/, the
+    // Rules of the cognitive tasks: the n-back trial lists and level algorithm (plus, in the .Engines part, the
     // dogs-and-monkeys and rule-switch sequence generators and letter-number span scoring).
     // The n-back algorithm stores its levels in PlayerData, hence the shared collection.
     [Collection("ProgramEnvironment")]
