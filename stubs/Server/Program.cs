@@ -1,5 +1,5 @@
-// Stand-in for the app's web servers: module and image downloads, the standards store, the study server and the
-// sound-level meter. The app reaches it when PROGRAM_SERVER is set (see RALNOFEN.Web.Web.Resolve).
+// Stand-in for the app's web servers: module and image downloads, the standards store and the study server.
+// The app reaches it when PROGRAM_SERVER is set (see RALNOFEN.Web.Web.Resolve).
 //   dotnet run --project stubs/Server -- --root DIR --port N
 //   dotnet run --project stubs/Server -- --make DIR    (writes the app's downloads into DIR, see DataMaker)
 // GET /a/b answers the file DIR/a/b (404 when missing). POST and PUT keep their body in DIR/posted/ and answer the
