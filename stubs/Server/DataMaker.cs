@@ -21,6 +21,7 @@ namespace StandInServer
             WriteVision(root);
             WritePod(root);
             WriteBattery(root);
+            WriteFlow(root);
         }
 
         static partial void WriteCognitive(string root);
@@ -31,6 +32,7 @@ namespace StandInServer
         static partial void WriteVision(string root);
         static partial void WritePod(string root);
         static partial void WriteBattery(string root);
+        static partial void WriteFlow(string root);
 
         private static void WriteFile(string root, string relative, byte[] bytes)
         {

@@ -67,6 +67,8 @@ namespace Program.Tests.Jobs
 
         public void Dispose()
         {
+            // The app's logs end as at quitting, before their folder goes.
+            LogManager.ClearAllLogs();
             Player.Reset();
             Environment.SetEnvironmentVariable("PROGRAM_DATA", previousData);
             try

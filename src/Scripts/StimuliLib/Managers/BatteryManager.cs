@@ -320,6 +320,8 @@ public static class BatteryManager
 
     public static void RunServerBattery(BatteryInfo batteryInfo, ServerBatteryStageInfo serverBatteryStageInfo)
     {
+        // A served battery was not verified before the run: its stages parse their scripts here.
+        ProcessAndVerifyBatteryHelper(batteryInfo.Stages, new InputRectificationContainer(), out _);
         batteryStageRunner.AddServerBattery(batteryInfo, serverBatteryStageInfo);
     }
 
