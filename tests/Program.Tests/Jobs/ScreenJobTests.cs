@@ -6,6 +6,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using RALNOFEN.Artemis.Stimuli;
+using RALNOFEN.Audio;
+using RALNOFEN.Audio.Audiometry;
 using RALNOFEN.IO;
 using RALNOFEN.Parameters;
 using RALNOFEN.Web;
@@ -183,6 +185,243 @@ namespace Program.Tests.Jobs
                 Assert.Single(host.Screen, line => line.Contains("batteryStageScrollArea/StageButton"));
                 host.Do("click runButton", "wait 0.5");
                 Assert.True(host.Shows("[Text] InstructionsScene/bodyText \"Edited\""));
+            }
+        }
+
+        [Fact]
+        public void TheAssessmentEditorSavesAnEditedSharedAssessment()
+        {
+            using (var host = new HostSession())
+            {
+                host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
+                    "type Assessment Name/Assessment Name Tone1", "click Add As Local/Add As Local", "click submitButton",
+                    "click editStageButton", "wait 0.5", "type Maximum Trials/Maximum Trials 20", "click saveButton");
+                Assert.True(host.Shows("[Text] Main/modalDialog/Title \"Overwrite Assessment?\""));
+                host.Do("click Overwrite", "click OK", "click cancelButton", "wait 0.5");
+
+                string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Assessments", "Tone1.json"));
+                Assert.Contains("\"TrialLimit\": 20", saved);
+                Assert.True(host.Shows("[Button] BatteryEditorScene/batteryStageScrollView/Viewport/batteryStageScrollArea/StageButton \"Shared: Tone1\""));
+            }
+        }
+
+        [Fact]
+        public void ThePLAssessmentEditorUpdatesItsStageInTheSavedBattery()
+        {
+            using (var host = new HostSession())
+            {
+                host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
+                    "select typeDropdown New PL Assessment", "type Assessment Name/Assessment Name Vis1", "click submitButton",
+                    "click editStageButton", "wait 0.5", "type Trials/Trials 7", "click saveButton", "click OK",
+                    "click cancelButton", "wait 0.5", "type batteryNameInputField Seeing", "click saveButton", "click OK");
+
+                string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Batteries", "Seeing.json"));
+                Assert.Contains("\"Vis1\"", saved);
+                Assert.Matches("\"TrialCount\":\\s*7", saved);
+            }
+        }
+
+        [Fact]
+        public void TheControlledStageEditorUpdatesItsPodStageInTheSavedBattery()
+        {
+            using (var host = new HostSession())
+            {
+                host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
+                    "select typeDropdown New Pod Stage", "select Pod Stage Type/Pod Stage Type Pod Yes/No Task",
+                    "type Stage Name/Stage Name Beeps", "click submitButton",
+                    "click editStageButton", "wait 0.5", "type Frequency/Frequency 2000", "click saveButton", "click OK",
+                    "click cancelButton", "wait 0.5", "type batteryNameInputField Hearing", "click saveButton", "click OK");
+
+                string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Batteries", "Hearing.json"));
+                Assert.Contains("\"Beeps\"", saved);
+                Assert.Matches("\"Frequency\":\\s*2000", saved);
+            }
+        }
+
+        [Fact]
+        public void ManageOpensAnAssessmentInItsEditorAndDeletesABattery()
+        {
+            using (var host = new HostSession())
+            {
+                var assessment = new AssessmentInfo();
+                assessment.InitializeProperties();
+                assessment.Name = "Kept";
+                Assert.Equal(SaveDataResult.SavedNew, AssessmentSerialization.AddSharedAssessment(assessment));
+                Assert.Equal(SaveDataResult.SavedNew, BatterySerialization.AddBattery(new BatteryInfo("Old", "", new BatteryStageInfo[] { Instructions("Old") })));
+
+                host.Do("click continueButton", "click manageButton", "wait 0.5", "click Kept", "click openButton", "wait 0.5");
+                Assert.True(host.Shows("[Input] AssessmentEditorScene/generalSettingsPanel/widgetArea/Assessment Name/Assessment Name \"Kept\""));
+
+                host.Do("click cancelButton", "wait 0.5", "click Old", "click deleteButton", "click Yes", "wait 0.5");
+                Assert.False(File.Exists(Path.Combine(host.DataFolder, "Batteries", "Old.json")));
+                Assert.False(host.Shows("[Button] ManageEditorScene/batteryListArea/Old"));
+                Assert.True(host.Shows("[Button] ManageEditorScene/assessmentListArea/Kept"));
+            }
+        }
+
+        [Fact]
+        public void ReportsListTheRunBatteryAndTheLogsItWrote()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Seen", Instructions("Hello"));
+                host.Do("click continueButton", "wait 1", "click cancelButton", "wait 0.5", "click backButton", "wait 0.5",
+                    "click viewReportsButton", "wait 0.5");
+                string report = host.Screen.Single(line => line.StartsWith("[Button] ViewReportsScene/reportListArea/Seen "));
+                host.Do("click " + report.Split('"')[1]);
+
+                string contents = host.Screen.Single(line => line.StartsWith("[Text] ViewReportsScene/reportContentsText"));
+                Assert.Contains("Battery: Seen", contents);
+                Assert.Contains("_Battery_", contents);
+            }
+        }
+
+        [Fact]
+        public void VisualizationShowsTheAssessmentOpenedInTheEditor()
+        {
+            using (var host = new HostSession())
+            {
+                var assessment = new AssessmentInfo();
+                assessment.InitializeProperties();
+                assessment.Name = "Sweep";
+                var tone = new FrequencyModulationStimulus();
+                tone.InitializeProperties();
+                tone.ItemTitle = "FM";
+                assessment.StimulusCollection.Stimuli.Add(tone);
+                assessment.BuildPartialPropertyGroup();
+                Assert.Equal(SaveDataResult.SavedNew, AssessmentSerialization.AddSharedAssessment(assessment));
+
+                host.Do("click continueButton", "click manageButton", "wait 0.5", "click Sweep", "click openButton", "wait 0.5",
+                    "click visualizeButton", "wait 0.5");
+                if (host.Shows("[Text] InstructionsScene/headerText \"Level Regulation Warning\""))
+                {
+                    host.Do("click continueButton", "wait 0.5");
+                }
+
+                Assert.True(host.Shows("[Text] VisualizationScene/visualizationTitle \"Sweep\""), string.Join("\n", host.Screen));
+                Assert.False(host.Shows("[Text] Main/modalDialog/Title"), string.Join("\n", host.Screen));
+                host.Do("click closeButton", "wait 0.5");
+                Assert.True(host.Shows("[Button] AssessmentEditorScene/visualizeButton"));
+            }
+        }
+
+        [Fact]
+        public void TheSoundLevelWarningHoldsTheBatteryUntilTheVolumeIsFull()
+        {
+            using (var host = new HostSession())
+            {
+                var options = new SoundLevelDialog.SoundConfigurationOptions();
+                options.InitializeProperties();
+                options.RequireFullVolume = true;
+                WithSetting(NativeMethods.VolumeVariable, "0.5", () =>
+                {
+                    host.RunBattery("Loud", Stage<ConfigurationStageInfo>(s => s.BatteryStageConfiguration = options), Instructions("Loud enough"));
+                    Assert.True(host.Shows("[Text] InstructionsScene/headerText \"Volume Warning\""));
+                    host.Do("click continueButton", "wait 0.5");
+                    Assert.Contains(host.Screen, line => line.StartsWith("[Text] SoundLevelWarningScene/warningText") && line.Contains("(System volume: 50%)"));
+                    host.Do("click continueButton", "wait 0.5");
+                    Assert.True(host.Shows("[Text] SoundLevelWarningScene/warningText"));
+                });
+                WithSetting(NativeMethods.VolumeVariable, "1", () => host.Do("click continueButton", "wait 0.5"));
+
+                Assert.True(host.Shows("[Text] InstructionsScene/bodyText \"Loud enough\""));
+            }
+        }
+
+        [Fact]
+        public void ThePodCalibrationViewShowsTheSavedCalibrationsLevels()
+        {
+            using (var host = new HostSession())
+            {
+                AudiometricCalibration.InitiateCalibration(RETSPLManager.GetRETSPL("DD450"));
+                foreach (double level in new[] { 40.0, 60.0 })
+                {
+                    AudiometricCalibration.PushCalibrationValue(level, AudiometricCalibration.CalibrationSet.PureTone, 1000, AudioChannel.Left, 0.001 * level);
+                    AudiometricCalibration.PushCalibrationValue(level, AudiometricCalibration.CalibrationSet.PureTone, 1000, AudioChannel.Right, 0.002 * level);
+                }
+                AudiometricCalibration.FinalizeCalibrationResults();
+
+                host.Do("click podCalibrationTab", "click viewCalibrationButton", "wait 0.5");
+                Assert.True(host.Shows("[Dropdown] PodViewCalibrationScene/objects/frequencyDropdown \"1000 Hz\""), string.Join("\n", host.Screen));
+                Assert.False(host.Shows("[Text] PodViewCalibrationScene/objects/calibrationDateText \"No Calibration\""));
+                Assert.Equal(2, host.Screen.Count(line => line.Contains("/tableContent/")));
+
+                host.Do("click backButton", "wait 0.5");
+                Assert.True(host.Shows("[Button] SettingsMenuScene/podCalibrationPanel/viewCalibrationButton"));
+            }
+        }
+
+        [Fact]
+        public void ModulesDownloadTheDigitRecordingsFromTheServer()
+        {
+            using (var host = new HostSession())
+            using (var server = new ServerStandIn())
+            {
+                WithSetting(Web.ServerVariable, server.Address, () =>
+                {
+                    host.Do("click modulesTab", "click digitsButtonEnglish");
+                    WaitFor(host, "[Button] SettingsMenuScene/modulesUI/digitsButtonEnglish \"Redownload\"");
+                });
+
+                string[] digits = Directory.GetFiles(Path.Combine(host.DataFolder, "Modules", "Digits"), "*.wav", SearchOption.AllDirectories);
+                Assert.Equal(10, digits.Length);
+            }
+        }
+
+        [Fact]
+        public void StudyLoginRegistersANewUserAndOffersTheirFirstSession()
+        {
+            using (var host = new HostSession())
+            using (var server = new ServerStandIn())
+            {
+                WithSetting(Web.ServerVariable, server.Address, () =>
+                {
+                    host.Do("click createNewUserButton", "type modalDialog/Input Pat", "click OK");
+                    WaitFor(host, "[Button] SettingsMenuScene/userIDMenu/userButtonPanel/userButtonTemplate(Clone) \"Pat\"");
+                    host.Do("click Pat", "click startButton");
+                    WaitFor(host, "[Text] Main/modalDialog/Title \"Resume Session\"");
+                });
+
+                Assert.True(File.Exists(Path.Combine(host.DataFolder, "Protocols", "Pat.json")));
+                Assert.Contains("\"userName\":\"Pat\"", string.Join("\n", Directory.GetFiles(Path.Combine(server.Root, "posted")).Select(File.ReadAllText)));
+            }
+        }
+
+        // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
+        private sealed class ServerStandIn : IDisposable
+        {
+            private readonly Process process;
+
+            public ServerStandIn()
+            {
+                Root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
+                Run("--make", Root).WaitForExit();
+                int port = FreePort();
+                Address = $"http://localhost:{port}/";
+                process = Run("--root", Root, "--port", port.ToString());
+                process.StandardOutput.ReadLine();
+            }
+
+            public string Root { get; }
+            public string Address { get; }
+
+            private static Process Run(params string[] arguments)
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
+                foreach (string argument in arguments)
+                {
+                    start.ArgumentList.Add(argument);
+                }
+                return Process.Start(start);
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+                process.WaitForExit();
+                process.Dispose();
+                Directory.Delete(Root, true);
             }
         }
     }

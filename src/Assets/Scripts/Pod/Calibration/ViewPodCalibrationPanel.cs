@@ -11,7 +11,7 @@ namespace Pod
     /// Shows a pod calibration, two calibrations compared, or a validation: the date, the frequencies of the chosen
     /// source, one row a level at the chosen frequency, and the largest error.
     /// </summary>
-    public class ViewPodCalibrationPanel : MonoBehaviour
+    public class ViewPodCalibrationPanel : RALNOFEN.UI.Panels.ModePanel
     {
         [SerializeField]
         private ViewPodCalibrationObjects objects;
@@ -25,6 +25,15 @@ namespace Pod
         public void Initialize(MenuManager menuManager)
         {
             this.menuManager = menuManager;
+        }
+
+        // The calibration to show comes with the window state (the View... methods); focus changes nothing.
+        public override void FocusAcquired()
+        {
+        }
+
+        public override void FocusLost()
+        {
         }
 
         public void ViewSingleCalibration(CalibrationProfile profile)

@@ -38,6 +38,8 @@ namespace Stimuli.PL
 
             this.InitializeProperties();
             this.BuildPartialPropertyGroup();
+            // Initializing the properties set the name to its default.
+            PLAssessmentInfo.Name = name;
         }
 
         public LocalPLAssessmentStageInfo(PLAssessmentInfo assessmentInfo)
