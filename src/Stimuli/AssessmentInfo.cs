@@ -157,11 +157,12 @@ namespace Stimuli
         }
 
         /// <summary>
-        /// Writes the results to the script context (each control source's, then each unlinked template's threshold)
-        /// and returns each template's parameter with its threshold estimate, for the log.
+        /// Writes the results to the script context (the task's outputs under their keys, each control source's, then
+        /// each unlinked template's threshold) and returns each template's parameter with its threshold estimate, for the log.
         /// </summary>
         public JsonArray PopulateOutputs(GlobalRuntimeContext scriptContext)
         {
+            TaskConfiguration?.PopulateScriptContextOutputs(scriptContext);
             foreach (IControlSource controller in this.GetAll<IControlSource>())
             {
                 controller.PopulateScriptContext(scriptContext);

@@ -67,6 +67,8 @@ namespace Program.Tests.Jobs
 
         public void Dispose()
         {
+            // Ends the logs a stopped run leaves open, before their folder goes.
+            LogManager.ClearAllLogs();
             Player.Reset();
             Environment.SetEnvironmentVariable("PROGRAM_DATA", previousData);
             try

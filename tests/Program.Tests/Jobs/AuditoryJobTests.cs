@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+using RALNOFEN.Artemis.Stimuli;
+using RALNOFEN.Parameters;
+using RALNOFEN.Parameters.Algorithms.FixedCollection;
+using RALNOFEN.Parameters.Algorithms.FixedPresentation;
+using Stimuli;
+using Stimuli.FM;
+using Stimuli.Tasks;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The auditory assessments, each a local assessment stage run in a battery from the battery editor.
+    [Collection("ProgramEnvironment")]
+    public class AuditoryJobTests
+    {
+        [Fact]
+        public void YesNoTakesAYesAndANoIntoTheTrialLogAndCountsTheTrials()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new YesNoTask(), t =>
+                {
+                    t.Algorithm = Fixed(2);
+                    t.TrialCountKey = "trials";
+                });
+                host.RunBattery("YesNo", Stage("Tone", task, new FrequencyModulationStimulus()));
+                host.Do("click continueButton", "wait 3", "click yesButton", "wait 3", "click noButton", "wait 2");
+
+                string[] trials = host.Log("_Tone_");
+                Assert.Contains("\"TaskType\":\"YesNo\"", trials[0]);
+                Assert.Equal(new[] { "1", "0" }, Field(trials.Skip(1), "Response"));
+                AssertResult(host, "\"trials\":2");
+            }
+        }
+
+        [Fact]
+        public void OpenIntervalCountsAPressBeforeTheSoundAsAFalseAlarm()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new OpenIntervalTask(), t =>
+                {
+                    t.Algorithm = Fixed(1);
+                    t.PreStimulusIntervalMin = t.PreStimulusIntervalMax = 1000;
+                    t.FalseAlarmCountKey = "falseAlarms";
+                });
+                host.RunBattery("OpenInterval", Stage("Tone", task, new FrequencyModulationStimulus()));
+                host.Do("click continueButton", "wait 0.2", "click taskButton", "wait 1.5", "click taskButton", "wait 2");
+
+                Assert.Equal(new[] { "false", "true" }, Field(host.Log("_Tone_").Skip(1), "Correct"));
+                AssertResult(host, "\"falseAlarms\":1");
+            }
+        }
+
+        [Fact]
+        public void CustomSelectionAveragesTheChosenButtons()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new CustomSelectionTask(), t =>
+                {
+                    t.Algorithm = Configure(new FixedCollectionAlgorithm(), a => a.ResponseCount = 2);
+                    (t.Button1Text, t.Button2Text, t.Button3Text, t.Button4Text) = ("Soft", "Fine", "Loud", "Too loud");
+                    t.AverageResponseKey = "average";
+                });
+                host.RunBattery("CustomSelection", Stage("Tone", task, new FrequencyModulationStimulus()));
+                host.Do("click continueButton", "wait 3", "click button2", "wait 3", "click button4", "wait 2");
+
+                Assert.Equal(new[] { "2", "4" }, Field(host.Log("_Tone_").Skip(1), "Response"));
+                AssertResult(host, "\"average\":3");
+            }
+        }
+
+        [Fact]
+        public void DialLogsTheStepsPlayedAndSubmitted()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new DialTask(), t =>
+                {
+                    t.Algorithm = Configure(new FixedCollectionAlgorithm(), a => a.ResponseCount = 2);
+                    t.OutputStepValueKey = "step";
+                });
+                host.RunBattery("Dial", Stage("Tone", task, new FrequencyModulationStimulus()));
+                // The dial turns while held, which a click is not: both answers are the untouched dial.
+                host.Do("click continueButton", "wait 3", "click submitButton", "wait 3", "click submitButton", "wait 2");
+
+                Assert.Equal(new[] { "0", "1" }, Field(host.Log("_Tone_").Skip(1), "Trial"));
+                AssertResult(host, "\"step\":0");
+            }
+        }
+
+        [Fact]
+        public void QAAQMarksTheChosenIntervalRightOrWrong()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new QAAQTask(), t => t.Algorithm = Fixed(2));
+                host.RunBattery("QAAQ", Stage("Tone", task, new FrequencyModulationStimulus()));
+                // Each trial plays its four intervals before the two alternatives take a tap: the right one, then the other.
+                host.Do("click continueButton", "wait 8");
+                host.Do(Engine("QAAQTaskEngine", "targetTrial").ToString() == "Alt1" ? "click alt1Button" : "click alt2Button", "wait 8");
+                host.Do(Engine("QAAQTaskEngine", "targetTrial").ToString() == "Alt1" ? "click alt2Button" : "click alt1Button", "wait 2");
+
+                Assert.Equal(new[] { "true", "false" }, Field(host.Log("_Tone_").Skip(1), "CorrectResponse"));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+        }
+
+        [Fact]
+        public void ReabxSwipeSortsTheCardsToTargetOrStandard()
+        {
+            using (var host = new HostSession())
+            {
+                var task = Configure(new Stimuli.REABXTask.REABXTask(), t =>
+                {
+                    t.Algorithm = Fixed(1);
+                    t.TrialsPerBlock = 2;
+                    t.TargetsPerBlock = 1;
+                    t.ShowTargetCue = t.ShowStandardCue = Stimuli.REABXTask.PrecursorDisplay.Never;
+                });
+                host.RunBattery("Reabx", Stage("Tone", task, new FrequencyModulationStimulus()));
+                // The target's side is on the right: the first card goes where it belongs, the second the other way.
+                host.Do("click continueButton", "wait 3");
+                host.Do((bool)Engine("SwipeTaskEngine", "stimTarget") ? "drag stimulusContainer 100 0" : "drag stimulusContainer -100 0", "wait 3");
+                host.Do((bool)Engine("SwipeTaskEngine", "stimTarget") ? "drag stimulusContainer -100 0" : "drag stimulusContainer 100 0", "wait 2");
+
+                Assert.Equal(new[] { "true", "false" }, Field(host.Log("_Tone_").Skip(1), "CorrectResponse"));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+        }
+
+        /// <summary>The value of a field in each trial line of a log, as written.</summary>
+        private static string[] Field(IEnumerable<string> lines, string name)
+        {
+            return lines.Where(line => line.StartsWith("{\"", StringComparison.Ordinal) && !line.StartsWith("{\"LogEnd", StringComparison.Ordinal))
+                .Select(line => JsonDocument.Parse(line).RootElement.GetProperty(name).GetRawText()).ToArray();
+        }
+
+        /// <summary>The battery log holds the assessment's entry with the given text, and the editor is back.</summary>
+        private static void AssertResult(HostSession host, string text)
+        {
+            Assert.Contains(host.Log("_Battery_"), line => line.StartsWith("{\"Task\":\"Tone\"", StringComparison.Ordinal) && line.Contains(text));
+            Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+        }
+
+        /// <summary>A private field of the running engine: what the task screen's sound tells the listener.</summary>
+        private static object Engine(string engine, string field)
+        {
+            Type type = typeof(MenuManager).Assembly.GetTypes().Single(t => t.FullName == engine);
+            object panel = UnityEngine.StandIn.Player.Roots.SelectMany(r => r.GetComponents<UnityEngine.Component>()).Single(type.IsInstanceOfType);
+            return panel.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        }
+
+        private static T Configure<T>(T configuration, Action<T> set) where T : IPropertyGroup
+        {
+            configuration.InitializeProperties();
+            set(configuration);
+            return configuration;
+        }
+
+        private static FixedPresentationAlgorithm Fixed(int trials) => Configure(new FixedPresentationAlgorithm(), a => a.TrialCount = trials);
+
+        /// <summary>A local assessment stage of the task, playing the stimuli.</summary>
+        private static LocalAssessmentStageInfo Stage(string name, ITaskConfiguration task, params StimulusBase[] stimuli)
+        {
+            var assessment = new AssessmentInfo();
+            assessment.InitializeProperties();
+            assessment.Name = name;
+            assessment.TaskConfiguration = task;
+            foreach (StimulusBase stimulus in stimuli)
+            {
+                stimulus.InitializeProperties();
+                assessment.StimulusCollection.Stimuli.Add(stimulus);
+            }
+            assessment.BuildPartialPropertyGroup();
+            return new LocalAssessmentStageInfo(assessment);
+        }
+    }
+}
