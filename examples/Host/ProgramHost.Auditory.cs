@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -18,6 +19,32 @@ namespace Host
                     cards[i] = Child(panel.gameObject, "fakeStimulusContainer" + i).AddComponent<StimulusContainerFrame>();
                 }
                 SetField(panel, "fakeStimulusContainers", cards);
+            };
+
+            // The digit sequence task's keypad: a button a digit, labelled with it, in the order of the digits.
+            setups["DigitSequenceTaskScene"] = panel =>
+            {
+                var keys = new Button[10];
+                for (int digit = 0; digit < keys.Length; digit++)
+                {
+                    GameObject key = Child(panel.gameObject, "numberButton" + digit);
+                    keys[digit] = key.AddComponent<Button>();
+                    Child(key, "Text").AddComponent<Text>().text = digit.ToString();
+                }
+                SetField(panel, "numberButtons", keys);
+            };
+
+            // The dichotic sentences task: a button for each of the six sentences, labelled with it by the task.
+            setups["DichoticSentencesTaskScene"] = panel =>
+            {
+                var sentences = new Button[6];
+                for (int i = 0; i < sentences.Length; i++)
+                {
+                    GameObject sentence = Child(panel.gameObject, "sentenceButton" + i);
+                    sentences[i] = sentence.AddComponent<Button>();
+                    Child(sentence, "Text").AddComponent<Text>();
+                }
+                SetField(panel, "taskButtons", sentences);
             };
         }
     }

@@ -16,8 +16,15 @@ namespace Program.Tests.Jobs
 {
     // The auditory assessments, each a local assessment stage run in a battery from the battery editor.
     [Collection("ProgramEnvironment")]
-    public class AuditoryJobTests
+    public class AuditoryJobTests : IClassFixture<ModuleServer>
     {
+        private readonly ModuleServer server;
+
+        public AuditoryJobTests(ModuleServer server)
+        {
+            this.server = server;
+        }
+
         [Fact]
         public void YesNoTakesAYesAndANoIntoTheTrialLogAndCountsTheTrials()
         {
@@ -133,6 +140,68 @@ namespace Program.Tests.Jobs
                 Assert.Equal(new[] { "true", "false" }, Field(host.Log("_Tone_").Skip(1), "CorrectResponse"));
                 AssertResult(host, "\"Task\":\"Tone\"");
             }
+        }
+
+        [Fact]
+        public void DigitSequenceChecksTheTypedDigitsAgainstThoseHeard()
+        {
+            using (var host = new HostSession())
+            {
+                Download(host, "digitsButtonEnglish");
+                var task = Configure(new Stimuli.DigitSequence.DigitSequenceTask(), t => t.Algorithm = Fixed(2));
+                host.RunBattery("Digits", Stage("Tone", task, new Stimuli.DigitSequence.DigitSequenceStimulus()));
+                host.Do("click continueButton", "wait 5");
+                // The digits heard, then the same with the first one changed.
+                int[] heard = Heard();
+                host.Do(heard.Select(d => "click " + d).Append("click submitButton").Append("wait 5").ToArray());
+                heard = Heard();
+                heard[0] = (heard[0] + 1) % 10;
+                host.Do(heard.Select(d => "click " + d).Append("click submitButton").Append("wait 2").ToArray());
+
+                Assert.Equal(new[] { "true", "false" }, Field(host.Log("_Tone_").Skip(1), "CorrectResponse"));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+
+            int[] Heard() => ((Stimuli.DigitSequence.DigitSequenceRenderer)Engine("DigitSequenceEngine", "digitSequenceRenderer")).GetSequence().ToArray();
+        }
+
+        [Fact]
+        public void DichoticSentencesCheckBothSentencesNamed()
+        {
+            using (var host = new HostSession())
+            {
+                Download(host, "dsiEnglishButton");
+                var task = Configure(new DichoticSentencesTask(), t => t.Algorithm = Fixed(2));
+                host.RunBattery("Dichotic", Stage("Tone", task, new Stimuli.DichoticSentences.DichoticSentencesStimulus()));
+                host.Do("click continueButton", "wait 5");
+                // Both sentences heard, then one of them and one not heard.
+                int[] heard = Heard();
+                host.Do("click sentenceButton" + heard[0], "click sentenceButton" + heard[1], "wait 5");
+                heard = Heard();
+                int other = Enumerable.Range(0, 6).First(i => !heard.Contains(i));
+                host.Do("click sentenceButton" + heard[0], "click sentenceButton" + other, "wait 2");
+
+                Assert.Equal(new[] { "true", "false" }, Field(host.Log("_Tone_").Skip(1), "CorrectResponse"));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+
+            int[] Heard() => ((Stimuli.DichoticSentences.DichoticSentencesRenderer)Engine("DichoticSentencesTaskEngine", "dichoticSentencesStim")).GetTargets().ToArray();
+        }
+
+        /// <summary>Downloads a module from the settings screen's modules page, from the stand-in server.</summary>
+        private void Download(HostSession host, string button)
+        {
+            string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
+            Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
+            host.Do("click modulesTab", "click " + button);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!host.Screen.Any(line => line.Contains("/" + button + " \"Redownload\"")) && clock.Elapsed.TotalSeconds < 30)
+            {
+                System.Threading.Thread.Sleep(50);
+                host.Do("wait 0.05");
+            }
+            Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
+            Assert.Contains(host.Screen, line => line.Contains("/" + button + " \"Redownload\""));
         }
 
         /// <summary>The value of a field in each trial line of a log, as written.</summary>
