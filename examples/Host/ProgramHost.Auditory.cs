@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -32,6 +33,21 @@ namespace Host
                     Child(key, "Text").AddComponent<Text>().text = digit.ToString();
                 }
                 SetField(panel, "numberButtons", keys);
+            };
+
+            // The CRM grid: a row of eight number buttons for each color (blueButtons0 ... greenButtons7).
+            setups["CRMGridTaskScene"] = panel =>
+            {
+                foreach (string row in new[] { "blueButtons", "redButtons", "whiteButtons", "greenButtons" })
+                {
+                    var buttons = new Button[8];
+                    for (int i = 0; i < buttons.Length; i++)
+                    {
+                        buttons[i] = Child(panel.gameObject, row + i).AddComponent<Button>();
+                    }
+                    Type rowType = panel.GetType().GetField(row, BindingFlags.Instance | BindingFlags.NonPublic).FieldType;
+                    SetField(panel, row, Activator.CreateInstance(rowType, new object[] { buttons }));
+                }
             };
 
             // The dichotic sentences task: a button for each of the six sentences, labelled with it by the task.
