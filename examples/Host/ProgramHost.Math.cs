@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using PasatPlusTraining;
+using ZENTANOR;
+using EvvoNexMagnitude;
+using NumericalStroop;
+using UnityEngine.StandIn;
+
+namespace Host
+{
+    // The math and executive-function tasks' scenes: what their scene files hold that the code relies on.
+    public static partial class ProgramHost
+    {
+        static partial void SetupMath(Dictionary<string, Action<Component>> setups)
+        {
+            // PASAT+: the start button's label is its child; the multiple-choice panel holds its controller and one
+            // answer button for each sum from 6 to 15 (a label and, after the button's own image, a border image).
+            setups["PASATPlusScene"] = panel =>
+            {
+                var startButton = GetField<Button>(panel, "startButton");
+                GetField<TMP_Text>(panel, "startButtonText").transform.SetParent(startButton.transform, false);
+                var choicePanel = GetField<GameObject>(panel, "multipleChoiceResponsePanel");
+                var choices = choicePanel.AddComponent<PasatMultipleChoiceSelectResponse>();
+                SetField(choices, "multipleChoiceButtons", AnswerButtons(choicePanel, "answerButton", 10));
+                SetField(panel, "multipleChoiceResponseController", choices);
+            };
+
+            // PASAT+ training: the views hold deeper structure than placeholders reach. The tutorial and the task share one
+            // equation; each tutorial animation group has the keyframes that the tutorial plays by name; the response
+            // buttons answer 5 and up.
+            setups["PASATPlusTrainingScene"] = panel =>
+            {
+                var elements = GetField<PasatPlusTrainingControllerViewElements>(panel, "controllerViewElements");
+                Fresh<PasatPlusTrainingIntroElements>(elements.introView, "elements");
+                var tutorial = Fresh<PasatPlusTutorialElements>(elements.tutorialView, "elements");
+                foreach ((string group, string ids) in TutorialKeyframes)
+                {
+                    var keyframes = GetField<TKeyframeGroup>(tutorial, group);
+                    foreach (string id in ids.Split(' '))
+                    {
+                        Child(keyframes.gameObject, id).AddComponent<TKeyframe>().id = id;
+                    }
+                    keyframes.EditorUpdateList();
+                }
+                PasatPlusEquationSequence equation = tutorial.equationSequence;
+                PasatPlusStimulusAffordanceElements stimulus = elements.stimulusElements;
+                foreach (string part in new[] { "numberLeft", "operatorPlus", "numberRight", "operatorEquals", "numberAnswer", "numberDrop", "numberSlide", "meteorite", "equationSequence" })
+                {
+                    SetField(stimulus, part, part == "equationSequence" ? equation : GetField<object>(equation, part));
+                }
+                PasatPlusResponseAffordanceElements response = elements.responseElements;
+                response.buttons = new List<Button>(AnswerButtons(response.buttonsContainer, "answerButton", 6));
+                TutorialFeedbackViewElements feedback = elements.tutorialFeedbackElements;
+                feedback.buttonLabel.transform.SetParent(feedback.button.transform, false);
+            };
+
+            // Magnitude comparison: a canvas above the cards; the engine's task and card stacks, each with its card prefab.
+            setups["MagnitudeComparisonTaskScene"] = panel =>
+            {
+                panel.gameObject.AddComponent<Canvas>();
+                var controller = GetField<MagnitudeComparisonControllerViewElements>(panel, "controllerViewElements");
+                MagnitudeComparisonTask task = GetField<MagnitudeComparisonTask>(Fresh<MagnitudeComparisonEngine>(controller, "tempTaskEngine"), "task");
+                foreach (string stack in new[] { "leftCardStack", "rightCardStack" })
+                {
+                    FreshPrefab<MagnitudeComparisonCard>(GetField<MagnitudeComparisonCardStack>(task, stack), "CardPrefab");
+                }
+            };
+
+            // Numerical Stroop: as magnitude comparison; each card's small and large image groups have a spot for each of
+            // up to nine animals.
+            setups["NumericalStroopTaskScene"] = panel =>
+            {
+                panel.gameObject.AddComponent<Canvas>();
+                var controller = GetField<NumericalStroopControllerViewElements>(panel, "controllerViewElements");
+                NumericalStroopTask task = GetField<NumericalStroopTask>(Fresh<NumericalStroopEngine>(controller, "tempTaskEngine"), "task");
+                foreach (string stack in new[] { "leftCardStack", "rightCardStack" })
+                {
+                    var card = FreshPrefab<NumericalStroopCard>(GetField<NumericalStroopCardStack>(task, stack), "CardPrefab");
+                    foreach (string group in new[] { "smallImagesGroup", "largeImagesGroup" })
+                    {
+                        for (int i = 0; i < 9; i++)
+                        {
+                            Child(GetField<GameObject>(card, group), "Spot" + i).AddComponent<Image>();
+                        }
+                    }
+                }
+            };
+        }
+
+        // The keyframes of each PASAT+ tutorial animation group, by the names the tutorial plays.
+        private static readonly (string group, string ids)[] TutorialKeyframes =
+        {
+            ("ufoKeyframes", "start over-left over-plus over-right over-equals over-answer return slide2 drop dodge recover offscreen"),
+            ("ufoBeamKeyframes", "up-instant down up"),
+            ("meteoriteKeyframes", "offscreen drop rolloff"),
+            ("numLeftKeyframes", "highlight default fade-out default-instant"),
+            ("plusKeyframes", "highlight default default-instant"),
+            ("numRightKeyframes", "highlight default default-instant"),
+            ("equalsKeyframes", "highlight default default-instant"),
+            ("numAnswersKeyframes", "highlight default fade-out default-instant"),
+            ("responseKeyframes", "in offscreen-instant"),
+        };
+
+        // A component of the field's type on a new child of the owner, in place of the field's placeholder, so that the
+        // placeholders under it reach as deep as a scene's structure does.
+        private static T Fresh<T>(Component owner, string field) where T : Component
+        {
+            var placeholder = GetField<Component>(owner, field);
+            placeholder.gameObject.SetActive(false);
+            UnityEngine.Object.Destroy(placeholder.gameObject);
+            T fresh = Child(owner.gameObject, field).AddComponent<T>();
+            SetField(owner, field, fresh);
+            return fresh;
+        }
+
+        // A prefab (outside the scene, as a placeholder prefab is) holding a component of the field's type, in place of the
+        // field's placeholder, so that the placeholders under it reach as deep as the prefab's structure does.
+        private static T FreshPrefab<T>(Component owner, string field) where T : Component
+        {
+            T fresh = Placeholders.Create(field).AddComponent<T>();
+            SetField(owner, field, fresh);
+            return fresh;
+        }
+
+        private static T GetField<T>(object component, string field)
+        {
+            for (Type t = component.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
+                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(component);
+                }
+            }
+            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
+        }
+
+        // Buttons with an image, a border image and a label child each.
+        private static Button[] AnswerButtons(GameObject parent, string name, int count)
+        {
+            var buttons = new Button[count];
+            for (int i = 0; i < count; i++)
+            {
+                GameObject go = Child(parent, name + i);
+                go.AddComponent<Image>();
+                Child(go, "Border").AddComponent<Image>();
+                Child(go, "Label").AddComponent<TextMeshProUGUI>();
+                buttons[i] = go.AddComponent<Button>();
+            }
+            return buttons;
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System.Linq;
+using Stimuli;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The math and executive-function tasks, each a battery stage run from the battery editor.
+    [Collection("ProgramEnvironment")]
+    public class MathJobTests
+    {
+        // The number that a screen text at the given path shows.
+        internal static int Shown(HostSession host, string path)
+        {
+            string line = host.Screen.Single(l => l.StartsWith("[Text] " + path + " "));
+            return int.Parse(line.Substring(line.IndexOf('"')).Trim('"'));
+        }
+
+        // One PASAT+ block: each number is added to the one before it and the sum tapped, wrongly on the given trial.
+        private static void PlayPasatBlock(HostSession host, int trials, int wrongTrial = 0)
+        {
+            const string cue = "PASATPlusScene/singleCueController/numberDisplay";
+            host.Do("click startButton", "wait 1.5");
+            int previous = Shown(host, cue);
+            host.Do("wait 3");
+            int current = Shown(host, cue);
+            for (int trial = 1; trial < trials; trial++)
+            {
+                int sum = previous + current;
+                host.Do("wait 3", "click " + (trial != wrongTrial ? sum : sum == 15 ? 14 : sum + 1));
+                previous = current;
+                current = trial + 1 < trials ? Shown(host, cue) : 0;
+            }
+        }
+
+        // The top card of a stack (the last dealt of those shown) and the number it shows.
+        private static (string card, int number) TopCard(HostSession host, string stack)
+        {
+            string prefix = "[Text] " + stack + "/Card ";
+            return host.Screen.Where(line => line.StartsWith(prefix))
+                .Select(line => line.Substring(prefix.Length).Split('/')[0])
+                .Select(index => ("Card " + index, Shown(host, stack + "/Card " + index + "/text")))
+                .OrderBy(card => int.Parse(card.Item1.Substring(5))).Last();
+        }
+
+        // Magnitude comparison trials: the card with the higher number tapped, the other one on the given trial.
+        private static void PlayComparisons(HostSession host, int trials, int wrongTrial = -1)
+        {
+            const string stacks = "MagnitudeComparisonTaskScene/controllerViewElements/tempTaskEngine/task/";
+            for (int trial = 0; trial < trials; trial++)
+            {
+                (string leftCard, int left) = TopCard(host, stacks + "leftCardStack");
+                (string rightCard, int right) = TopCard(host, stacks + "rightCardStack");
+                bool tapLeft = (left > right) == (trial != wrongTrial);
+                host.Do("click " + (tapLeft ? "leftCardStack/" + leftCard : "rightCardStack/" + rightCard), "wait 0.6");
+            }
+        }
+
+        [Fact]
+        public void MagnitudeComparisonLogsEachTappedPairAndTheTotals()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Magnitude", new MagnitudeComparisonTaskStageInfo { StageLabel = "Magnitude" });
+                host.Do("click startButton", "wait 0.5");
+                PlayComparisons(host, 2);
+                host.Do("click startButton", "wait 0.5");
+                PlayComparisons(host, 20, wrongTrial: 4);
+                host.Do("wait 0.5");
+
+                string[] log = host.Log("_MagnitudeComparison_");
+                Assert.Equal(22, log.Count(line => line.Contains("\"Event\":\"Trial\"")));
+                Assert.Contains("\"Trial\":4,", log.Single(line => line.Contains("\"Correct\":false")));
+                Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Trials\":20,\"Correct\":19,\"Incorrect\":1,\"NoResponse\":0"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"MagnitudeComparison\"") && line.Contains("_MagnitudeComparison_"));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        // PASAT+ training trials: the sum of the equation's two numbers tapped, wrongly on the given trial.
+        private static void PlayTrainingTrials(HostSession host, int trials, int wrongTrial = -1)
+        {
+            const string equation = "PASATPlusTrainingScene/controllerViewElements/tutorialView/elements/equationSequence/";
+            for (int trial = 0; trial < trials; trial++)
+            {
+                int sum = Shown(host, equation + "numberLeft/label") + Shown(host, equation + "numberRight/label");
+                host.Do("click " + (trial != wrongTrial ? sum : sum == 10 ? 9 : sum + 1), "wait 2");
+            }
+        }
+
+        [Fact]
+        public void PasatPlusTrainingRunsItsTutorialPracticeAndScoredTrialsIntoItsLogs()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Training", new PasatPlusTrainingStageInfo { StageLabel = "Training" });
+                host.Do("click bntStart", "wait 10", "click Let's Practice!", "wait 2");
+                PlayTrainingTrials(host, 6);
+                host.Do("click Let's Play!", "wait 2");
+                PlayTrainingTrials(host, 10, wrongTrial: 3);
+
+                string summary = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"PasatPlusTraining\""));
+                Assert.Contains("\"TotalTrials\":10,\"Correct\":9,\"Incorrect\":1,\"PracticeTrials\":6", summary);
+                string[] trials = host.Log("_PasatPlusTraining_").Skip(1).Where(line => line.Contains("trial_number")).ToArray();
+                Assert.Equal(16, trials.Length);
+                Assert.Contains("\"trial_number\":9,\"is_practice_trial\":false,\"sequence_index\":3", trials.Single(line => line.Contains("\"correctly_answered\":false")));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        [Fact]
+        public void PasatPlusScoresTheTappedSumsOfTwoBlocksIntoItsLogs()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Pasat", new PasatPlusStageInfo { StageLabel = "Pasat" });
+                host.Do("click startButton", "click Next", "click tutorialNextButton");
+                PlayPasatBlock(host, 6);
+                PlayPasatBlock(host, 10, wrongTrial: 2);
+                PlayPasatBlock(host, 6);
+                PlayPasatBlock(host, 10);
+
+                string summary = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"PasatPlus\""));
+                Assert.Contains("\"TotalTrials\":18,\"Correct\":17,\"Incorrect\":1,\"NoResponse\":0", summary);
+                string[] scored = host.Log("_PasatPlus_").Where(line => line.Contains("\"is_practice_trial\":false")).ToArray();
+                Assert.Equal(20, scored.Length);
+                Assert.Contains("\"trial_number\":2,", scored.Single(line => !line.Contains("\"trial_number\":0,") && line.Contains("\"correctly_answered\":false")));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+    }
+}
