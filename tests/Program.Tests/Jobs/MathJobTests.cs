@@ -1,5 +1,7 @@
 using System.Linq;
 using Stimuli;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.Jobs
@@ -72,6 +74,47 @@ namespace Program.Tests.Jobs
                 Assert.Contains("\"Trial\":4,", log.Single(line => line.Contains("\"Correct\":false")));
                 Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Trials\":20,\"Correct\":19,\"Incorrect\":1,\"NoResponse\":0"));
                 Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"MagnitudeComparison\"") && line.Contains("_MagnitudeComparison_"));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        // The animals that the shown card of a numerical Stroop stack holds (the image spots showing a picture).
+        private static int Animals(string stack)
+        {
+            Transform card = Host.ProgramHost.Find(stack).transform.Cast<Transform>().Single(child => child.gameObject.activeSelf);
+            return card.GetComponentsInChildren<Image>().Count(image => image.name.StartsWith("Spot") && image.enabled && image.sprite != null);
+        }
+
+        // Numerical Stroop trials: the side with more animals tapped, the other one on the given trial.
+        private static void PlayStroop(HostSession host, int trials, int wrongTrial = -1)
+        {
+            const string stacks = "tempTaskEngine/task/";
+            for (int trial = 0; trial < trials; trial++)
+            {
+                bool leftHasMore = Animals(stacks + "leftCardStack") > Animals(stacks + "rightCardStack");
+                string side = leftHasMore == (trial != wrongTrial) ? "leftCardStack" : "rightCardStack";
+                host.Do("click " + side + "/" + Host.ProgramHost.Find(stacks + side).transform.Cast<Transform>().Single(child => child.gameObject.activeSelf).name, "wait 0.6");
+            }
+        }
+
+        [Fact]
+        public void NumericalStroopCountsTheSideWithMoreAnimalsAsCorrect()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Stroop", new NumericalStroopTaskStageInfo { StageLabel = "Stroop" });
+                host.Do("click startButton", "wait 0.5");
+                PlayStroop(host, 4);
+                host.Do("click startButton", "wait 0.5");
+                PlayStroop(host, 60, wrongTrial: 7);
+                host.Do("wait 0.5");
+
+                string[] log = host.Log("_NumericalStroop_");
+                string[] trials = log.Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
+                Assert.Equal(64, trials.Length);
+                Assert.Contains("\"Stage\":\"test\",\"Trial\":7,", trials.Single(line => line.Contains("\"Correct\":false")));
+                Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Correct\":59,\"Incorrect\":1,\"NoResponse\":0"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"NumericalStroop\""));
                 Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
             }
         }
