@@ -7,6 +7,7 @@ using PasatPlusTraining;
 using ZENTANOR;
 using EvvoNexMagnitude;
 using NumericalStroop;
+using EvvoNexNumberLine;
 using UnityEngine.StandIn;
 
 namespace Host
@@ -88,6 +89,22 @@ namespace Host
                     }
                 }
             };
+
+            // Number line: a canvas above; the engine's task fills the screen, with the card stack 100 above its centre and a
+            // line 1000 wide centred below it (its left end its position, its border image over it); the card prefab.
+            setups["NumberLineTaskScene"] = panel =>
+            {
+                panel.gameObject.AddComponent<Canvas>();
+                var controller = GetField<NumberLineControllerViewElements>(panel, "controllerViewElements");
+                NumberLineTask task = GetField<NumberLineTask>(Fresh<NumberLineEngine>(controller, "tempTaskEngine"), "task");
+                task.gameObject.AddComponent<RectTransform>();
+                var stack = GetField<NumberLineCardStack>(task, "cardStack");
+                Place(stack.gameObject.AddComponent<RectTransform>(), new Vector2(0.5f, 0.5f), new Vector2(0f, 100f), new Vector2(100f, 100f));
+                FreshPrefab<NumberLineCard>(stack, "CardPrefab");
+                var line = GetField<EvvoNexNumberLine.NumberLine>(task, "numberLine");
+                Place(line.gameObject.AddComponent<RectTransform>(), new Vector2(0f, 0.5f), new Vector2(-500f, 0f), new Vector2(1000f, 20f));
+                Place(GetField<RectTransform>(line, "imageBorderRT"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1000f, 20f));
+            };
         }
 
         // The keyframes of each PASAT+ tutorial animation group, by the names the tutorial plays.
@@ -114,6 +131,15 @@ namespace Host
             T fresh = Child(owner.gameObject, field).AddComponent<T>();
             SetField(owner, field, fresh);
             return fresh;
+        }
+
+        // A rectangle at the centre of its parent's, with the given pivot, offset and size.
+        private static void Place(RectTransform rect, Vector2 pivot, Vector2 position, Vector2 size)
+        {
+            rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.5f);
+            rect.pivot = pivot;
+            rect.anchoredPosition = position;
+            rect.sizeDelta = size;
         }
 
         // A prefab (outside the scene, as a placeholder prefab is) holding a component of the field's type, in place of the

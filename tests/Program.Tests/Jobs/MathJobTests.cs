@@ -38,10 +38,8 @@ namespace Program.Tests.Jobs
         private static (string card, int number) TopCard(HostSession host, string stack)
         {
             string prefix = "[Text] " + stack + "/Card ";
-            return host.Screen.Where(line => line.StartsWith(prefix))
-                .Select(line => line.Substring(prefix.Length).Split('/')[0])
-                .Select(index => ("Card " + index, Shown(host, stack + "/Card " + index + "/text")))
-                .OrderBy(card => int.Parse(card.Item1.Substring(5))).Last();
+            int top = host.Screen.Where(line => line.StartsWith(prefix)).Max(line => int.Parse(line.Substring(prefix.Length).Split('/')[0]));
+            return ("Card " + top, Shown(host, stack + "/Card " + top + "/text"));
         }
 
         // Magnitude comparison trials: the card with the higher number tapped, the other one on the given trial.
@@ -83,6 +81,39 @@ namespace Program.Tests.Jobs
         {
             Transform card = Host.ProgramHost.Find(stack).transform.Cast<Transform>().Single(child => child.gameObject.activeSelf);
             return card.GetComponentsInChildren<Image>().Count(image => image.name.StartsWith("Spot") && image.enabled && image.sprite != null);
+        }
+
+        // Number line trials: the card dragged from above the line's centre (500) to its number, 300 off on the given trial.
+        private static void PlayNumberLine(HostSession host, int trials, int wrongTrial = -1)
+        {
+            for (int trial = 0; trial < trials; trial++)
+            {
+                (string card, int number) = TopCard(host, "NumberLineTaskScene/controllerViewElements/tempTaskEngine/task/cardStack");
+                int spot = trial != wrongTrial ? number : number < 500 ? number + 300 : number - 300;
+                host.Do($"drag cardStack/{card} {spot - 500} 0", "click submitButton", "wait 2.1");
+            }
+        }
+
+        [Fact]
+        public void NumberLineScoresEachDraggedNumberWithinTenPercentOfTheLineAsCorrect()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Line", new NumberLineTaskStageInfo { StageLabel = "Line" });
+                host.Do("click startButton", "wait 0.5");
+                PlayNumberLine(host, 3);
+                Assert.True(host.Shows("[Text] NumberLineTaskScene/controllerViewElements/tempTaskEngine/instructionsText \"Now let’s start the game!"));
+                host.Do("click startButton", "wait 0.5");
+                PlayNumberLine(host, 22, wrongTrial: 5);
+                host.Do("wait 0.5");
+
+                string[] trials = host.Log("_NumberLine_").Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
+                Assert.Equal(25, trials.Length);
+                Assert.All(trials.Where(line => line.Contains("\"Correct\":true")), line => Assert.Contains("\"PercentAbsoluteError\":0,", line));
+                Assert.Contains("\"Stage\":\"test\",\"Trial\":5,", trials.Single(line => line.Contains("\"PercentAbsoluteError\":30,\"Correct\":false")));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"NumberLine\"") && line.Contains("_NumberLine_"));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
         }
 
         // Numerical Stroop trials: the side with more animals tapped, the other one on the given trial.

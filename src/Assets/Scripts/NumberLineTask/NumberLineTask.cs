@@ -338,13 +338,14 @@ namespace EvvoNexNumberLine
         // calculate correctness.
         float numberLineSelection = numberLine.Selection;
 
-        percentAbsoluteError = GetPercentageAbsoluteError(numberLine.Selection, value, maxValueLog - minValueLog);
+        percentAbsoluteError = GetPercentageAbsoluteError(numberLine.Selection, value, numberLine.UpperBound - numberLine.LowerBound);
 
         allPercentageAbsoluteErrors.Add(percentAbsoluteError);
 
-        correct = CheckAnswerIsWithinCorrectThreshold(numberLine.Selection, value, maxValueLog - minValueLog);
+        correct = CheckAnswerIsWithinCorrectThreshold(numberLine.Selection, value, numberLine.UpperBound - numberLine.LowerBound);
 
         totalAnsweredWithinCorrectnessThreshold += correct == true ? 1 : 0; 
+        NumCorrect += correct ? 1 : 0;
       }
 
 
