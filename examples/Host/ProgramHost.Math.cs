@@ -8,6 +8,7 @@ using ZENTANOR;
 using EvvoNexMagnitude;
 using NumericalStroop;
 using EvvoNexNumberLine;
+using IxtaVo;
 using UnityEngine.StandIn;
 
 namespace Host
@@ -105,6 +106,37 @@ namespace Host
                 Place(line.gameObject.AddComponent<RectTransform>(), new Vector2(0f, 0.5f), new Vector2(-500f, 0f), new Vector2(1000f, 20f));
                 Place(GetField<RectTransform>(line, "imageBorderRT"), new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(1000f, 20f));
             };
+
+            // Running span: the keyboard has a key for each of the nine pictures of each set; the sliding display shows the
+            // keyboard's pictures; the answer slots are the engine's input slot, an image.
+            setups["RunningSpanTaskScene"] = panel =>
+            {
+                var controller = GetField<RunningSpanControllerViewElements>(panel, "controllerViewElements");
+                var engine = Fresh<RunningSpanEngine>(controller, "tempTaskEngine");
+                RunningSpanKeyboard keyboard = engine.keyboard;
+                keyboard.images = new Image[9];
+                for (int i = 0; i < keyboard.images.Length; i++)
+                {
+                    GameObject key = Child(keyboard.gameObject, "key" + i);
+                    keyboard.images[i] = key.AddComponent<Image>();
+                    key.AddComponent<Button>();
+                }
+                foreach (string set in new[] { "animals", "fruitsAndVeggies" })
+                {
+                    var pictures = new Sprite[keyboard.images.Length];
+                    for (int i = 0; i < pictures.Length; i++)
+                    {
+                        pictures[i] = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), Vector2.zero);
+                        pictures[i].name = set + i;
+                    }
+                    SetField(keyboard.pictureSet, set, pictures);
+                }
+                keyboard.gameObject.SetActive(false);
+                Relink(GetField<RunningSpanSlidingDisplay>(engine, "slidingDisplay"), "keyboard", keyboard);
+                var slot = GetField<GameObject>(engine, "inputSlot");
+                slot.AddComponent<Image>();
+                Relink(GetField<RunningSpanScrollView>(engine, "scrollView"), "inputSlot", slot);
+            };
         }
 
         // The keyframes of each PASAT+ tutorial animation group, by the names the tutorial plays.
@@ -125,12 +157,19 @@ namespace Host
         // placeholders under it reach as deep as a scene's structure does.
         private static T Fresh<T>(Component owner, string field) where T : Component
         {
-            var placeholder = GetField<Component>(owner, field);
-            placeholder.gameObject.SetActive(false);
-            UnityEngine.Object.Destroy(placeholder.gameObject);
             T fresh = Child(owner.gameObject, field).AddComponent<T>();
-            SetField(owner, field, fresh);
+            Relink(owner, field, fresh);
             return fresh;
+        }
+
+        // Points the field at what the scene links it to, in place of its placeholder object.
+        private static void Relink(Component owner, string field, UnityEngine.Object linked)
+        {
+            var placeholder = GetField<UnityEngine.Object>(owner, field);
+            GameObject placeholderObject = placeholder as GameObject ?? ((Component)placeholder).gameObject;
+            placeholderObject.SetActive(false);
+            UnityEngine.Object.Destroy(placeholderObject);
+            SetField(owner, field, linked);
         }
 
         // A rectangle at the centre of its parent's, with the given pivot, offset and size.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Stimuli;
 using UnityEngine;
@@ -113,6 +114,64 @@ namespace Program.Tests.Jobs
                 Assert.Contains("\"Stage\":\"test\",\"Trial\":5,", trials.Single(line => line.Contains("\"PercentAbsoluteError\":30,\"Correct\":false")));
                 Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"NumberLine\"") && line.Contains("_NumberLine_"));
                 Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        // Running span trials until the stage ends: the pictures shown are watched and the last ones (as many as the cue
+        // asks for) tapped on the keyboard, in reverse order on the given answer.
+        private static int PlayRunningSpan(HostSession host, int wrongAnswer)
+        {
+            const string engine = "RunningSpanTaskScene/controllerViewElements/tempTaskEngine/";
+            var seen = new List<string>();
+            int targets = 0, answers = 0;
+            while (!host.Shows("[Button] BatteryEditorScene/runButton") && answers < 40)
+            {
+                string cue = host.Screen.FirstOrDefault(line => line.StartsWith("[Text] " + engine + "preCue") && line.Contains("<b>last "));
+                if (host.Shows("[Button] " + engine + "nextButton"))
+                {
+                    targets = cue == null ? targets : cue.Contains("<b>last two") ? 2 : 3;
+                    host.Do("click nextButton", "wait 0.2");
+                }
+                else if (host.Shows("[Button] " + engine + "keyboard/key0"))
+                {
+                    List<string> keys = seen.Skip(seen.Count - targets).Select(picture => "click keyboard/key" + picture.Substring("animals".Length)).ToList();
+                    if (answers++ == wrongAnswer)
+                    {
+                        keys.Reverse();
+                    }
+                    host.Do(keys.Append("click doneButton").ToArray());
+                    seen.Clear();
+                }
+                else
+                {
+                    GameObject shown = Host.ProgramHost.Find("slidingDisplay/stimImage");
+                    string picture = shown?.GetComponent<Image>().sprite?.name;
+                    if (picture != null && (seen.Count == 0 || seen[seen.Count - 1] != picture))
+                    {
+                        seen.Add(picture);
+                    }
+                    host.Do("wait 0.5");
+                }
+            }
+            return answers;
+        }
+
+        [Fact]
+        public void RunningSpanScoresTheLastPicturesRecalledInTheirPlace()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Span", new RunningSpanTaskStageInfo { StageLabel = "Span" });
+                host.Do("click nextButton");
+                Assert.Equal(16, PlayRunningSpan(host, wrongAnswer: 3));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+
+                string[] log = host.Log("_RunningSpan_");
+                string[] trials = log.Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
+                Assert.Equal(16, trials.Length);
+                Assert.Contains("\"Stage\":\"Assessment\",\"Trial\":1,\"Targets\":2,", trials.Single(line => line.Contains("\"CorrectInCorrectSpot\":0,\"CorrectInWrongSpot\":2")));
+                Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Trials\":12,\"PerfectTrials\":11,\"CorrectImperfectTrials\":1,\"CorrectResponsesInCorrectSpot\":28,\"CorrectResponsesInWrongSpot\":2,\"TotalTargets\":30"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"RunningSpan\""));
             }
         }
 
