@@ -12,7 +12,7 @@ namespace Program.Tests.Jobs
     public class MathJobTests
     {
         // The number that a screen text at the given path shows.
-        internal static int Shown(HostSession host, string path)
+        private static int Shown(HostSession host, string path)
         {
             string line = host.Screen.Single(l => l.StartsWith("[Text] " + path + " "));
             return int.Parse(line.Substring(line.IndexOf('"')).Trim('"'));
