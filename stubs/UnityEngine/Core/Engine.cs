@@ -330,6 +330,14 @@ namespace UnityEngine.StandIn
                     Messages.Call(Messages.For(c).Update, c);
                 }
             }
+            // OnGUI after every Update of the frame; one call stands for the frame's GUI events.
+            foreach (Component c in behaviours.ToArray())
+            {
+                if (c.started && c.live && !c.destroyed)
+                {
+                    Messages.Call(Messages.For(c).OnGUI, c);
+                }
+            }
             behaviours.RemoveAll(c => c.destroyed);
         }
 

@@ -17,6 +17,7 @@ namespace UnityEngine.StandIn
         internal MethodInfo Start;
         internal MethodInfo Update;
         internal MethodInfo OnDestroy;
+        internal MethodInfo OnGUI;
 
         internal static Messages For(Component component)
         {
@@ -32,6 +33,7 @@ namespace UnityEngine.StandIn
                     messages.Start = Find(type, "Start");
                     messages.Update = Find(type, "Update");
                     messages.OnDestroy = Find(type, "OnDestroy");
+                    messages.OnGUI = Find(type, "OnGUI");
                 }
                 cache[type] = messages;
             }

@@ -116,6 +116,8 @@ public class LetterNumberSpanStats : MonoBehaviour
 
     public void DisplayInstructions(LetterNumberSpanEngine.Stage stage, bool rememdial)
     {
+        // Shown first: the labels are looked up in the panel's (active) children.
+        gameObject.SetActive(true);
         switch (stage)
         {
             case LetterNumberSpanEngine.Stage.TaskIntroduction:
@@ -154,7 +156,6 @@ public class LetterNumberSpanStats : MonoBehaviour
                 Debug.LogError("Unrecognized Stage: " + stage);
                 break;
         }
-        gameObject.SetActive(true);
 
         menuButton.gameObject.SetActive(true);
         menuButton.GetComponentInChildren<Text>().text = configuration.QuitButtonText;
@@ -167,6 +168,7 @@ public class LetterNumberSpanStats : MonoBehaviour
 
     public void DisplayStats(int hits, int misses, int noResponses, LetterNumberStageInfo stageInfo)
     {
+        gameObject.SetActive(true);
         if (stageInfo.ShowScore)
         {
             statsTitleField.text = configuration.FinishTitleField;
@@ -184,7 +186,6 @@ public class LetterNumberSpanStats : MonoBehaviour
 
         menuButton.GetComponentInChildren<Text>().text = configuration.FinishQuitButtonText;
         playButton.GetComponentInChildren<Text>().text = configuration.FinishPlayButtonText;
-        gameObject.SetActive(true);
 
         playButton.gameObject.SetActive(false);
         menuButton.gameObject.SetActive(true);

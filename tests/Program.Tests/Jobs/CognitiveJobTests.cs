@@ -1,0 +1,175 @@
+using System;
+using System.Linq;
+using LightJson;
+using RALNOFEN.Parameters;
+using Stimuli;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The cognitive tasks, each a battery stage run from the battery editor.
+    [Collection("ProgramEnvironment")]
+    public class CognitiveJobTests
+    {
+        [Fact]
+        public void ReadingSpeedShowsTheStoryThreeWordsAPressAndLogsTheWordsPerMinute()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Reading", Stage<ReadingSpeedStageInfo>(s => s.Story = "One two three four. Five six seven."));
+                Assert.Contains("[Text] ReadingSpeedScene/storyText \"One two three\"", host.Screen);
+
+                // A press within the delay (250 ms) after a line shows is not taken.
+                host.Do("click nextButton", "click nextButton", "wait 0.3", "click nextButton", "wait 0.3", "click nextButton", "wait 0.5");
+
+                string[] events = host.Log("ReadingSpeedTaskEvents");
+                Assert.Equal(new[] { "One two three", "four. Five six", "seven." },
+                    events.Where(l => l.Contains("\"Trial\"")).Select(l => Json(l)["Words"].AsString));
+                Assert.Contains(events, l => l.Contains("\"Event\":\"End\""));
+                JsonObject entry = BatteryEntry(host, "ReadingSpeed");
+                Assert.Equal(7, entry["WordCount"].AsInteger);
+                Assert.InRange(entry["WordsPerMinute"].AsNumber, 250, 350);
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        [Fact]
+        public void FlankerScoresEachAssessmentTrialByTheMiddleArrow()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Flanker", Stage<FlankerStageInfo>(s => { s.AssessmentRoundsPerStim = 2; s.UsingJitter = false; }));
+                PlayThrough(host, "playButton", "leftButton");
+
+                JsonObject[] trials = Trials(host.Log("_Flanker_"));
+                Assert.True(trials.Length >= 2);
+                Assert.All(trials, t => Assert.Equal(t["Target"].AsString == "Left", t["IsCorrect"].AsBoolean));
+                Assert.Contains(trials, t => !t["IsCorrect"].AsBoolean);
+                JsonObject entry = BatteryEntry(host, "Flanker");
+                Assert.Equal(trials.Count(t => t["IsCorrect"].AsBoolean), entry["TotalHits"].AsInteger);
+                Assert.Equal(trials.Count(t => !t["IsCorrect"].AsBoolean), entry["TotalMisses"].AsInteger);
+            }
+        }
+
+        [Fact]
+        public void RuleSwitchScoresEachAssessmentTrialByTheCuedRule()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Switch", Stage<RuleSwitchStageInfo>(s => { s.ColorAssessmentSets = 1; s.ShapeAssessmentSets = 1; s.MixedAssessmentSets = 1; }));
+                PlayThrough(host, "playButton", "leftButton");
+
+                JsonObject[] trials = Trials(host.Log("RuleSwitchTrial"));
+                Assert.True(trials.Length >= 2);
+                // Left answers red by colour and square by shape.
+                Assert.All(trials, t => Assert.Equal(
+                    t["ProblemType"].AsString == "Color" ? t["TargetColor"].AsString == "Red" : t["TargetShape"].AsString == "Square",
+                    t["IsCorrect"].AsBoolean));
+                Assert.Contains(trials, t => !t["IsCorrect"].AsBoolean);
+                JsonObject entry = BatteryEntry(host, "RuleSwitch");
+                Assert.Equal(trials.Count(t => t["IsCorrect"].AsBoolean), entry["TotalHits"].AsInteger);
+            }
+        }
+
+        [Fact]
+        public void DogsAndMonkeysScoresATapBesideTheDogAndAwayFromTheMonkey()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Dogs", Stage<DogsAndMonkeysStageInfo>(s =>
+                {
+                    s.NumPracticeRoundsEachSide = 0;
+                    s.NumTrainingRoundsEachSide = 0;
+                    s.NumMixedPracticeLeftTargetRounds = s.NumMixedPracticeRightTargetRounds = 0;
+                    s.NumMixedPracticeLeftNonTargetRounds = s.NumMixedPracticeRightNonTargetRounds = 0;
+                    s.NumMixedLeftTargetRounds = s.NumMixedRightTargetRounds = 1;
+                    s.NumMixedLeftNonTargetRounds = s.NumMixedRightNonTargetRounds = 1;
+                }));
+                PlayThrough(host, "continueButton", "leftButton");
+
+                JsonObject[] trials = host.Log("_DogsAndMonkeys_").Skip(1).Where(l => l.Contains("\"stage\"")).Select(Json).ToArray();
+                Assert.Equal(4, trials.Length);
+                Assert.All(trials, t => Assert.Equal(t["response_pos"].AsString, "Left"));
+                Assert.All(trials, t => Assert.Equal(
+                    (t["problem_type"].AsString == "Congruent") == (t["stim_pos"].AsString == "Left"), t["is_correct"].AsBoolean));
+                Assert.Equal(2, trials.Count(t => t["is_correct"].AsBoolean));
+                Assert.Contains("DogsAndMonkeys", BatteryEntry(host, "DogsAndMonkeys").ToString());
+            }
+        }
+
+        [Fact]
+        public void LetterNumberSpanScoresTheSortedNumbersAndLettersOfEachSequence()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Span", Stage<LetterNumberStageInfo>(s => { s.MinSequenceLength = 4; s.MaxSequenceLength = 4; }));
+                host.Do("click playButton", "click playButton");
+                // The practice sequences 6F, G4, 3W5, T7L, 9J1: the second answered without its letter.
+                foreach ((string numbers, string letters) in new[] { ("6", "F"), ("4", ""), ("35", "W"), ("7", "LT"), ("19", "J") })
+                {
+                    Answer(host, "numberPad", numbers, "numbersDoneKey");
+                    Answer(host, "letterPad", letters, "lettersDoneKey");
+                }
+                // The calibration and the assessment answered empty.
+                PlayThrough(host, "playButton", "menuButton", "numbersDoneKey");
+
+                JsonObject[] trials = Trials(host.Log("LetterNumberSpanTrial"));
+                Assert.Equal(new[] { true, false, true, true, true },
+                    trials.Where(t => t["Stage"].AsString == "Practice").Select(t => t["IsCorrect"].AsBoolean));
+                Assert.Equal("LT", trials[3]["LetterInput"].AsString);
+                Assert.DoesNotContain(trials.Skip(5), t => t["IsCorrect"].AsBoolean);
+                JsonObject entry = BatteryEntry(host, "LetterNumber");
+                Assert.Equal(0, entry["Hit"].AsInteger);
+                Assert.Equal(trials.Count(t => t["Stage"].AsString == "Assessment"), entry["Miss"].AsInteger);
+                Assert.True(entry["Miss"].AsInteger > 0);
+            }
+        }
+
+        // Waits for the pad to open, taps the keys, then the pad's done key.
+        private static void Answer(HostSession host, string pad, string keys, string done)
+        {
+            for (int step = 0; step < 100 && !host.Screen.Any(l => l.Contains("/" + pad + "/")); step++)
+            {
+                host.Do("wait 0.1");
+            }
+            host.Do(keys.Select(k => "click " + pad + "/" + k).Append("click " + done).ToArray());
+        }
+
+        // A stage as the editor makes a new one (its displays' defaults), then changed as the test needs.
+        private static T Stage<T>(Action<T> set = null) where T : BatteryStageInfo, new()
+        {
+            var stage = new T();
+            stage.InitializeProperties();
+            set?.Invoke(stage);
+            return stage;
+        }
+
+        // Plays until the battery editor shows again: each step clicks the first of the buttons that shows, then waits.
+        private static void PlayThrough(HostSession host, params string[] buttons)
+        {
+            for (int step = 0; step < 400 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+            {
+                string button = buttons.FirstOrDefault(b => host.Screen.Any(l => l.StartsWith("[Button] ") && l.Contains("/" + b + " ")));
+                if (button != null)
+                {
+                    host.Do("click " + button);
+                }
+                host.Do("wait 0.3");
+            }
+            Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the task did not end:\n" + string.Join("\n", host.Screen));
+        }
+
+        private static JsonObject Json(string line) => JsonValue.Parse(line).AsJsonObject;
+
+        private static JsonObject[] Trials(string[] log) =>
+            log.Where(l => l.Contains("\"Event\":\"Trial\"")).Select(Json).ToArray();
+
+        // The data of the task's entry in the battery log.
+        private static JsonObject BatteryEntry(HostSession host, string task)
+        {
+            string line = host.Log("_Battery_").LastOrDefault(l => l.Contains("\"Task\":\"" + task + "\""));
+            Assert.True(line != null, "no battery log entry of " + task);
+            return Json(line)["Data"].AsJsonObject;
+        }
+    }
+}
