@@ -18,6 +18,12 @@ namespace Host
                 SetField(stats, "panelRoot", stats.gameObject);
             };
 
+            // The quit button quits the battery, or, once it reads "Continue" at the task's end, goes on to the next stage.
+            foreach (string scene in new[] { "ER40Scene", "Flanker", "RuleSwitch" })
+            {
+                setups[scene] = panel => ((Component)FieldValue(panel, "menuButton")).gameObject.AddComponent<QuitAssessmentButton>();
+            }
+
             // The on-screen keyboard: a key for each letter on its letter pad and for each digit 1-9 on its number pad.
             setups["LetterNumberSpan"] = panel =>
             {

@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using LightJson;
 using RALNOFEN.Parameters;
 using Stimuli;
@@ -135,6 +139,40 @@ namespace Program.Tests.Jobs
             host.Do(keys.Select(k => "click " + pad + "/" + k).Append("click " + done).ToArray());
         }
 
+
+        [Fact]
+        public void ER40ShowsTheDownloadedFacesAndScoresTheNamedEmotion()
+        {
+            using (var host = new HostSession())
+            using (var server = new ServerStandIn())
+            {
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
+                try
+                {
+                    host.Do("click modulesTab", "click er40Button");
+                    for (int i = 0; i < 100 && !Stimuli.ER40.ER40Library.GetStimuliAvailable(); i++)
+                    {
+                        System.Threading.Thread.Sleep(50);
+                        host.Do("wait 0.05");
+                    }
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, null);
+                }
+                host.Do("wait 0.5");
+                host.RunBattery("Faces", Stage<ER40StageInfo>(s => { s.EnableTutorial = false; s.AssessmentRoundsPerStim = 1; }));
+                PlayThrough(host, "playButton", "Continue", "happyButton");
+
+                JsonObject[] trials = Trials(host.Log("_ER40_"));
+                Assert.Equal(5, trials.Length);
+                Assert.All(trials, t => Assert.Equal(t["Target"].AsString == "Happy", t["IsCorrect"].AsBoolean));
+                JsonObject entry = BatteryEntry(host, "ER40");
+                Assert.Equal(1, entry["TotalHits"].AsInteger);
+                Assert.Equal(4, entry["TotalMisses"].AsInteger);
+            }
+        }
+
         // A stage as the editor makes a new one (its displays' defaults), then changed as the test needs.
         private static T Stage<T>(Action<T> set = null) where T : BatteryStageInfo, new()
         {
@@ -144,12 +182,13 @@ namespace Program.Tests.Jobs
             return stage;
         }
 
-        // Plays until the battery editor shows again: each step clicks the first of the buttons that shows, then waits.
+        // Plays until the battery editor shows again: each step clicks the first of the buttons (by name or label) that
+        // shows, then waits.
         private static void PlayThrough(HostSession host, params string[] buttons)
         {
             for (int step = 0; step < 400 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
             {
-                string button = buttons.FirstOrDefault(b => host.Screen.Any(l => l.StartsWith("[Button] ") && l.Contains("/" + b + " ")));
+                string button = buttons.FirstOrDefault(b => host.Screen.Any(l => l.StartsWith("[Button] ") && (l.Contains("/" + b + " ") || l.EndsWith(" \"" + b + "\""))));
                 if (button != null)
                 {
                     host.Do("click " + button);
@@ -170,6 +209,45 @@ namespace Program.Tests.Jobs
             string line = host.Log("_Battery_").LastOrDefault(l => l.Contains("\"Task\":\"" + task + "\""));
             Assert.True(line != null, "no battery log entry of " + task);
             return Json(line)["Data"].AsJsonObject;
+        }
+        // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
+        private sealed class ServerStandIn : IDisposable
+        {
+            private readonly Process process;
+            private readonly string root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
+
+            public ServerStandIn()
+            {
+                Run("--make", root).WaitForExit();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                Address = $"http://localhost:{port}/";
+                process = Run("--root", root, "--port", port.ToString());
+                process.StandardOutput.ReadLine();
+            }
+
+            public string Address { get; }
+
+            private static Process Run(params string[] arguments)
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
+                foreach (string argument in arguments)
+                {
+                    start.ArgumentList.Add(argument);
+                }
+                return Process.Start(start);
+            }
+
+            public void Dispose()
+            {
+                process.Kill();
+                process.WaitForExit();
+                process.Dispose();
+                Directory.Delete(root, true);
+            }
         }
     }
 }
