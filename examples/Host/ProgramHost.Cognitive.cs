@@ -24,6 +24,37 @@ namespace Host
                 setups[scene] = panel => ((Component)FieldValue(panel, "menuButton")).gameObject.AddComponent<QuitAssessmentButton>();
             }
 
+            // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.
+            setups["nearTransferTask"] = panel =>
+            {
+                var prefab = (GameObject)FieldValue(panel, "tutorialSlideImagePanelComponent");
+                var images = new Image[5];
+                var backings = new Image[5];
+                var parents = new RectTransform[5];
+                var captions = new TMPro.TextMeshProUGUI[5];
+                for (int i = 0; i < 5; i++)
+                {
+                    GameObject backing = Child(prefab, "imageBacking" + i);
+                    backings[i] = backing.AddComponent<Image>();
+                    parents[i] = (RectTransform)backing.transform;
+                    images[i] = Child(backing, "image" + i).AddComponent<Image>();
+                    captions[i] = Child(backing, "caption" + i).AddComponent<TMPro.TextMeshProUGUI>();
+                }
+                Jalvemex.TutorialSlideImagePanel imagePanel = prefab.AddComponent<Jalvemex.TutorialSlideImagePanel>();
+                SetField(imagePanel, "images", images);
+                SetField(imagePanel, "imageBackings", backings);
+                SetField(imagePanel, "imageParents", parents);
+                SetField(prefab.AddComponent<Jalvemex.TutorialSlideImagePanelText>(), "pictureTexts", captions);
+
+                // The animal pictures (the default stimulus set) and the blank picture between them.
+                var animals = (SpriteStimulusSet)FieldValue(panel, "nearTransferStimulusSetA");
+                for (int i = 0; i < 8; i++)
+                {
+                    animals.stimuli.Add(new SpriteStimulus(NamedSprite("animal" + i), i));
+                }
+                animals.neutralStimulus = new SpriteStimulus(NamedSprite("blank"), -1);
+            };
+
             // The on-screen keyboard: a key for each letter on its letter pad and for each digit 1-9 on its number pad.
             setups["LetterNumberSpan"] = panel =>
             {
@@ -40,6 +71,13 @@ namespace Host
                 }
                 SetField(keyboard, "keys", keys.ToArray());
             };
+        }
+
+        private static Sprite NamedSprite(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            sprite.name = name;
+            return sprite;
         }
 
         private static object FieldValue(object component, string field)

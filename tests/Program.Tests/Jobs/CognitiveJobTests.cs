@@ -173,6 +173,42 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void NBackScoresATapOnAPictureByWhetherItMatchesTheOneBefore()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Back", Stage<NBackStageInfo>(s =>
+                {
+                    s.MinNLevel = 1;
+                    s.MaxNLevel = 1;
+                    s.PracticeTrialBatchSize = 4;
+                    s.TrialPerLevelAmount = 6;
+                }));
+                // Through the tutorial slides, then a tap on every picture; the exit button once the session is over.
+                for (int step = 0; step < 400 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+                {
+                    string button = host.Shows("[Text] nearTransferTask/finishedText") ? "exitButton"
+                        : new[] { "nextSlideButton", "continueButton", "jalveMexButton/button" }.First(b => host.Shows("[Button] nearTransferTask/" + b + " "));
+                    host.Do("click " + button, "wait 0.2");
+                }
+
+                JsonObject[] trials = host.Log("NearTransfer").Skip(1).Where(l => l.Contains("\"block\"")).Select(Json).ToArray();
+                Assert.All(trials, t => Assert.Equal(t["timed_out"].AsBoolean ? t["stim_type"].AsString != "Target" : t["stim_type"].AsString == "Target",
+                    t["is_correct"].AsBoolean));
+                Assert.Contains(trials, t => t["is_correct"].AsBoolean);
+                Assert.Contains(trials, t => !t["is_correct"].AsBoolean);
+                JsonObject[] blocks = host.Log("_Battery_").Where(l => l.Contains("\"Task\":\"NBack\"")).Select(l => Json(l)["Data"].AsJsonObject).ToArray();
+                Assert.Equal(2, blocks.Length);
+                foreach (JsonObject block in blocks)
+                {
+                    JsonObject[] tapped = trials.Where(t => t["block"].AsInteger == block["Block"].AsInteger && !t["timed_out"].AsBoolean).ToArray();
+                    Assert.Equal(tapped.Count(t => t["stim_type"].AsString == "Target"), block["Hits"].AsInteger);
+                    Assert.Equal(tapped.Count(t => t["stim_type"].AsString != "Target"), block["FalseAlarms"].AsInteger);
+                }
+            }
+        }
+
         // A stage as the editor makes a new one (its displays' defaults), then changed as the test needs.
         private static T Stage<T>(Action<T> set = null) where T : BatteryStageInfo, new()
         {

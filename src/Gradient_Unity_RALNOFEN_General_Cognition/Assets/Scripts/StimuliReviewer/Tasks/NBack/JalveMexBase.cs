@@ -833,7 +833,8 @@ namespace Jalvemex
 		{
 			this.configuration = BatteryManager.GetConfiguration<ConfigurationOptions>();
 			this.pauseButton.GetComponentInChildren<Text>().text = configuration.NBackPauseButtonText;
-			this.nextSlideButton.GetComponentInChildren<Text>().text = configuration.NBackNextSlideButtonText;
+			// The slide button is hidden (Awake) until a tutorial shows.
+			this.nextSlideButton.GetComponentInChildren<Text>(true).text = configuration.NBackNextSlideButtonText;
 		}
 
         #region Scoring
