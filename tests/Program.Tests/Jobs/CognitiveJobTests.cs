@@ -209,6 +209,40 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void MatrixReasoningScoresTheChosenAnswerOfEachProblemOnSubmit()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Matrix", Stage<MatrixReasoningStageInfo>(s => s.ShowTutorial = false));
+                // Set A's three problems (answers 3, 0, 7), each answered with the first choice, then submitted.
+                for (int step = 0; step < 40 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+                {
+                    if (host.Shows("[Button] MatrixReasoningTaskScene/statsPanel/continueButton"))
+                    {
+                        host.Do("click continueButton", "wait 0.5");
+                    }
+                    else if (host.Shows("[Button] Main/modalDialog/ButtonA \"Submit\""))
+                    {
+                        host.Do("click modalDialog/ButtonA", "wait 0.5");
+                    }
+                    else
+                    {
+                        host.Do("click Image00", "click nextButton", "wait 0.5");
+                    }
+                }
+
+                JsonObject[] answers = host.Log("MatrixReasoningLog").Skip(1).Where(l => l.Contains("\"ProblemNumber\"")).Select(Json).ToArray();
+                Assert.Equal(new[] { 3, 0, 7 }, answers.Select(a => a["CorrectResponse"].AsInteger).Distinct());
+                Assert.All(answers, a => Assert.Equal(0, a["CurrentResponse"].AsInteger));
+                JsonObject entry = BatteryEntry(host, "MatrixReasoning");
+                Assert.Equal(1, entry["Hits"].AsInteger);
+                Assert.Equal(2, entry["Misses"].AsInteger);
+                Assert.Equal(0, entry["NoResponses"].AsInteger);
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
         // A stage as the editor makes a new one (its displays' defaults), then changed as the test needs.
         private static T Stage<T>(Action<T> set = null) where T : BatteryStageInfo, new()
         {

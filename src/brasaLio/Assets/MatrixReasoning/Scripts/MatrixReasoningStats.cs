@@ -39,6 +39,8 @@ namespace Cognitive.MatrixReasoning
         /// </summary>
         public void DisplayInstructions(MatrixReasoningEngine.Stage stage, bool remedial)
         {
+            // Shown first: the button's label is looked up in its (active) children.
+            gameObject.SetActive(true);
             //clear contents
             foreach (Transform child in statsTextArea.transform)
             {
@@ -482,7 +484,6 @@ namespace Cognitive.MatrixReasoning
                     Debug.LogError(string.Format("TaskState unsupported: {0}", stage));
                     break;
             }
-            gameObject.SetActive(true);
 
             if (!continueButton.interactable)
             {
