@@ -555,7 +555,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
             StartCoroutine(AddClickableInstructionButton(texts, 8));
             trialBuilder.Refresh();
         });
-        var preassessmentMonkeyInstructionState = new LambdaState(dogPreAssessmentInstructionStateName
+        var preassessmentMonkeyInstructionState = new LambdaState(monkeyPreAssessmentInstructionStateName
                 , () =>
                 {
                     row = 0;
