@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using Cognitive.DogsAndMonkeys;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    // The cognitive tasks' scenes: what their scene files hold that the code relies on.
+    public static partial class ProgramHost
+    {
+        static partial void SetupCognitive(Dictionary<string, Action<Component>> setups)
+        {
+            // The stats panel hides itself (its own object) when its button starts the next run.
+            setups["DogsAndMonkeysTaskScene"] = panel =>
+            {
+                DogsAndMonkeysStats stats = panel.GetComponentInChildren<DogsAndMonkeysStats>(true);
+                SetField(stats, "panelRoot", stats.gameObject);
+            };
+
+            // The quit button quits the battery, or, once it reads "Continue" at the task's end, goes on to the next stage.
+            foreach (string scene in new[] { "ER40Scene", "Flanker", "RuleSwitch" })
+            {
+                setups[scene] = panel => ((Component)FieldValue(panel, "menuButton")).gameObject.AddComponent<QuitAssessmentButton>();
+            }
+
+            // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.
+            setups["nearTransferTask"] = panel =>
+            {
+                var prefab = (GameObject)FieldValue(panel, "tutorialSlideImagePanelComponent");
+                var images = new Image[5];
+                var backings = new Image[5];
+                var parents = new RectTransform[5];
+                var captions = new TMPro.TextMeshProUGUI[5];
+                for (int i = 0; i < 5; i++)
+                {
+                    GameObject backing = Child(prefab, "imageBacking" + i);
+                    backings[i] = backing.AddComponent<Image>();
+                    parents[i] = (RectTransform)backing.transform;
+                    images[i] = Child(backing, "image" + i).AddComponent<Image>();
+                    captions[i] = Child(backing, "caption" + i).AddComponent<TMPro.TextMeshProUGUI>();
+                }
+                Jalvemex.TutorialSlideImagePanel imagePanel = prefab.AddComponent<Jalvemex.TutorialSlideImagePanel>();
+                SetField(imagePanel, "images", images);
+                SetField(imagePanel, "imageBackings", backings);
+                SetField(imagePanel, "imageParents", parents);
+                SetField(prefab.AddComponent<Jalvemex.TutorialSlideImagePanelText>(), "pictureTexts", captions);
+
+                // The animal pictures (the default stimulus set) and the blank picture between them.
+                var animals = (SpriteStimulusSet)FieldValue(panel, "nearTransferStimulusSetA");
+                for (int i = 0; i < 8; i++)
+                {
+                    animals.stimuli.Add(new SpriteStimulus(NamedSprite("animal" + i), i));
+                }
+                animals.neutralStimulus = new SpriteStimulus(NamedSprite("blank"), -1);
+            };
+
+            // The on-screen keyboard: a key for each letter on its letter pad and for each digit 1-9 on its number pad.
+            setups["LetterNumberSpan"] = panel =>
+            {
+                LetterNumberKeyboard keyboard = panel.GetComponentInChildren<LetterNumberKeyboard>(true);
+                var keys = new List<LetterNumberKey>();
+                foreach (char glyph in "ABCDEFGHIJKLMNOPQRSTUVWXYZ123456789")
+                {
+                    var pad = (GameObject)FieldValue(keyboard, char.IsDigit(glyph) ? "numberPad" : "letterPad");
+                    GameObject key = Child(pad, glyph.ToString());
+                    key.AddComponent<Button>();
+                    LetterNumberKey letterNumberKey = key.AddComponent<LetterNumberKey>();
+                    SetField(letterNumberKey, "keyGlyph", glyph);
+                    keys.Add(letterNumberKey);
+                }
+                SetField(keyboard, "keys", keys.ToArray());
+            };
+        }
+
+        private static Sprite NamedSprite(string name)
+        {
+            Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
+            sprite.name = name;
+            return sprite;
+        }
+
+        private static object FieldValue(object component, string field)
+        {
+            return component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
+                | System.Reflection.BindingFlags.NonPublic).GetValue(component);
+        }
+    }
+}
