@@ -437,10 +437,9 @@ namespace PL
 						goto case TaskState.Menu;
 					}
 
-					// Not done, continue
-					// taskState update handled by Update() function on next frame
+					// Not done, continue with the next trial's fixation
 					newTaskState = TaskState.Fixation;
-					break;
+					goto case TaskState.Fixation;
 
 			}
 			taskState = newTaskState;
