@@ -13,11 +13,54 @@ namespace Host
             // The TL masker prefab is a box of seven bars, each a TL stimulus (TLMaskStimulus.SetBoxFeatures).
             setups["PLTLTaskScene"] = panel =>
             {
-                var masker = (GameObject)panel.GetType().GetField("tlMaskerTemplate",
-                    System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
+                var masker = (GameObject)GetField(panel, "tlMaskerTemplate");
                 TLStimulus[] bars = Enumerable.Range(0, 7).Select(i => Child(masker, "bar" + i).AddComponent<TLStimulus>()).ToArray();
                 SetField(masker.GetComponent<TLMaskStimulus>(), "tlStimuli", bars);
             };
+
+            // The contour scenes: the Gabor field and the feedback are UI layers over the whole panel, in which the Gabor
+            // prefab and the feedback prefabs (coins, cross) are placed from the lower left corner; the field's distractor
+            // prefab holds its Gabor distractor.
+            Action<Component> contour = panel =>
+            {
+                foreach (string layer in new[] { "gaborContainer", "feedbackContainer" })
+                {
+                    var rect = (RectTransform)Child(panel.gameObject, layer).transform;
+                    rect.anchorMin = Vector2.zero;
+                    rect.anchorMax = Vector2.one;
+                    rect.sizeDelta = Vector2.zero;
+                    SetField(panel, layer, rect);
+                }
+                var gabor = ((GameObject)GetField(panel, "gaborTemplate")).GetComponent<RectTransform>();
+                gabor.anchorMin = Vector2.zero;
+                gabor.anchorMax = Vector2.zero;
+                foreach (string prefab in new[] { "goldCoin", "silverCoin", "bronzeCoin", "xMark" })
+                {
+                    ((GameObject)GetField(panel, prefab)).AddComponent<RectTransform>();
+                }
+                GameObject distractor = Resources.Load<GameObject>("Prefabs/GaborDistractor");
+                if (distractor.GetComponent<Vision.GaborDistractor>() == null)
+                {
+                    distractor.AddComponent<Vision.GaborDistractor>();
+                    distractor.GetComponent<RectTransform>().anchorMax = distractor.GetComponent<RectTransform>().anchorMin = Vector2.zero;
+                }
+            };
+            setups["VisionContourTaskScene"] = contour;
+            setups["VisionContourTutorialScene"] = contour;
+        }
+
+        private static object GetField(object component, string field)
+        {
+            for (Type t = component.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
+                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return info.GetValue(component);
+                }
+            }
+            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
         }
     }
 }

@@ -103,5 +103,30 @@ namespace Program.Tests.Jobs
                 "PLLandoltCTaskScene", "rightStimulusButton", "upStimulusButton",
                 "\"Target\":0,\"Response\":0,\"Correct\":true", "\"Target\":0,\"Response\":1,\"Correct\":false");
         }
+
+        [Fact]
+        public void GaborContourTaskCountsAMissedAndAFoundContour()
+        {
+            var stage = new Stimuli.GaborContourTaskStageInfo();
+            stage.InitializeProperties();
+            stage.StageLabel = "Contour";
+            stage.MaxTrials = 2;
+            stage.GoldTime = stage.SilverTime = stage.MissTime = 0.5;
+            using (var host = new HostSession())
+            {
+                // The guide's contour is at the screen's centre; the first trial times out, the second's contour is tapped.
+                host.RunBattery("PLContour", stage);
+                host.Do("click VisionContourTaskScene", "wait 3.5", "click gaborTemplate(Clone)", "wait 2");
+
+                string[] trials = host.Log("_ContourLog_");
+                Assert.Contains("\"interaction\":\"TimedOut\"", trials.Single(line => line.StartsWith("{\"trial\":0,")));
+                string found = trials.Single(line => line.StartsWith("{\"trial\":1,"));
+                Assert.Contains("\"interaction\":\"Target\"", found);
+                Assert.Contains("\"medal\":\"Gold\"", found);
+                string done = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"GaborContour\""));
+                Assert.Contains("\"Miss\":1,\"Bronze\":0,\"Silver\":0,\"Gold\":1", done);
+                Assert.Contains("[Button] BatteryEditorScene/runButton \"\"", host.Screen);
+            }
+        }
     }
 }
