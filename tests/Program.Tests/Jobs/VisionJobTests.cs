@@ -128,5 +128,34 @@ namespace Program.Tests.Jobs
                 Assert.Contains("[Button] BatteryEditorScene/runButton \"\"", host.Screen);
             }
         }
+
+        [Fact]
+        public void GaborContourTutorialEndsAfterSevenFoundContours()
+        {
+            var stage = new Stimuli.GaborContourTutorialStageInfo();
+            stage.InitializeProperties();
+            stage.StageLabel = "Tutorial";
+            using (var host = new HostSession())
+            {
+                // The first trial's response window (20 s) passes; each later trial's contour is tapped once it shows.
+                host.RunBattery("PLTutorial", stage);
+                host.Do("click VisionContourTutorialScene", "wait 22");
+                for (int found = 0; found < 7; found++)
+                {
+                    for (float waited = 0; Host.ProgramHost.Find("gaborTemplate(Clone)") == null; waited += 0.1f)
+                    {
+                        Assert.True(waited < 10, "no contour in trial " + (found + 1));
+                        host.Do("wait 0.1");
+                    }
+                    host.Do("click gaborTemplate(Clone)", "wait 1.5");
+                }
+                host.Do("wait 3");
+
+                string[] trials = host.Log("_ContourLog_");
+                Assert.Contains("\"interaction\":\"TimedOut\"", trials.Single(line => line.StartsWith("{\"trial\":0,")));
+                Assert.Equal(7, trials.Count(line => line.Contains("\"interaction\":\"Target\",") && line.Contains("\"medal\":\"Gold\"")));
+                Assert.Contains("[Button] BatteryEditorScene/runButton \"\"", host.Screen);
+            }
+        }
     }
 }
