@@ -61,7 +61,7 @@ namespace Program.Tests
         }
 
         // The built stand-in (copied beside the tests), started with 'dotnet'; it stops when its input closes.
-        private sealed class PodStandIn : IDisposable
+        internal sealed class PodStandIn : IDisposable
         {
             private readonly Process process;
 

@@ -321,13 +321,13 @@ namespace RALNOFEN.Audio.Audiometry
         #region Microphone
 
         /// <summary>
-        /// Records the microphone's offset from a reading of measuredPower (mean power spectral density) for a known
+        /// Records the microphone's offset from a reading of measuredPower (mean power spectral density, dB) for a known
         /// levelSPL: for one frequency, or broadband when frequency is NaN.
         /// </summary>
         public static void SubmitMicCalibrationOffset(double measuredPower, double levelSPL, double frequency)
         {
             Load();
-            double offset = levelSPL - 10.0 * Math.Log10(measuredPower);
+            double offset = levelSPL - measuredPower;
             if (double.IsNaN(frequency))
             {
                 micOffset = offset;
@@ -339,11 +339,11 @@ namespace RALNOFEN.Audio.Audiometry
             Save();
         }
 
-        /// <summary>A broadband microphone power reading in dB SPL.</summary>
+        /// <summary>A broadband microphone power reading (mean power spectral density, dB) in dB SPL.</summary>
         public static double GetCorrectedMicLevel(double power)
         {
             Load();
-            return 10.0 * Math.Log10(power) + (double.IsNaN(micOffset) ? 0.0 : micOffset);
+            return power + (double.IsNaN(micOffset) ? 0.0 : micOffset);
         }
 
         /// <summary>A microphone power reading around the frequency in dB SPL (the broadband offset where that frequency has none).</summary>
@@ -354,7 +354,7 @@ namespace RALNOFEN.Audio.Audiometry
             {
                 return GetCorrectedMicLevel(power);
             }
-            return 10.0 * Math.Log10(power) + RETSPLManager.Interpolate(micFrequencyOffsets, frequency);
+            return power + RETSPLManager.Interpolate(micFrequencyOffsets, frequency);
         }
 
         #endregion

@@ -1,20 +1,16 @@
 using UnityEngine;
-using System.Diagnostics;
 
 namespace RALNOFEN {
     namespace Utility {
 
+        // Milliseconds since Init, on the engine's clock (the frames' time), as the callers read it.
         public static class Epoch {
             public static double Time {
-                get { return ((double)sw.ElapsedMilliseconds) / Stopwatch.Frequency; }
+                get { return (UnityEngine.Time.timeAsDouble - start) * 1000.0; }
             }
-            static Stopwatch sw = null;
-            // NOTE: This can't receive awake since the Stopwatch method
-            // accesses native methods. These must be called on the main thread as
-            // they could not handle multiple accessors.
+            static double start;
             static public void Init() {
-                sw = new Stopwatch();
-                sw.Start();
+                start = UnityEngine.Time.timeAsDouble;
             }
         }
 

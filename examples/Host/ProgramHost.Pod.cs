@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Host
+{
+    // The pod's scenes: what their scene files hold that the code relies on.
+    public static partial class ProgramHost
+    {
+        static partial void SetupPod(Dictionary<string, Action<Component>> setups)
+        {
+            // The abort and retry buttons sit in the panels that the initialization shows or hides.
+            setups["PodInitializationScene"] = panel =>
+            {
+                foreach (string name in new[] { "abortButton", "retryButton" })
+                {
+                    panel.transform.Find(name).SetParent(panel.transform.Find(name + "Panel"), false);
+                }
+            };
+        }
+    }
+}

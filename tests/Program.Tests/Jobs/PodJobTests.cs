@@ -1,0 +1,198 @@
+using System;
+using System.IO;
+using System.Linq;
+using RALNOFEN.Audio;
+using RALNOFEN.Audio.Audiometry;
+using RALNOFEN.IO;
+using RALNOFEN.Parameters;
+using Stimuli;
+using Stimuli.Pod;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The pod's jobs, run in batteries with the pod stand-in (stubs/Pod) on PROGRAM_POD and a calibration profile made
+    // as the pod calibration makes one.
+    [Collection("ProgramEnvironment")]
+    public class PodJobTests
+    {
+        [Fact]
+        public void PodInitializationConnectsToThePodAndMovesOn()
+        {
+            using (var pod = new PodSession())
+            {
+                pod.Host.RunBattery("PodInit", Stage(new PodInitializationStageInfo()), Stage(new InstructionsStageInfo()));
+
+                pod.Until(() => pod.Host.Shows("[Text] PodInitializationScene/messageText \"Pod initialization successful.\""));
+                pod.Host.Do("wait 2.5");
+                Assert.True(pod.Host.Shows("[Button] InstructionsScene/continueButton"), string.Join("\n", pod.Host.Screen.Concat(pod.Host.Output)));
+                Assert.True(PodManager.Initialized);
+            }
+        }
+
+        [Fact]
+        public void PodYesNoRunsTheStaircaseOnThePodAndLogsItsResult()
+        {
+            using (var pod = new PodSession())
+            {
+                PodYesNoStageInfo stage = Stage(new PodYesNoStageInfo());
+                stage.Algorithm = TwoTrialStaircase();
+                stage.TrialCountKey = "Trials";
+                pod.Host.RunBattery("PodYesNo", Stage(new PodInitializationStageInfo()), Linked(stage));
+
+                pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
+                pod.Host.Do("click yesButton");
+                pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
+                pod.Host.Do("click noButton");
+                pod.Until(() => pod.Host.Shows("[Button] BatteryEditorScene/runButton"));
+
+                string[] trials = pod.Host.Log("PodYesNoTask");
+                Assert.Contains("\"Response\":1", trials[1]);
+                Assert.Contains("\"Value\":\"40\"", trials[1]);
+                Assert.Contains("\"Response\":0", trials[2]);
+                Assert.Contains("\"Value\":\"35\"", trials[2]);
+                Assert.Contains(pod.Host.Log("_Battery_"), line => line.Contains("\"Task\":\"Pod Yes/No Task\"")
+                    && line.Contains("\"ScriptContext\":{\"Trials\":2"));
+                // The second tone, 35 dB HL, is 25 dB below the calibrated 60 dB HL at 40 dB attenuation.
+                Assert.Contains("LA=650 ", pod.DeviceState());
+            }
+        }
+
+        [Fact]
+        public void AmbientNoiseMeasuresThePowerTheMicrophoneRecords()
+        {
+            string wav = Path.Combine(Path.GetTempPath(), "noise-" + Guid.NewGuid().ToString("N") + ".wav");
+            WriteNoise(wav, 0.1);
+            string previous = Environment.GetEnvironmentVariable("PROGRAM_MICROPHONE");
+            Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", wav);
+            try
+            {
+                using (var host = new HostSession())
+                {
+                    host.RunBattery("Noise", Stage(new AmbientNoiseStageInfo()), Stage(new ScriptStageInfo()));
+                    host.Do("wait 4");
+
+                    string entry = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"Script\""));
+                    double power = double.Parse(System.Text.RegularExpressions.Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
+                        System.Globalization.CultureInfo.InvariantCulture);
+                    // The noise's power spread evenly up to 22.05 kHz: its density in dB (no microphone offset yet).
+                    Assert.Equal(10 * Math.Log10(0.01 / 22050), power, 0.5);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", previous);
+                File.Delete(wav);
+            }
+        }
+
+        // A second of white noise of the given RMS, as a 16-bit mono WAV at 44.1 kHz.
+        private static void WriteNoise(string path, double rms)
+        {
+            var random = new Random(1);
+            using (var writer = new BinaryWriter(File.Create(path)))
+            {
+                const int rate = 44100;
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(36 + 2 * rate);
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                writer.Write(16);
+                writer.Write((short)1);
+                writer.Write((short)1);
+                writer.Write(rate);
+                writer.Write(2 * rate);
+                writer.Write((short)2);
+                writer.Write((short)16);
+                writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                writer.Write(2 * rate);
+                for (int i = 0; i < rate; i++)
+                {
+                    writer.Write((short)(32767 * rms * Math.Sqrt(3) * (2 * random.NextDouble() - 1)));
+                }
+            }
+        }
+
+        // A staircase of two trials that steps on each answer.
+        private static RALNOFEN.Parameters.Algorithms.SimpleStaircase.SimpleStaircaseAlgorithm TwoTrialStaircase()
+        {
+            var staircase = new RALNOFEN.Parameters.Algorithms.SimpleStaircase.SimpleStaircaseAlgorithm();
+            staircase.InitializeProperties();
+            staircase.TrialLimit = 2;
+            staircase.CorrectToStepUp = 1;
+            return staircase;
+        }
+
+        // The stage with its presentation level driven by its algorithm, as the controlled-stage editor links them.
+        private static T Linked<T>(T stage) where T : PodStageInfo
+        {
+            stage.BuildPartialPropertyGroup();
+            stage.GetTemplates().Single().Controller = ((IPropertyGroup)stage.GetAlgorithm()).GetGroupPath(true);
+            return stage;
+        }
+
+        // A stage with the defaults the battery editor gives a new one.
+        private static T Stage<T>(T stage) where T : BatteryStageInfo
+        {
+            stage.InitializeProperties();
+            stage.BuildPartialPropertyGroup();
+            return stage;
+        }
+
+        // A host session with the pod stand-in on PROGRAM_POD and a pure-tone and oscillator calibration at 1 kHz.
+        private sealed class PodSession : IDisposable
+        {
+            private readonly PodTests.PodStandIn standIn = new PodTests.PodStandIn();
+            private readonly string previousPort = Environment.GetEnvironmentVariable(NativeMethods.PodPortVariable);
+
+            public PodSession()
+            {
+                Environment.SetEnvironmentVariable(NativeMethods.PodPortVariable, standIn.PortName);
+                Host = new HostSession();
+                AudiometricCalibration.InitiateCalibration(RETSPLManager.GetRETSPL("DD450"));
+                foreach (AudioChannel channel in new[] { AudioChannel.Left, AudioChannel.Right })
+                {
+                    AudiometricCalibration.PushCalibrationValue(60.0, AudiometricCalibration.CalibrationSet.PureTone, 1000.0, channel, 0.01);
+                    AudiometricCalibration.PushOscillatorCalibrationValue(60.0, 1000.0, channel, 40.0);
+                }
+                AudiometricCalibration.FinalizeCalibrationResults();
+            }
+
+            public HostSession Host { get; }
+
+            /// <summary>
+            /// Runs the frames until the condition holds: the pod answers over its serial port in real time, on its
+            /// own thread, while the frames run on the simulated clock.
+            /// </summary>
+            public void Until(Func<bool> condition)
+            {
+                DateTime end = DateTime.UtcNow.AddSeconds(10);
+                while (!condition())
+                {
+                    Assert.True(DateTime.UtcNow < end, string.Join("\n", Host.Screen));
+                    Host.Do("wait 0.05");
+                    System.Threading.Thread.Sleep(10);
+                }
+            }
+
+            /// <summary>The pod's state dump, read over its serial port once the app has let it go.</summary>
+            public string DeviceState()
+            {
+                PodManager.Release();
+                using (var port = new System.IO.Ports.SerialPort(standIn.PortName, 9600) { ReadTimeout = 5000 })
+                {
+                    port.Open();
+                    port.Write("HELP\r");
+                    return port.ReadTo(">");
+                }
+            }
+
+            public void Dispose()
+            {
+                PodManager.Release();
+                Host.Dispose();
+                Environment.SetEnvironmentVariable(NativeMethods.PodPortVariable, previousPort);
+                standIn.Dispose();
+            }
+        }
+    }
+}
