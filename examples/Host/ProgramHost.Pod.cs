@@ -17,6 +17,15 @@ namespace Host
                     panel.transform.Find(name).SetParent(panel.transform.Find(name + "Panel"), false);
                 }
             };
+
+            // Each answer button holds its label.
+            setups["PodCustomSelectionTaskScene"] = panel =>
+            {
+                for (int i = 1; i <= 4; i++)
+                {
+                    panel.transform.Find($"button{i}Text").SetParent(panel.transform.Find($"button{i}"), false);
+                }
+            };
         }
     }
 }

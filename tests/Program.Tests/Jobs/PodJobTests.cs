@@ -1,10 +1,17 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using RALNOFEN.Audio;
 using RALNOFEN.Audio.Audiometry;
 using RALNOFEN.IO;
 using RALNOFEN.Parameters;
+using RALNOFEN.Parameters.Algorithms.FixedCollection;
+using RALNOFEN.Parameters.Algorithms.SimpleStaircase;
 using Stimuli;
 using Stimuli.Pod;
 using Xunit;
@@ -25,7 +32,7 @@ namespace Program.Tests.Jobs
 
                 pod.Until(() => pod.Host.Shows("[Text] PodInitializationScene/messageText \"Pod initialization successful.\""));
                 pod.Host.Do("wait 2.5");
-                Assert.True(pod.Host.Shows("[Button] InstructionsScene/continueButton"), string.Join("\n", pod.Host.Screen.Concat(pod.Host.Output)));
+                Assert.True(pod.Host.Shows("[Button] InstructionsScene/continueButton"));
                 Assert.True(PodManager.Initialized);
             }
         }
@@ -59,6 +66,60 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void PodOpenIntervalCountsHitsFalseAlarmsAndMisses()
+        {
+            using (var pod = new PodSession())
+            {
+                PodOpenIntervalStageInfo stage = Stage(new PodOpenIntervalStageInfo());
+                stage.Algorithm = TwoTrialStaircase();
+                stage.TrialCountKey = "Trials";
+                stage.FalseAlarmCountKey = "FalseAlarms";
+                pod.Host.RunBattery("PodOpen", Stage(new PodInitializationStageInfo()), Linked(stage));
+
+                // A press while the tone plays, one before the next tone, and none at all for that tone.
+                pod.Until(() => pod.TonePlaying);
+                pod.Host.Do("click taskButton");
+                pod.Until(() => !pod.TonePlaying);
+                pod.Host.Do("wait 0.1", "click taskButton");
+                pod.Until(() => pod.Host.Shows("[Button] BatteryEditorScene/runButton"));
+
+                string[] trials = pod.Host.Log("PodOpenIntervalTask");
+                Assert.Contains("\"Correct\":true,\"Responsed\":true", trials[1]);
+                Assert.Contains("\"Correct\":false,\"Responsed\":true", trials[2]);
+                Assert.Contains("\"Correct\":false,\"Responsed\":false", trials[3]);
+                Assert.Contains(pod.Host.Log("_Battery_"), line => line.Contains("\"Task\":\"Pod Open Interval Task\"")
+                    && line.Contains("\"Trials\":3") && line.Contains("\"FalseAlarms\":1"));
+                Assert.Contains("LA=650 ", pod.DeviceState());
+            }
+        }
+
+        [Fact]
+        public void PodCustomSelectionAveragesTheChosenButtons()
+        {
+            using (var pod = new PodSession())
+            {
+                PodCustomSelectionStageInfo stage = Stage(new PodCustomSelectionStageInfo());
+                stage.Button1Text = "Left";
+                stage.Button2Text = "Right";
+                stage.AverageResponseKey = "Average";
+                ((FixedCollectionAlgorithm)stage.Algorithm).ResponseCount = 2;
+                pod.Host.RunBattery("PodSelect", Stage(new PodInitializationStageInfo()), stage);
+
+                pod.Until(() => pod.TonePlaying);
+                // The next answer once the inter-trial interval is over.
+                pod.Host.Do("click Left", "wait 0.5", "click Right");
+                pod.Until(() => pod.Host.Shows("[Button] BatteryEditorScene/runButton"));
+
+                string[] trials = pod.Host.Log("PodCustomSelectionTask");
+                Assert.Contains("\"Response\":1", trials[1]);
+                Assert.Contains("\"Response\":2", trials[2]);
+                Assert.Contains(pod.Host.Log("_Battery_"), line => line.Contains("\"Task\":\"Pod Custom Selection Task\"")
+                    && line.Contains("\"Average\":1.5"));
+                Assert.Contains("LA=600 ", pod.DeviceState());
+            }
+        }
+
+        [Fact]
         public void AmbientNoiseMeasuresThePowerTheMicrophoneRecords()
         {
             string wav = Path.Combine(Path.GetTempPath(), "noise-" + Guid.NewGuid().ToString("N") + ".wav");
@@ -73,8 +134,8 @@ namespace Program.Tests.Jobs
                     host.Do("wait 4");
 
                     string entry = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"Script\""));
-                    double power = double.Parse(System.Text.RegularExpressions.Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
-                        System.Globalization.CultureInfo.InvariantCulture);
+                    double power = double.Parse(Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
+                        CultureInfo.InvariantCulture);
                     // The noise's power spread evenly up to 22.05 kHz: its density in dB (no microphone offset yet).
                     Assert.Equal(10 * Math.Log10(0.01 / 22050), power, 0.5);
                 }
@@ -93,9 +154,9 @@ namespace Program.Tests.Jobs
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 const int rate = 44100;
-                writer.Write(System.Text.Encoding.ASCII.GetBytes("RIFF"));
+                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
                 writer.Write(36 + 2 * rate);
-                writer.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt "));
+                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
                 writer.Write(16);
                 writer.Write((short)1);
                 writer.Write((short)1);
@@ -103,7 +164,7 @@ namespace Program.Tests.Jobs
                 writer.Write(2 * rate);
                 writer.Write((short)2);
                 writer.Write((short)16);
-                writer.Write(System.Text.Encoding.ASCII.GetBytes("data"));
+                writer.Write(Encoding.ASCII.GetBytes("data"));
                 writer.Write(2 * rate);
                 for (int i = 0; i < rate; i++)
                 {
@@ -113,9 +174,9 @@ namespace Program.Tests.Jobs
         }
 
         // A staircase of two trials that steps on each answer.
-        private static RALNOFEN.Parameters.Algorithms.SimpleStaircase.SimpleStaircaseAlgorithm TwoTrialStaircase()
+        private static SimpleStaircaseAlgorithm TwoTrialStaircase()
         {
-            var staircase = new RALNOFEN.Parameters.Algorithms.SimpleStaircase.SimpleStaircaseAlgorithm();
+            var staircase = new SimpleStaircaseAlgorithm();
             staircase.InitializeProperties();
             staircase.TrialLimit = 2;
             staircase.CorrectToStepUp = 1;
@@ -146,6 +207,8 @@ namespace Program.Tests.Jobs
 
             public PodSession()
             {
+                // A pod left connected by a test that failed would skip the battery's initialization.
+                PodManager.Release();
                 Environment.SetEnvironmentVariable(NativeMethods.PodPortVariable, standIn.PortName);
                 Host = new HostSession();
                 AudiometricCalibration.InitiateCalibration(RETSPLManager.GetRETSPL("DD450"));
@@ -170,15 +233,18 @@ namespace Program.Tests.Jobs
                 {
                     Assert.True(DateTime.UtcNow < end, string.Join("\n", Host.Screen));
                     Host.Do("wait 0.05");
-                    System.Threading.Thread.Sleep(10);
+                    Thread.Sleep(10);
                 }
             }
+
+            /// <summary>Whether the task's pod tone sounds.</summary>
+            public bool TonePlaying => global::Host.ProgramHost.Find("clipPlayer")?.GetComponent<PodAwareClipPlayer>().IsOscillatorPlaying == true;
 
             /// <summary>The pod's state dump, read over its serial port once the app has let it go.</summary>
             public string DeviceState()
             {
                 PodManager.Release();
-                using (var port = new System.IO.Ports.SerialPort(standIn.PortName, 9600) { ReadTimeout = 5000 })
+                using (var port = new SerialPort(standIn.PortName, 9600) { ReadTimeout = 5000 })
                 {
                     port.Open();
                     port.Write("HELP\r");
