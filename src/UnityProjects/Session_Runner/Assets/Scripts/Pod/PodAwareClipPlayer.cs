@@ -179,7 +179,7 @@ namespace Stimuli.Pod {
         /// <summary>Stops playback; without fade-out an early-stopped pod oscillator is muted at once, not after the estimated latency.</summary>
         public void Stop(bool invoke = false, bool fadeOut = true) {
             muteAtOnce = !fadeOut;
-            // Through the base type, so that the one-argument override runs rather than this overload again.
+            // Through the base type, so that the override above is called rather than this overload again.
             ((RALNOFENClipPlayer)this).Stop(invoke);
             muteAtOnce = false;
         }
