@@ -90,6 +90,13 @@ namespace RALNOFEN.Scripting
                     return s;
                 case IFormattable f:
                     return f.ToString(null, CultureInfo.InvariantCulture);
+                case System.Collections.IEnumerable items:
+                    var array = new JsonArray();
+                    foreach (object item in items)
+                    {
+                        array.Add(ToJson(item));
+                    }
+                    return array;
                 default:
                     return value.ToString();
             }

@@ -503,12 +503,12 @@ public class DrawingTaskEngine : PortraitModePanel
         if (newArrowParent != null)
         {
             arrowGameObject.transform.SetParent(newArrowParent, false);
-            arrowGameObject.GetComponentInChildren<LocalizedText>().SetText(configurationOptions.TapArrowText);
+            arrowGameObject.GetComponentInChildren<LocalizedText>(true).SetText(configurationOptions.TapArrowText);
             arrowGameObject.SetActive(true);
         }
         else
         {
-            arrowGameObject.GetComponentInChildren<LocalizedText>().ResetText();
+            arrowGameObject.GetComponentInChildren<LocalizedText>(true).ResetText();
             arrowGameObject.SetActive(false);
         }
     }

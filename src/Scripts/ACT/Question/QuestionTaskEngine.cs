@@ -176,7 +176,7 @@ public class QuestionTaskEngine : PortraitModePanel
         if (stageInfo.ShowContinueArrow)
         {
             arrowGameObject.transform.SetParent(continueButton.transform, false);
-            arrowGameObject.GetComponentInChildren<LocalizedText>().SetText(configurationOptions.TapArrowText);
+            arrowGameObject.GetComponentInChildren<LocalizedText>(true).SetText(configurationOptions.TapArrowText);
             arrowGameObject.SetActive(true);
         }
     }

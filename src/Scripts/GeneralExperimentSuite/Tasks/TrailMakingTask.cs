@@ -269,7 +269,7 @@ public class TrailMakingTaskEngine : PortraitModePanel {
       arrowGameObject.transform.localScale = Vector3.one;
       arrowGameObject.SetActive(false);
 
-      arrowGameObjectLocalizedText = arrowGameObject.GetComponentInChildren<LocalizedText>();
+      arrowGameObjectLocalizedText = arrowGameObject.GetComponentInChildren<LocalizedText>(true);
 
       arrowBouncer = new Bouncer(arrowGameObject, arrowBounceLength, arrowBounceSpeed);
 
