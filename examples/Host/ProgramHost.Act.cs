@@ -15,12 +15,28 @@ namespace Host
             {
                 foreach (string button in new[] { "penButton", "eraserButton" })
                 {
-                    var target = (Button)panel.GetType().GetField(button, System.Reflection.BindingFlags.Instance
-                        | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
+                    var target = (Button)ActField(panel, button);
                     Child(target.gameObject, "Icon").AddComponent<Image>();
                     Child(target.gameObject, "Label").AddComponent<Text>();
                 }
             };
+
+            // The four answer choices of a knowledge-builder question; the feedback and done panels are their own
+            // containers (shown through the container, hidden through the panel).
+            setups["KnowledgeBuildersScene"] = panel =>
+            {
+                var view = (KnowledgeBuilder.KnowledgeBuilderControllerViewElements)ActField(panel, "viewElements");
+                view.trialFeedbackViewElements.container = view.trialFeedbackViewElements.transform;
+                view.doneTaskViewElements.container = view.doneTaskViewElements.transform;
+                for (int i = 1; i <= 4; i++)
+                {
+                    GameObject item = Child(view.choicesElements.container.gameObject, "choice" + i);
+                    view.choicesElements.itemElements.Add(item.AddComponent<KnowledgeBuilder.KBChoiceItemElements>());
+                }
+            };
         }
+
+        private static object ActField(Component panel, string field) => panel.GetType()
+            .GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
     }
 }

@@ -110,6 +110,138 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void AvdatScoresAWrongHeardSeriesAndARightSeenOne()
+        {
+            using (var server = new ServerStandIn())
+            using (var host = new HostSession())
+            {
+                host.Do("click modulesTab", "click avdatEnglishButton");
+                Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/avdatEnglishButton \"Redownload\""));
+                var stage = Stage<AvdatStageInfo>(s =>
+                {
+                    s.StartingLength = 2;
+                    s.MinimumLength = 2;
+                    s.MaximumLength = 2;
+                    s.AvdatModalityType = new AvdatDualModalityType { AuditoryUncuedTrialsPerLength = 1, VisualUncuedTrialsPerLength = 1, MinimumCorrectTrials = 1 };
+                });
+                host.RunBattery("Avdat", stage);
+
+                // The heard series left unanswered (done at once); the seen one typed as shown.
+                Until(host, () => host.Shows("[Input] AvdatScene/responseField"));
+                host.Do("click doneButton");
+                string seen = "";
+                while (!host.Shows("[Input] AvdatScene/responseField"))
+                {
+                    host.Do("wait 0.25");
+                    string digit = host.Screen.FirstOrDefault(line => line.StartsWith("[Text] AvdatScene/digitText"));
+                    if (digit != null && !seen.EndsWith(digit.Substring(digit.Length - 2, 1)))
+                    {
+                        seen += digit.Substring(digit.Length - 2, 1);
+                    }
+                }
+                foreach (char digit in seen)
+                {
+                    host.Do("click " + digit);
+                }
+                host.Do("click doneButton", "wait 1");
+                Assert.True(File.Exists(Path.Combine(host.DataFolder, "Modules", "AVDAT", "EN", "Digit_05.wav")));
+                string[] trials = host.Log("AvdatTrials");
+                Assert.Contains(trials, line => line.Contains("\"Modality\":\"Auditory\"") && line.Contains("\"Response\":\"\"") && line.Contains("\"IsCorrect\":false"));
+                Assert.Contains(trials, line => line.Contains("\"Modality\":\"Visual\"") && line.Contains($"\"Series\":\"{seen}\",\"Response\":\"{seen}\"") && line.Contains("\"IsCorrect\":true"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"Avdat\"") && line.Contains("\"TotalCorrect\":1,\"TotalTrials\":2"));
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds, for at most a few seconds of real time.</summary>
+        private static void Until(HostSession host, Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                host.Do("wait 0.1");
+            }
+        }
+
+        /// <summary>
+        /// The stand-in server (stubs/Server, built beside the tests) on a free port, serving the data its maker writes;
+        /// PROGRAM_SERVER points the app at it while it runs.
+        /// </summary>
+        private sealed class ServerStandIn : IDisposable
+        {
+            private readonly string root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
+            private readonly string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
+            private readonly Process process;
+
+            public ServerStandIn()
+            {
+                Run("--make", root).WaitForExit();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                process = Run("--root", root, "--port", port.ToString());
+                process.StandardOutput.ReadLine();
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, $"http://localhost:{port}/");
+            }
+
+            private static Process Run(params string[] arguments)
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
+                foreach (string argument in arguments)
+                {
+                    start.ArgumentList.Add(argument);
+                }
+                return Process.Start(start);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
+                process.Kill();
+                process.WaitForExit();
+                process.Dispose();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void KnowledgeBuildersAsksTheServersQuestionsAndCountsARightAndAWrongAnswer()
+        {
+            using (var server = new ServerStandIn())
+            using (var host = new HostSession())
+            {
+                host.Do("click modulesTab", "click knowledgeBuilderButton");
+                Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/knowledgeBuilderButton \"Redownload\""));
+                host.RunBattery("KB", Stage<KBStageInfo>(s => { s.Trials = 2; s.Rounds = 1; }));
+                Until(host, () => host.Shows("[Text] KnowledgeBuildersScene/viewElements/tutorialViewElements/tutMsg"));
+                host.Do("click tutorialViewElements/btnDone", "wait 1", "click preTrialFeedbackViewElements/btnDone", "wait 1");
+
+                host.Do("click " + KnowledgeChoice(host, true) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
+                host.Do("click " + KnowledgeChoice(host, false) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
+                host.Do("click doneTaskViewElements/quitButton", "wait 1");
+
+                string[] trials = host.Log("KnowledgeBuilders");
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":0") && line.Contains("\"correctly_answered\":true"));
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":1") && line.Contains("\"correctly_answered\":false"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"KnowledgeBuilders\"") && line.Contains("\"TotalTrials\":2,\"Correct\":1,\"Incorrect\":1"));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        /// <summary>The choice (choice1 to choice4) that answers the shown sum rightly, or a wrong one.</summary>
+        private static string KnowledgeChoice(HostSession host, bool right)
+        {
+            Until(host, () => host.Shows("[Button] KnowledgeBuildersScene/viewElements/choicesElements/container/choice4/button"));
+            string prompt = host.Screen.Single(line => line.StartsWith("[Text] KnowledgeBuildersScene/viewElements/promptElements/promptText"));
+            int[] terms = System.Text.RegularExpressions.Regex.Matches(prompt, "[0-9]+").Select(m => int.Parse(m.Value)).ToArray();
+            string answer = $"/choiceText \"{terms.Sum()}\"";
+            string choice = host.Screen.First(line => line.Contains("/choiceText ") && line.EndsWith(answer) == right);
+            return choice.Split('/').Reverse().Skip(1).First();
+        }
+
         /// <summary>Draws from circle to circle of the trail, one stroke a pair, each from the centre of the first.</summary>
         private static void Trace(HostSession host, params string[] labels)
         {

@@ -32,6 +32,7 @@ namespace KnowledgeBuilder
         private DownloadCache _downloadCache;
         private Stimuli.KBStageInfo _baseStageInfo;
         public KnowledgeBuilderControllerViewElements viewElements;
+        public System.Action onDone;
         private KBDataSource _dataSource;
         private GeneralPartLog _log;
         private double _startTime;
@@ -111,10 +112,10 @@ namespace KnowledgeBuilder
             _log = null;
         }
 
-        // IKBDoneTaskViewDelegate: the done panel's button ends the stage.
+        // IKBDoneTaskViewDelegate: the done panel's button ends the stage (the panel ends the log and advances the battery).
         public void DoneSelected()
         {
-            End();
+            onDone();
         }
 
         private void LogTrials(List<KBGeneralTask.Logger.IGeneralTrialLoggerRecord> records)

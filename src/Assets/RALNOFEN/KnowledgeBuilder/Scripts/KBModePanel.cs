@@ -25,6 +25,7 @@ namespace KnowledgeBuilder
 
 			_controller = new KnowledgeBuilderController ();
 			_controller.viewElements = viewElements;
+			_controller.onDone = FinishTask;
 			_controller.Begin (baseStageInfo, downloadCache);
 		}
 
