@@ -21,6 +21,13 @@ namespace Host
                 }
             };
 
+            // The guide's box has a button that shows its next line.
+            setups["SpaceRaceTutorialScene"] = panel =>
+            {
+                var guide = (DialogueManager)ActField(panel, "dialogueManager");
+                Child(guide.gameObject, "nextDialogueButton").AddComponent<Button>().onClick.AddListener(guide.DisplayNextDialogue);
+            };
+
             // The four answer choices of a knowledge-builder question; the feedback and done panels are their own
             // containers (shown through the container, hidden through the panel).
             setups["KnowledgeBuildersScene"] = panel =>

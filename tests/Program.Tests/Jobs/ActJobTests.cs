@@ -153,6 +153,49 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void SpaceRaceTutorialGoesOnAtAPathPipeAndStepsInAtAWrongOne()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = Stage<SpaceRaceTutorialStageInfo>(s =>
+                {
+                    s.DialogueTexts.Add(new SpaceRaceDialogueStageElement { DialogueText = "Find the path." });
+                    s.DialogueTexts.Add(new SpaceRaceDialogueStageElement { DialogueText = "Well done." });
+                });
+                host.RunBattery("Race", stage);
+                const string guide = "[Text] SpaceRaceTutorialScene/dialogueManager/dialogueText ";
+                Assert.True(host.Shows(guide + "\"Find the path.\""));
+
+                // Unknown pipes in turn until one was on the path (revealed; the guide goes on) and one was not (it stays
+                // unknown and the guide keeps its line).
+                var tried = new List<Button>();
+                bool wrong = false;
+                while (!wrong || !host.Shows(guide + "\"Well done.\""))
+                {
+                    Button pipe = UnknownPipes().First(p => !tried.Contains(p));
+                    tried.Add(pipe);
+                    string before = host.Screen.Single(line => line.StartsWith(guide));
+                    Assert.True(HostInput.Click(pipe.gameObject));
+                    host.Do("wait 0.1");
+                    if (UnknownPipes().Contains(pipe))
+                    {
+                        wrong = true;
+                        Assert.True(host.Shows(before));
+                    }
+                }
+
+                // Past the guide's last line its next button ends the tutorial and the battery goes on.
+                host.Do("click nextDialogueButton", "wait 0.5");
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        private static List<Button> UnknownPipes() => Player.Roots
+            .SelectMany(root => root.GetComponentsInChildren<Button>())
+            .Where(button => button.name == "ukPipe(Clone)")
+            .ToList();
+
         /// <summary>Runs frames until the condition holds, for at most a few seconds of real time.</summary>
         private static void Until(HostSession host, Func<bool> condition)
         {

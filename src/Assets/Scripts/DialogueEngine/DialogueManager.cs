@@ -54,8 +54,11 @@ public class DialogueManager : MonoBehaviour
 
         if (IsTutorial() && spaceRaceEngineTutorial.correctTutorialAnswers)
         {
-            string sentence = dialogueSentences.Dequeue();
-            dialogueText.text = sentence;
+            // A path pipe after the guide's last line leaves the last line shown.
+            if (dialogueSentences.Count > 0)
+            {
+                dialogueText.text = dialogueSentences.Dequeue();
+            }
 
             dialogueAnimator.SetBool(isDialogueOpenAnimator, true);
             chiefImage.gameObject.SetActive(true);
