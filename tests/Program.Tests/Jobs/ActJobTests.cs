@@ -15,21 +15,14 @@ using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Program.Tests.Jobs
 {
-    // The ACT tasks and the other stages of their group, each run in a battery from the battery editor.
+    // The ACT tasks and the others of their group, each stage run in a battery opened from Manage in the battery editor;
+    // the downloads come from the stand-in server, fetched from the settings screen's modules tab as a user does.
     [Collection("ProgramEnvironment")]
     public class ActJobTests
     {
-        private readonly ITestOutputHelper output;
-
-        public ActJobTests(ITestOutputHelper output)
-        {
-            this.output = output;
-        }
-
         [Fact]
         public void QuestionStagesWriteTheirAnswersAndQuestionsToTheScriptContext()
         {
