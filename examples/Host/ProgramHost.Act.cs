@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    // The ACT tasks' scenes: what their scene files hold that the code relies on.
+    public static partial class ProgramHost
+    {
+        static partial void SetupAct(Dictionary<string, Action<Component>> setups)
+        {
+            // The pen and eraser buttons each show an icon and a label in children of their own.
+            setups["DrawingScene"] = panel =>
+            {
+                foreach (string button in new[] { "penButton", "eraserButton" })
+                {
+                    var target = (Button)ActField(panel, button);
+                    Child(target.gameObject, "Icon").AddComponent<Image>();
+                    Child(target.gameObject, "Label").AddComponent<Text>();
+                }
+            };
+
+            // The guide's box has a button that shows its next line.
+            setups["SpaceRaceTutorialScene"] = panel =>
+            {
+                var guide = (DialogueManager)ActField(panel, "dialogueManager");
+                Child(guide.gameObject, "nextDialogueButton").AddComponent<Button>().onClick.AddListener(guide.DisplayNextDialogue);
+            };
+
+            // The four answer choices of a knowledge-builder question; the feedback and done panels are their own
+            // containers (shown through the container, hidden through the panel).
+            setups["KnowledgeBuildersScene"] = panel =>
+            {
+                var view = (KnowledgeBuilder.KnowledgeBuilderControllerViewElements)ActField(panel, "viewElements");
+                view.trialFeedbackViewElements.container = view.trialFeedbackViewElements.transform;
+                view.doneTaskViewElements.container = view.doneTaskViewElements.transform;
+                for (int i = 1; i <= 4; i++)
+                {
+                    GameObject item = Child(view.choicesElements.container.gameObject, "choice" + i);
+                    view.choicesElements.itemElements.Add(item.AddComponent<KnowledgeBuilder.KBChoiceItemElements>());
+                }
+            };
+        }
+
+        private static object ActField(Component panel, string field) => panel.GetType()
+            .GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
+    }
+}

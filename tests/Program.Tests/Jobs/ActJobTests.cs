@@ -1,0 +1,312 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using ACT.Drawing;
+using ACT.Question;
+using ACT.TrailMaking;
+using RALNOFEN.Parameters;
+using Stimuli;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The ACT tasks and the others of their group, each stage run in a battery opened from Manage in the battery editor;
+    // the downloads come from the stand-in server, fetched from the settings screen's modules tab as a user does.
+    [Collection("ProgramEnvironment")]
+    public class ActJobTests
+    {
+        [Fact]
+        public void QuestionStagesWriteTheirAnswersAndQuestionsToTheScriptContext()
+        {
+            using (var host = new HostSession())
+            {
+                var single = Stage<QuestionSingleStageInfo>(s =>
+                {
+                    s.QuestionText = "How many legs has a cat?";
+                    s.AnswerVariableKey = "answer";
+                    s.QuestionVariableKey = "question";
+                    s.Answers.Add(new AnswerStageElement { AnswerTitle = "A", AnswerText = "Four" });
+                    s.Answers.Add(new AnswerStageElement { AnswerTitle = "B", AnswerText = "Three" });
+                    s.AnswerCheckType = new CorrectAnswerCheckType { CorrectAnswerTitle = "A" };
+                });
+                var multi = Stage<QuestionMultiStageInfo>(s =>
+                {
+                    s.AnswersVariableKey = "answers";
+                    s.QuestionsVariableKey = "questions";
+                    s.QuestionsAndAnswers.Add(new MultiQuestionStageElement { QuestionText = "Slept well?" });
+                    s.QuestionsAndAnswers.Add(new MultiQuestionStageElement { QuestionText = "Ate well?" });
+                    s.QuestionsAndAnswers.Add(new MultiAnswerStageElement { AnswerTitle = "Y", AnswerText = "Yes" });
+                    s.QuestionsAndAnswers.Add(new MultiAnswerStageElement { AnswerTitle = "N", AnswerText = "No" });
+                });
+                host.RunBattery("Questions", single, multi, Stage<ScriptStageInfo>(s => { }));
+
+                host.Do("click Three", "click continueButton", "click Yes", "click continueButton", "click No", "click continueButton", "wait 0.5");
+                string[] log = host.Log("_Battery_");
+                Assert.Contains(log, line => line.Contains("\"Answer\":\"Three\",") && line.Contains("\"IsCorrect\":false"));
+                string context = log.Last(line => line.Contains("\"Task\":\"Script\""));
+                Assert.Contains("\"answer\":\"Three\",\"question\":\"How many legs has a cat?\"", context);
+                Assert.Contains("\"questions\":[\"Slept well?\",\"Ate well?\"],\"answers\":[\"Yes\",\"No\"]", context);
+            }
+        }
+
+        [Fact]
+        public void TrailMakingCountsAWrongCircleAndWritesTheTimeAndErrors()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = Stage<TrailMakingTaskStageInfo>(s =>
+                {
+                    s.GridType = "Part A - SAMPLE";
+                    s.TimeCompletedKey = "time";
+                    s.NumberOfErrorsKey = "errors";
+                    s.HasCompletedKey = "completed";
+                });
+                host.RunBattery("Trail", stage, Stage<ScriptStageInfo>(s => { }));
+
+                // 1 to 2, then 4 instead of 3 (an error), back from 2 on to the end.
+                Trace(host, "1", "2", "4");
+                Trace(host, "2", "3", "4", "5", "6", "7", "8");
+                host.Do("click continueButton", "wait 1");
+
+                Assert.Contains(host.Log("TrailMakingTaskEvents"), line => line.Contains("\"label\":\"4\"") && line.Contains("\"correct\":false"));
+                string[] log = host.Log("_Battery_");
+                Assert.Contains(log, line => line.Contains("\"Task\":\"TrailMakingTask\"") && line.Contains("\"CorrectCount\":8,\"ResetCount\":0,\"ErrorCount\":1"));
+                string context = log.Last(line => line.Contains("\"Task\":\"Script\""));
+                Assert.Matches("\"time\":[0-9.E-]+,\"errors\":1,\"completed\":true", context);
+            }
+        }
+
+        [Fact]
+        public void FreehandDrawingLogsEachSubmittedDrawingAsAPngButNotAnEmptyOne()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Drawing", Stage<DrawingFreehandStageInfo>(s => s.ContinueButtonDelay = 0));
+
+                host.Do("click submitButton", "drag drawingImageClient 100 50", "click submitButton",
+                    "drag drawingImageClient -80 40", "click submitButton", "click continueButton", "wait 1");
+
+                string drawing = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"DrawingTask\""));
+                Assert.Equal(2, drawing.Split("\"Type\":\"Submit\"").Length - 1);
+                string[] pngs = Directory.GetFiles(host.DataFolder, "*_SubmittedDrawing_*.png", SearchOption.AllDirectories);
+                Assert.Equal(2, pngs.Length);
+                Assert.All(pngs, png => Assert.Equal(new byte[] { 137, 80, 78, 71 }, File.ReadAllBytes(png).Take(4)));
+                Assert.All(pngs, png => Assert.Contains(Path.GetFileName(png), drawing));
+            }
+        }
+
+        [Fact]
+        public void AvdatScoresAWrongHeardSeriesAndARightSeenOne()
+        {
+            using (var server = new ServerStandIn())
+            using (var host = new HostSession())
+            {
+                host.Do("click modulesTab", "click avdatEnglishButton");
+                Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/avdatEnglishButton \"Redownload\""));
+                var stage = Stage<AvdatStageInfo>(s =>
+                {
+                    s.StartingLength = 2;
+                    s.MinimumLength = 2;
+                    s.MaximumLength = 2;
+                    s.AvdatModalityType = new AvdatDualModalityType { AuditoryUncuedTrialsPerLength = 1, VisualUncuedTrialsPerLength = 1, MinimumCorrectTrials = 1 };
+                });
+                host.RunBattery("Avdat", stage);
+
+                // The heard series left unanswered (done at once); the seen one typed as shown.
+                Until(host, () => host.Shows("[Input] AvdatScene/responseField"));
+                host.Do("click doneButton");
+                string seen = "";
+                while (!host.Shows("[Input] AvdatScene/responseField"))
+                {
+                    host.Do("wait 0.25");
+                    string digit = host.Screen.FirstOrDefault(line => line.StartsWith("[Text] AvdatScene/digitText"));
+                    if (digit != null && !seen.EndsWith(digit.Substring(digit.Length - 2, 1)))
+                    {
+                        seen += digit.Substring(digit.Length - 2, 1);
+                    }
+                }
+                foreach (char digit in seen)
+                {
+                    host.Do("click " + digit);
+                }
+                host.Do("click doneButton", "wait 1");
+                Assert.True(File.Exists(Path.Combine(host.DataFolder, "Modules", "AVDAT", "EN", "Digit_05.wav")));
+                string[] trials = host.Log("AvdatTrials");
+                Assert.Contains(trials, line => line.Contains("\"Modality\":\"Auditory\"") && line.Contains("\"Response\":\"\"") && line.Contains("\"IsCorrect\":false"));
+                Assert.Contains(trials, line => line.Contains("\"Modality\":\"Visual\"") && line.Contains($"\"Series\":\"{seen}\",\"Response\":\"{seen}\"") && line.Contains("\"IsCorrect\":true"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"Avdat\"") && line.Contains("\"TotalCorrect\":1,\"TotalTrials\":2"));
+            }
+        }
+
+        [Fact]
+        public void SpaceRaceTutorialGoesOnAtAPathPipeAndStepsInAtAWrongOne()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = Stage<SpaceRaceTutorialStageInfo>(s =>
+                {
+                    s.DialogueTexts.Add(new SpaceRaceDialogueStageElement { DialogueText = "Find the path." });
+                    s.DialogueTexts.Add(new SpaceRaceDialogueStageElement { DialogueText = "Well done." });
+                });
+                host.RunBattery("Race", stage);
+                const string guide = "[Text] SpaceRaceTutorialScene/dialogueManager/dialogueText ";
+                Assert.True(host.Shows(guide + "\"Find the path.\""));
+
+                // Unknown pipes in turn until one was on the path (revealed; the guide goes on) and one was not (it stays
+                // unknown and the guide keeps its line).
+                var tried = new List<Button>();
+                bool wrong = false;
+                while (!wrong || !host.Shows(guide + "\"Well done.\""))
+                {
+                    Button pipe = UnknownPipes().First(p => !tried.Contains(p));
+                    tried.Add(pipe);
+                    string before = host.Screen.Single(line => line.StartsWith(guide));
+                    Assert.True(HostInput.Click(pipe.gameObject));
+                    host.Do("wait 0.1");
+                    if (UnknownPipes().Contains(pipe))
+                    {
+                        wrong = true;
+                        Assert.True(host.Shows(before));
+                    }
+                }
+
+                // Past the guide's last line its next button ends the tutorial and the battery goes on.
+                host.Do("click nextDialogueButton", "wait 0.5");
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        private static List<Button> UnknownPipes() => Player.Roots
+            .SelectMany(root => root.GetComponentsInChildren<Button>())
+            .Where(button => button.name == "ukPipe(Clone)")
+            .ToList();
+
+        /// <summary>Runs frames until the condition holds, for at most a few seconds of real time.</summary>
+        private static void Until(HostSession host, Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                host.Do("wait 0.1");
+            }
+        }
+
+        /// <summary>
+        /// The stand-in server (stubs/Server, built beside the tests) on a free port, serving the data its maker writes;
+        /// PROGRAM_SERVER points the app at it while it runs.
+        /// </summary>
+        private sealed class ServerStandIn : IDisposable
+        {
+            private readonly string root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
+            private readonly string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
+            private readonly Process process;
+
+            public ServerStandIn()
+            {
+                Run("--make", root).WaitForExit();
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                process = Run("--root", root, "--port", port.ToString());
+                process.StandardOutput.ReadLine();
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, $"http://localhost:{port}/");
+            }
+
+            private static Process Run(params string[] arguments)
+            {
+                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
+                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
+                foreach (string argument in arguments)
+                {
+                    start.ArgumentList.Add(argument);
+                }
+                return Process.Start(start);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
+                process.Kill();
+                process.WaitForExit();
+                process.Dispose();
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
+        public void KnowledgeBuildersAsksTheServersQuestionsAndCountsARightAndAWrongAnswer()
+        {
+            using (var server = new ServerStandIn())
+            using (var host = new HostSession())
+            {
+                host.Do("click modulesTab", "click knowledgeBuilderButton");
+                Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/knowledgeBuilderButton \"Redownload\""));
+                host.RunBattery("KB", Stage<KBStageInfo>(s => { s.Trials = 2; s.Rounds = 1; }));
+                Until(host, () => host.Shows("[Text] KnowledgeBuildersScene/viewElements/tutorialViewElements/tutMsg"));
+                host.Do("click tutorialViewElements/btnDone", "wait 1", "click preTrialFeedbackViewElements/btnDone", "wait 1");
+
+                host.Do("click " + KnowledgeChoice(host, true) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
+                host.Do("click " + KnowledgeChoice(host, false) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
+                host.Do("click doneTaskViewElements/quitButton", "wait 1");
+
+                string[] trials = host.Log("KnowledgeBuilders");
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":0") && line.Contains("\"correctly_answered\":true"));
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":1") && line.Contains("\"correctly_answered\":false"));
+                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"KnowledgeBuilders\"") && line.Contains("\"TotalTrials\":2,\"Correct\":1,\"Incorrect\":1"));
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        /// <summary>The choice (choice1 to choice4) that answers the shown sum rightly, or a wrong one.</summary>
+        private static string KnowledgeChoice(HostSession host, bool right)
+        {
+            Until(host, () => host.Shows("[Button] KnowledgeBuildersScene/viewElements/choicesElements/container/choice4/button"));
+            string prompt = host.Screen.Single(line => line.StartsWith("[Text] KnowledgeBuildersScene/viewElements/promptElements/promptText"));
+            int[] terms = System.Text.RegularExpressions.Regex.Matches(prompt, "[0-9]+").Select(m => int.Parse(m.Value)).ToArray();
+            string answer = $"/choiceText \"{terms.Sum()}\"";
+            string choice = host.Screen.First(line => line.Contains("/choiceText ") && line.EndsWith(answer) == right);
+            return choice.Split('/').Reverse().Skip(1).First();
+        }
+
+        /// <summary>Draws from circle to circle of the trail, one stroke a pair, each from the centre of the first.</summary>
+        private static void Trace(HostSession host, params string[] labels)
+        {
+            for (int i = 0; i + 1 < labels.Length; i++)
+            {
+                GameObject from = Circle(labels[i]);
+                Assert.True(HostInput.Drag(from, Centre(Circle(labels[i + 1])) - Centre(from)));
+                host.Do("wait 0.1");
+            }
+        }
+
+        private static GameObject Circle(string label) => Player.Roots
+            .SelectMany(root => root.GetComponentsInChildren<Text>())
+            .Single(text => text.text == label && text.transform.parent.name == "drawingImageClient").gameObject;
+
+        private static Vector2 Centre(GameObject go)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)go.transform).GetWorldCorners(corners);
+            return (Vector2)(corners[0] + corners[2]) / 2f;
+        }
+
+        /// <summary>A stage with the defaults the editor gives a new one, then the given values.</summary>
+        private static T Stage<T>(Action<T> set) where T : BatteryStageInfo, new()
+        {
+            var stage = new T();
+            stage.InitializeProperties();
+            set(stage);
+            return stage;
+        }
+    }
+}
