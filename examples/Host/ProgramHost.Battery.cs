@@ -26,13 +26,13 @@ namespace Host
             // The pod calibration page shows and hides its inputs with the row (label and field) that holds each.
             setups["SettingsMenuScene"] = panel =>
             {
-                InRows(GetField(panel, "podCalibrationPanel"), "slmChannelDropdown", "ipInputField", "userNameInputField",
+                InRows(GetField<Component>(panel, "podCalibrationPanel"), "slmChannelDropdown", "ipInputField", "userNameInputField",
                     "passwordInputField", "calibrationChannelText", "micCalibrationInputField", "calibrationErrorInputField",
                     "calibrationFileDropdown", "calibrationCompareFileDropdown", "calibrationErrorText", "comparisonErrorText",
                     "validationErrorText");
 
                 // The visual calibration page shows four Gabor patches, of falling contrast.
-                Component visual = GetField(panel, "visualCalibrationPanel");
+                Component visual = GetField<Component>(panel, "visualCalibrationPanel");
                 var gabors = new Gabor[4];
                 for (int i = 0; i < gabors.Length; i++)
                 {
@@ -44,26 +44,12 @@ namespace Host
             };
         }
 
-        private static Component GetField(Component component, string field)
-        {
-            for (Type t = component.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
-                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return (Component)info.GetValue(component);
-                }
-            }
-            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
-        }
-
         // Moves each field's object into a row of its own (named after the field), under the parent it had.
         private static void InRows(Component owner, params string[] fields)
         {
             foreach (string field in fields)
             {
-                GameObject element = GetField(owner, field).gameObject;
+                GameObject element = GetField<Component>(owner, field).gameObject;
                 GameObject row = Child(element.transform.parent.gameObject, field + "Row");
                 element.transform.SetParent(row.transform, false);
             }

@@ -21,13 +21,13 @@ namespace Host
             // The quit button quits the battery, or, once it reads "Continue" at the task's end, goes on to the next stage.
             foreach (string scene in new[] { "ER40Scene", "Flanker", "RuleSwitch" })
             {
-                setups[scene] = panel => ((Component)FieldValue(panel, "menuButton")).gameObject.AddComponent<QuitAssessmentButton>();
+                setups[scene] = panel => GetField<Component>(panel, "menuButton").gameObject.AddComponent<QuitAssessmentButton>();
             }
 
             // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.
             setups["nearTransferTask"] = panel =>
             {
-                var prefab = (GameObject)FieldValue(panel, "tutorialSlideImagePanelComponent");
+                var prefab = GetField<GameObject>(panel, "tutorialSlideImagePanelComponent");
                 var images = new Image[5];
                 var backings = new Image[5];
                 var parents = new RectTransform[5];
@@ -47,7 +47,7 @@ namespace Host
                 SetField(prefab.AddComponent<Jalvemex.TutorialSlideImagePanelText>(), "pictureTexts", captions);
 
                 // The animal pictures (the default stimulus set) and the blank picture between them.
-                var animals = (SpriteStimulusSet)FieldValue(panel, "nearTransferStimulusSetA");
+                var animals = GetField<SpriteStimulusSet>(panel, "nearTransferStimulusSetA");
                 for (int i = 0; i < 8; i++)
                 {
                     animals.stimuli.Add(new SpriteStimulus(NamedSprite("animal" + i), i));
@@ -62,7 +62,7 @@ namespace Host
                 var keys = new List<LetterNumberKey>();
                 foreach (char glyph in "ABCDEFGHIJKLMNOPQRSTUVWXYZ123456789")
                 {
-                    var pad = (GameObject)FieldValue(keyboard, char.IsDigit(glyph) ? "numberPad" : "letterPad");
+                    var pad = GetField<GameObject>(keyboard, char.IsDigit(glyph) ? "numberPad" : "letterPad");
                     GameObject key = Child(pad, glyph.ToString());
                     key.AddComponent<Button>();
                     LetterNumberKey letterNumberKey = key.AddComponent<LetterNumberKey>();
@@ -78,12 +78,6 @@ namespace Host
             Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
             sprite.name = name;
             return sprite;
-        }
-
-        private static object FieldValue(object component, string field)
-        {
-            return component.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public
-                | System.Reflection.BindingFlags.NonPublic).GetValue(component);
         }
     }
 }

@@ -190,20 +190,6 @@ namespace Host
             return fresh;
         }
 
-        private static T GetField<T>(object component, string field)
-        {
-            for (Type t = component.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
-                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return (T)info.GetValue(component);
-                }
-            }
-            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
-        }
-
         // Buttons with an image, a border image and a label child each.
         private static Button[] AnswerButtons(GameObject parent, string name, int count)
         {

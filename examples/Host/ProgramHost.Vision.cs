@@ -13,7 +13,7 @@ namespace Host
             // The TL masker prefab is a box of seven bars, each a TL stimulus (TLMaskStimulus.SetBoxFeatures).
             setups["PLTLTaskScene"] = panel =>
             {
-                var masker = (GameObject)GetField(panel, "tlMaskerTemplate");
+                var masker = GetField<GameObject>(panel, "tlMaskerTemplate");
                 TLStimulus[] bars = Enumerable.Range(0, 7).Select(i => Child(masker, "bar" + i).AddComponent<TLStimulus>()).ToArray();
                 SetField(masker.GetComponent<TLMaskStimulus>(), "tlStimuli", bars);
             };
@@ -31,12 +31,12 @@ namespace Host
                     rect.sizeDelta = Vector2.zero;
                     SetField(panel, layer, rect);
                 }
-                var gabor = ((GameObject)GetField(panel, "gaborTemplate")).GetComponent<RectTransform>();
+                var gabor = GetField<GameObject>(panel, "gaborTemplate").GetComponent<RectTransform>();
                 gabor.anchorMin = Vector2.zero;
                 gabor.anchorMax = Vector2.zero;
                 foreach (string prefab in new[] { "goldCoin", "silverCoin", "bronzeCoin", "xMark" })
                 {
-                    ((GameObject)GetField(panel, prefab)).AddComponent<RectTransform>();
+                    GetField<GameObject>(panel, prefab).AddComponent<RectTransform>();
                 }
                 GameObject distractor = Resources.Load<GameObject>("Prefabs/GaborDistractor");
                 if (distractor.GetComponent<Vision.GaborDistractor>() == null)
@@ -49,18 +49,5 @@ namespace Host
             setups["VisionContourTutorialScene"] = contour;
         }
 
-        private static object GetField(object component, string field)
-        {
-            for (Type t = component.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
-                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (info != null)
-                {
-                    return info.GetValue(component);
-                }
-            }
-            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
-        }
     }
 }

@@ -146,6 +146,21 @@ namespace Host
             throw new ArgumentException($"{component.GetType().Name} has no field {field}");
         }
 
+        /// <summary>Reads a serialized field of a component, as a scene file's reference holds it.</summary>
+        public static T GetField<T>(object component, string field)
+        {
+            for (Type t = component.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo info = t.GetField(field, System.Reflection.BindingFlags.Instance
+                    | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (info != null)
+                {
+                    return (T)info.GetValue(component);
+                }
+            }
+            throw new ArgumentException($"{component.GetType().Name} has no field {field}");
+        }
+
         /// <summary>A new child object of the parent, with a RectTransform.</summary>
         public static GameObject Child(GameObject parent, string name)
         {

@@ -23,6 +23,9 @@ namespace Program.Tests.Jobs
             previousData = Environment.GetEnvironmentVariable("PROGRAM_DATA");
             DataFolder = Path.Combine(Path.GetTempPath(), "program-job-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PROGRAM_DATA", DataFolder);
+            // A fresh start reads the saved batteries and assessments of its own data folder.
+            Serialization.BatterySerialization.DeserializeAll();
+            Serialization.AssessmentSerialization.DeserializeAll();
             Player.Reset();
             ProgramHost.Boot();
         }
