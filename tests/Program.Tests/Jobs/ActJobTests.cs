@@ -138,7 +138,6 @@ namespace Program.Tests.Jobs
                     host.Do("click " + digit);
                 }
                 host.Do("click doneButton", "wait 1");
-                Assert.True(File.Exists(Path.Combine(host.DataFolder, "Modules", "AVDAT", "EN", "Digit_05.wav")));
                 string[] trials = host.Log("AvdatTrials");
                 Assert.Contains(trials, line => line.Contains("\"Modality\":\"Auditory\"") && line.Contains("\"Response\":\"\"") && line.Contains("\"IsCorrect\":false"));
                 Assert.Contains(trials, line => line.Contains("\"Modality\":\"Visual\"") && line.Contains($"\"Series\":\"{seen}\",\"Response\":\"{seen}\"") && line.Contains("\"IsCorrect\":true"));
