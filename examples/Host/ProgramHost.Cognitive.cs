@@ -71,6 +71,26 @@ namespace Host
                 }
                 SetField(keyboard, "keys", keys.ToArray());
             };
+
+            // The twelve Corsi blocks (labelled 1-9, A-C as the sequences name them), each a button whose image is the
+            // block that lights up, with its number text; the distractor's bones are the dog's drop spots.
+            setups["CorsiTaskScene"] = panel =>
+            {
+                var blocks = new GameObject[12];
+                for (int i = 0; i < blocks.Length; i++)
+                {
+                    blocks[i] = Child(panel.gameObject, "block" + "123456789ABC"[i]);
+                    Image block = blocks[i].AddComponent<Image>();
+                    blocks[i].AddComponent<Button>();
+                    Child(blocks[i], "number").AddComponent<Text>();
+                    SetField(blocks[i].AddComponent<Cognitive.CorsiBlocks.CorsiButtonController>(), "blockImage", block);
+                }
+                SetField(panel, "corsiButtonObjects", blocks);
+                foreach (string bone in new[] { "distractorLeftDogBone", "distractorRightDogBone" })
+                {
+                    SetField(GetField<Component>(panel, bone), "isDogSpot", true);
+                }
+            };
         }
 
         private static Sprite NamedSprite(string name)

@@ -3,7 +3,7 @@
 // target upwards with an active, enabled component implementing the handler interface; all such components on that
 // object get the event; an exception in a handler is logged, as ExecuteEvents does. The handlers run with the frame
 // loop's SynchronizationContext current, so that 'async void' handlers continue on the frame loop. An object receives pointer input only when it is active in the hierarchy and no enabled
-// CanvasGroup on it or above it has blocksRaycasts == false. A click or drag also presses the polled pointer (Input). Each action returns whether it reached the object.
+// CanvasGroup on it or above it has blocksRaycasts == false. A click or drag also presses the polled pointer (Input); a click's release comes a frame after its press. Each action returns whether it reached the object.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -14,25 +14,29 @@ namespace UnityEngine.EventSystems
 {
     public static class HostInput
     {
-        // A pointer down, up and click on the target (pointer id 0, at the centre of its rect).
+        // A pointer down on the target (pointer id 0, at the centre of its rect), then, a frame later, the pointer up and
+        // click: as in Unity, where a click comes with the release, code that polls Input sees the press before the click.
         public static bool Click(GameObject target)
-        {
-            return FrameSynchronizationContext.Instance.Within(() => ClickNow(target));
-        }
-
-        private static bool ClickNow(GameObject target)
         {
             if (!ReceivesRaycasts(target))
             {
                 return false;
             }
-            PointerEventData data = NewPointer(target);
-            Input.PressPointer(data.position);
-            GameObject pressed = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
-            GameObject clickHandler = GetEventHandler<IPointerClickHandler>(target);
-            Execute<IPointerUpHandler>(pressed ?? clickHandler, h => h.OnPointerUp(data));
-            Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data));
-            return pressed != null || clickHandler != null;
+            PointerEventData data = null;
+            GameObject pressed = FrameSynchronizationContext.Instance.Within(() =>
+            {
+                data = NewPointer(target);
+                Input.PressPointer(data.position);
+                return ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+            });
+            Player.Step();
+            return FrameSynchronizationContext.Instance.Within(() =>
+            {
+                GameObject clickHandler = GetEventHandler<IPointerClickHandler>(target);
+                Execute<IPointerUpHandler>(pressed ?? clickHandler, h => h.OnPointerUp(data));
+                Execute<IPointerClickHandler>(clickHandler, h => h.OnPointerClick(data));
+                return pressed != null || clickHandler != null;
+            });
         }
 
         // A press on the target, a drag by delta, and a release where the drop lands (the target itself unless
