@@ -71,6 +71,39 @@ namespace Host
                 }
                 SetField(keyboard, "keys", keys.ToArray());
             };
+
+            // Cancellation (D2): a canvas that hit-tests taps; the stats panel holds its title and text; the
+            // quit button quits or, once it reads "Continue", goes on; the trial builder shares the engine's assessment
+            // panel (a column of rows) and next button, and builds each row from the letter/picture button prefab.
+            setups["D2"] = panel =>
+            {
+                panel.gameObject.AddComponent<Canvas>();
+                panel.gameObject.AddComponent<GraphicRaycaster>();
+                var statsPanel = GetField<GameObject>(panel, "statsPanel");
+                GetField<Component>(panel, "statsTitleField").transform.SetParent(statsPanel.transform, false);
+                GetField<GameObject>(panel, "statsTextArea").transform.SetParent(statsPanel.transform, false);
+                GetField<Component>(panel, "menuButton").gameObject.AddComponent<D2QuitButton>();
+
+                var builder = GetField<D2TrialBuilder>(panel, "trialBuilder");
+                foreach (string field in new[] { "assessmentPanel", "nextButton", "d2Button" })
+                {
+                    UnityEngine.Object.Destroy(GetField<GameObject>(builder, field));
+                }
+                var assessmentPanel = GetField<GameObject>(panel, "assessmentPanel");
+                assessmentPanel.AddComponent<VerticalLayoutGroup>();
+                SetField(builder, "assessmentPanel", assessmentPanel);
+                SetField(builder, "nextButton", GetField<Component>(panel, "nextButton").gameObject);
+
+                GameObject button = UnityEngine.StandIn.Placeholders.Create("d2Button");
+                RectTransform rect = button.AddComponent<RectTransform>();
+                rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.5f);
+                button.tag = "CancellationButton";
+                button.AddComponent<Image>();
+                button.AddComponent<Outline>();
+                button.AddComponent<D2Button>();
+                button.AddComponent<RowSlot>();
+                SetField(builder, "d2Button", button);
+            };
         }
 
         private static Sprite NamedSprite(string name)
@@ -78,6 +111,21 @@ namespace Host
             Sprite sprite = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero);
             sprite.name = name;
             return sprite;
+        }
+
+        // Stands in for a row's horizontal layout, which the stand-in doesn't compute: a button sits beside the one before
+        // it, so that a tap hit-tested at its centre lands on it alone.
+        private sealed class RowSlot : MonoBehaviour
+        {
+            private void Start()
+            {
+                float x = 0f;
+                for (int i = 0; i < transform.GetSiblingIndex(); i++)
+                {
+                    x += ((RectTransform)transform.parent.GetChild(i)).rect.width;
+                }
+                ((RectTransform)transform).anchoredPosition = new Vector2(x, 0f);
+            }
         }
     }
 }

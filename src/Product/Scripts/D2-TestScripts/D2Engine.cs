@@ -864,6 +864,8 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         }
         else if (!InPracticeState)
         {
+            // The row is over: its timer must not end a row that is gone (after the last row none is built).
+            shortTimer.KillTimer();
             if (CurrentState.Name == mixedAssessmentStateName || CurrentState.Name == letterAssessmentStateName || (CurrentState.Name == monkeyAssessmentStateName && stimSet == StimSet.MonkeysOnly))
             {
                 if (CurrentRowPerfect())

@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LightJson;
+using RALNOFEN.Parameters;
+using Stimuli;
+using UnityEngine.EventSystems;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // Cancellation (D2), a battery stage run from the battery editor: rows of letters in which the participant taps the
+    // targets (a, b, c) from left to right and leaves the others; each assessment row is scored as it ends.
+    [Collection("ProgramEnvironment")]
+    public class CancellationJobTests
+    {
+        [Fact]
+        public void CancellationScoresEachAssessmentRowByTheTargetsTappedAndLeft()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = new CancellationTaskStageInfo();
+                stage.InitializeProperties();
+                stage.StimSet = D2Engine.StimSet.Letters;
+                // Time for two assessment rows.
+                stage.MixedBlockLength = 3;
+                host.RunBattery("Letters", stage);
+                D2Engine engine = Host.ProgramHost.Find("D2").GetComponent<D2Engine>();
+
+                // The practice rows answered right; the first assessment row with its targets and one other letter
+                // tapped, the second with its last target left.
+                var expected = new List<(int hits, int misses, int falseAlarms, int correctRejections)>();
+                for (int step = 0; step < 100 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+                {
+                    if (host.Shows("[Button] D2/assessmentPanel/D2Row/nextButton"))
+                    {
+                        List<D2Button> row = engine.D2Buttons[0];
+                        bool[] targets = row.Select(b => new[] { "a", "b", "c" }.Contains(b.GetText())).ToArray();
+                        var taps = Enumerable.Range(0, row.Count).Where(i => targets[i]).ToList();
+                        if (engine.CurrentState.Name == D2Engine.letterAssessmentStateName && expected.Count == 0)
+                        {
+                            taps.Add(Array.IndexOf(targets, false));
+                            expected.Add((taps.Count - 1, 0, 1, row.Count - taps.Count));
+                        }
+                        else if (engine.CurrentState.Name == D2Engine.letterAssessmentStateName)
+                        {
+                            taps.RemoveAt(taps.Count - 1);
+                            expected.Add((taps.Count, 1, 0, row.Count - taps.Count - 1));
+                        }
+                        foreach (int i in taps.OrderBy(i => i))
+                        {
+                            Assert.True(HostInput.Click(row[i].gameObject));
+                        }
+                        host.Do("click nextButton", "wait 1.2");
+                    }
+                    else if (host.Shows("[Button] D2/menuButton \"Continue\""))
+                    {
+                        host.Do("click menuButton");
+                    }
+                    else if (Host.ProgramHost.Find("statsPanel") != null)
+                    {
+                        host.Do("click playButton");
+                    }
+                    host.Do("wait 0.3");
+                }
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the task did not end:\n" + string.Join("\n", host.Screen));
+
+                Assert.Equal(2, expected.Count);
+                Assert.Equal(expected, host.Log("CancellationLog_").Where(l => l.Contains("\"Event\":\"Row\"")).Select(Json)
+                    .Select(r => (r["hits"].AsInteger, r["misses"].AsInteger, r["falseAlarms"].AsInteger, r["correctRejections"].AsInteger)));
+                JsonObject summary = Json(host.Log("_Battery_").Last(l => l.Contains("\"Task\":\"Cancellation\"")))["Data"].AsJsonObject;
+                Assert.Equal(expected.Sum(r => r.hits), summary["Hits"].AsInteger);
+                Assert.Equal(1, summary["Misses"].AsInteger);
+                Assert.Equal(1, summary["FalseAlarms"].AsInteger);
+                Assert.Equal(expected.Sum(r => r.correctRejections), summary["CorrectRejections"].AsInteger);
+                Assert.Equal(0, summary["TotalPerfectRows"].AsInteger);
+            }
+        }
+
+        private static JsonObject Json(string line) => JsonValue.Parse(line).AsJsonObject;
+    }
+}
