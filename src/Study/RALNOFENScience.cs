@@ -76,6 +76,19 @@ namespace Study
             set => Set("SessionNumber", value);
         }
 
+        /// <summary>How many elements of the current session the user has begun.</summary>
+        public static int ElementNumber
+        {
+            get => Values["ElementNumber"].AsInteger;
+            set => Set("ElementNumber", value);
+        }
+
+        /// <summary>Marks the logged-in user's study finished (their last session ended).</summary>
+        public static void SetStudyFinished()
+        {
+            Set("StudyFinished", true);
+        }
+
         /// <summary>Whether a user has finished their study (users who have sort last).</summary>
         public static bool GetStudyFinished(UserData userData)
         {

@@ -7,6 +7,9 @@ namespace RALNOFEN.Study
     // The part of ProtocolManager that runs batteries (it needs BatteryManager and MenuManager).
     public static partial class ProtocolManager
     {
+        // Whether the battery running now is an element of the study (its end runs the next element).
+        private static bool elementRunning;
+
         /// <summary>
         /// Runs the current session's next element (from its first when not <paramref name="resuming"/>); past the
         /// session's last element, moves on to the next session instead.
@@ -48,7 +51,39 @@ namespace RALNOFEN.Study
                 BatteryManager.RunBattery(battery, menuManager);
             }
             ElementNumber++;
+            elementRunning = true;
             return ProtocolStatus.Ok;
+        }
+
+        /// <summary>
+        /// A battery ended (BatteryManager.AbortBattery). When it was an element of the study and ran to its end, the
+        /// session's next element runs; after the session's last, the device locks down, and after the study's last
+        /// session the user's study is finished. A quit element leaves the session to be resumed from the login page.
+        /// </summary>
+        public static void BatteryEnded(bool completed)
+        {
+            if (!elementRunning)
+            {
+                return;
+            }
+            elementRunning = false;
+            if (!completed)
+            {
+                return;
+            }
+            int session = SessionNumber + 1;
+            ProtocolStatus status = ExecuteNextElement(true);
+            if (status == ProtocolStatus.Finished)
+            {
+                RALNOFENScience.SetStudyFinished();
+            }
+            if (status == ProtocolStatus.SessionFinished || status == ProtocolStatus.Finished)
+            {
+                string message = status == ProtocolStatus.Finished
+                    ? "You are finished with the study."
+                    : "Session " + session + " is complete. Thank you!";
+                UnityEngine.Object.FindObjectOfType<MenuManager>().InitiateLockdown(message, !PlayerData.GlobalData.IsLocked);
+            }
         }
     }
 }

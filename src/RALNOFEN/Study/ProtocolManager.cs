@@ -27,7 +27,11 @@ namespace RALNOFEN.Study
             set => global::Study.RALNOFENScience.SessionNumber = value;
         }
 
-        public static int ElementNumber { get; set; }
+        public static int ElementNumber
+        {
+            get => global::Study.RALNOFENScience.ElementNumber;
+            set => global::Study.RALNOFENScience.ElementNumber = value;
+        }
 
         /// <summary>Whether the current session has begun and not yet finished.</summary>
         public static bool SessionInProgress => ElementNumber > 0;

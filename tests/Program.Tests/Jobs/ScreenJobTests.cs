@@ -37,7 +37,7 @@ namespace Program.Tests.Jobs
 
         // Runs frames until the screen shows a line starting with the given text; real time passes meanwhile, for
         // what the stand-ins (server, pod, meter) answer from other processes.
-        private static void WaitFor(HostSession host, string start)
+        internal static void WaitFor(HostSession host, string start)
         {
             for (int i = 0; i < 200 && !host.Shows(start); i++)
             {
@@ -47,7 +47,7 @@ namespace Program.Tests.Jobs
             Assert.True(host.Shows(start), "the screen never showed " + start + "\n" + string.Join("\n", host.Screen));
         }
 
-        private static void WithSetting(string name, string value, Action action)
+        internal static void WithSetting(string name, string value, Action action)
         {
             string previous = Environment.GetEnvironmentVariable(name);
             Environment.SetEnvironmentVariable(name, value);
@@ -377,6 +377,9 @@ namespace Program.Tests.Jobs
                 WithSetting(Web.ServerVariable, server.Address, () =>
                 {
                     host.Do("click createNewUserButton", "type modalDialog/Input Pat", "click OK");
+                    // The session's first element runs at once; quitting it leaves the session to be resumed.
+                    WaitFor(host, "[Text] BreakScene/breakText \"Welcome to the study.\"");
+                    host.Do("click quitButton", "click Yes", "wait 0.5");
                     WaitFor(host, "[Button] SettingsMenuScene/userIDMenu/userButtonPanel/userButtonTemplate(Clone) \"Pat\"");
                     host.Do("click Pat", "click startButton");
                     WaitFor(host, "[Text] Main/modalDialog/Title \"Resume Session\"");
@@ -388,7 +391,7 @@ namespace Program.Tests.Jobs
         }
 
         // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
-        private sealed class ServerStandIn : IDisposable
+        internal sealed class ServerStandIn : IDisposable
         {
             private readonly Process process;
 

@@ -293,17 +293,19 @@ public static class BatteryManager
     {
         if (!NextBatteryPhase())
         {
-            AbortBattery();
+            AbortBattery(true);
         }
     }
     
-    public static void AbortBattery()
+    /// <summary>Ends the battery: run to its end when <paramref name="completed"/>, else quit.</summary>
+    public static void AbortBattery(bool completed = false)
     {
         LogManager.ClearBatteryLogs();
 
         var batteryStageRunnerCopy = batteryStageRunner;
         batteryStageRunner = null;
         batteryStageRunnerCopy.Abort();
+        RALNOFEN.Study.ProtocolManager.BatteryEnded(completed);
     }
 
     public static void AbortSubBattery()
