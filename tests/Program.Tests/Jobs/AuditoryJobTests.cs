@@ -188,6 +188,41 @@ namespace Program.Tests.Jobs
             int[] Heard() => ((Stimuli.DichoticSentences.DichoticSentencesRenderer)Engine("DichoticSentencesTaskEngine", "dichoticSentencesStim")).GetTargets().ToArray();
         }
 
+        [Fact]
+        public void CrmGridMarksTheTargetsColorAndNumberRightOrWrong()
+        {
+            using (var host = new HostSession())
+            {
+                Download(host, "englishTalkerButton");
+                var task = Configure(new CRMGridTask(), t => t.Algorithm = Fixed(2));
+                // The target's callsign drawn from all eight, for the two maskers to draw theirs from the others.
+                var crm = new Stimuli.SpatialRelease.SpatialReleasePipesStimulus();
+                var stage = Stage("Tone", task, crm);
+                ((Stimuli.SpatialRelease.TargetCRMPipesTrack)crm.TargetProperties).CallsignSelection = Configure(new Stimuli.SpatialRelease.CustomRandomCallsign(), c => { });
+                host.RunBattery("CRM", stage);
+                // The target's color and number, then the target's number in the next color.
+                host.Do("click continueButton", "wait 3", "click goButton", "wait 3");
+                host.Do("click " + CrmButton(0), "wait 3");
+                host.Do("click " + CrmButton(1), "wait 2");
+
+                string[] trials = host.Log("_Tone_").Skip(1).ToArray();
+                Assert.Equal(new[] { "true", "false" }, Field(trials, "CorrectResponse"));
+                // Each trial the maskers draw callsigns anew, neither the target's nor each other's.
+                string[][] callsigns = new[] { "TargetInfo", "MaskerAInfo", "MaskerBInfo" }
+                    .Select(track => Field(trials, track).Select(info => JsonDocument.Parse(info).RootElement.GetProperty("callsign").GetString()).ToArray()).ToArray();
+                Assert.All(new[] { 0, 1 }, trial => Assert.Equal(3, callsigns.Select(c => c[trial]).Distinct().Count()));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+        }
+
+        /// <summary>The grid button of the target's number, in the target's color moved on by the given rows.</summary>
+        private static string CrmButton(int rowsOff)
+        {
+            var target = ((Stimuli.SpatialRelease.SpatialReleasePipesRenderer)Engine("SpatialReleaseEngine", "spatialReleaseStim")).GetTargetTrackInfo();
+            string[] rows = { "blueButtons", "redButtons", "whiteButtons", "greenButtons" };
+            return rows[((int)target.color + rowsOff) % rows.Length] + (int)target.number;
+        }
+
         /// <summary>Downloads a module from the settings screen's modules page, from the stand-in server.</summary>
         private void Download(HostSession host, string button)
         {

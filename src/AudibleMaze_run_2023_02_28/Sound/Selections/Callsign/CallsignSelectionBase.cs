@@ -14,11 +14,9 @@ namespace Stimuli.SpatialRelease
         {
             switch (phase)
             {
-                case GenerationPhase.TASK_ASSIGNMENT:
-                case GenerationPhase.TASK_SELECTION:
+                case GenerationPhase.Experiment:
                     break;
-                case GenerationPhase.STIMULUS_ASSIGNMENT:
-                case GenerationPhase.STIMULUS_GENERATION:
+                case GenerationPhase.Trial:
                     _callsign = Callsign.MAX;
                     break;
                 default:
@@ -54,16 +52,13 @@ namespace Stimuli.SpatialRelease
         {
             switch (phase)
             {
-                case GenerationPhase.TASK_ASSIGNMENT:
+                case GenerationPhase.Experiment:
+                    _callsign = Callsign.MAX;
                     break;
-                case GenerationPhase.TASK_SELECTION:
-                    break;
-                case GenerationPhase.STIMULUS_ASSIGNMENT:
+                case GenerationPhase.Trial:
+                case GenerationPhase.Block:
                     if(phase == GenerationFrequency)
                         _callsign = Callsign.MAX;
-                    break;
-                case GenerationPhase.STIMULUS_GENERATION:
-                    _callsign = Callsign.MAX;
                     break;
                 default:
                     Debug.LogError(string.Format("Unexpected GenerationPhase value: {0}", phase));
