@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 
 namespace Host
@@ -48,6 +49,24 @@ namespace Host
                     Type rowType = panel.GetType().GetField(row, BindingFlags.Instance | BindingFlags.NonPublic).FieldType;
                     SetField(panel, row, Activator.CreateInstance(rowType, new object[] { buttons }));
                 }
+            };
+
+            // The pipes task's prefabs: each pipe a button with its image and its (hidden) number, each label a text.
+            setups["PipesScene"] = panel =>
+            {
+                foreach (string pipe in new[] { "ukPipe", "lrPipe", "tbPipe", "ltPipe", "lbPipe", "rtPipe", "rbPipe" })
+                {
+                    GameObject prefab = Placeholders.Create(pipe);
+                    prefab.AddComponent<RectTransform>();
+                    prefab.AddComponent<Image>();
+                    prefab.AddComponent<Button>();
+                    Child(prefab, "Text").AddComponent<Text>();
+                    SetField(panel, pipe, prefab);
+                }
+                GameObject label = Placeholders.Create("colorLabel");
+                label.AddComponent<RectTransform>();
+                label.AddComponent<Text>();
+                SetField(panel, "colorLabel", label);
             };
 
             // The dichotic sentences task: a button for each of the six sentences, labelled with it by the task.

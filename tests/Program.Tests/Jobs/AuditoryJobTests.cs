@@ -195,11 +195,7 @@ namespace Program.Tests.Jobs
             {
                 Download(host, "englishTalkerButton");
                 var task = Configure(new CRMGridTask(), t => t.Algorithm = Fixed(2));
-                // The target's callsign drawn from all eight, for the two maskers to draw theirs from the others.
-                var crm = new Stimuli.SpatialRelease.SpatialReleasePipesStimulus();
-                var stage = Stage("Tone", task, crm);
-                ((Stimuli.SpatialRelease.TargetCRMPipesTrack)crm.TargetProperties).CallsignSelection = Configure(new Stimuli.SpatialRelease.CustomRandomCallsign(), c => { });
-                host.RunBattery("CRM", stage);
+                host.RunBattery("CRM", CrmStage(task));
                 // The target's color and number, then the target's number in the next color.
                 host.Do("click continueButton", "wait 3", "click goButton", "wait 3");
                 host.Do("click " + CrmButton(0), "wait 3");
@@ -213,6 +209,41 @@ namespace Program.Tests.Jobs
                 Assert.All(new[] { 0, 1 }, trial => Assert.Equal(3, callsigns.Select(c => c[trial]).Distinct().Count()));
                 AssertResult(host, "\"Task\":\"Tone\"");
             }
+        }
+
+        [Fact]
+        public void PipesTurnsThePipeOfTheWordsHeardAndLogsEachTap()
+        {
+            using (var host = new HostSession())
+            {
+                Download(host, "englishTalkerButton");
+                var task = Configure(new CRMPipesTask(), t => t.Algorithm = Fixed(2));
+                host.RunBattery("Pipes", CrmStage(task));
+                // Listen, tap the pipe of the color and number heard; listen again, tap one not heard.
+                host.Do("click continueButton", "wait 3", "click listenButton", "wait 3");
+                TapPipe((int)Engine("PipesTaskEngine", "correctButton"));
+                host.Do("wait 1", "click listenButton", "wait 3");
+                TapPipe((int)Engine("PipesTaskEngine", "incorrectButton0"));
+                host.Do("wait 1");
+
+                // The grid goes on until solved; the two trials done, the algorithm's end is logged.
+                string[] log = host.Log("_Tone_");
+                string[] trials = log.Where(line => line.Contains("\"EventType\":\"Trial\"")).ToArray();
+                Assert.Equal(new[] { "true", "false" }, Field(trials, "CorrectResponse"));
+                Assert.Equal(Field(trials, "TargetColor")[0], Field(trials, "ResponseColor")[0]);
+                Assert.StartsWith("{\"EventType\":\"AlgorithmComplete\"", log.Last(line => line.StartsWith("{\"EventType\"", StringComparison.Ordinal)));
+            }
+
+            void TapPipe(int cell) => Assert.True(UnityEngine.EventSystems.HostInput.Click(((UnityEngine.UI.Button[])Engine("PipesTaskEngine", "pipeButtons"))[cell].gameObject));
+        }
+
+        /// <summary>A stage of CRM sentences over two others, the target's callsign drawn from all eight for the maskers to draw theirs from the rest.</summary>
+        private static LocalAssessmentStageInfo CrmStage(ITaskConfiguration task)
+        {
+            var crm = new Stimuli.SpatialRelease.SpatialReleasePipesStimulus();
+            LocalAssessmentStageInfo stage = Stage("Tone", task, crm);
+            ((Stimuli.SpatialRelease.TargetCRMPipesTrack)crm.TargetProperties).CallsignSelection = Configure(new Stimuli.SpatialRelease.CustomRandomCallsign(), c => { });
+            return stage;
         }
 
         /// <summary>The grid button of the target's number, in the target's color moved on by the given rows.</summary>
