@@ -886,6 +886,8 @@ public class WordListTaskEngine : PortraitModePanel
 			case ShowWordsState.ShowingWord:
 				wordCenterText.gameObject.SetActive(true);
 				wordCenterText.text = taskWordsEnumerator.Current;
+				// Without a blank between words the word before ends as this one shows.
+				LogHideWord();
 				LogShowWord(wordCenterText.text);
 				break;
 
@@ -2101,8 +2103,9 @@ public class WordListTaskEngine : PortraitModePanel
 		configurationOptions = BatteryManager.GetConfiguration<ConfigurationOptions>();
 
 		continueButton.GetComponent<LocalizedButton>().SetText(configurationOptions.ContinueButtonText);
-		yesButton.GetComponentInChildren<Text>().text = configurationOptions.YesButtonText;
-		noButton.GetComponentInChildren<Text>().text = configurationOptions.NoButtonText;
+		// A stage after another of the word list finds the buttons hidden by the last one.
+		yesButton.GetComponentInChildren<Text>(true).text = configurationOptions.YesButtonText;
+		noButton.GetComponentInChildren<Text>(true).text = configurationOptions.NoButtonText;
 	}
 
 	#endregion

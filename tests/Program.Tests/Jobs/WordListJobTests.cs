@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using ACT.WordList;
+using NVorbis;
+using RALNOFEN.Parameters;
+using Stimuli;
+using Xunit;
+
+namespace Program.Tests.Jobs
+{
+    // The word list's stages, run in a battery opened from Manage in the battery editor; what the user says comes from
+    // the microphone stand-in (a WAV of a tone), and the ACT module's word audio and pictures from the stand-in server.
+    [Collection("ProgramEnvironment")]
+    public class WordListJobTests
+    {
+        private const int MicrophoneRate = 44100;
+
+        [Fact]
+        public void ShowWordsRecallAndRecognitionLogTheWordsTheRecordingAndARightAndAWrongAnswer()
+        {
+            using (var microphone = new MicrophoneTone())
+            using (var host = new HostSession())
+            {
+                var show = Stage<WordListShowWordsStageInfo>(s =>
+                {
+                    s.WordOrder = "Custom";
+                    s.WordShowTime = 500;
+                    s.Words = new List<WordListWordElement> { new WordListWordElement { Word = "Butter" }, new WordListWordElement { Word = "Arm" } };
+                });
+                var recall = Stage<WordListRecallStageInfo>(s => s.ShowDoneButtonDelay = 1);
+                var recognition = Stage<WordListRecognitionStageInfo>(s =>
+                {
+                    s.WordOrder = "Custom";
+                    s.Words = new List<WordListRecognitionWordElement>
+                    {
+                        new WordListRecognitionWordElement { Word = "Butter", IsCorrect = true },
+                        new WordListRecognitionWordElement { Word = "Chair", IsCorrect = false },
+                    };
+                });
+                host.RunBattery("Words", show, recall, recognition);
+                host.Do("wait 1");
+                Assert.True(host.Shows("[Text] WordListScene/titleText \"Word List Recall\""));
+                host.Do("wait 1", "click continueButton");
+
+                // The recording is compressed on a worker thread; the battery goes on once it is written.
+                Until(host, () => host.Shows("[Text] WordListScene/wordText \"Butter\""));
+                host.Do("click yesButton", "wait 0.6");
+                Assert.True(host.Shows("[Text] WordListScene/wordText \"Chair\""));
+                host.Do("click yesButton", "wait 0.5");
+
+                string[] log = host.Log("_Battery_");
+                string words = log.Single(line => line.Contains("\"Task\":\"WordListShowWords\""));
+                Assert.Matches("\\{\"Word\":\"Butter\",\"StartTime\":[0-9.]+,\"EndTime\":[1-9][0-9.]*\\},\\{\"Word\":\"Arm\"", words);
+                string summary = log.Single(line => line.Contains("\"Task\":\"WordListRecognition\""));
+                Assert.Contains("\"NumAnswers\":2,\"NumCorrectAnswers\":1,\"NumIncorrectAnswers\":1", summary);
+                Assert.Matches("\"Word\":\"Chair\",\"DisplayTime\":[0-9.]+,\"AnswerTime\":[0-9.]+,\"IsCorrect\":false,\"IsYes\":true", summary);
+
+                string recording = log.Single(line => line.Contains("\"Task\":\"Recording\""));
+                double length = double.Parse(Regex.Match(recording, "\"RecordingLength\":([0-9.]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+                string name = Regex.Match(recording, "\"RecordingFilename\":\"([^\"]+\\.ogg)\"").Groups[1].Value;
+                float[] heard = ReadOgg(Directory.GetFiles(host.DataFolder, name, SearchOption.AllDirectories).Single());
+                Assert.Equal(length / 1000 * MicrophoneRate, heard.Length, 0.01 * MicrophoneRate);
+                Assert.Equal(MicrophoneTone.Level / Math.Sqrt(2), Math.Sqrt(heard.Average(x => x * x)), 0.02);
+            }
+        }
+
+        /// <summary>The mono samples of an Ogg Vorbis recording at the microphone's rate.</summary>
+        private static float[] ReadOgg(string path)
+        {
+            using (var reader = new VorbisReader(path))
+            {
+                Assert.Equal(1, reader.Channels);
+                Assert.Equal(MicrophoneRate, reader.SampleRate);
+                var samples = new List<float>();
+                var buffer = new float[4096];
+                int read;
+                while ((read = reader.ReadSamples(buffer, 0, buffer.Length)) > 0)
+                {
+                    samples.AddRange(buffer.Take(read));
+                }
+                return samples.ToArray();
+            }
+        }
+
+        /// <summary>Runs frames until the condition holds, for at most a few seconds of real time.</summary>
+        private static void Until(HostSession host, Func<bool> condition)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                host.Do("wait 0.1");
+            }
+        }
+
+        /// <summary>A stage with the defaults the editor gives a new one, then the given values.</summary>
+        private static T Stage<T>(Action<T> set) where T : BatteryStageInfo, new()
+        {
+            var stage = new T();
+            stage.InitializeProperties();
+            set(stage);
+            return stage;
+        }
+
+        /// <summary>A second of a 440 Hz tone in a WAV that PROGRAM_MICROPHONE names while it lasts.</summary>
+        private sealed class MicrophoneTone : IDisposable
+        {
+            public const double Level = 0.25;
+            private readonly string path = Path.Combine(Path.GetTempPath(), "voice-" + Guid.NewGuid().ToString("N") + ".wav");
+            private readonly string previous = Environment.GetEnvironmentVariable("PROGRAM_MICROPHONE");
+
+            public MicrophoneTone()
+            {
+                using (var writer = new BinaryWriter(File.Create(path)))
+                {
+                    writer.Write(Encoding.ASCII.GetBytes("RIFF"));
+                    writer.Write(36 + 2 * MicrophoneRate);
+                    writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                    writer.Write(16);
+                    writer.Write((short)1);
+                    writer.Write((short)1);
+                    writer.Write(MicrophoneRate);
+                    writer.Write(2 * MicrophoneRate);
+                    writer.Write((short)2);
+                    writer.Write((short)16);
+                    writer.Write(Encoding.ASCII.GetBytes("data"));
+                    writer.Write(2 * MicrophoneRate);
+                    for (int i = 0; i < MicrophoneRate; i++)
+                    {
+                        writer.Write((short)(32767 * Level * Math.Sin(2 * Math.PI * 440 * i / MicrophoneRate)));
+                    }
+                }
+                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", path);
+            }
+
+            public void Dispose()
+            {
+                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", previous);
+                File.Delete(path);
+            }
+        }
+    }
+}
