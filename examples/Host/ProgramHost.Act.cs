@@ -41,6 +41,18 @@ namespace Host
                     view.choicesElements.itemElements.Add(item.AddComponent<KnowledgeBuilder.KBChoiceItemElements>());
                 }
             };
+
+            // The word list's four answer buttons of a multiple-choice word, each labelled by a text of its own.
+            setups["WordListScene"] = panel =>
+            {
+                var answers = new Button[4];
+                for (int i = 0; i < answers.Length; i++)
+                {
+                    answers[i] = Child(panel.gameObject, "answerButton" + (i + 1)).AddComponent<Button>();
+                    Child(answers[i].gameObject, "Text").AddComponent<Text>();
+                }
+                SetField(panel, "answerButtons", answers);
+            };
         }
 
         private static object ActField(Component panel, string field) => panel.GetType()

@@ -70,6 +70,54 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void InstructionsMultipleChoiceAndAPlayedQuestionLogTheAnswersAndTheRecording()
+        {
+            using (var server = new ModuleServer())
+            using (var microphone = new MicrophoneTone())
+            using (var host = new HostSession())
+            {
+                string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
+                try
+                {
+                    host.Do("click modulesTab", "click actButton");
+                    Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/actButton \"Redownload\""));
+                    var instructions = Stage<WordListInstructionsStageInfo>(s => s.Instructions = "Listen and answer.");
+                    var choice = Stage<WordListMultipleChoiceStageInfo>(s => { });
+                    var question = Stage<WordListPlayAudioStageInfo>(s =>
+                    {
+                        s.AudioType = new ACTQuestionAudioType { Question = "Panama" };
+                        s.MinimumRecordingTime = 1;
+                    });
+                    host.RunBattery("Act", instructions, choice, question);
+                    Assert.True(host.Shows("[Text] WordListScene/instructionsText \"Listen and answer.\""));
+                    host.Do("click continueButton");
+                    Until(host, () => host.Shows("[Button] WordListScene/answerButton4"));
+                    host.Do("click speak", "click continueButton", "wait 0.2", "click red", "click continueButton", "wait 0.2", "click start", "click continueButton");
+
+                    // The question plays (a second), then the answer is recorded until the user goes on.
+                    host.Do("wait 2.5", "click continueButton");
+                    Until(host, () => host.Log("_Battery_").Any(line => line.Contains("\"Task\":\"VerbalQuestion\"")));
+
+                    string[] log = host.Log("_Battery_");
+                    Assert.Contains(log, line => line.Contains("\"Task\":\"WordListInstructions\""));
+                    string answers = log.Single(line => line.Contains("\"Task\":\"WordListMultipleChoice\""));
+                    Assert.Contains("\"NumCorrect\":2,\"NumAnswers\":3", answers);
+                    Assert.Matches("\"Prompt\":\"LARGE\",\"Answer\":\"red\",\"AnswerTime\":[0-9.]+,\"IsCorrect\":false", answers);
+                    string verbal = log.Single(line => line.Contains("\"Task\":\"VerbalQuestion\""));
+                    Assert.Contains("\"Question\":\"Panama\"", verbal);
+                    string name = Regex.Match(verbal, "\"RecordingName\":\"([^\"]+\\.ogg)\"").Groups[1].Value;
+                    float[] heard = ReadOgg(Directory.GetFiles(host.DataFolder, name, SearchOption.AllDirectories).Single());
+                    Assert.True(heard.Length > MicrophoneRate, "the answer recorded for over a second");
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
+                }
+            }
+        }
+
         /// <summary>The mono samples of an Ogg Vorbis recording at the microphone's rate.</summary>
         private static float[] ReadOgg(string path)
         {

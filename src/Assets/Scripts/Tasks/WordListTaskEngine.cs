@@ -2064,7 +2064,7 @@ public class WordListTaskEngine : PortraitModePanel
 		for (var index = 0; index < choices.Count; index++)
 		{
 			var ansBtn = answerButtons[index];
-			var ansText = ansBtn.GetComponentInChildren<Text>();
+			var ansText = ansBtn.GetComponentInChildren<Text>(true);
 			ansText.color = answerButtonColor;
 
 			ansText.text = (string) choices[index];
