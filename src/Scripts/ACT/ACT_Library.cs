@@ -24,9 +24,8 @@ namespace ACT
         private const int MONO_SILENT_SAMPLES = 1024;
         private const float WINDOW_DURATION = 0.02f;
 
-        private static string actModuleDirectory;
         private static string ActModuleDirectory =>
-            actModuleDirectory ?? (actModuleDirectory = DataManagement.PathForDataSubDirectory("Modules", "ACT"));
+            DataManagement.PathForDataSubDirectory("Modules", "ACT");
       
         public static bool IsWordPairAvailable => WordPairFilePath(1,0) != null;
         public static bool IsQuestionAvailable => OggFilePath("Q1") != null;

@@ -19,10 +19,9 @@ namespace Stimuli.DigitSequence
         private const string BASE_ADDRESS = "https://downloads.example/PART/Modules";
         private const int MONO_SILENT_SAMPLES = 1024;
         private const float WINDOW_DURATION = 0.020f;
-        private static string _digitsModuleDirectory = null;
         private const string DigitsEnglishDirectory = "EN";
         private const string DigitsSpanishDirectory = "SP";
-        private static string DigitsModuleDirectory => _digitsModuleDirectory ??= DataManagement.PathForDataSubDirectory("Modules", "Digits");
+        private static string DigitsModuleDirectory => DataManagement.PathForDataSubDirectory("Modules", "Digits");
 
         public static IBGCStream GetDigitClip(int digit, AVDATLanguage language)
         {
