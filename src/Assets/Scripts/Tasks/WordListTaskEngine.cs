@@ -886,6 +886,8 @@ public class WordListTaskEngine : PortraitModePanel
 			case ShowWordsState.ShowingWord:
 				wordCenterText.gameObject.SetActive(true);
 				wordCenterText.text = taskWordsEnumerator.Current;
+				// Without a blank between words the word before ends as this one shows.
+				LogHideWord();
 				LogShowWord(wordCenterText.text);
 				break;
 
@@ -2062,7 +2064,7 @@ public class WordListTaskEngine : PortraitModePanel
 		for (var index = 0; index < choices.Count; index++)
 		{
 			var ansBtn = answerButtons[index];
-			var ansText = ansBtn.GetComponentInChildren<Text>();
+			var ansText = ansBtn.GetComponentInChildren<Text>(true);
 			ansText.color = answerButtonColor;
 
 			ansText.text = (string) choices[index];
@@ -2101,8 +2103,9 @@ public class WordListTaskEngine : PortraitModePanel
 		configurationOptions = BatteryManager.GetConfiguration<ConfigurationOptions>();
 
 		continueButton.GetComponent<LocalizedButton>().SetText(configurationOptions.ContinueButtonText);
-		yesButton.GetComponentInChildren<Text>().text = configurationOptions.YesButtonText;
-		noButton.GetComponentInChildren<Text>().text = configurationOptions.NoButtonText;
+		// A stage after another of the word list finds the buttons hidden by the last one.
+		yesButton.GetComponentInChildren<Text>(true).text = configurationOptions.YesButtonText;
+		noButton.GetComponentInChildren<Text>(true).text = configurationOptions.NoButtonText;
 	}
 
 	#endregion
