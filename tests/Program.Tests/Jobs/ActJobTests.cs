@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using ACT.Drawing;
 using ACT.Question;
 using ACT.TrailMaking;
@@ -106,7 +104,7 @@ namespace Program.Tests.Jobs
         [Fact]
         public void AvdatScoresAWrongHeardSeriesAndARightSeenOne()
         {
-            using (var server = new ServerStandIn())
+            using (var server = new ModuleServer())
             using (var host = new HostSession())
             {
                 host.Do("click modulesTab", "click avdatEnglishButton");
@@ -199,53 +197,11 @@ namespace Program.Tests.Jobs
             }
         }
 
-        /// <summary>
-        /// The stand-in server (stubs/Server, built beside the tests) on a free port, serving the data its maker writes;
-        /// PROGRAM_SERVER points the app at it while it runs.
-        /// </summary>
-        private sealed class ServerStandIn : IDisposable
-        {
-            private readonly string root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
-            private readonly string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
-            private readonly Process process;
-
-            public ServerStandIn()
-            {
-                Run("--make", root).WaitForExit();
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                process = Run("--root", root, "--port", port.ToString());
-                process.StandardOutput.ReadLine();
-                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, $"http://localhost:{port}/");
-            }
-
-            private static Process Run(params string[] arguments)
-            {
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
-                foreach (string argument in arguments)
-                {
-                    start.ArgumentList.Add(argument);
-                }
-                return Process.Start(start);
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
-                process.Kill();
-                process.WaitForExit();
-                process.Dispose();
-                Directory.Delete(root, true);
-            }
-        }
 
         [Fact]
         public void KnowledgeBuildersAsksTheServersQuestionsAndCountsARightAndAWrongAnswer()
         {
-            using (var server = new ServerStandIn())
+            using (var server = new ModuleServer())
             using (var host = new HostSession())
             {
                 host.Do("click modulesTab", "click knowledgeBuilderButton");

@@ -1,11 +1,7 @@
-extern alias StandInServer;
 
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using RALNOFEN.Parameters;
 using Stimuli;
 using Xunit;
@@ -202,9 +198,8 @@ namespace Program.Tests.Jobs
         [Fact]
         public void AServerBatteryStagePostsTheStudyResultsAndRunsTheBatteryTheServerReturns()
         {
-            string root = Path.Combine(Path.GetTempPath(), "program-flow-server-" + Guid.NewGuid().ToString("N"));
             string previousServer = Environment.GetEnvironmentVariable("PROGRAM_SERVER");
-            using (var server = new StandIn(root))
+            using (var server = new ModuleServer())
             using (var host = new HostSession())
             {
                 Environment.SetEnvironmentVariable("PROGRAM_SERVER", server.Address);
@@ -222,7 +217,7 @@ namespace Program.Tests.Jobs
 
                     Assert.True(host.Shows("[Text] InstructionsScene/bodyText \"Back in the battery.\""));
                     Assert.Contains("\"ScriptContext\":{\"served\":1}", Entry(host, "Served"));
-                    string posted = Directory.GetFiles(Path.Combine(root, "posted")).Single();
+                    string posted = Directory.GetFiles(Path.Combine(server.Root, "posted")).Single();
                     Assert.EndsWith("POST_api_Battery_ServerBatteryStage_FlowStudy", posted);
                     Assert.Contains("\"StudyName\":\"FlowStudy\"", File.ReadAllText(posted));
                 }
@@ -230,43 +225,6 @@ namespace Program.Tests.Jobs
                 {
                     Environment.SetEnvironmentVariable("PROGRAM_SERVER", previousServer);
                 }
-            }
-        }
-
-        // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
-        private sealed class StandIn : IDisposable
-        {
-            private readonly Process process;
-            private readonly string root;
-
-            public StandIn(string root)
-            {
-                this.root = root;
-                StandInServer::StandInServer.DataMaker.Make(root);
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
-                start.ArgumentList.Add("--root");
-                start.ArgumentList.Add(root);
-                start.ArgumentList.Add("--port");
-                start.ArgumentList.Add(port.ToString());
-                process = Process.Start(start);
-                process.StandardOutput.ReadLine();
-                Address = $"http://localhost:{port}/";
-            }
-
-            public string Address { get; }
-
-            public void Dispose()
-            {
-                process.Kill();
-                process.WaitForExit();
-                process.Dispose();
-                Directory.Delete(root, true);
             }
         }
     }

@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using LightJson;
 using RALNOFEN.Parameters;
 using Stimuli;
@@ -144,7 +141,7 @@ namespace Program.Tests.Jobs
         public void ER40ShowsTheDownloadedFacesAndScoresTheNamedEmotion()
         {
             using (var host = new HostSession())
-            using (var server = new ServerStandIn())
+            using (var server = new ModuleServer())
             {
                 Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
                 try
@@ -279,45 +276,6 @@ namespace Program.Tests.Jobs
             string line = host.Log("_Battery_").LastOrDefault(l => l.Contains("\"Task\":\"" + task + "\""));
             Assert.True(line != null, "no battery log entry of " + task);
             return Json(line)["Data"].AsJsonObject;
-        }
-        // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
-        private sealed class ServerStandIn : IDisposable
-        {
-            private readonly Process process;
-            private readonly string root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
-
-            public ServerStandIn()
-            {
-                Run("--make", root).WaitForExit();
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                Address = $"http://localhost:{port}/";
-                process = Run("--root", root, "--port", port.ToString());
-                process.StandardOutput.ReadLine();
-            }
-
-            public string Address { get; }
-
-            private static Process Run(params string[] arguments)
-            {
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
-                foreach (string argument in arguments)
-                {
-                    start.ArgumentList.Add(argument);
-                }
-                return Process.Start(start);
-            }
-
-            public void Dispose()
-            {
-                process.Kill();
-                process.WaitForExit();
-                process.Dispose();
-                Directory.Delete(root, true);
-            }
         }
     }
 }

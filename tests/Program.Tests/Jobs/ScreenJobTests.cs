@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -355,7 +354,7 @@ namespace Program.Tests.Jobs
         public void ModulesDownloadTheDigitRecordingsFromTheServer()
         {
             using (var host = new HostSession())
-            using (var server = new ServerStandIn())
+            using (var server = new ModuleServer())
             {
                 WithSetting(Web.ServerVariable, server.Address, () =>
                 {
@@ -372,7 +371,7 @@ namespace Program.Tests.Jobs
         public void StudyLoginRegistersANewUserAndOffersTheirFirstSession()
         {
             using (var host = new HostSession())
-            using (var server = new ServerStandIn())
+            using (var server = new ModuleServer())
             {
                 WithSetting(Web.ServerVariable, server.Address, () =>
                 {
@@ -387,44 +386,6 @@ namespace Program.Tests.Jobs
 
                 Assert.True(File.Exists(Path.Combine(host.DataFolder, "Protocols", "Pat.json")));
                 Assert.Contains("\"userName\":\"Pat\"", string.Join("\n", Directory.GetFiles(Path.Combine(server.Root, "posted")).Select(File.ReadAllText)));
-            }
-        }
-
-        // The stand-in server (stubs/Server, built beside the tests) on a free port, serving what its data maker writes.
-        internal sealed class ServerStandIn : IDisposable
-        {
-            private readonly Process process;
-
-            public ServerStandIn()
-            {
-                Root = Path.Combine(Path.GetTempPath(), "program-server-" + Guid.NewGuid().ToString("N"));
-                Run("--make", Root).WaitForExit();
-                int port = FreePort();
-                Address = $"http://localhost:{port}/";
-                process = Run("--root", Root, "--port", port.ToString());
-                process.StandardOutput.ReadLine();
-            }
-
-            public string Root { get; }
-            public string Address { get; }
-
-            private static Process Run(params string[] arguments)
-            {
-                var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true };
-                start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "StandInServer.dll"));
-                foreach (string argument in arguments)
-                {
-                    start.ArgumentList.Add(argument);
-                }
-                return Process.Start(start);
-            }
-
-            public void Dispose()
-            {
-                process.Kill();
-                process.WaitForExit();
-                process.Dispose();
-                Directory.Delete(Root, true);
             }
         }
     }

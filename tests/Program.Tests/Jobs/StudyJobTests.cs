@@ -13,7 +13,7 @@ namespace Program.Tests.Jobs
         public void ASessionRunsItsMessageAndItsBatteryThenLocksTheDeviceDown()
         {
             using (var host = new HostSession())
-            using (var server = new ScreenJobTests.ServerStandIn())
+            using (var server = new ModuleServer())
             {
                 ScreenJobTests.WithSetting(Web.ServerVariable, server.Address, () =>
                 {
