@@ -188,19 +188,27 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void TheAssessmentEditorSavesAnEditedSharedAssessment()
+        public void TheAssessmentEditorSavesAnEditedSharedAssessmentAndTestsIt()
         {
+            using (var server = new ModuleServer())
             using (var host = new HostSession())
             {
+                host.Do("click modulesTab", "click digitsButtonEnglish");
+                WaitFor(host, "[Button] SettingsMenuScene/modulesUI/digitsButtonEnglish \"Redownload\"");
                 host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
                     "type Assessment Name/Assessment Name Tone1", "click Add As Local/Add As Local", "click submitButton",
                     "click editStageButton", "wait 0.5", "type Maximum Trials/Maximum Trials 20", "click saveButton");
                 Assert.True(host.Shows("[Text] Main/modalDialog/Title \"Overwrite Assessment?\""));
-                host.Do("click Overwrite", "click OK", "click cancelButton", "wait 0.5");
+                host.Do("click Overwrite", "click OK");
 
                 string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Assessments", "Tone1.json"));
                 Assert.Contains("\"TrialLimit\": 20", saved);
-                Assert.True(host.Shows("[Button] BatteryEditorScene/batteryStageScrollView/Viewport/batteryStageScrollArea/StageButton \"Shared: Tone1\""));
+
+                // Tested from the editor: after the warning that no level regulation is set, its task screen opens.
+                host.Do("click runButton", "wait 1");
+                Assert.True(host.Shows("[Text] InstructionsScene/headerText \"Level Regulation Warning\""));
+                host.Do("click continueButton", "wait 1");
+                Assert.True(host.Shows("[Button] DigitSequenceTaskScene/"));
             }
         }
 
