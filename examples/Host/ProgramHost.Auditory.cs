@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -52,21 +53,46 @@ namespace Host
             };
 
             // The pipes task's prefabs: each pipe a button with its image and its (hidden) number, each label a text.
-            setups["PipesScene"] = panel =>
+            setups["PipesScene"] = PipePrefabs;
+
+            // The space race: the pipes' prefabs, the track (the racers at its start, the finish line at its end), the dialogue
+            // box and the boards of the races, each cell a digit in rows of eight: on the path, its pipe type solved and as shown.
+            setups["SpaceRaceScene"] = panel =>
             {
-                foreach (string pipe in new[] { "ukPipe", "lrPipe", "tbPipe", "ltPipe", "lbPipe", "rtPipe", "rbPipe" })
+                PipePrefabs(panel);
+                foreach (string racer in new[] { "charlieRacer", "tigerRacer", "baronRacer" })
                 {
-                    GameObject prefab = Placeholders.Create(pipe);
-                    prefab.AddComponent<RectTransform>();
-                    prefab.AddComponent<Image>();
-                    prefab.AddComponent<Button>();
-                    Child(prefab, "Text").AddComponent<Text>();
-                    SetField(panel, pipe, prefab);
+                    GetField<GameObject>(panel, racer).transform.localPosition = new Vector3(0, -300, 0);
                 }
-                GameObject label = Placeholders.Create("colorLabel");
-                label.AddComponent<RectTransform>();
-                label.AddComponent<Text>();
-                SetField(panel, "colorLabel", label);
+                GetField<GameObject>(panel, "finishLine").transform.localPosition = new Vector3(0, 300, 0);
+                // One dialogue box, the race's (no tutorial's), which every dialogue of the race opens.
+                var dialogue = GetField<DialogueManager>(panel, "dialogueManager");
+                UnityEngine.Object.Destroy(GetField<SpaceRaceEngineTutorial>(dialogue, "spaceRaceEngineTutorial").gameObject);
+                SetField(dialogue, "spaceRaceEngineTutorial", null);
+                foreach (string trigger in new[] { "dialogueTrigger", "dialogueTriggerNextRaces", "dialogueTriggerWonRace", "dialogueTriggerLostRace", "dialogueTriggerWonAllRaces", "dialogueTriggerPressBoostButton" })
+                {
+                    SetField(GetField<DialogueTrigger>(panel, trigger), "dialogueManager", dialogue);
+                }
+                string[,] boards =
+                {
+                    { "00000000 11111111 00000000 00000000", "14412435 44444444 15344335 11514350", "04521535 44445554 15045334 13405143" },
+                    { "11110000 00011111 00000000 00000000", "44434220 03514444 10233004 40354242", "45525112 00435555 30233314 41345352" },
+                    { "11000000 01000111 01111100 00000000", "43034451 05523244 41444040 50225324", "51115542 04400054 53455152 52135334" },
+                    { "00000000 00000000 11111111 00000000", "00412412 25042413 44444444 34303110", "00402520 14341533 55454545 35211213" },
+                    { "00000000 00000000 00011111 11110000", "21104011 21035430 21224444 44401000", "11034132 12034502 31105454 55400031" },
+                    { "00000000 01111100 01000111 11000000", "53523533 02444340 35310144 40350554", "52412511 01554151 24211255 43241544" },
+                };
+                string[] fields = { "boardLevelsCellCorrect", "boardLevelsCorrect", "boardLevelsCurrent" };
+                for (int part = 0; part < fields.Length; part++)
+                {
+                    var assets = new TextAsset[boards.GetLength(0)];
+                    for (int board = 0; board < assets.Length; board++)
+                    {
+                        IEnumerable<string> cells = boards[board, part].Replace(" ", "").Select(c => part == 0 ? (c == '1' ? "true" : "false") : c.ToString());
+                        assets[board] = new TextAsset("[" + string.Join(",", cells) + "]");
+                    }
+                    SetField(panel, fields[part], assets);
+                }
             };
 
             // The dichotic sentences task: a button for each of the six sentences, labelled with it by the task.
@@ -81,6 +107,24 @@ namespace Host
                 }
                 SetField(panel, "taskButtons", sentences);
             };
+        }
+
+        /// <summary>The pipe tasks' prefabs: each pipe a button with its image and its (hidden) number, each label a text.</summary>
+        private static void PipePrefabs(Component panel)
+        {
+            foreach (string pipe in new[] { "ukPipe", "lrPipe", "tbPipe", "ltPipe", "lbPipe", "rtPipe", "rbPipe" })
+            {
+                GameObject prefab = Placeholders.Create(pipe);
+                prefab.AddComponent<RectTransform>();
+                prefab.AddComponent<Image>();
+                prefab.AddComponent<Button>();
+                Child(prefab, "Text").AddComponent<Text>();
+                SetField(panel, pipe, prefab);
+            }
+            GameObject label = Placeholders.Create("colorLabel");
+            label.AddComponent<RectTransform>();
+            label.AddComponent<Text>();
+            SetField(panel, "colorLabel", label);
         }
     }
 }

@@ -237,6 +237,52 @@ namespace Program.Tests.Jobs
             void TapPipe(int cell) => Assert.True(UnityEngine.EventSystems.HostInput.Click(((UnityEngine.UI.Button[])Engine("PipesTaskEngine", "pipeButtons"))[cell].gameObject));
         }
 
+        [Fact]
+        public void SpaceRaceLogsTheTrialsAndTheRaceWonOnTheShortBoard()
+        {
+            using (var host = new HostSession())
+            {
+                Download(host, "englishTalkerButton");
+                // One race on the scene's short board, no tutorial race, no distractions.
+                var task = Configure(new SpaceRacePipesTask(), t =>
+                {
+                    t.Algorithm = Fixed(2);
+                    t.NumberOfRaces = 1;
+                    t.SeparatedBoards = t.TutorialRace = false;
+                });
+                host.RunBattery("SpaceRace", CrmStage(task));
+                // Listen, tap the pipe heard; listen again, tap one not heard.
+                host.Do("click continueButton", "wait 3", "click listenButton", "wait 3");
+                TapPipe((int)Engine("SpaceRaceEngine", "correctButton"));
+                host.Do("wait 1", "click listenButton", "wait 3");
+                TapPipe((int)Engine("SpaceRaceEngine", "incorrectButton0"));
+                // Four more heard right fill the boost; boosted, the path shows and its pipes turn until the fuel flows.
+                for (int trial = 2; trial < 6; trial++)
+                {
+                    host.Do("wait 1", "click listenButton", "wait 3");
+                    TapPipe((int)Engine("SpaceRaceEngine", "correctButton"));
+                }
+                host.Do("wait 2", "click solveButton", "wait 4");
+                var grid = (Stimuli.Pipes.SpaceRacePipeGrid)Engine("SpaceRaceEngine", "pipeGrid");
+                for (int tap = 0; tap < 20 && Racing(); tap++)
+                {
+                    TapPipe(Enumerable.Range(0, grid.CellCorrect.Length).First(i => grid.CellCorrect[i] && grid.CellState[i] != Stimuli.Pipes.SpaceRacePipeState.Correct));
+                    host.Do("wait 1");
+                }
+                host.Do("wait 2");
+
+                string[] events = host.Log("_Tone_").Where(line => line.StartsWith("{\"EventType\"", StringComparison.Ordinal)).ToArray();
+                Assert.Equal(new[] { "\"NewGrid\"", "\"Trial\"", "\"Trial\"", "\"AlgorithmComplete\"" }, Field(events.Take(4), "EventType"));
+                Assert.Equal(new[] { "true", "false" }, Field(events.Skip(1).Take(2), "CorrectResponse"));
+                Assert.Equal("8", Field(events.Take(1), "Correct").Select(cells => JsonDocument.Parse(cells).RootElement.EnumerateArray().Count(c => c.GetBoolean()).ToString()).Single());
+                Assert.Contains(events, line => line.StartsWith("{\"EventType\":\"GridComplete\"", StringComparison.Ordinal) && line.Contains("\"GridSolved\":true"));
+                AssertResult(host, "\"Task\":\"Tone\"");
+            }
+
+            bool Racing() => UnityEngine.StandIn.Player.Roots.Any(r => r.GetComponents<UnityEngine.Component>().OfType<SpaceRaceEngine>().Any());
+            void TapPipe(int cell) => Assert.True(UnityEngine.EventSystems.HostInput.Click(((UnityEngine.UI.Button[])Engine("SpaceRaceEngine", "pipeButtons"))[cell].gameObject));
+        }
+
         /// <summary>A stage of CRM sentences over two others, the target's callsign drawn from all eight for the maskers to draw theirs from the rest.</summary>
         private static LocalAssessmentStageInfo CrmStage(ITaskConfiguration task)
         {

@@ -1067,13 +1067,13 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
                 switch (currentType) {
                     case SpaceRacePipeType.LR:
                     case SpaceRacePipeType.TB:
-                        pipeButtons[pipeIndex].GetComponentInChildren<Image>().sprite = filledHPipe;
+                        pipeButtons[pipeIndex].GetComponentInChildren<Image>(true).sprite = filledHPipe;
                         break;
                     case SpaceRacePipeType.LT:
                     case SpaceRacePipeType.LB:
                     case SpaceRacePipeType.RT:
                     case SpaceRacePipeType.RB:
-                        pipeButtons[pipeIndex].GetComponentInChildren<Image>().sprite = filledLPipe;
+                        pipeButtons[pipeIndex].GetComponentInChildren<Image>(true).sprite = filledLPipe;
                         break;
                 }
             }
