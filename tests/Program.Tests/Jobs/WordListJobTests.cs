@@ -118,6 +118,60 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void WordPairTrainingAndRecallAndBostonImagesLogThePairsTheRecordingsAndAnUnansweredImage()
+        {
+            using (var server = new ModuleServer())
+            using (var microphone = new MicrophoneTone())
+            using (var host = new HostSession())
+            {
+                host.Do("click modulesTab", "click actButton");
+                Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/actButton \"Redownload\""));
+                var training = Stage<WordListWordPairStageInfo>(s =>
+                {
+                    s.WordPairOrder = "Set 1";
+                    s.TimeBetweenPairsMS = 100;
+                });
+                var recall = Stage<WordListWordPairRecallStageInfo>(s =>
+                {
+                    s.WordPairOrder = "Set 2";
+                    s.RecordTime = 1000;
+                });
+                var images = Stage<WordListBostonImagesStageInfo>(s =>
+                {
+                    s.ImageSet = "ADPR";
+                    s.RecordTime = 3;
+                });
+                host.RunBattery("Pairs", training, recall, images);
+
+                // Eight pairs are played, then eight first words, each followed by a second's recording.
+                Until(host, () => Logged(host, "WordPairRecall"));
+                // The first image is named (the user goes on after two seconds); the others go unanswered until their
+                // recording time is up.
+                Until(host, () => host.Shows("[Button] WordListScene/continueButton \"Next Image\""));
+                host.Do("click continueButton");
+                Until(host, () => Logged(host, "ImagesRecall"));
+
+                string[] log = host.Log("_Battery_");
+                string pairs = log.Single(line => line.Contains("\"Task\":\"WordPairTraining\""));
+                Assert.Matches("\"WordPairs\":\\[\\{\"Word1\":\"Apple\",\"Word1Timestamp\":[0-9.]+,\"Word2\":\"Table\"", pairs);
+                Assert.Equal(8, Regex.Matches(pairs, "\"Word1\"").Count);
+                string recalled = log.Single(line => line.Contains("\"Task\":\"WordPairRecall\""));
+                Assert.Matches("\\{\"Type\":\"Play\",\"StartTime\":[0-9.]+,\"EndTime\":[0-9.]+,\"Word\":\"Button\"\\},"
+                    + "\\{\"Type\":\"Record\",\"StartTime\":[0-9.]+,\"EndTime\":[0-9.]+,\"Name\":\"[^\"]+\\.ogg\",\"ExpectedWord\":\"Carpet\"", recalled);
+                Assert.Equal(8, Regex.Matches(recalled, "\"Type\":\"Record\"").Count);
+                string recording = Regex.Match(recalled, "\"Name\":\"([^\"]+\\.ogg)\"").Groups[1].Value;
+                Assert.True(ReadOgg(Directory.GetFiles(host.DataFolder, recording, SearchOption.AllDirectories).Single()).Length > 0.9 * MicrophoneRate);
+                string named = log.Single(line => line.Contains("\"Task\":\"ImagesRecall\""));
+                var lengths = Regex.Matches(named, "\"StartTime\":([0-9.]+),\"EndTime\":([0-9.]+)")
+                    .Select(m => double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) - double.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture))
+                    .ToList();
+                Assert.Equal(10, lengths.Count);
+                Assert.InRange(lengths[0], 2000, 2500);
+                Assert.InRange(lengths[1], 3000, 3500);
+            }
+        }
+
         /// <summary>The mono samples of an Ogg Vorbis recording at the microphone's rate.</summary>
         private static float[] ReadOgg(string path)
         {
@@ -136,13 +190,18 @@ namespace Program.Tests.Jobs
             }
         }
 
+        /// <summary>Whether the battery log holds an entry of the given task yet.</summary>
+        private static bool Logged(HostSession host, string task) =>
+            Directory.GetFiles(host.DataFolder, "*_Battery_*", SearchOption.AllDirectories).Length > 0
+            && host.Log("_Battery_").Any(line => line.Contains("\"Task\":\"" + task + "\""));
+
         /// <summary>Runs frames until the condition holds, for at most a few seconds of real time.</summary>
         private static void Until(HostSession host, Func<bool> condition)
         {
             var clock = Stopwatch.StartNew();
             while (!condition())
             {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out");
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(20), "timed out:\n" + string.Join("\n", host.Screen) + "\n" + string.Join("\n", host.Output));
                 host.Do("wait 0.1");
             }
         }
