@@ -28,12 +28,13 @@ namespace Host
                 Child(guide.gameObject, "nextDialogueButton").AddComponent<Button>().onClick.AddListener(guide.DisplayNextDialogue);
             };
 
-            // The four answer choices of a knowledge-builder question; the feedback and done panels are their own
-            // containers (shown through the container, hidden through the panel).
+            // The four answer choices of a knowledge-builder question; the feedback, round and done panels are their
+            // own containers (shown through the container, hidden through the panel).
             setups["KnowledgeBuildersScene"] = panel =>
             {
                 var view = (KnowledgeBuilder.KnowledgeBuilderControllerViewElements)ActField(panel, "viewElements");
                 view.trialFeedbackViewElements.container = view.trialFeedbackViewElements.transform;
+                view.preTrialFeedbackViewElements.container = view.preTrialFeedbackViewElements.transform;
                 view.doneTaskViewElements.container = view.doneTaskViewElements.transform;
                 for (int i = 1; i <= 4; i++)
                 {

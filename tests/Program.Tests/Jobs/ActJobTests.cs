@@ -199,27 +199,45 @@ namespace Program.Tests.Jobs
 
 
         [Fact]
-        public void KnowledgeBuildersAsksTheServersQuestionsAndCountsARightAndAWrongAnswer()
+        public void KnowledgeBuildersAsksTheServersQuestionsForTwoRoundsAndTheBatteryGoesOnOnce()
         {
             using (var server = new ModuleServer())
             using (var host = new HostSession())
             {
                 host.Do("click modulesTab", "click knowledgeBuilderButton");
                 Until(host, () => host.Shows("[Button] SettingsMenuScene/modulesUI/knowledgeBuilderButton \"Redownload\""));
-                host.RunBattery("KB", Stage<KBStageInfo>(s => { s.Trials = 2; s.Rounds = 1; }));
+                host.RunBattery("KB", Stage<KBStageInfo>(s => { s.Trials = 2; s.Rounds = 2; }),
+                    Stage<InstructionsStageInfo>(s => s.InstructionsText = "After"), Stage<InstructionsStageInfo>(s => s.InstructionsText = "Last"));
                 Until(host, () => host.Shows("[Text] KnowledgeBuildersScene/viewElements/tutorialViewElements/tutMsg"));
                 host.Do("click tutorialViewElements/btnDone", "wait 1", "click preTrialFeedbackViewElements/btnDone", "wait 1");
 
-                host.Do("click " + KnowledgeChoice(host, true) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
-                host.Do("click " + KnowledgeChoice(host, false) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
+                // Round 1 a right and a wrong answer; its feedback panel (tapped twice: the score, then the next round)
+                // leads to round 2, answered rightly.
+                AnswerKnowledge(host, true);
+                AnswerKnowledge(host, false);
+                host.Do("click preTrialFeedbackViewElements/btnDone", "wait 1", "click preTrialFeedbackViewElements/btnDone", "wait 1");
+                AnswerKnowledge(host, true);
+                AnswerKnowledge(host, true);
                 host.Do("click doneTaskViewElements/quitButton", "wait 1");
+                Assert.True(host.Shows("[Text] InstructionsScene/bodyText \"After\""));
+                host.Do("click continueButton", "wait 1");
+                Assert.True(host.Shows("[Text] InstructionsScene/bodyText \"Last\""));
+                host.Do("click continueButton", "wait 1");
 
                 string[] trials = host.Log("KnowledgeBuilders");
-                Assert.Contains(trials, line => line.Contains("\"trial_number\":0") && line.Contains("\"correctly_answered\":true"));
-                Assert.Contains(trials, line => line.Contains("\"trial_number\":1") && line.Contains("\"correctly_answered\":false"));
-                Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"KnowledgeBuilders\"") && line.Contains("\"TotalTrials\":2,\"Correct\":1,\"Incorrect\":1"));
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":1,\"round\":1") && line.Contains("\"correctly_answered\":false"));
+                Assert.Contains(trials, line => line.Contains("\"trial_number\":3,\"round\":2") && line.Contains("\"correctly_answered\":true"));
+                string[] battery = host.Log("_Battery_");
+                Assert.Contains("\"TotalTrials\":4,\"Correct\":3,\"Incorrect\":1", battery.Single(line => line.Contains("\"Task\":\"KnowledgeBuilders\"")));
+                Assert.Equal(2, battery.Count(line => line.Contains("\"Task\":\"Instructions\"")));
                 Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
             }
+        }
+
+        /// <summary>Taps the right or a wrong choice of the shown question, then its feedback's button.</summary>
+        private static void AnswerKnowledge(HostSession host, bool right)
+        {
+            host.Do("click " + KnowledgeChoice(host, right) + "/button", "wait 2", "click trialFeedbackViewElements/btnDone", "wait 1");
         }
 
         /// <summary>The choice (choice1 to choice4) that answers the shown sum rightly, or a wrong one.</summary>

@@ -112,7 +112,7 @@ namespace KnowledgeBuilder
             _log = null;
         }
 
-        // IKBDoneTaskViewDelegate: the done panel's button ends the stage (the panel ends the log and advances the battery).
+        // IKBDoneTaskViewDelegate: the done panel's button ends the stage (the mode panel ends the log and advances the battery).
         public void DoneSelected()
         {
             onDone();

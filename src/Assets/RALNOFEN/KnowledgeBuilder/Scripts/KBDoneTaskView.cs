@@ -51,7 +51,6 @@ namespace KnowledgeBuilder
 		{
 			viewDelegate?.DoneSelected();
 			RemoveListeners ();
-			BatteryManager.AdvanceBatteryStage ();
 		}
 
 		public void ChangeDoneText(string doneText)
