@@ -170,6 +170,7 @@ namespace Program.Tests.Jobs
                 string[] trials = log.Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
                 Assert.Equal(16, trials.Length);
                 Assert.Contains("\"Stage\":\"Assessment\",\"Trial\":1,\"Targets\":2,", trials.Single(line => line.Contains("\"CorrectInCorrectSpot\":0,\"CorrectInWrongSpot\":2")));
+                Assert.All(trials.Select(line => LightJson.JsonValue.Parse(line)), trial => Assert.Equal(trial["TargetSequence"].AsString.Length, trial["Targets"].AsInteger));
                 Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Trials\":12,\"PerfectTrials\":11,\"CorrectImperfectTrials\":1,\"CorrectResponsesInCorrectSpot\":28,\"CorrectResponsesInWrongSpot\":2,\"TotalTargets\":30"));
                 Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"RunningSpan\""));
             }

@@ -336,7 +336,7 @@ namespace IxtaVo
                 { "Event", "Trial" },
                 { "Stage", CurrentStage.ToString() },
                 { "Trial", TrialNumber },
-                { "Targets", NumberOfTargetStimuli },
+                { "Targets", targets.Count },
                 { "Fillers", fillerString },
                 { "TargetSequence", targetString },
                 { "Response", responseString },
