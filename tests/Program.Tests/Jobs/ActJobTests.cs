@@ -46,9 +46,13 @@ namespace Program.Tests.Jobs
                 });
                 host.RunBattery("Questions", single, multi, Stage<ScriptStageInfo>(s => { }));
 
-                host.Do("click Three", "click continueButton", "click Yes", "click continueButton", "click No", "click continueButton", "wait 0.5");
+                // The multi stage's questions shown at once in its grid, each answered in its row (the second first).
+                host.Do("click Three", "click continueButton");
+                Assert.True(host.Shows("[Text] QuestionScene/answerContainer/question2/questionText(Clone) \"Ate well?\""));
+                host.Do("click question2/No", "click question1/Yes", "click continueButton", "wait 0.5");
                 string[] log = host.Log("_Battery_");
                 Assert.Contains(log, line => line.Contains("\"Answer\":\"Three\",") && line.Contains("\"IsCorrect\":false"));
+                Assert.Contains(log, line => line.Contains("{\"Question\":\"Slept well?\",\"Answer\":\"Yes\",") && line.Contains("{\"Question\":\"Ate well?\",\"Answer\":\"No\","));
                 string context = log.Last(line => line.Contains("\"Task\":\"Script\""));
                 Assert.Contains("\"answer\":\"Three\",\"question\":\"How many legs has a cat?\"", context);
                 Assert.Contains("\"questions\":[\"Slept well?\",\"Ate well?\"],\"answers\":[\"Yes\",\"No\"]", context);

@@ -15,7 +15,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Asks the questions of a question stage: a single question, or several with the same answer choices, one after
-/// the other. Each answer is chosen with a tap and confirmed with the continue button.
+/// the other or, in a grid layout, all at once (a row for each, with its choices). Each answer is chosen with a tap
+/// and confirmed with the continue button; in the grid, once every question is answered.
 /// </summary>
 public class QuestionTaskEngine : PortraitModePanel
 {
@@ -67,6 +68,9 @@ public class QuestionTaskEngine : PortraitModePanel
     List<(string title, string text)> answers;
     int questionIndex;
     string selectedAnswer;
+    bool gridLayout;
+    string[] gridAnswers;
+    double[] gridAnswerTimes;
     double taskStartTime;
     double questionStartTime;
     JsonArray answerLog;
@@ -120,6 +124,7 @@ public class QuestionTaskEngine : PortraitModePanel
                 answers = elements.OfType<MultiAnswerStageElement>().Select(a => (a.AnswerTitle, a.AnswerText)).ToList();
                 instructions.text = multi.GridInstructions;
                 instructions.gameObject.SetActive(!string.IsNullOrWhiteSpace(multi.GridInstructions));
+                gridLayout = multi.GridLayout;
                 break;
         }
 
@@ -137,7 +142,43 @@ public class QuestionTaskEngine : PortraitModePanel
             FinishTask();
             return;
         }
+        if (gridLayout)
+        {
+            ShowGrid();
+            return;
+        }
         ShowQuestion();
+    }
+
+    void ShowGrid()
+    {
+        questionText.gameObject.SetActive(false);
+        gridAnswers = new string[questions.Count];
+        gridAnswerTimes = new double[questions.Count];
+        for (int i = 0; i < questions.Count; i++)
+        {
+            int index = i;
+            var row = new GameObject("question" + (i + 1), typeof(RectTransform));
+            row.transform.SetParent(answerContainer, false);
+            Text rowText = Instantiate(questionText, row.transform);
+            rowText.gameObject.SetActive(true);
+            rowText.text = questions[i];
+
+            var rowButtons = new List<Button>();
+            foreach (var answer in answers)
+            {
+                Button button = Instantiate(answerButtonPrefab, row.transform);
+                button.name = answer.text;
+                button.gameObject.SetActive(true);
+                button.GetComponentInChildren<Text>().text = answer.text;
+                button.onClick.AddListener(() => GridAnswerPressed(index, rowButtons, button, answer.text));
+                rowButtons.Add(button);
+            }
+        }
+
+        continueButton.gameObject.SetActive(false);
+        arrowGameObject.SetActive(false);
+        questionStartTime = Epoch.Time;
     }
 
     void ShowQuestion()
@@ -172,6 +213,26 @@ public class QuestionTaskEngine : PortraitModePanel
             button.interactable = button != selectedButton;
         }
 
+        ShowContinueButton();
+    }
+
+    void GridAnswerPressed(int index, List<Button> rowButtons, Button selectedButton, string answer)
+    {
+        gridAnswers[index] = answer;
+        gridAnswerTimes[index] = Epoch.Time - questionStartTime;
+        foreach (var button in rowButtons)
+        {
+            button.interactable = button != selectedButton;
+        }
+
+        if (gridAnswers.All(a => a != null))
+        {
+            ShowContinueButton();
+        }
+    }
+
+    void ShowContinueButton()
+    {
         continueButton.gameObject.SetActive(true);
         if (stageInfo.ShowContinueArrow)
         {
@@ -183,6 +244,24 @@ public class QuestionTaskEngine : PortraitModePanel
 
     void ContinueButtonPressed()
     {
+        if (gridLayout)
+        {
+            if (gridAnswers.Contains(null))
+            {
+                return;
+            }
+            for (int i = 0; i < questions.Count; i++)
+            {
+                answerLog.Add(new JsonObject
+                {
+                    { "Question", questions[i] },
+                    { "Answer", gridAnswers[i] },
+                    { "AnswerTime", gridAnswerTimes[i] },
+                });
+            }
+            FinishTask();
+            return;
+        }
         if (selectedAnswer == null)
         {
             return;
