@@ -20,6 +20,23 @@ namespace StandInServer
                 {"Type":"Custom","Name":"Daily","Description":"","Stages":[{"Type":"Instruction","StageLabel":"Instructions",
                 "Header":"Daily task","InstructionsText":"Tap continue when ready.","Stage Precursor":{"Type":"None"}}]}
                 """);
+
+            // The standards store (ModulesUI's standard batteries): its manifest, newer than a fresh install's version 0,
+            // lists one battery, which runs the one assessment it also lists.
+            WriteText(root, "PART/Standards/manifest.json", """
+                {"Version":1,"Batteries":["Screening"],"Assessments":["Digits"]}
+                """);
+            WriteText(root, "PART/Standards/Batterys/Screening.json", """
+                {"Type":"Custom","Name":"Screening","Description":"","Stages":[{"Type":"SharedAssessment","AssessmentName":"Digits"}]}
+                """);
+            WriteText(root, "PART/Standards/Assessments/Digits.json", """
+                {"Type":"Custom","Name":"Digits","Task Configuration":{"Type":"Digit Sequence","DisplayFeedback":true,"Interruptable":false,
+                "Intertrial Interval":{"Type":"Fixed","Value":1000},"Algorithm":{"Type":"SimpleStaircase","CorrectToStepUp":2,"WrongToStepDown":1,
+                "StepSize":1,"ReversalLimit":10,"TrialLimit":100,"ThresholdReversals":6},"DigitLanguage":0},
+                "StimulusCollection":{"Type":"StimulusCollection","Stimuli":[],"Transforms":{"Type":"Transforms","Transforms":[]}},
+                "Testing Features":{"Type":"TestingFeatures","DisplayParams":false,"DisplayFeedback":true,"NoTransition":false},
+                "Stage Precursor":{"Type":"None"},"Templates":[],"Version":4}
+                """);
         }
     }
 }

@@ -359,7 +359,7 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void ModulesDownloadTheDigitRecordingsFromTheServer()
+        public void ModulesDownloadTheDigitRecordingsAndTheStandardBatteriesFromTheServer()
         {
             using (var host = new HostSession())
             using (var server = new ModuleServer())
@@ -368,10 +368,15 @@ namespace Program.Tests.Jobs
                 {
                     host.Do("click modulesTab", "click digitsButtonEnglish");
                     WaitFor(host, "[Button] SettingsMenuScene/modulesUI/digitsButtonEnglish \"Redownload\"");
+                    WaitFor(host, "[Button] SettingsMenuScene/modulesUI/standardBatteriesButton \"Update\"");
+                    host.Do("click standardBatteriesButton");
+                    WaitFor(host, "[Button] SettingsMenuScene/modulesUI/standardBatteriesButton \"Updated\"");
                 });
 
                 string[] digits = Directory.GetFiles(Path.Combine(host.DataFolder, "Modules", "Digits"), "*.wav", SearchOption.AllDirectories);
                 Assert.Equal(10, digits.Length);
+                host.Do("click continueButton", "click manageButton", "wait 0.5", "click Screening", "click openButton", "wait 0.5");
+                Assert.True(host.Shows("[Button] BatteryEditorScene/batteryStageScrollView/Viewport/batteryStageScrollArea/StageButton \"Shared: Digits\""));
             }
         }
 

@@ -165,6 +165,12 @@ public class ModulesUI : SubFrame
     
     private void UpdateButtonStates()
     {
+        // A download can answer after the page has closed; FocusAcquired shows its state when the page opens again.
+        if (!isActiveAndEnabled)
+        {
+            return;
+        }
+
         // Stimuli
         if (!activeDownloads.Contains(englishTalkerButton))
         {
