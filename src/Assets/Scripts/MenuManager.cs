@@ -133,6 +133,9 @@ public class MenuManager : MonoBehaviour
         sendToServer = false;
         usingServerBattery = false;
 
+        Serialization.AssessmentSerialization.DeserializeAll();
+        Serialization.BatterySerialization.DeserializeAll();
+
         // Start with Settings.
         SetWindowState(WindowState.Settings);
     }

@@ -23,11 +23,17 @@ namespace Program.Tests.Jobs
             previousData = Environment.GetEnvironmentVariable("PROGRAM_DATA");
             DataFolder = Path.Combine(Path.GetTempPath(), "program-job-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("PROGRAM_DATA", DataFolder);
-            // A fresh start reads the saved batteries and assessments of its own data folder.
-            Serialization.BatterySerialization.DeserializeAll();
-            Serialization.AssessmentSerialization.DeserializeAll();
             Player.Reset();
             ProgramHost.Boot();
+        }
+
+        /// <summary>Quits the program and starts it again on the same data folder.</summary>
+        public HostSession Restart()
+        {
+            LogManager.ClearAllLogs();
+            Player.Reset();
+            ProgramHost.Boot();
+            return this;
         }
 
         /// <summary>Runs host commands, one a line; a command that reaches nothing fails the test.</summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -7,6 +10,21 @@ namespace Program.Tests.Jobs
     [Collection("ProgramEnvironment")]
     public class StartTests
     {
+        /// <summary>An earlier run: the host in a process of its own on the data folder, typed the commands.</summary>
+        private static void RunBefore(string dataFolder, params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+            start.Environment["PROGRAM_DATA"] = dataFolder;
+            using (Process process = Process.Start(start))
+            {
+                process.StandardInput.Write(string.Join("\n", commands.Append("quit")) + "\n");
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.DoesNotContain("not reached", output);
+            }
+        }
+
         [Fact]
         public void TheProgramOpensOnTheSettingsScreenAndLeadsOnToTheTitleScreen()
         {
@@ -40,6 +58,56 @@ namespace Program.Tests.Jobs
                 Assert.Contains(log, line => line.Contains("\"Task\":\"Instructions\"") && line.Contains("Hello there"));
                 Assert.Contains(log, line => line.Contains("\"Task\":\"Script\"") && line.Contains("\"done\":7"));
                 Assert.Contains(host.Screen, line => line.StartsWith("[Button] BatteryEditorScene/runButton"));
+            }
+        }
+
+        [Fact]
+        public void ABatterySavedInOneRunIsListedByManageInTheNextAndRuns()
+        {
+            using (var host = new HostSession())
+            {
+                RunBefore(host.DataFolder, "click continueButton", "click newBatteryButton",
+                    "click addSpecialButton", "select typeDropdown Instructions", "type Body Saved before", "click submitButton",
+                    "type batteryNameInputField Earlier", "click saveButton", "click OK");
+
+                host.Restart().Do("click continueButton", "click manageButton", "wait 0.5", "click Earlier", "click openButton", "wait 0.5",
+                    "click runButton", "wait 0.5");
+                Assert.Contains(host.Screen, line => line == "[Text] InstructionsScene/bodyText \"Saved before\"");
+            }
+        }
+
+        [Fact]
+        public void AStageAddedInTheEditorRunsItsRowsWithTheValuesShown()
+        {
+            using (var host = new HostSession())
+            {
+                host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton", "select typeDropdown Cancellation Task",
+                    "select Stim Set Letters");
+                Assert.Contains(host.Screen, line => line.EndsWith("/Mixed Block Length \"210\""));
+                host.Do("click submitButton", "click runButton", "wait 1");
+
+                // Each row's targets tapped, through the practice to the first assessment row's end.
+                D2Engine engine = Host.ProgramHost.Find("D2").GetComponent<D2Engine>();
+                string[] rows = new string[0];
+                for (int step = 0; step < 50 && rows.Length == 0; step++)
+                {
+                    if (host.Shows("[Button] D2/assessmentPanel/D2Row/nextButton"))
+                    {
+                        foreach (D2Button target in engine.D2Buttons[0].Where(b => b.IsTarget()))
+                        {
+                            Assert.True(UnityEngine.EventSystems.HostInput.Click(target.gameObject));
+                        }
+                        host.Do("click nextButton");
+                    }
+                    else
+                    {
+                        host.Do(host.Shows("[Button] D2/menuButton \"Continue\"") ? "click menuButton" : "click playButton");
+                    }
+                    host.Do("wait 1.2");
+                    rows = host.Log("CancellationLog_").Where(line => line.Contains("\"Event\":\"Row\"")).ToArray();
+                }
+                Assert.Single(rows);
+                Assert.Contains("\"misses\":0", rows[0]);
             }
         }
     }

@@ -29,6 +29,7 @@ namespace Stimuli
             if (stageInfo.Stage == null)
             {
                 stageInfo.Stage = (BatteryStageInfo)Activator.CreateInstance(types[0]);
+                stageInfo.Stage.InitializeProperties();
             }
 
             List<string> options = types.Select(x => PropertyGroupSchema.GetChoiceTitle(x)?.title ?? x.Name).ToList();
@@ -36,6 +37,7 @@ namespace Stimuli
             widgetFactory.SetupDropdown(typeDropdown, options, selected, index =>
             {
                 stageInfo.Stage = (BatteryStageInfo)Activator.CreateInstance(types[index]);
+                stageInfo.Stage.InitializeProperties();
                 ShowStage(stageInfo.Stage, parentTransform);
             });
             typeDropdown.interactable = !editing;
