@@ -149,9 +149,9 @@ namespace Serialization
         }
         public static bool HasUnsavedChanges(BatteryInfo info)
         {
-            // Battery is new, i.e., unsaved
+            // Battery is new, i.e., unsaved, unless nothing has been entered yet
             if (!batteries.ContainsKey(info.Name))
-                return true;
+                return !string.IsNullOrEmpty(info.Name) || !string.IsNullOrEmpty(info.Description) || info.StageCount > 0;
 
             string serializedInfo = info.Serialize().ToString(false);
             string serializedSaved = batteries[info.Name].Serialize().ToString(false);

@@ -149,11 +149,14 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void TitleLeadsToManageAndReportsAndBackToTheSettings()
+        public void TitleLeadsToTheEditorManageAndReportsAndBackToTheSettings()
         {
             using (var host = new HostSession())
             {
-                host.Do("click continueButton", "click manageButton", "wait 0.5");
+                // The battery editor left untouched closes without asking to save.
+                host.Do("click continueButton", "click newBatteryButton", "wait 0.5", "click cancelButton", "wait 0.5");
+                Assert.False(host.Shows("[Text] Main/modalDialog/Title"));
+                host.Do("click manageButton", "wait 0.5");
                 Assert.True(host.Shows("[Button] ManageEditorScene/openButton"));
                 host.Do("click backButton", "wait 0.5", "click viewReportsButton", "wait 0.5");
                 Assert.True(host.Shows("[Button] ViewReportsScene/backButton"));
