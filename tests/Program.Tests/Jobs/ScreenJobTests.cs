@@ -191,7 +191,7 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void TheAssessmentEditorSavesAnEditedSharedAssessmentAndTestsIt()
+        public void TheAssessmentEditorSavesAnEditedSharedAssessmentWithAnAddedStimulusAndTestsIt()
         {
             using (var server = new ModuleServer())
             using (var host = new HostSession())
@@ -200,34 +200,45 @@ namespace Program.Tests.Jobs
                 WaitFor(host, "[Button] SettingsMenuScene/modulesUI/digitsButtonEnglish \"Redownload\"");
                 host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
                     "type Assessment Name/Assessment Name Tone1", "click Add As Local/Add As Local", "click submitButton",
-                    "click editStageButton", "wait 0.5", "type Maximum Trials/Maximum Trials 20", "click saveButton");
+                    "click editStageButton", "wait 0.5", "type Maximum Trials/Maximum Trials 20",
+                    "click transformsSettingsButton", "select Title Box/Stimuli Digit Sequence", "click Add Stimuli",
+                    "click stimulusSettingsButton", "type Title/Title Digits", "click saveButton");
                 Assert.True(host.Shows("[Text] Main/modalDialog/Title \"Overwrite Assessment?\""));
                 host.Do("click Overwrite", "click OK");
 
                 string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Assessments", "Tone1.json"));
                 Assert.Contains("\"TrialLimit\": 20", saved);
+                Assert.Contains("\"ItemTitle\": \"Digits\"", saved);
 
                 // Tested from the editor: after the warning that no level regulation is set, its task screen opens.
                 host.Do("click runButton", "wait 1");
                 Assert.True(host.Shows("[Text] InstructionsScene/headerText \"Level Regulation Warning\""));
                 host.Do("click continueButton", "wait 1");
                 Assert.True(host.Shows("[Button] DigitSequenceTaskScene/"));
+                // The added stimulus plays its three digits; the answer typed is logged against them.
+                host.Do("wait 5", "click 1", "click 2", "click 3", "click submitButton", "wait 3");
+                Assert.Contains(host.Log("_Tone1_"), line => line.StartsWith("{\"Trial\":0,\"Targets\":[") && line.Contains("\"Responses\":[1,2,3]"));
             }
         }
 
         [Fact]
-        public void ThePLAssessmentEditorUpdatesItsStageInTheSavedBattery()
+        public void ThePLAssessmentEditorTestsTheEditedTaskAndUpdatesItsStageInTheSavedBattery()
         {
             using (var host = new HostSession())
             {
                 host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
                     "select typeDropdown New PL Assessment", "type Assessment Name/Assessment Name Vis1", "click submitButton",
-                    "click editStageButton", "wait 0.5", "type Trials/Trials 7", "click saveButton", "click OK",
-                    "click cancelButton", "wait 0.5", "type batteryNameInputField Seeing", "click saveButton", "click OK");
+                    "click editStageButton", "wait 0.5", "select Task Configuration TL Task", "type Trials/Trials 6",
+                    "click runButton", "wait 1");
+                string tested = host.Log("_Vis1_")[0];
+                Assert.Contains("\"TaskType\":\"TLTask\"", tested);
+                Assert.Contains("\"TrialCount\":6", tested);
 
+                host.Do("click quitButton", "click Yes", "wait 0.5", "click saveButton", "click OK",
+                    "click cancelButton", "wait 0.5", "type batteryNameInputField Seeing", "click saveButton", "click OK");
                 string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Batteries", "Seeing.json"));
                 Assert.Contains("\"Vis1\"", saved);
-                Assert.Matches("\"TrialCount\":\\s*7", saved);
+                Assert.Matches("\"TrialCount\":\\s*6", saved);
             }
         }
 

@@ -30,23 +30,21 @@ namespace Stimuli.PL
 
         public LocalPLAssessmentStageInfo(string name)
         {
+            this.InitializeProperties();
             PLAssessmentInfo = new PLAssessmentInfo()
             {
                 Name = name
             };
             PLAssessmentInfo.SetParent(this);
 
-            this.InitializeProperties();
             this.BuildPartialPropertyGroup();
-            // Initializing the properties set the name to its default.
-            PLAssessmentInfo.Name = name;
         }
 
         public LocalPLAssessmentStageInfo(PLAssessmentInfo assessmentInfo)
         {
+            this.InitializeProperties();
             PLAssessmentInfo = assessmentInfo;
             PLAssessmentInfo.SetParent(this);
-            this.InitializeProperties();
             this.BuildPartialPropertyGroup();
         }
 

@@ -69,8 +69,7 @@ namespace Stimuli
 
         public void VisualizeTransforms(StimulusCollection stimulusCollection, Transform parentTransform)
         {
-            IPropertyGroup transforms = stimulusCollection.TransformCollection;
-            VisualizePropertyGroup(transforms, parentTransform, () => SpawnPropertyWidgets(transforms, parentTransform));
+            VisualizePropertyGroup(stimulusCollection, parentTransform, () => SpawnPropertyWidgets(stimulusCollection, parentTransform));
         }
 
         public void VisualizeAlgorithm(AssessmentInfo assessment, Transform parentTransform)
