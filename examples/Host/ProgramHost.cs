@@ -187,32 +187,22 @@ namespace Host
             return matches[0];
         }
 
-        /// <summary>Every active UI element, one a line: [Kind] path "label".</summary>
+        /// <summary>
+        /// Every active UI element, one a line: [Kind] path "label", then the colour or picture that the task has set on
+        /// it where that differs from how it rests.
+        /// </summary>
         public static List<string> Screen()
         {
             var lines = new List<string>();
-            foreach (GameObject root in Player.Roots)
+            foreach ((GameObject go, string path) in Active())
             {
-                Walk(root, root.name, lines);
+                string line = Describe(go, path);
+                if (line != null)
+                {
+                    lines.Add(line);
+                }
             }
             return lines;
-        }
-
-        private static void Walk(GameObject go, string path, List<string> lines)
-        {
-            if (!go.activeSelf)
-            {
-                return;
-            }
-            string line = Describe(go, path);
-            if (line != null)
-            {
-                lines.Add(line);
-            }
-            foreach (Transform child in go.transform)
-            {
-                Walk(child.gameObject, path + "/" + child.name, lines);
-            }
         }
 
         private static string Describe(GameObject go, string path)
@@ -222,7 +212,7 @@ namespace Host
                 switch (c)
                 {
                     case Button _:
-                        return $"[Button] {path} \"{Label(go)}\"";
+                        return $"[Button] {path} \"{Label(go)}\"{Look(go)}";
                     case InputField field:
                         return $"[Input] {path} \"{field.text}\"";
                     case Toggle toggle:
@@ -246,7 +236,36 @@ namespace Host
                     return $"[Text] {path} \"{tmp.text}\"";
                 }
             }
-            return null;
+            string look = Look(go);
+            return look.Length > 0 ? $"[Image] {path}{look}" : null;
+        }
+
+        // The picture (by its name) and the colour of the element's image, each where it differs from the resting one.
+        private static string Look(GameObject go)
+        {
+            var look = new StringBuilder();
+            foreach (Image image in go.GetComponents<Image>().Where(i => i.isActiveAndEnabled))
+            {
+                if (image.overrideSprite != image.restingSprite && image.overrideSprite != null)
+                {
+                    look.Append($" picture \"{image.overrideSprite.name}\"");
+                }
+                if (image.color != image.restingColor)
+                {
+                    look.Append(" colour " + ColourName(image.color));
+                }
+            }
+            return look.ToString();
+        }
+
+        private static string ColourName(Color colour)
+        {
+            var named = new (string name, Color value)[]
+            {
+                ("white", Color.white), ("black", Color.black), ("clear", Color.clear), ("red", Color.red), ("green", Color.green),
+                ("blue", Color.blue), ("gray", Color.gray), ("yellow", Color.yellow),
+            };
+            return named.Where(n => n.value == colour).Select(n => n.name).DefaultIfEmpty(colour.ToString()).First();
         }
 
         private static string Label(GameObject go)
@@ -268,32 +287,50 @@ namespace Host
             return "";
         }
 
-        /// <summary>The active element whose label or name is the given one, or whose path ends with it.</summary>
+        /// <summary>
+        /// The active element whose label or name is the given one, or whose path ends with it; NAME#k picks the k-th of
+        /// the elements of one label.
+        /// </summary>
         public static GameObject Find(string name)
         {
-            var found = new List<(GameObject go, string path)>();
-            foreach (GameObject root in Player.Roots)
-            {
-                Collect(root, root.name, found);
-            }
+            List<(GameObject go, string path)> found = Active();
             (GameObject go, string path) match = found.LastOrDefault(x => x.go.GetComponents<Selectable>().Any() && Label(x.go) == name);
             if (match.go == null)
             {
                 match = found.LastOrDefault(x => x.go.name == name || x.path.EndsWith("/" + name, StringComparison.Ordinal));
             }
+            int mark = name.LastIndexOf('#');
+            if (match.go == null && mark > 0 && int.TryParse(name.Substring(mark + 1), NumberStyles.None, CultureInfo.InvariantCulture, out int k) && k > 0)
+            {
+                match = found.Where(x => x.go.GetComponents<Selectable>().Any() && Label(x.go) == name.Substring(0, mark)).ElementAtOrDefault(k - 1);
+            }
             return match.go;
         }
 
-        private static void Collect(GameObject go, string path, List<(GameObject, string)> found)
+        // Every active object with its path, in the order of the hierarchy; among active siblings of one name, each path
+        // ends with its place among them (#1, #2, ...).
+        private static List<(GameObject go, string path)> Active()
         {
-            if (!go.activeSelf)
+            var found = new List<(GameObject, string)>();
+            Collect(Player.Roots, "", found);
+            return found;
+        }
+
+        private static void Collect(IEnumerable<GameObject> objects, string parentPath, List<(GameObject, string)> found)
+        {
+            List<GameObject> active = objects.Where(go => go.activeSelf).ToList();
+            var counts = active.GroupBy(go => go.name).ToDictionary(g => g.Key, g => g.Count());
+            var seen = new Dictionary<string, int>();
+            foreach (GameObject go in active)
             {
-                return;
-            }
-            found.Add((go, path));
-            foreach (Transform child in go.transform)
-            {
-                Collect(child.gameObject, path + "/" + child.name, found);
+                string path = parentPath + go.name;
+                if (counts[go.name] > 1)
+                {
+                    seen[go.name] = seen.TryGetValue(go.name, out int before) ? before + 1 : 1;
+                    path += "#" + seen[go.name];
+                }
+                found.Add((go, path));
+                Collect(go.transform.Cast<Transform>().Select(t => t.gameObject).ToList(), path + "/", found);
             }
         }
 
@@ -319,6 +356,13 @@ namespace Host
                 case "click":
                     Report(HostInput.Click(Find(argument)), line, output);
                     break;
+                case "hold":
+                    {
+                        int space = argument.LastIndexOf(' ');
+                        float seconds = float.Parse(argument.Substring(space + 1), CultureInfo.InvariantCulture);
+                        Report(HostInput.Hold(Find(argument.Substring(0, Math.Max(space, 0))), seconds), line, output);
+                        break;
+                    }
                 case "key":
                     Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), argument, true));
                     break;
@@ -327,6 +371,12 @@ namespace Host
                     {
                         (GameObject target, string value) = SplitTarget(argument);
                         Report(parts[0] == "type" ? HostInput.Type(target, value) : HostInput.Select(target, value), line, output);
+                        break;
+                    }
+                case "drag" when argument.Contains(" onto "):
+                    {
+                        int onto = argument.IndexOf(" onto ", StringComparison.Ordinal);
+                        Report(HostInput.DragOnto(Find(argument.Substring(0, onto)), Find(argument.Substring(onto + 6))), line, output);
                         break;
                     }
                 case "drag":

@@ -3,7 +3,7 @@
 // target upwards with an active, enabled component implementing the handler interface; all such components on that
 // object get the event; an exception in a handler is logged, as ExecuteEvents does. The handlers run with the frame
 // loop's SynchronizationContext current, so that 'async void' handlers continue on the frame loop. An object receives pointer input only when it is active in the hierarchy and no enabled
-// CanvasGroup on it or above it has blocksRaycasts == false. A click or drag also presses the polled pointer (Input); a click's release comes a frame after its press. Each action returns whether it reached the object.
+// CanvasGroup on it or above it has blocksRaycasts == false. A click, hold or drag also presses the polled pointer (Input); a click's release comes a frame after its press, a hold's after its time. Each action returns whether it reached the object.
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -14,9 +14,23 @@ namespace UnityEngine.EventSystems
 {
     public static class HostInput
     {
+        // How far a dragging finger moves in a frame.
+        private const float DragPixelsPerFrame = 20f;
+
         // A pointer down on the target (pointer id 0, at the centre of its rect), then, a frame later, the pointer up and
         // click: as in Unity, where a click comes with the release, code that polls Input sees the press before the click.
         public static bool Click(GameObject target)
+        {
+            return Press(target, Player.Step);
+        }
+
+        // A pointer down on the target held for the given seconds of frames, then the pointer up and the click.
+        public static bool Hold(GameObject target, float seconds)
+        {
+            return Press(target, () => Player.Run(seconds));
+        }
+
+        private static bool Press(GameObject target, Action held)
         {
             if (!ReceivesRaycasts(target))
             {
@@ -29,7 +43,7 @@ namespace UnityEngine.EventSystems
                 Input.PressPointer(data.position);
                 return ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
             });
-            Player.Step();
+            held();
             return FrameSynchronizationContext.Instance.Within(() =>
             {
                 GameObject clickHandler = GetEventHandler<IPointerClickHandler>(target);
@@ -70,6 +84,56 @@ namespace UnityEngine.EventSystems
             }
             Execute<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
             return pressed != null || dragged != null;
+        }
+
+        // A press on the target and a drag onto the other object: the pointer moves a frame at a time, as a finger does, over
+        // what lies between, to the other's centre, where it is released and drops (begin drag, drag each frame, pointer
+        // up, drop, end drag).
+        public static bool DragOnto(GameObject target, GameObject other)
+        {
+            if (!ReceivesRaycasts(target) || !ReceivesRaycasts(other))
+            {
+                return false;
+            }
+            PointerEventData data = null;
+            GameObject pressed = null;
+            GameObject dragged = null;
+            FrameSynchronizationContext.Instance.Within(() =>
+            {
+                data = NewPointer(target);
+                Input.PressPointer(data.position);
+                pressed = ExecuteHierarchy<IPointerDownHandler>(target, h => h.OnPointerDown(data));
+                dragged = GetEventHandler<IDragHandler>(target);
+                data.pointerDrag = dragged;
+                Execute<IBeginDragHandler>(dragged, h => h.OnBeginDrag(data));
+                return true;
+            });
+            Vector2 start = data.position;
+            Vector2 end = NewPointer(other).position;
+            int frames = Math.Max(1, (int)Math.Ceiling((end - start).magnitude / DragPixelsPerFrame));
+            for (int frame = 1; frame <= frames; frame++)
+            {
+                Player.Step();
+                Vector2 next = Vector2.Lerp(start, end, (float)frame / frames);
+                FrameSynchronizationContext.Instance.Within(() =>
+                {
+                    data.delta = next - data.position;
+                    data.position = next;
+                    Execute<IDragHandler>(dragged, h => h.OnDrag(data));
+                    return true;
+                });
+            }
+            return FrameSynchronizationContext.Instance.Within(() =>
+            {
+                data.delta = Vector2.zero;
+                Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(data));
+                if (ReceivesRaycasts(other))
+                {
+                    ExecuteHierarchy<IDropHandler>(other, h => h.OnDrop(data));
+                }
+                Execute<IEndDragHandler>(dragged, h => h.OnEndDrag(data));
+                return pressed != null || dragged != null;
+            });
         }
 
         // Typing into an InputField on (or under) the target: the text is set, then onEndEdit runs as on Enter.

@@ -55,9 +55,18 @@ namespace UnityEngine.UI
 
         public bool raycastTarget { get; set; } = true;
 
+        // Host hook (not Unity API): the colour that the graphic's scene or prefab gives it (white for one the code adds),
+        // from which a colour that the code sets to show a stimulus differs.
+        public Color restingColor { get; private set; } = Color.white;
+
         public RectTransform rectTransform
         {
             get { return transform as RectTransform; }
+        }
+
+        internal override void KeepRestingLook()
+        {
+            restingColor = m_Color;
         }
 
         public virtual void SetVerticesDirty()

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI.Image (uGUI package): shows a sprite. Keeps sprite, override sprite, type, fill amount
-// (clamped to 0..1 as in Unity) and preserveAspect.
+// (clamped to 0..1 as in Unity) and preserveAspect, and the sprite that it rests with.
 namespace UnityEngine.UI
 {
     public class Image : MaskableGraphic
@@ -37,6 +37,15 @@ namespace UnityEngine.UI
                 m_OverrideSprite = value;
                 SetAllDirty();
             }
+        }
+
+        // Host hook (not Unity API): the sprite that the image's scene or prefab gives it (none for one the code adds).
+        public Sprite restingSprite { get; private set; }
+
+        internal override void KeepRestingLook()
+        {
+            base.KeepRestingLook();
+            restingSprite = overrideSprite;
         }
 
         public Type type

@@ -48,6 +48,11 @@ namespace UnityEngine.StandIn
                     ((Behaviour)clone).enabledValue = sourceBehaviour.enabledValue;
                 }
             }
+            // A prefab's clone rests as the prefab looks; a scene object's clone keeps the original's resting look.
+            if (Engine.InPrefabAsset(sourceRoot))
+            {
+                Engine.KeepRestingLooks(root);
+            }
             root.SetActive(sourceRoot.activeSelf);
             return original is GameObject ? root : (Object)map[original];
         }

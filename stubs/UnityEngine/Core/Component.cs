@@ -27,6 +27,11 @@ namespace UnityEngine
             owner = go;
         }
 
+        // Takes the component's present look as the one its scene or prefab gives it (see Graphic.restingColor).
+        internal virtual void KeepRestingLook()
+        {
+        }
+
         public T GetComponent<T>()
         {
             return owner.GetComponent<T>();

@@ -138,7 +138,20 @@ namespace UnityEngine.StandIn
             return rectTransform;
         }
 
-        private static bool InPrefabAsset(GameObject go)
+        // Every component of the tree, active or not, takes its present look as its resting look.
+        internal static void KeepRestingLooks(GameObject go)
+        {
+            foreach (Component c in go.components)
+            {
+                c.KeepRestingLook();
+            }
+            foreach (GameObject child in go.children)
+            {
+                KeepRestingLooks(child);
+            }
+        }
+
+        internal static bool InPrefabAsset(GameObject go)
         {
             while (go.parentObject != null)
             {

@@ -106,6 +106,7 @@ namespace UnityEngine.SceneManagement
                     }
                 }
             }
+            Engine.KeepRestingLooks(root);
             root.SetActive(true);
         }
 

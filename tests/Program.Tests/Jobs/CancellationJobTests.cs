@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using LightJson;
 using RALNOFEN.Parameters;
 using Stimuli;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Program.Tests.Jobs
@@ -23,7 +24,7 @@ namespace Program.Tests.Jobs
                 stage.InitializeProperties();
                 stage.StimSet = D2Engine.StimSet.Letters;
                 // Time for two assessment rows.
-                stage.MixedBlockLength = 3;
+                stage.MixedBlockLength = 5;
                 host.RunBattery("Letters", stage);
                 D2Engine engine = Host.ProgramHost.Find("D2").GetComponent<D2Engine>();
 
@@ -34,8 +35,10 @@ namespace Program.Tests.Jobs
                 {
                     if (host.Shows("[Button] D2/assessmentPanel/D2Row/nextButton"))
                     {
-                        List<D2Button> row = engine.D2Buttons[0];
-                        bool[] targets = row.Select(b => new[] { "a", "b", "c" }.Contains(b.GetText())).ToArray();
+                        // The row's letters as the screen shows them: [Text] D2/assessmentPanel/D2Row/d2Button(Clone)#k/textElement "a".
+                        var row = host.Screen.Select(l => Regex.Match(l, "^\\[Text\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/textElement \"(.)\"$"))
+                            .Where(m => m.Success).Select(m => (button: m.Groups[1].Value, letter: m.Groups[2].Value)).ToList();
+                        bool[] targets = row.Select(b => new[] { "a", "b", "c" }.Contains(b.letter)).ToArray();
                         var taps = Enumerable.Range(0, row.Count).Where(i => targets[i]).ToList();
                         if (engine.CurrentState.Name == D2Engine.letterAssessmentStateName && expected.Count == 0)
                         {
@@ -47,11 +50,9 @@ namespace Program.Tests.Jobs
                             taps.RemoveAt(taps.Count - 1);
                             expected.Add((taps.Count, 1, 0, row.Count - taps.Count - 1));
                         }
-                        foreach (int i in taps.OrderBy(i => i))
-                        {
-                            Assert.True(HostInput.Click(row[i].gameObject));
-                        }
-                        host.Do("click nextButton", "wait 1.2");
+                        // Each row takes the same time, whatever its taps (a command runs 0.1 s).
+                        host.Do(taps.OrderBy(i => i).Select(i => "click " + row[i].button).Append("click nextButton")
+                            .Append("wait " + (2.3 - 0.1 * taps.Count).ToString(CultureInfo.InvariantCulture)).ToArray());
                     }
                     else if (host.Shows("[Button] D2/menuButton \"Continue\""))
                     {
