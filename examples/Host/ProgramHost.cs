@@ -189,7 +189,7 @@ namespace Host
 
         /// <summary>
         /// Every active UI element, one a line: [Kind] path "label", then the colour or picture that the task has set on
-        /// it where that differs from how it rests.
+        /// it where that differs from how it rests. [Touch] is an element other than a control that takes presses or drags.
         /// </summary>
         public static List<string> Screen()
         {
@@ -224,6 +224,10 @@ namespace Host
                     case Slider slider:
                         return $"[Slider] {path} {slider.value.ToString(CultureInfo.InvariantCulture)}";
                 }
+            }
+            if (go.GetComponents<Component>().Any(c => c is IPointerDownHandler || c is IPointerClickHandler || c is IDragHandler))
+            {
+                return $"[Touch] {path} \"{Label(go)}\"{Look(go)}";
             }
             foreach (Component c in go.GetComponents<Component>())
             {
@@ -305,6 +309,12 @@ namespace Host
                 match = found.Where(x => x.go.GetComponents<Selectable>().Any() && Label(x.go) == name.Substring(0, mark)).ElementAtOrDefault(k - 1);
             }
             return match.go;
+        }
+
+        /// <summary>The path by which the screen shows an active element (numbered among siblings of its name), or null.</summary>
+        public static string PathOf(GameObject go)
+        {
+            return Active().FirstOrDefault(x => x.go == go).path;
         }
 
         // Every active object with its path, in the order of the hierarchy; among active siblings of one name, each path

@@ -9,7 +9,6 @@ using ACT.TrailMaking;
 using RALNOFEN.Parameters;
 using Stimuli;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 using Xunit;
@@ -166,8 +165,8 @@ namespace Program.Tests.Jobs
                     Button pipe = UnknownPipes().First(p => !tried.Contains(p));
                     tried.Add(pipe);
                     string before = host.Screen.Single(line => line.StartsWith(guide));
-                    Assert.True(HostInput.Click(pipe.gameObject));
-                    host.Do("wait 0.1");
+                    string path = Host.ProgramHost.PathOf(pipe.gameObject);
+                    host.Do("click " + path.Substring(path.IndexOf('/') + 1), "wait 0.1");
                     if (UnknownPipes().Contains(pipe))
                     {
                         wrong = true;
@@ -233,27 +232,19 @@ namespace Program.Tests.Jobs
             return choice.Split('/').Reverse().Skip(1).First();
         }
 
-        /// <summary>Draws from circle to circle of the trail, one stroke a pair, each from the centre of the first.</summary>
+        /// <summary>Draws from circle to circle of the trail, one stroke a pair, each circle found on screen by its label.</summary>
         private static void Trace(HostSession host, params string[] labels)
         {
             for (int i = 0; i + 1 < labels.Length; i++)
             {
-                GameObject from = Circle(labels[i]);
-                Assert.True(HostInput.Drag(from, Centre(Circle(labels[i + 1])) - Centre(from)));
-                host.Do("wait 0.1");
+                host.Do($"drag {Circle(host, labels[i])} onto {Circle(host, labels[i + 1])}", "wait 0.1");
             }
         }
 
-        private static GameObject Circle(string label) => Player.Roots
-            .SelectMany(root => root.GetComponentsInChildren<Text>())
-            .Single(text => text.text == label && text.transform.parent.name == "drawingImageClient").gameObject;
-
-        private static Vector2 Centre(GameObject go)
-        {
-            var corners = new Vector3[4];
-            ((RectTransform)go.transform).GetWorldCorners(corners);
-            return (Vector2)(corners[0] + corners[2]) / 2f;
-        }
+        // The circle's numbered path in its screen line: [Text] TrailMakingScene/drawingImageClient/circlePrefab(Clone)#k "3".
+        private static string Circle(HostSession host, string label) => host.Screen
+            .Single(line => line.StartsWith("[Text] TrailMakingScene/drawingImageClient/") && line.EndsWith($" \"{label}\""))
+            .Split(' ')[1].Substring("TrailMakingScene/".Length);
 
         /// <summary>A stage with the defaults the editor gives a new one, then the given values.</summary>
         private static T Stage<T>(Action<T> set) where T : BatteryStageInfo, new()

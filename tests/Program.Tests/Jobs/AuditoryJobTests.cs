@@ -94,11 +94,14 @@ namespace Program.Tests.Jobs
                     t.OutputStepValueKey = "step";
                 });
                 host.RunBattery("Dial", Stage("Tone", task, new FrequencyModulationStimulus()));
-                // The dial turns while held, which a click is not: both answers are the untouched dial.
-                host.Do("click continueButton", "wait 3", "click submitButton", "wait 3", "click submitButton", "wait 2");
+                // The first answer turned right by holding the rotate button for a second (90 degrees, five steps of 18)
+                // and heard there; the second left untouched. The output is the answers' mean.
+                host.Do("click continueButton", "wait 3", "hold rotateRightButton 1", "wait 2", "click submitButton", "wait 3", "click submitButton", "wait 2");
 
-                Assert.Equal(new[] { "0", "1" }, Field(host.Log("_Tone_").Skip(1), "Trial"));
-                AssertResult(host, "\"step\":0");
+                string[] trials = host.Log("_Tone_").Skip(1).ToArray();
+                Assert.Equal(new[] { "0", "1" }, Field(trials, "Trial"));
+                Assert.Equal(new[] { "5", "0" }, Field(trials, "PresentationSteps").Select(steps => JsonDocument.Parse(steps).RootElement.EnumerateArray().Last().GetRawText()));
+                AssertResult(host, "\"step\":2.5");
             }
         }
 
@@ -221,9 +224,9 @@ namespace Program.Tests.Jobs
                 host.RunBattery("Pipes", CrmStage(task));
                 // Listen, tap the pipe of the color and number heard; listen again, tap one not heard.
                 host.Do("click continueButton", "wait 3", "click listenButton", "wait 3");
-                TapPipe((int)Engine("PipesTaskEngine", "correctButton"));
+                Tap(host, "PipesTaskEngine", (int)Engine("PipesTaskEngine", "correctButton"));
                 host.Do("wait 1", "click listenButton", "wait 3");
-                TapPipe((int)Engine("PipesTaskEngine", "incorrectButton0"));
+                Tap(host, "PipesTaskEngine", (int)Engine("PipesTaskEngine", "incorrectButton0"));
                 host.Do("wait 1");
 
                 // The grid goes on until solved; the two trials done, the algorithm's end is logged.
@@ -233,8 +236,6 @@ namespace Program.Tests.Jobs
                 Assert.Equal(Field(trials, "TargetColor")[0], Field(trials, "ResponseColor")[0]);
                 Assert.StartsWith("{\"EventType\":\"AlgorithmComplete\"", log.Last(line => line.StartsWith("{\"EventType\"", StringComparison.Ordinal)));
             }
-
-            void TapPipe(int cell) => Assert.True(UnityEngine.EventSystems.HostInput.Click(((UnityEngine.UI.Button[])Engine("PipesTaskEngine", "pipeButtons"))[cell].gameObject));
         }
 
         [Fact]
@@ -253,20 +254,20 @@ namespace Program.Tests.Jobs
                 host.RunBattery("SpaceRace", CrmStage(task));
                 // Listen, tap the pipe heard; listen again, tap one not heard.
                 host.Do("click continueButton", "wait 3", "click listenButton", "wait 3");
-                TapPipe((int)Engine("SpaceRaceEngine", "correctButton"));
+                Tap(host, "SpaceRaceEngine", (int)Engine("SpaceRaceEngine", "correctButton"));
                 host.Do("wait 1", "click listenButton", "wait 3");
-                TapPipe((int)Engine("SpaceRaceEngine", "incorrectButton0"));
+                Tap(host, "SpaceRaceEngine", (int)Engine("SpaceRaceEngine", "incorrectButton0"));
                 // Four more heard right fill the boost; boosted, the path shows and its pipes turn until the fuel flows.
                 for (int trial = 2; trial < 6; trial++)
                 {
                     host.Do("wait 1", "click listenButton", "wait 3");
-                    TapPipe((int)Engine("SpaceRaceEngine", "correctButton"));
+                    Tap(host, "SpaceRaceEngine", (int)Engine("SpaceRaceEngine", "correctButton"));
                 }
                 host.Do("wait 2", "click solveButton", "wait 4");
                 var grid = (Stimuli.Pipes.SpaceRacePipeGrid)Engine("SpaceRaceEngine", "pipeGrid");
                 for (int tap = 0; tap < 20 && Racing(); tap++)
                 {
-                    TapPipe(Enumerable.Range(0, grid.CellCorrect.Length).First(i => grid.CellCorrect[i] && grid.CellState[i] != Stimuli.Pipes.SpaceRacePipeState.Correct));
+                    Tap(host, "SpaceRaceEngine", Enumerable.Range(0, grid.CellCorrect.Length).First(i => grid.CellCorrect[i] && grid.CellState[i] != Stimuli.Pipes.SpaceRacePipeState.Correct));
                     host.Do("wait 1");
                 }
                 host.Do("wait 2");
@@ -280,7 +281,6 @@ namespace Program.Tests.Jobs
             }
 
             bool Racing() => UnityEngine.StandIn.Player.Roots.Any(r => r.GetComponents<UnityEngine.Component>().OfType<SpaceRaceEngine>().Any());
-            void TapPipe(int cell) => Assert.True(UnityEngine.EventSystems.HostInput.Click(((UnityEngine.UI.Button[])Engine("SpaceRaceEngine", "pipeButtons"))[cell].gameObject));
         }
 
         /// <summary>A stage of CRM sentences over two others, the target's callsign drawn from all eight for the maskers to draw theirs from the rest.</summary>
@@ -298,6 +298,17 @@ namespace Program.Tests.Jobs
             var target = ((Stimuli.SpatialRelease.SpatialReleasePipesRenderer)Engine("SpatialReleaseEngine", "spatialReleaseStim")).GetTargetTrackInfo();
             string[] rows = { "blueButtons", "redButtons", "whiteButtons", "greenButtons" };
             return rows[((int)target.color + rowsOff) % rows.Length] + (int)target.number;
+        }
+
+        /// <summary>
+        /// Taps the pipe of a grid cell (the color and number heard), as the screen shows it among the grid's pipes of its
+        /// kind: click gridPanel/ukPipe(Clone)#k.
+        /// </summary>
+        private static void Tap(HostSession host, string engine, int cell)
+        {
+            string path = Host.ProgramHost.PathOf(((UnityEngine.UI.Button[])Engine(engine, "pipeButtons"))[cell].gameObject);
+            Assert.Contains(host.Screen, line => line.StartsWith("[Button] " + path + " ", StringComparison.Ordinal));
+            host.Do("click " + path.Substring(path.IndexOf('/') + 1));
         }
 
         /// <summary>Downloads a module from the settings screen's modules page, from the stand-in server.</summary>
