@@ -1,12 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Cognitive.CorsiBlocks;
 using LightJson;
 using RALNOFEN.Parameters;
 using Stimuli;
-using UnityEngine;
-using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.Jobs
@@ -62,23 +61,24 @@ namespace Program.Tests.Jobs
             }
         }
 
-        // The labels of the blocks that light up, in turn, until the blocks take taps.
+        // The blocks that light up on screen ([Button] CorsiTaskScene/block3 "" colour yellow), in turn, until the submit
+        // button says it is the participant's turn.
         private static string WatchSequence(HostSession host)
         {
             string sequence = "";
-            GameObject lit = null;
+            string lit = null;
             for (int step = 0; step < 200; step++)
             {
-                Button[] blocks = Player.Roots.SelectMany(r => r.GetComponentsInChildren<CorsiButtonController>())
-                    .Select(c => c.GetComponent<Button>()).ToArray();
-                if (blocks.All(b => b.interactable))
+                List<string> screen = host.Screen;
+                if (screen.Any(line => line.StartsWith("[Button] CorsiTaskScene/submitButton \"Your Turn\"", StringComparison.Ordinal)))
                 {
                     return sequence;
                 }
-                GameObject now = blocks.Select(b => b.gameObject).FirstOrDefault(b => b.GetComponent<Image>().color == Color.yellow);
+                string now = screen.Select(line => Regex.Match(line, "^\\[Button\\] CorsiTaskScene/block(.) \"\" colour yellow$"))
+                    .Where(m => m.Success).Select(m => m.Groups[1].Value).FirstOrDefault();
                 if (now != null && now != lit)
                 {
-                    sequence += now.name.Substring("block".Length);
+                    sequence += now;
                 }
                 lit = now;
                 host.Do("wait 0.1");
