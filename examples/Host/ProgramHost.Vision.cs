@@ -39,11 +39,13 @@ namespace Host
                     GetField<GameObject>(panel, prefab).AddComponent<RectTransform>();
                 }
                 GameObject distractor = Resources.Load<GameObject>("Prefabs/GaborDistractor");
-                if (distractor.GetComponent<Vision.GaborDistractor>() == null)
+                if (distractor.GetComponents<Vision.GaborDistractor>().Length == 0)
                 {
                     distractor.AddComponent<Vision.GaborDistractor>();
-                    distractor.GetComponent<RectTransform>().anchorMax = distractor.GetComponent<RectTransform>().anchorMin = Vector2.zero;
                 }
+                var cell = distractor.GetComponent<RectTransform>();
+                cell.anchorMin = Vector2.zero;
+                cell.anchorMax = Vector2.zero;
             };
             setups["VisionContourTaskScene"] = contour;
             setups["VisionContourTutorialScene"] = contour;

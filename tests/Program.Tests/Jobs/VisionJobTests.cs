@@ -154,6 +154,9 @@ namespace Program.Tests.Jobs
                 string[] trials = host.Log("_ContourLog_");
                 Assert.Contains("\"interaction\":\"TimedOut\"", trials.Single(line => line.StartsWith("{\"trial\":0,")));
                 Assert.Equal(7, trials.Count(line => line.Contains("\"interaction\":\"Target\",") && line.Contains("\"medal\":\"Gold\"")));
+                // Every cell of the field, contour and distractors alike, lies on the screen.
+                Assert.All(trials.Skip(1).SelectMany(line => System.Text.RegularExpressions.Regex.Matches(line, "\"x\":(-?[0-9]+),\"y\":(-?[0-9]+)")),
+                    m => Assert.True(int.Parse(m.Groups[1].Value) is >= 0 and <= 1920 && int.Parse(m.Groups[2].Value) is >= 0 and <= 1080, m.Value));
                 Assert.Contains("[Button] BatteryEditorScene/runButton \"\"", host.Screen);
             }
         }
