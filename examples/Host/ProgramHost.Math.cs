@@ -59,12 +59,17 @@ namespace Host
                 feedback.buttonLabel.transform.SetParent(feedback.button.transform, false);
             };
 
-            // Magnitude comparison: a canvas above the cards; the engine's task and card stacks, each with its card prefab.
+            // Magnitude comparison: a canvas above the cards; the engine's task and card stacks, each with its card prefab;
+            // the number sets to choose from, whole numbers and fractions.
             setups["MagnitudeComparisonTaskScene"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<MagnitudeComparisonControllerViewElements>(panel, "controllerViewElements");
-                MagnitudeComparisonTask task = GetField<MagnitudeComparisonTask>(Fresh<MagnitudeComparisonEngine>(controller, "tempTaskEngine"), "task");
+                var engine = Fresh<MagnitudeComparisonEngine>(controller, "tempTaskEngine");
+                var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
+                numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
+                numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
+                MagnitudeComparisonTask task = GetField<MagnitudeComparisonTask>(engine, "task");
                 foreach (string stack in new[] { "leftCardStack", "rightCardStack" })
                 {
                     FreshPrefab<MagnitudeComparisonCard>(GetField<MagnitudeComparisonCardStack>(task, stack), "CardPrefab");

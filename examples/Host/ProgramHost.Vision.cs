@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -49,6 +50,20 @@ namespace Host
             };
             setups["VisionContourTaskScene"] = contour;
             setups["VisionContourTutorialScene"] = contour;
+
+            // The luminance calibration: the step types (linear: a step size; logarithmic: a factor and the steps to it),
+            // the starting luminance and the number of steps; the factor's field and label sit in their container.
+            setups["PLLuminanceScene"] = panel =>
+            {
+                var stepType = GetField<Dropdown>(panel, "stepTypeDropDown");
+                stepType.options.Add(new Dropdown.OptionData("Linear"));
+                stepType.options.Add(new Dropdown.OptionData("Logarithmic"));
+                GetField<InputField>(panel, "startingLuminanceInputField").text = "1";
+                GetField<InputField>(panel, "stepCountInputField").text = "10";
+                var factor = GetField<GameObject>(panel, "stepFactorContainer").transform;
+                GetField<InputField>(panel, "stepFactorInputField").transform.SetParent(factor, false);
+                GetField<Text>(panel, "stepFactorInputFieldLabel").transform.SetParent(factor, false);
+            };
         }
 
     }
