@@ -48,6 +48,8 @@ namespace Program.Tests.Jobs
                 pod.Host.RunBattery("PodYesNo", Stage(new PodInitializationStageInfo()), Linked(stage));
 
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
+                // No error is shown before one is made.
+                Assert.DoesNotContain(pod.Host.Screen, line => line.Contains("errorConfirmButton") || line.Contains("errorText"));
                 pod.Host.Do("click yesButton");
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
                 pod.Host.Do("click noButton");
