@@ -65,14 +65,17 @@ namespace Host
                     GetField<GameObject>(panel, racer).transform.localPosition = new Vector3(0, -300, 0);
                 }
                 GetField<GameObject>(panel, "finishLine").transform.localPosition = new Vector3(0, 300, 0);
-                // One dialogue box, the race's (no tutorial's), which every dialogue of the race opens.
+                // One dialogue box, the race's (no tutorial's), which every dialogue of the race and of its distraction task
+                // opens; the placeholders that it replaces go before the scene wakes.
                 var dialogue = GetField<DialogueManager>(panel, "dialogueManager");
-                UnityEngine.Object.Destroy(GetField<SpaceRaceEngineTutorial>(dialogue, "spaceRaceEngineTutorial").gameObject);
-                SetField(dialogue, "spaceRaceEngineTutorial", null);
+                Relink(dialogue, "spaceRaceEngineTutorial", null);
                 foreach (string trigger in new[] { "dialogueTrigger", "dialogueTriggerNextRaces", "dialogueTriggerWonRace", "dialogueTriggerLostRace", "dialogueTriggerWonAllRaces", "dialogueTriggerPressBoostButton" })
                 {
-                    SetField(GetField<DialogueTrigger>(panel, trigger), "dialogueManager", dialogue);
+                    Relink(GetField<DialogueTrigger>(panel, trigger), "dialogueManager", dialogue);
                 }
+                var distraction = GetField<DistractionTaskEngine>(panel, "distractionTaskEngine");
+                Relink(distraction, "dialogueManager", dialogue);
+                Relink(GetField<DialogueTrigger>(distraction, "dialogueTriggerWrongDistraction"), "dialogueManager", dialogue);
                 string[,] boards =
                 {
                     { "00000000 11111111 00000000 00000000", "14412435 44444444 15344335 11514350", "04521535 44445554 15045334 13405143" },
