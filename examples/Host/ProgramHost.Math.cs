@@ -97,12 +97,17 @@ namespace Host
             };
 
             // Number line: a canvas above; the engine's task fills the screen, with the card stack 100 above its centre and a
-            // line 1000 wide centred below it (its left end its position, its border image over it); the card prefab.
+            // line 1000 wide centred below it (its left end its position, its border image over it); the card prefab; the
+            // number sets to choose from, whole numbers and fractions.
             setups["NumberLineTaskScene"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<NumberLineControllerViewElements>(panel, "controllerViewElements");
-                NumberLineTask task = GetField<NumberLineTask>(Fresh<NumberLineEngine>(controller, "tempTaskEngine"), "task");
+                var engine = Fresh<NumberLineEngine>(controller, "tempTaskEngine");
+                var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
+                numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
+                numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
+                NumberLineTask task = GetField<NumberLineTask>(engine, "task");
                 task.gameObject.AddComponent<RectTransform>();
                 var stack = GetField<NumberLineCardStack>(task, "cardStack");
                 Place(stack.gameObject.AddComponent<RectTransform>(), new Vector2(0.5f, 0.5f), new Vector2(0f, 100f), new Vector2(100f, 100f));

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Program.Tests.Jobs
@@ -86,18 +87,14 @@ namespace Program.Tests.Jobs
                 Assert.Contains(host.Screen, line => line.EndsWith("/Mixed Block Length \"210\""));
                 host.Do("click submitButton", "click runButton", "wait 1");
 
-                // Each row's targets tapped, through the practice to the first assessment row's end.
-                D2Engine engine = Host.ProgramHost.Find("D2").GetComponent<D2Engine>();
+                // Each row's targets (a, b, c) tapped as the screen shows them, through the practice to the first assessment row's end.
                 string[] rows = new string[0];
                 for (int step = 0; step < 50 && rows.Length == 0; step++)
                 {
                     if (host.Shows("[Button] D2/assessmentPanel/D2Row/nextButton"))
                     {
-                        foreach (D2Button target in engine.D2Buttons[0].Where(b => b.IsTarget()))
-                        {
-                            Assert.True(UnityEngine.EventSystems.HostInput.Click(target.gameObject));
-                        }
-                        host.Do("click nextButton");
+                        host.Do(host.Screen.Select(l => Regex.Match(l, "^\\[Text\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/textElement \"[abc]\"$"))
+                            .Where(m => m.Success).Select(m => "click " + m.Groups[1].Value).Append("click nextButton").ToArray());
                     }
                     else
                     {
