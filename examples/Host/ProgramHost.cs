@@ -301,7 +301,7 @@ namespace Host
             (GameObject go, string path) match = found.LastOrDefault(x => x.go.GetComponents<Selectable>().Any() && Label(x.go) == name);
             if (match.go == null)
             {
-                match = found.LastOrDefault(x => x.go.name == name || x.path.EndsWith("/" + name, StringComparison.Ordinal));
+                match = found.LastOrDefault(x => x.go.name == name || x.path == name || x.path.EndsWith("/" + name, StringComparison.Ordinal));
             }
             int mark = name.LastIndexOf('#');
             if (match.go == null && mark > 0 && int.TryParse(name.Substring(mark + 1), NumberStyles.None, CultureInfo.InvariantCulture, out int k) && k > 0)

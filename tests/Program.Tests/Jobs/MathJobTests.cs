@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Stimuli;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests.Jobs
@@ -77,11 +76,10 @@ namespace Program.Tests.Jobs
             }
         }
 
-        // The animals that the shown card of a numerical Stroop stack holds (the image spots showing a picture).
-        private static int Animals(string stack)
+        // The animals that the shown card of a numerical Stroop stack holds, as the screen shows them (its spots showing a picture).
+        private static int Animals(HostSession host, string stack)
         {
-            Transform card = Host.ProgramHost.Find(stack).transform.Cast<Transform>().Single(child => child.gameObject.activeSelf);
-            return card.GetComponentsInChildren<Image>().Count(image => image.name.StartsWith("Spot") && image.enabled && image.sprite != null);
+            return host.Screen.Count(line => line.StartsWith("[Image] ") && line.Contains(stack + "/") && line.Contains("/Spot") && line.Contains(" picture "));
         }
 
         // Number line trials: the card dragged from above the line's centre (500) to its number, 300 off on the given trial.
@@ -144,8 +142,9 @@ namespace Program.Tests.Jobs
                 }
                 else
                 {
-                    GameObject shown = Host.ProgramHost.Find("slidingDisplay/stimImage");
-                    string picture = shown?.GetComponent<Image>().sprite?.name;
+                    // The picture shown, as the screen names it: ... slidingDisplay/stimImage picture "animals3".
+                    string picture = host.Screen.Select(line => Regex.Match(line, "slidingDisplay/stimImage.* picture \"([^\"]+)\""))
+                        .Where(m => m.Success).Select(m => m.Groups[1].Value).FirstOrDefault();
                     if (picture != null && (seen.Count == 0 || seen[seen.Count - 1] != picture))
                     {
                         seen.Add(picture);
@@ -182,9 +181,10 @@ namespace Program.Tests.Jobs
             const string stacks = "tempTaskEngine/task/";
             for (int trial = 0; trial < trials; trial++)
             {
-                bool leftHasMore = Animals(stacks + "leftCardStack") > Animals(stacks + "rightCardStack");
+                bool leftHasMore = Animals(host, stacks + "leftCardStack") > Animals(host, stacks + "rightCardStack");
                 string side = leftHasMore == (trial != wrongTrial) ? "leftCardStack" : "rightCardStack";
-                host.Do("click " + side + "/" + Host.ProgramHost.Find(stacks + side).transform.Cast<Transform>().Single(child => child.gameObject.activeSelf).name, "wait 0.6");
+                string card = host.Screen.Single(line => line.StartsWith("[Touch] ") && line.Contains(stacks + side + "/"));
+                host.Do("click " + card.Substring("[Touch] ".Length, card.LastIndexOf(" \"") - "[Touch] ".Length), "wait 0.6");
             }
         }
 
