@@ -10,7 +10,8 @@ namespace Host
     {
         static partial void SetupAct(Dictionary<string, Action<Component>> setups)
         {
-            // The pen and eraser buttons each show an icon and a label in children of their own.
+            // The pen and eraser buttons each show an icon and a label in children of their own; the example image panel
+            // holds the image in its container (which turns and mirrors it) and the separator beside it.
             setups["DrawingScene"] = panel =>
             {
                 foreach (string button in new[] { "penButton", "eraserButton" })
@@ -19,6 +20,8 @@ namespace Host
                     Child(target.gameObject, "Icon").AddComponent<Image>();
                     Child(target.gameObject, "Label").AddComponent<Text>();
                 }
+                Into(panel, "exampleImageContainerTransform", "exampleImage");
+                Into(panel, "exampleImagePanel", "exampleImageContainerTransform", "exampleImageSeparator");
             };
 
             // The guide's box has a button that shows its next line.

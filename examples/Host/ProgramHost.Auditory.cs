@@ -98,6 +98,9 @@ namespace Host
                 }
             };
 
+            setups["YesNoTaskScene"] = ErrorAndEngagementPanels;
+            setups["OpenIntervalTaskScene"] = ErrorAndEngagementPanels;
+
             // The dichotic sentences task: a button for each of the six sentences, labelled with it by the task.
             setups["DichoticSentencesTaskScene"] = panel =>
             {
@@ -110,6 +113,16 @@ namespace Host
                 }
                 SetField(panel, "taskButtons", sentences);
             };
+        }
+
+        /// <summary>
+        /// The yes/no and open interval tasks, auditory and pod: the error message and its confirm button sit in the error
+        /// panel, the lapse question and its answers in the engagement panel, each of which the task shows or hides.
+        /// </summary>
+        private static void ErrorAndEngagementPanels(Component panel)
+        {
+            Into(panel, "errorTextPanel", "errorText", "errorConfirmButton");
+            Into(panel, "engagementPanel", "engagementTitleText", "engagementBodyText", "engagementYesButton", "engagementNoButton");
         }
 
         /// <summary>The pipe tasks' prefabs: each pipe a button with its image and its (hidden) number, each label a text.</summary>

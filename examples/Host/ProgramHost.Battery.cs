@@ -21,6 +21,12 @@ namespace Host
                 scrollRect.viewport = (RectTransform)viewport.transform;
                 SetField(scrollRect, "m_Content", content.transform);
                 SetField(panel, "batteryStageScrollArea", content);
+
+                // The add-stage panel, closed until addSpecialButton opens it, holds the stage type, the new stage's
+                // fields and its submit and cancel buttons.
+                var addStage = GetField<Component>(panel, "addSpecialPanelControl");
+                Into(addStage, "addSpecialPanel", "typeDropdown", "widgetPanel", "submitButton", "cancelButton");
+                GetField<GameObject>(addStage, "addSpecialPanel").SetActive(false);
             };
 
             // The pod calibration page shows and hides its inputs with the row (label and field) that holds each.

@@ -18,11 +18,33 @@ namespace Host
                 SetField(stats, "panelRoot", stats.gameObject);
             };
 
-            // The quit button quits the battery, or, once it reads "Continue" at the task's end, goes on to the next stage.
+            // The quit button quits the battery, or, once it reads "Continue" at the task's end, goes on to the next stage;
+            // the instructions panel holds their text, the feedback panel its picture.
             foreach (string scene in new[] { "ER40Scene", "Flanker", "RuleSwitch" })
             {
-                setups[scene] = panel => GetField<Component>(panel, "menuButton").gameObject.AddComponent<QuitAssessmentButton>();
+                setups[scene] = panel =>
+                {
+                    GetField<Component>(panel, "menuButton").gameObject.AddComponent<QuitAssessmentButton>();
+                    Into(panel, "instructionsPanel", "instructionsText");
+                    Into(panel, "feedbackPanel", "feedbackImage");
+                };
             }
+
+            // Flanker: the image panel holds the target (the middle arrow) between its flankers, two each side.
+            Action<Component> flankerPanels = setups["Flanker"];
+            setups["Flanker"] = panel =>
+            {
+                flankerPanels(panel);
+                GameObject images = GetField<Component>(panel, "imagePanel").gameObject;
+                var distractors = new Image[4];
+                for (int i = 0; i < distractors.Length; i++)
+                {
+                    distractors[i] = Child(images, "distractor" + i).AddComponent<Image>();
+                }
+                Into(panel, "imagePanel", "target");
+                GetField<Component>(panel, "target").transform.SetSiblingIndex(2);
+                SetField(panel, "distractors", distractors);
+            };
 
             // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.
             setups["nearTransferTask"] = panel =>
@@ -73,7 +95,8 @@ namespace Host
             };
 
             // The twelve Corsi blocks (labelled 1-9, A-C as the sequences name them), each a button whose image is the
-            // block that lights up, with its number text; the distractor's bones are the dog's drop spots.
+            // block that lights up, with its number text; the distractor panel holds the distractor's stimulus, drop spots
+            // and score, and its bones are the dog's drop spots.
             setups["CorsiTaskScene"] = panel =>
             {
                 var blocks = new GameObject[12];
@@ -86,13 +109,15 @@ namespace Host
                     SetField(blocks[i].AddComponent<Cognitive.CorsiBlocks.CorsiButtonController>(), "blockImage", block);
                 }
                 SetField(panel, "corsiButtonObjects", blocks);
+                Into(panel, "distractorPanel", "distractorLeftDogBone", "distractorLeftBanana", "distractorRightDogBone",
+                    "distractorRightBanana", "distractorStimulus", "distractorPercentCorrectDisplay");
                 foreach (string bone in new[] { "distractorLeftDogBone", "distractorRightDogBone" })
                 {
                     SetField(GetField<Component>(panel, bone), "isDogSpot", true);
                 }
             };
 
-            // Cancellation (D2): a canvas that hit-tests taps; the stats panel holds its title and text; the
+            // Cancellation (D2): a canvas that hit-tests taps; its stimulus set's eight pictures; the stats panel holds its title and text; the
             // quit button quits or, once it reads "Continue", goes on; the trial builder shares the engine's assessment
             // panel (a column of rows) and next button, and builds each row from the letter/picture button prefab.
             setups["D2"] = panel =>
@@ -123,6 +148,14 @@ namespace Host
                 button.AddComponent<D2Button>();
                 button.AddComponent<RowSlot>();
                 SetField(builder, "d2Button", button);
+
+                // The stimulus set's pictures (Dogs and Monkeys): the dog and monkey targets and three distractors of each.
+                var sprites = new Sprite[8];
+                for (int i = 0; i < sprites.Length; i++)
+                {
+                    sprites[i] = NamedSprite(((D2StimulusSet.D2Stim)i).ToString());
+                }
+                SetField(GetField<D2StimulusSet>(panel, "stimulusSet"), "_spriteSet", sprites);
             };
         }
 

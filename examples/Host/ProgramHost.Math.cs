@@ -19,7 +19,8 @@ namespace Host
         static partial void SetupMath(Dictionary<string, Action<Component>> setups)
         {
             // PASAT+: the start button's label is its child; the multiple-choice panel holds its controller and one
-            // answer button for each sum from 6 to 15 (a label and, after the button's own image, a border image).
+            // answer button for each sum from 6 to 15 (a label and, after the button's own image, a border image); the
+            // other cue and response panels each hold their controller.
             setups["PASATPlusScene"] = panel =>
             {
                 var startButton = GetField<Button>(panel, "startButton");
@@ -28,6 +29,9 @@ namespace Host
                 var choices = choicePanel.AddComponent<PasatMultipleChoiceSelectResponse>();
                 SetField(choices, "multipleChoiceButtons", AnswerButtons(choicePanel, "answerButton", 10));
                 SetField(panel, "multipleChoiceResponseController", choices);
+                Into(panel, "singleCuePanel", "singleCueController");
+                Into(panel, "dividedCuePanel", "dividedCueController");
+                Into(panel, "numPadResponsePanel", "numPadResponseController");
             };
 
             // PASAT+ training: the views hold deeper structure than placeholders reach. The tutorial and the task share one

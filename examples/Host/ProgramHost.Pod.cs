@@ -18,15 +18,8 @@ namespace Host
                 }
             };
 
-            // The error message and its confirm button sit in the error panel that the tasks show or hide.
-            Action<Component> errorPanel = panel =>
-            {
-                Transform errorTextPanel = GetField<GameObject>(panel, "errorTextPanel").transform;
-                GetField<Component>(panel, "errorText").transform.SetParent(errorTextPanel, false);
-                GetField<Component>(panel, "errorConfirmButton").transform.SetParent(errorTextPanel, false);
-            };
-            setups["PodYesNoTaskScene"] = errorPanel;
-            setups["PodOpenIntervalTaskScene"] = errorPanel;
+            setups["PodYesNoTaskScene"] = ErrorAndEngagementPanels;
+            setups["PodOpenIntervalTaskScene"] = ErrorAndEngagementPanels;
 
             // Each answer button holds its label.
             setups["PodCustomSelectionTaskScene"] = panel =>

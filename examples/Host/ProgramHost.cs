@@ -170,6 +170,18 @@ namespace Host
             return child;
         }
 
+        /// <summary>Moves each field's object into the container field's object, as the scene file nests them.</summary>
+        public static void Into(Component owner, string container, params string[] fields)
+        {
+            Transform parent = ObjectOf(GetField<object>(owner, container)).transform;
+            foreach (string field in fields)
+            {
+                ObjectOf(GetField<object>(owner, field)).transform.SetParent(parent, false);
+            }
+        }
+
+        private static GameObject ObjectOf(object value) => value as GameObject ?? ((Component)value).gameObject;
+
         /// <summary>The panel type by its full name, or by its simple name when that is unique among the panels.</summary>
         private static Type FindPanelType(string name)
         {

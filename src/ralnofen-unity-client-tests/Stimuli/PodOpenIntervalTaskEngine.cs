@@ -247,6 +247,7 @@ namespace Pod {
             trialLog = LogManager.CreateGeneralLog("PodOpenIntervalTask", stageInfo.Serialize(), scriptContext.Serialize(), logExtra);
             newTaskState = TaskState.PreStimulusInterval;
             errorTextPanel.SetActive(false);
+            engagementPanel.SetActive(false);
             ShowFeedback(false);
             instructionsText.text = openIntervalTask.InstructionsText;
             falseAlarmCount = 0;

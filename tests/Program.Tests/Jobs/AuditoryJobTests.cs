@@ -36,7 +36,10 @@ namespace Program.Tests.Jobs
                     t.TrialCountKey = "trials";
                 });
                 host.RunBattery("YesNo", Stage("Tone", task, new FrequencyModulationStimulus()));
-                host.Do("click continueButton", "wait 3", "click yesButton", "wait 3", "click noButton", "wait 2");
+                host.Do("click continueButton", "wait 3");
+                // Neither the lapse question nor an error shows while the task runs well.
+                Assert.DoesNotContain(host.Screen, line => line.Contains("engagement") || line.Contains("error"));
+                host.Do("click yesButton", "wait 3", "click noButton", "wait 2");
 
                 string[] trials = host.Log("_Tone_");
                 Assert.Contains("\"TaskType\":\"YesNo\"", trials[0]);
@@ -57,7 +60,9 @@ namespace Program.Tests.Jobs
                     t.FalseAlarmCountKey = "falseAlarms";
                 });
                 host.RunBattery("OpenInterval", Stage("Tone", task, new FrequencyModulationStimulus()));
-                host.Do("click continueButton", "wait 0.2", "click taskButton", "wait 1.5", "click taskButton", "wait 2");
+                host.Do("click continueButton", "wait 0.2");
+                Assert.DoesNotContain(host.Screen, line => line.Contains("engagement") || line.Contains("error"));
+                host.Do("click taskButton", "wait 1.5", "click taskButton", "wait 2");
 
                 Assert.Equal(new[] { "false", "true" }, Field(host.Log("_Tone_").Skip(1), "Correct"));
                 AssertResult(host, "\"falseAlarms\":1");

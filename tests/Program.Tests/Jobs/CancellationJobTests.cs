@@ -78,6 +78,30 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void DogsAndMonkeysPracticeTellsTheDogFromItsLookalikesByItsPicture()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = new CancellationTaskStageInfo();
+                stage.InitializeProperties();
+                host.RunBattery("Pets", stage);
+                host.Do("wait 3");
+                Assert.True(host.Shows("[Image] D2/statsPanel/statsTextArea/TextArea1/DogTarget picture \"DogTarget\""));
+                host.Do("click playButton", "wait 5", "click playButton", "wait 1");
+
+                // The practice row's pictures as the screen shows them: a lookalike tapped is marked wrong, a dog right.
+                var row = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/picture picture \"(\\w+)\"$"))
+                    .Where(m => m.Success).Select(m => (button: m.Groups[1].Value, picture: m.Groups[2].Value)).ToList();
+                Assert.Contains(row, b => b.picture == "DogTarget");
+                host.Do("click " + row.First(b => b.picture != "DogTarget").button);
+                Assert.True(host.Shows("[Text] D2/practiceMessage \"Only tap your dogs.\""));
+                List<string> dogs = row.Where(b => b.picture == "DogTarget").Select(b => b.button).ToList();
+                host.Do(dogs.Select(b => "click " + b).ToArray());
+                Assert.All(dogs, b => Assert.True(host.Shows("[Image] D2/assessmentPanel/D2Row/" + b + "/feedback picture \"happy\"")));
+            }
+        }
+
         private static JsonObject Json(string line) => JsonValue.Parse(line).AsJsonObject;
     }
 }

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using LightJson;
 using RALNOFEN.Parameters;
 using Stimuli;
@@ -35,20 +37,45 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
-        public void FlankerScoresEachAssessmentTrialByTheMiddleArrow()
+        public void FlankerScoresEachAssessmentTrialByTheMiddleArrowBetweenItsFlankers()
         {
             using (var host = new HostSession())
             {
                 host.RunBattery("Flanker", Stage<FlankerStageInfo>(s => { s.AssessmentRoundsPerStim = 2; s.UsingJitter = false; }));
-                PlayThrough(host, "playButton", "leftButton");
+                // Each assessment trial as the screen shows it: the middle arrow between two flankers each side, which point
+                // its way or the other; the practice answered by the middle arrow, the assessment by the flankers.
+                var seen = new List<(string target, bool congruent)>();
+                bool assessment = false;
+                for (int step = 0; step < 600 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+                {
+                    string[] arrows = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] Flanker/imagePanel/\\w+ picture \"(left|right)Arrow\"$"))
+                        .Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
+                    if (arrows.Length == 5)
+                    {
+                        Assert.Contains("[Image] Flanker/imagePanel/target picture \"" + arrows[2] + "Arrow\"", host.Screen);
+                        if (assessment)
+                        {
+                            seen.Add((arrows[2] == "left" ? "Left" : "Right", arrows.All(a => a == arrows[2])));
+                        }
+                        host.Do("click " + (assessment ? arrows[0] : arrows[2]) + "Button");
+                    }
+                    else if (host.Shows("[Button] Flanker/playButton"))
+                    {
+                        assessment = host.Shows("[Button] Flanker/playButton \"Play\"");
+                        host.Do("click playButton");
+                    }
+                    host.Do("wait 0.2");
+                }
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the task did not end:\n" + string.Join("\n", host.Screen));
 
                 JsonObject[] trials = Trials(host.Log("_Flanker_"));
-                Assert.True(trials.Length >= 2);
-                Assert.All(trials, t => Assert.Equal(t["Target"].AsString == "Left", t["IsCorrect"].AsBoolean));
-                Assert.Contains(trials, t => !t["IsCorrect"].AsBoolean);
+                Assert.Equal(seen.Select(t => t.target), trials.Select(t => t["Target"].AsString));
+                Assert.Equal(seen.Select(t => t.congruent ? "Congruent" : "Incongruent"), trials.Select(t => t["ProblemType"].AsString));
+                Assert.Equal(seen.Select(t => t.congruent), trials.Select(t => t["IsCorrect"].AsBoolean));
+                Assert.Contains(seen, t => !t.congruent);
                 JsonObject entry = BatteryEntry(host, "Flanker");
-                Assert.Equal(trials.Count(t => t["IsCorrect"].AsBoolean), entry["TotalHits"].AsInteger);
-                Assert.Equal(trials.Count(t => !t["IsCorrect"].AsBoolean), entry["TotalMisses"].AsInteger);
+                Assert.Equal(seen.Count(t => t.congruent), entry["TotalHits"].AsInteger);
+                Assert.Equal(seen.Count(t => !t.congruent), entry["TotalMisses"].AsInteger);
             }
         }
 

@@ -20,7 +20,7 @@ namespace Program.Tests.Jobs
         // One PASAT+ block: each number is added to the one before it and the sum tapped, wrongly on the given trial.
         private static void PlayPasatBlock(HostSession host, int trials, int wrongTrial = 0)
         {
-            const string cue = "PASATPlusScene/singleCueController/numberDisplay";
+            const string cue = "PASATPlusScene/singleCuePanel/singleCueController/numberDisplay";
             host.Do("click startButton", "wait 1.5");
             int previous = Shown(host, cue);
             host.Do("wait 3");

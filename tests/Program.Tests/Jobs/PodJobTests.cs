@@ -80,6 +80,7 @@ namespace Program.Tests.Jobs
 
                 // A press while the tone plays, one before the next tone, and none at all for that tone.
                 pod.Until(() => pod.TonePlaying);
+                Assert.DoesNotContain(pod.Host.Screen, line => line.Contains("engagement") || line.Contains("error"));
                 pod.Host.Do("click taskButton");
                 pod.Until(() => !pod.TonePlaying);
                 pod.Host.Do("wait 0.1", "click taskButton");

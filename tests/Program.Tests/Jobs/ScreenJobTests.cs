@@ -176,6 +176,8 @@ namespace Program.Tests.Jobs
                     "click addSpecialButton", "select typeDropdown Script", "click submitButton",
                     "click removeButton", "click Instructions", "click editStageButton", "type Body Edited", "click submitButton",
                     "type batteryNameInputField Edits", "click saveButton", "click OK");
+                // The add-stage panel closed with its type, fields and buttons on each submit.
+                Assert.DoesNotContain(host.Screen, line => line.Contains("BatteryEditorScene/addSpecialPanelControl/"));
 
                 string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Batteries", "Edits.json"));
                 Assert.Contains("Edited", saved);

@@ -451,6 +451,7 @@ public class OpenIntervalTaskEngine : ModePanel {
 
         // Clean up prior assessment, if any
         errorTextPanel.SetActive(false);
+        engagementPanel.SetActive(false);
         ShowFeedback(false);
         instructionsText.text = openIntervalTask.InstructionsText;
 

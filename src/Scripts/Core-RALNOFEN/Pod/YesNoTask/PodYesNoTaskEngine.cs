@@ -433,6 +433,7 @@ namespace Pod
 			catchTrialCountdown = yesNoTask.GetNextCatchTrial();
 
 			errorTextPanel.SetActive(false);
+			engagementPanel.SetActive(false);
 
 			timeoutCount = 0;
 			catchTrialCount = 0;
