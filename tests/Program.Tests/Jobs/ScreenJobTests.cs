@@ -228,8 +228,10 @@ namespace Program.Tests.Jobs
             {
                 host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
                     "select typeDropdown New PL Assessment", "type Assessment Name/Assessment Name Vis1", "click submitButton",
-                    "click editStageButton", "wait 0.5", "select Task Configuration TL Task", "type Trials/Trials 6",
-                    "click runButton", "wait 1");
+                    "click editStageButton", "wait 0.5", "click algorithmSettingsButton", "click generalSettingsButton");
+                // Back from the algorithm tab, the general tab shows each field once.
+                Assert.DoesNotContain(host.Screen, line => line.Contains("Task Configuration#"));
+                host.Do("select Task Configuration TL Task", "type Trials/Trials 6", "click runButton", "wait 1");
                 string tested = host.Log("_Vis1_")[0];
                 Assert.Contains("\"TaskType\":\"TLTask\"", tested);
                 Assert.Contains("\"TrialCount\":6", tested);

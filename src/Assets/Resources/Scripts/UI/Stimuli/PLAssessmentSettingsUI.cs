@@ -45,6 +45,7 @@ public class PLAssessmentSettingsUI : ModePanel
     {
         generalSettingsButton.onClick.AddListener(() =>
         {
+            ClearWidgetArea(generalSettingsPanel.WidgetArea);
             SetFrameActive(AssessmentSettingsFrame.General);
             stimulusView.VisualizeTask(assessment, generalSettingsPanel.WidgetArea);
         });
