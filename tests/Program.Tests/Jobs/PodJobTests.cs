@@ -45,6 +45,9 @@ namespace Program.Tests.Jobs
                 PodYesNoStageInfo stage = Stage(new PodYesNoStageInfo());
                 stage.Algorithm = TwoTrialStaircase();
                 stage.TrialCountKey = "Trials";
+                // Every second trial is a catch trial; it is answered no.
+                stage.CatchTrialMinSpacing = stage.CatchTrialMaxSpacing = 1;
+                stage.CatchTrialCountKey = "Catches";
                 pod.Host.RunBattery("PodYesNo", Stage(new PodInitializationStageInfo()), Linked(stage));
 
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
@@ -53,15 +56,18 @@ namespace Program.Tests.Jobs
                 pod.Host.Do("click yesButton");
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
                 pod.Host.Do("click noButton");
+                pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
+                pod.Host.Do("click noButton");
                 pod.Until(() => pod.Host.Shows("[Button] BatteryEditorScene/runButton"));
 
                 string[] trials = pod.Host.Log("PodYesNoTask");
                 Assert.Contains("\"Response\":1", trials[1]);
                 Assert.Contains("\"Value\":\"40\"", trials[1]);
-                Assert.Contains("\"Response\":0", trials[2]);
-                Assert.Contains("\"Value\":\"35\"", trials[2]);
+                Assert.Contains("\"IsCatch\":true", trials[2]);
+                Assert.Contains("\"Response\":0", trials[3]);
+                Assert.Contains("\"Value\":\"35\"", trials[3]);
                 Assert.Contains(pod.Host.Log("_Battery_"), line => line.Contains("\"Task\":\"Pod Yes/No Task\"")
-                    && line.Contains("\"ScriptContext\":{\"Trials\":2"));
+                    && line.Contains("\"ScriptContext\":{\"Trials\":3,\"Catches\":" + trials.Count(trial => trial.Contains("\"IsCatch\":true")) + "}"));
                 // The second tone, 35 dB HL, is 25 dB below the calibrated 60 dB HL at 40 dB attenuation.
                 Assert.Contains("LA=650 ", pod.DeviceState());
             }

@@ -489,6 +489,7 @@ namespace Pod
 			
 			LogTrial(-1);
 			if (IsCatchTrial) {
+				catchTrialCount++;
 				catchTrialCountdown = yesNoTask.GetNextCatchTrial();
 			}
 			else if(hasCatchTrials)
@@ -542,6 +543,7 @@ namespace Pod
 				{
 					newTaskState = TaskState.ITI;
 				}
+				catchTrialCount++;
 				catchTrialCountdown = yesNoTask.GetNextCatchTrial();
 			}
 			else {
