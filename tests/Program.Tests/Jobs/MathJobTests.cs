@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Stimuli;
@@ -76,6 +78,13 @@ namespace Program.Tests.Jobs
             }
         }
 
+        // The response time of the trial after the one that timed out.
+        private static double ResponseTimeAfterTimeout(string[] trials)
+        {
+            string next = trials[Array.FindIndex(trials, line => line.Contains("\"TimedOut\":true")) + 1];
+            return double.Parse(Regex.Match(next, "\"ResponseTime\":([^,}]+)").Groups[1].Value, CultureInfo.InvariantCulture);
+        }
+
         // The animals that the shown card of a numerical Stroop stack holds, as the screen shows them (its spots showing a picture).
         private static int Animals(HostSession host, string stack)
         {
@@ -102,14 +111,16 @@ namespace Program.Tests.Jobs
                 host.Do("click startButton", "wait 0.5");
                 PlayNumberLine(host, 3);
                 Assert.True(host.Shows("[Text] NumberLineTaskScene/controllerViewElements/tempTaskEngine/instructionsText \"Now let’s start the game!"));
-                host.Do("click startButton", "wait 0.5");
-                PlayNumberLine(host, 22, wrongTrial: 5);
+                // The first test trial times out (after 15 s); the next one is answered soon after its card shows.
+                host.Do("click startButton", "wait 16");
+                PlayNumberLine(host, 21, wrongTrial: 4);
                 host.Do("wait 0.5");
 
                 string[] trials = host.Log("_NumberLine_").Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
                 Assert.Equal(25, trials.Length);
                 Assert.All(trials.Where(line => line.Contains("\"Correct\":true")), line => Assert.Contains("\"PercentAbsoluteError\":0,", line));
                 Assert.Contains("\"Stage\":\"test\",\"Trial\":5,", trials.Single(line => line.Contains("\"PercentAbsoluteError\":30,\"Correct\":false")));
+                Assert.InRange(ResponseTimeAfterTimeout(trials), 0, 2000);
                 Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"NumberLine\"") && line.Contains("_NumberLine_"));
                 Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
             }
@@ -196,15 +207,17 @@ namespace Program.Tests.Jobs
                 host.RunBattery("Stroop", new NumericalStroopTaskStageInfo { StageLabel = "Stroop" });
                 host.Do("click startButton", "wait 0.5");
                 PlayStroop(host, 4);
-                host.Do("click startButton", "wait 0.5");
-                PlayStroop(host, 60, wrongTrial: 7);
+                // The first test trial times out (after 15 s); the next one is answered soon after its cards show.
+                host.Do("click startButton", "wait 16");
+                PlayStroop(host, 59, wrongTrial: 6);
                 host.Do("wait 0.5");
 
                 string[] log = host.Log("_NumericalStroop_");
                 string[] trials = log.Where(line => line.Contains("\"Event\":\"Trial\"")).ToArray();
                 Assert.Equal(64, trials.Length);
-                Assert.Contains("\"Stage\":\"test\",\"Trial\":7,", trials.Single(line => line.Contains("\"Correct\":false")));
-                Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Correct\":59,\"Incorrect\":1,\"NoResponse\":0"));
+                Assert.Contains("\"Stage\":\"test\",\"Trial\":7,", trials.Single(line => line.Contains("\"TimedOut\":false,\"Correct\":false")));
+                Assert.Contains(log, line => line.Contains("\"Event\":\"EndOfTask\"") && line.Contains("\"Correct\":58,\"Incorrect\":1,\"NoResponse\":1"));
+                Assert.InRange(ResponseTimeAfterTimeout(trials), 0, 2000);
                 Assert.Contains(host.Log("_Battery_"), line => line.Contains("\"Task\":\"NumericalStroop\""));
                 Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"));
             }

@@ -247,6 +247,7 @@ namespace EvvoNexNumberLine
 
       numberLine.HasBeenDroppedOn = false;
       hasDragged = false;
+      presentationTime = Epoch.Time;
       StartCoroutine(WaitThenDestroy());
       firstAnswer = -1f;
     }

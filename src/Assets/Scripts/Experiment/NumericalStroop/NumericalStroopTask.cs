@@ -691,6 +691,7 @@ public class NumericalStroopTask : MonoBehaviour
         LogTrial(timedOut:true, false);
         trialNumber++;
         StartCoroutine(WaitThenDestroy());
+        presentationTime = Epoch.Time;
     }
 
     public void LogEndOfTask()
