@@ -33,7 +33,9 @@ namespace StandInServer
                 {"Type":"Custom","Name":"Digits","Task Configuration":{"Type":"Digit Sequence","DisplayFeedback":true,"Interruptable":false,
                 "Intertrial Interval":{"Type":"Fixed","Value":1000},"Algorithm":{"Type":"SimpleStaircase","CorrectToStepUp":2,"WrongToStepDown":1,
                 "StepSize":1,"ReversalLimit":10,"TrialLimit":100,"ThresholdReversals":6},"DigitLanguage":0},
-                "StimulusCollection":{"Type":"StimulusCollection","Stimuli":[],"Transforms":{"Type":"Transforms","Transforms":[]}},
+                "StimulusCollection":{"Type":"StimulusCollection","Stimuli":[{"Type":"Digit Sequence","ItemTitle":"Digits","ApplyToTargetInterval":true,
+                "Digit Count":{"Value":3,"Type":"FixedDigitCount"},"InterDigit Interval Duration":{"Value":500,"Type":"FixedInterDigitInterval"},
+                "MinimizeDuplication":true,"Transforms":{"Type":"Transforms","Transforms":[]}}],"Transforms":{"Type":"Transforms","Transforms":[]}},
                 "Testing Features":{"Type":"TestingFeatures","DisplayParams":false,"DisplayFeedback":true,"NoTransition":false},
                 "Stage Precursor":{"Type":"None"},"Templates":[],"Version":4}
                 """);

@@ -393,6 +393,9 @@ namespace Program.Tests.Jobs
                 Assert.Equal(10, digits.Length);
                 host.Do("click continueButton", "click manageButton", "wait 0.5", "click Screening", "click openButton", "wait 0.5");
                 Assert.True(host.Shows("[Button] BatteryEditorScene/batteryStageScrollView/Viewport/batteryStageScrollArea/StageButton \"Shared: Digits\""));
+                // Run as downloaded, after the level warning, its digit stimulus plays a trial that is answered and logged.
+                host.Do("click runButton", "wait 1", "click continueButton", "wait 5", "click 1", "click 2", "click 3", "click submitButton", "wait 3");
+                Assert.Contains(host.Log("_Digits_"), line => line.StartsWith("{\"Trial\":0,\"Targets\":["));
             }
         }
 
