@@ -230,8 +230,10 @@ namespace Program.Tests.Jobs
             {
                 host.Do("click continueButton", "click newBatteryButton", "click addSpecialButton",
                     "select typeDropdown New PL Assessment", "type Assessment Name/Assessment Name Vis1", "click submitButton",
-                    "click editStageButton", "wait 0.5", "select Task Configuration TL Task", "type Trials/Trials 6",
-                    "click runButton", "wait 1");
+                    "click editStageButton", "wait 0.5", "click algorithmSettingsButton", "click generalSettingsButton");
+                // Back from the algorithm tab, the general tab shows each field once.
+                Assert.DoesNotContain(host.Screen, line => line.Contains("Task Configuration#"));
+                host.Do("select Task Configuration TL Task", "type Trials/Trials 6", "click runButton", "wait 1");
                 string tested = host.Log("_Vis1_")[0];
                 Assert.Contains("\"TaskType\":\"TLTask\"", tested);
                 Assert.Contains("\"TrialCount\":6", tested);
@@ -393,6 +395,9 @@ namespace Program.Tests.Jobs
                 Assert.Equal(10, digits.Length);
                 host.Do("click continueButton", "click manageButton", "wait 0.5", "click Screening", "click openButton", "wait 0.5");
                 Assert.True(host.Shows("[Button] BatteryEditorScene/batteryStageScrollView/Viewport/batteryStageScrollArea/StageButton \"Shared: Digits\""));
+                // Run as downloaded, after the level warning, its digit stimulus plays a trial that is answered and logged.
+                host.Do("click runButton", "wait 1", "click continueButton", "wait 5", "click 1", "click 2", "click 3", "click submitButton", "wait 3");
+                Assert.Contains(host.Log("_Digits_"), line => line.StartsWith("{\"Trial\":0,\"Targets\":["));
             }
         }
 

@@ -490,6 +490,7 @@ namespace Pod
 			
 			LogTrial(-1);
 			if (IsCatchTrial) {
+				catchTrialCount++;
 				catchTrialCountdown = yesNoTask.GetNextCatchTrial();
 			}
 			else if(hasCatchTrials)
@@ -543,6 +544,7 @@ namespace Pod
 				{
 					newTaskState = TaskState.ITI;
 				}
+				catchTrialCount++;
 				catchTrialCountdown = yesNoTask.GetNextCatchTrial();
 			}
 			else {
