@@ -51,8 +51,8 @@ namespace Program.Tests.Jobs
                 pod.Host.RunBattery("PodYesNo", Stage(new PodInitializationStageInfo()), Linked(stage));
 
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
-                // No error is shown before one is made.
-                Assert.DoesNotContain(pod.Host.Screen, line => line.Contains("errorConfirmButton") || line.Contains("errorText"));
+                // Neither an error nor the lapse question shows before one is made.
+                Assert.DoesNotContain(pod.Host.Screen, line => line.Contains("error") || line.Contains("engagement"));
                 pod.Host.Do("click yesButton");
                 pod.Until(() => pod.Host.Shows("[Text] PodYesNoTaskScene/instructionsText \"Did you hear it?\""));
                 pod.Host.Do("click noButton");
