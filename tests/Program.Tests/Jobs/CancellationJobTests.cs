@@ -90,15 +90,15 @@ namespace Program.Tests.Jobs
                 Assert.True(host.Shows("[Image] D2/statsPanel/statsTextArea/TextArea1/DogTarget picture \"DogTarget\""));
                 host.Do("click playButton", "wait 5", "click playButton", "wait 1");
 
-                // The practice row's pictures as the screen shows them: a lookalike tapped is marked wrong, a dog right.
+                // The practice row's pictures as the screen shows them, tapped from left to right: its dogs and the first
+                // lookalike, which is marked wrong while each dog is marked right.
                 var row = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/picture picture \"(\\w+)\"$"))
                     .Where(m => m.Success).Select(m => (button: m.Groups[1].Value, picture: m.Groups[2].Value)).ToList();
                 Assert.Contains(row, b => b.picture == "DogTarget");
-                host.Do("click " + row.First(b => b.picture != "DogTarget").button);
-                Assert.True(host.Shows("[Text] D2/practiceMessage \"Only tap your dogs.\""));
-                List<string> dogs = row.Where(b => b.picture == "DogTarget").Select(b => b.button).ToList();
-                host.Do(dogs.Select(b => "click " + b).ToArray());
-                Assert.All(dogs, b => Assert.True(host.Shows("[Image] D2/assessmentPanel/D2Row/" + b + "/feedback picture \"happy\"")));
+                var lookalike = row.First(b => b.picture != "DogTarget");
+                host.Do(row.Where(b => b.picture == "DogTarget" || b == lookalike).Select(b => "click " + b.button).ToArray());
+                Assert.All(row.Where(b => b.picture == "DogTarget" || b == lookalike), b => Assert.True(host.Shows(
+                    "[Image] D2/assessmentPanel/D2Row/" + b.button + "/feedback picture \"" + (b == lookalike ? "sad" : "happy") + "\"")));
             }
         }
 
