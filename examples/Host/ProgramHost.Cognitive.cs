@@ -117,16 +117,15 @@ namespace Host
                 }
             };
 
-            // Cancellation (D2): a canvas that hit-tests taps; its stimulus set's eight pictures; the stats panel holds its title and text; the
-            // quit button quits or, once it reads "Continue", goes on; the trial builder shares the engine's assessment
-            // panel (a column of rows) and next button, and builds each row from the letter/picture button prefab.
+            // Cancellation (D2): a canvas that hit-tests taps; the stats panel holds its title and text; the quit button
+            // quits or, once it reads "Continue", goes on; the trial builder shares the engine's assessment panel (a column
+            // of rows) and next button, and builds each row from the letter/picture button prefab; the stimulus set's
+            // eight pictures.
             setups["D2"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();
                 panel.gameObject.AddComponent<GraphicRaycaster>();
-                var statsPanel = GetField<GameObject>(panel, "statsPanel");
-                GetField<Component>(panel, "statsTitleField").transform.SetParent(statsPanel.transform, false);
-                GetField<GameObject>(panel, "statsTextArea").transform.SetParent(statsPanel.transform, false);
+                Into(panel, "statsPanel", "statsTitleField", "statsTextArea");
                 GetField<Component>(panel, "menuButton").gameObject.AddComponent<D2QuitButton>();
 
                 var builder = GetField<D2TrialBuilder>(panel, "trialBuilder");

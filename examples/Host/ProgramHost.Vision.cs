@@ -60,9 +60,7 @@ namespace Host
                 stepType.options.Add(new Dropdown.OptionData("Logarithmic"));
                 GetField<InputField>(panel, "startingLuminanceInputField").text = "1";
                 GetField<InputField>(panel, "stepCountInputField").text = "10";
-                var factor = GetField<GameObject>(panel, "stepFactorContainer").transform;
-                GetField<InputField>(panel, "stepFactorInputField").transform.SetParent(factor, false);
-                GetField<Text>(panel, "stepFactorInputFieldLabel").transform.SetParent(factor, false);
+                Into(panel, "stepFactorContainer", "stepFactorInputField", "stepFactorInputFieldLabel");
             };
         }
 

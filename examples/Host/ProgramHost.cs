@@ -171,7 +171,7 @@ namespace Host
         }
 
         /// <summary>Moves each field's object into the container field's object, as the scene file nests them.</summary>
-        public static void Into(Component owner, string container, params string[] fields)
+        private static void Into(Component owner, string container, params string[] fields)
         {
             Transform parent = ObjectOf(GetField<object>(owner, container)).transform;
             foreach (string field in fields)
