@@ -12,6 +12,7 @@ namespace RALNOFEN.Mathematics
     public abstract class ElementTypeSequenceGenerator
     {
         private const int DefaultAttemptCount = 10;
+        private const int SearchesPerAttempt = 3;
 
         private readonly int[] elementCounts;
         private readonly int[] remainingCounts;
@@ -49,15 +50,19 @@ namespace RALNOFEN.Mathematics
         {
             for (int attempt = 0; ; attempt++)
             {
-                ResetAttempt();
                 if (!InitializeAttempt(attempt))
                 {
                     return null;
                 }
 
-                if (TrySearch())
+                // A search that runs out of steps starts again from another random order before the rules are relaxed.
+                for (int search = 0; search < SearchesPerAttempt; search++)
                 {
-                    return new List<int>(currentSequence);
+                    ResetAttempt();
+                    if (TrySearch())
+                    {
+                        return new List<int>(currentSequence);
+                    }
                 }
             }
         }
