@@ -46,6 +46,15 @@ namespace Host
                 SetField(panel, "distractors", distractors);
             };
 
+            // ER40: the image panel, shown only for each trial, holds the face.
+            Action<Component> er40Panels = setups["ER40Scene"];
+            setups["ER40Scene"] = panel =>
+            {
+                er40Panels(panel);
+                Into(panel, "imagePanel", "target");
+                GetField<Component>(panel, "imagePanel").gameObject.SetActive(false);
+            };
+
             // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.
             setups["nearTransferTask"] = panel =>
             {
@@ -95,8 +104,8 @@ namespace Host
             };
 
             // The twelve Corsi blocks (labelled 1-9, A-C as the sequences name them), each a button whose image is the
-            // block that lights up, with its number text; the distractor panel holds the distractor's stimulus, drop spots
-            // and score, and its bones are the dog's drop spots.
+            // block that lights up, with its number text; the distractor panel, shown only for a distractor, holds the
+            // distractor's stimulus, drop spots and score, and its bones are the dog's drop spots.
             setups["CorsiTaskScene"] = panel =>
             {
                 var blocks = new GameObject[12];
@@ -111,6 +120,7 @@ namespace Host
                 SetField(panel, "corsiButtonObjects", blocks);
                 Into(panel, "distractorPanel", "distractorLeftDogBone", "distractorLeftBanana", "distractorRightDogBone",
                     "distractorRightBanana", "distractorStimulus", "distractorPercentCorrectDisplay");
+                GetField<GameObject>(panel, "distractorPanel").SetActive(false);
                 foreach (string bone in new[] { "distractorLeftDogBone", "distractorRightDogBone" })
                 {
                     SetField(GetField<Component>(panel, bone), "isDogSpot", true);

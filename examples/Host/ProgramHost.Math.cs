@@ -20,7 +20,7 @@ namespace Host
         {
             // PASAT+: the start button's label is its child; the multiple-choice panel holds its controller and one
             // answer button for each sum from 6 to 15 (a label and, after the button's own image, a border image); the
-            // other cue and response panels each hold their controller.
+            // other cue and response panels each hold their controller. Each panel shows only while a block uses it.
             setups["PASATPlusScene"] = panel =>
             {
                 var startButton = GetField<Button>(panel, "startButton");
@@ -32,6 +32,10 @@ namespace Host
                 Into(panel, "singleCuePanel", "singleCueController");
                 Into(panel, "dividedCuePanel", "dividedCueController");
                 Into(panel, "numPadResponsePanel", "numPadResponseController");
+                foreach (string part in new[] { "singleCuePanel", "dividedCuePanel", "numPadResponsePanel", "multipleChoiceResponsePanel" })
+                {
+                    GetField<GameObject>(panel, part).SetActive(false);
+                }
             };
 
             // PASAT+ training: the views hold deeper structure than placeholders reach. The tutorial and the task share one
@@ -63,13 +67,15 @@ namespace Host
                 feedback.buttonLabel.transform.SetParent(feedback.button.transform, false);
             };
 
-            // Magnitude comparison: a canvas above the cards; the engine's task and card stacks, each with its card prefab;
+            // Magnitude comparison: a canvas above the cards; the engine's task (inside its task panel, which shows only while
+            // the practice or the test runs) and card stacks, each with its card prefab;
             // the number sets to choose from, whole numbers and fractions.
             setups["MagnitudeComparisonTaskScene"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<MagnitudeComparisonControllerViewElements>(panel, "controllerViewElements");
                 var engine = Fresh<MagnitudeComparisonEngine>(controller, "tempTaskEngine");
+                Into(engine, "taskPanel", "task");
                 var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
                 numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
                 numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
@@ -86,7 +92,9 @@ namespace Host
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<NumericalStroopControllerViewElements>(panel, "controllerViewElements");
-                NumericalStroopTask task = GetField<NumericalStroopTask>(Fresh<NumericalStroopEngine>(controller, "tempTaskEngine"), "task");
+                var engine = Fresh<NumericalStroopEngine>(controller, "tempTaskEngine");
+                Into(engine, "taskPanel", "task");
+                NumericalStroopTask task = GetField<NumericalStroopTask>(engine, "task");
                 foreach (string stack in new[] { "leftCardStack", "rightCardStack" })
                 {
                     var card = FreshPrefab<NumericalStroopCard>(GetField<NumericalStroopCardStack>(task, stack), "CardPrefab");
@@ -100,7 +108,7 @@ namespace Host
                 }
             };
 
-            // Number line: a canvas above; the engine's task fills the screen, with the card stack 100 above its centre and a
+            // Number line: a canvas above; the engine's task, inside its task panel as magnitude comparison's, fills the screen, with the card stack 100 above its centre and a
             // line 1000 wide centred below it (its left end its position, its border image over it); the card prefab; the
             // number sets to choose from, whole numbers and fractions.
             setups["NumberLineTaskScene"] = panel =>
@@ -108,6 +116,7 @@ namespace Host
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<NumberLineControllerViewElements>(panel, "controllerViewElements");
                 var engine = Fresh<NumberLineEngine>(controller, "tempTaskEngine");
+                Into(engine, "taskPanel", "task");
                 var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
                 numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
                 numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));

@@ -201,7 +201,7 @@ namespace Host
 
         /// <summary>
         /// Every active UI element, one a line: [Kind] path "label", then the colour or picture that the task has set on
-        /// it where that differs from how it rests. [Touch] is an element other than a control that takes presses or drags.
+        /// it where that differs from how it rests. [Touch] is an element other than a control that takes presses, drags or drops.
         /// </summary>
         public static List<string> Screen()
         {
@@ -237,7 +237,7 @@ namespace Host
                         return $"[Slider] {path} {slider.value.ToString(CultureInfo.InvariantCulture)}";
                 }
             }
-            if (go.GetComponents<Component>().Any(c => c is IPointerDownHandler || c is IPointerClickHandler || c is IDragHandler))
+            if (go.GetComponents<Component>().Any(c => c is IPointerDownHandler || c is IPointerClickHandler || c is IDragHandler || c is IDropHandler))
             {
                 return $"[Touch] {path} \"{Label(go)}\"{Look(go)}";
             }

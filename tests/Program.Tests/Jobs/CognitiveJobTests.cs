@@ -186,6 +186,8 @@ namespace Program.Tests.Jobs
                 }
                 host.Do("wait 0.5");
                 host.RunBattery("Faces", Stage<ER40StageInfo>(s => { s.EnableTutorial = false; s.AssessmentRoundsPerStim = 1; }));
+                // The face shows only in a trial.
+                Assert.DoesNotContain(host.Screen, line => line.Contains("/target "));
                 PlayThrough(host, "playButton", "Continue", "happyButton");
 
                 JsonObject[] trials = Trials(host.Log("_ER40_"));

@@ -14,27 +14,36 @@ namespace Program.Tests.Jobs
     [Collection("ProgramEnvironment")]
     public class CorsiJobTests
     {
+        // A stage of the given task in basic mode without its tutorial, each sequence two blocks long.
+        private static CorsiBlocksStageInfo TwoBlockStage(CorsiTask task)
+        {
+            var stage = new CorsiBlocksStageInfo();
+            stage.InitializeProperties();
+            stage.CorsiMode = CorsiMode.Basic;
+            stage.CorsiTask = task;
+            stage.EnableTutorial = false;
+            var algorithm = new CorsiBlocksStandardAlgorithm();
+            algorithm.InitializeProperties();
+            algorithm.MinSequenceLength = algorithm.MaxSequenceLength = algorithm.SequenceLengthThreshold = 2;
+            stage.Algorithm = algorithm;
+            return stage;
+        }
+
         [Fact]
         public void CorsiBlocksScoresTheTappedSequenceAgainstTheBlocksThatLitUp()
         {
             using (var host = new HostSession())
             {
-                var stage = new CorsiBlocksStageInfo();
-                stage.InitializeProperties();
-                stage.CorsiMode = CorsiMode.Basic;
-                stage.EnableTutorial = false;
-                var algorithm = new CorsiBlocksStandardAlgorithm();
-                algorithm.InitializeProperties();
-                algorithm.MinSequenceLength = algorithm.MaxSequenceLength = algorithm.SequenceLengthThreshold = 2;
-                stage.Algorithm = algorithm;
-                host.RunBattery("Corsi", stage);
+                host.RunBattery("Corsi", TwoBlockStage(CorsiTask.SimpleCorsi));
                 // The start button is ready once the instructions have shown for five seconds.
                 host.Do("wait 5", "click playButton");
 
-                // Two sequences of two blocks: the first tapped back as shown, the second reversed.
+                // Two sequences of two blocks: the first tapped back as shown, the second reversed. A simple Corsi run has
+                // no distractor.
                 var shown = new List<string>();
                 foreach (bool right in new[] { true, false })
                 {
+                    Assert.DoesNotContain(host.Screen, line => line.Contains("/distractorPanel"));
                     string sequence = WatchSequence(host);
                     shown.Add(sequence);
                     string taps = right ? sequence : new string(sequence.Reverse().ToArray());
@@ -58,6 +67,43 @@ namespace Program.Tests.Jobs
                 Assert.Equal(1, summary["Misses"].AsInteger);
                 Assert.Equal(0, summary["NoResponse"].AsInteger);
                 Assert.Equal(2, summary["LongestForwardSequenceLength"].AsInteger);
+            }
+        }
+
+        [Fact]
+        public void ComplexCorsiCountsATimedOutDistractorAsANoResponseOnly()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Complex", TwoBlockStage(CorsiTask.ComplexCorsi));
+                Assert.DoesNotContain(host.Screen, line => line.Contains("/distractorPanel"));
+                host.Do("wait 10", "click playButton");
+
+                // A distractor follows each block shown: the animal dragged onto its own spot, onto the other one, onto its
+                // own again, then left until it times out (5 s); each sequence's blocks are tapped in any order.
+                const string panel = "[Touch] CorsiTaskScene/distractorPanel/";
+                var percents = new List<string>();
+                for (int step = 0; step < 400 && !host.Shows("[Button] CorsiTaskScene/menuButton \"Continue\""); step++)
+                {
+                    if (host.Shows(panel + "distractorStimulus"))
+                    {
+                        percents.Add(host.Screen.Single(line => line.Contains("/distractorPercentCorrectDisplay ")));
+                        bool dog = host.Shows("[Image] CorsiTaskScene/distractorPanel/distractorStimulus/stimulusImage picture \"dogSprite\"");
+                        string spot = host.Screen.Single(line => line.StartsWith(panel) && line.Contains(dog == (percents.Count != 2) ? "DogBone" : "Banana"));
+                        host.Do(percents.Count == 4 ? "wait 5.5" : "drag distractorStimulus onto " + spot.Substring(panel.Length).Split(' ')[0]);
+                    }
+                    else if (host.Shows("[Button] CorsiTaskScene/submitButton \"Your Turn\""))
+                    {
+                        host.Do("click block1", "click block2", "click submitButton");
+                    }
+                    host.Do("wait 0.1");
+                }
+                Assert.Equal(new[] { "100%", "100%", "50%", "66%" }, percents.Select(line => line.Split('"')[1]));
+
+                JsonObject summary = Json(host.Log("_Battery_").Last(l => l.Contains("\"Task\":\"CorsiBlocks\"")))["Data"].AsJsonObject;
+                Assert.Equal(2, summary["DistractorHits"].AsInteger);
+                Assert.Equal(1, summary["DistractorMisses"].AsInteger);
+                Assert.Equal(1, summary["DistractorNoResponse"].AsInteger);
             }
         }
 

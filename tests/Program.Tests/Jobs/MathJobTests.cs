@@ -47,7 +47,7 @@ namespace Program.Tests.Jobs
         // Magnitude comparison trials: the card with the higher number tapped, the other one on the given trial.
         private static void PlayComparisons(HostSession host, int trials, int wrongTrial = -1)
         {
-            const string stacks = "MagnitudeComparisonTaskScene/controllerViewElements/tempTaskEngine/task/";
+            const string stacks = "MagnitudeComparisonTaskScene/controllerViewElements/tempTaskEngine/taskPanel/task/";
             for (int trial = 0; trial < trials; trial++)
             {
                 (string leftCard, int left) = TopCard(host, stacks + "leftCardStack");
@@ -96,7 +96,7 @@ namespace Program.Tests.Jobs
         {
             for (int trial = 0; trial < trials; trial++)
             {
-                (string card, int number) = TopCard(host, "NumberLineTaskScene/controllerViewElements/tempTaskEngine/task/cardStack");
+                (string card, int number) = TopCard(host, "NumberLineTaskScene/controllerViewElements/tempTaskEngine/taskPanel/task/cardStack");
                 int spot = trial != wrongTrial ? number : number < 500 ? number + 300 : number - 300;
                 host.Do($"drag cardStack/{card} {spot - 500} 0", "click submitButton", "wait 2.1");
             }
@@ -189,7 +189,7 @@ namespace Program.Tests.Jobs
         // Numerical Stroop trials: the side with more animals tapped, the other one on the given trial.
         private static void PlayStroop(HostSession host, int trials, int wrongTrial = -1)
         {
-            const string stacks = "tempTaskEngine/task/";
+            const string stacks = "tempTaskEngine/taskPanel/task/";
             for (int trial = 0; trial < trials; trial++)
             {
                 bool leftHasMore = Animals(host, stacks + "leftCardStack") > Animals(host, stacks + "rightCardStack");
@@ -261,6 +261,7 @@ namespace Program.Tests.Jobs
             {
                 host.RunBattery("Pasat", new PasatPlusStageInfo { StageLabel = "Pasat" });
                 host.Do("click startButton", "click Next", "click tutorialNextButton");
+                Assert.DoesNotContain(host.Screen, line => line.Contains("/answerButton"));
                 PlayPasatBlock(host, 6);
                 PlayPasatBlock(host, 10, wrongTrial: 2);
                 PlayPasatBlock(host, 6);

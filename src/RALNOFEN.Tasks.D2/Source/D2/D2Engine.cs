@@ -326,7 +326,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
 
                 GameObject[] texts = new GameObject[] { new GameObject("Instructions"), new GameObject("XandChecks"), new GameObject("Pictures"), new GameObject("TappingFingers") };
                 Text curText = texts[0].AddComponent<Text>();
-                curText.text = configuration.DogsGameTitle;
+                curText.text = configuration.DogsGameInstructions;
                 curText.font = textFont;                     //We can't change the font during runtime so this these all need to be uniform
                 curText.alignment = TextAnchor.MiddleCenter;
                 curText.fontSize = instructionsFontSize;

@@ -1255,16 +1255,6 @@ namespace Cognitive.CorsiBlocks
 
         private void ResetDistractorTask()
         {
-            if (lastDistractorCorrect)
-            {
-                stageDistractorHits++;
-                distractorHits++;
-            }
-            else
-            {
-                stageDistractorMiss++;
-                distractorMiss++;
-            }
             distractorStimulus.gameObject.SetActive(true);
             itiPanel.SetActive(false);
             distractorPanel.SetActive(false);
@@ -1292,6 +1282,16 @@ namespace Cognitive.CorsiBlocks
 
         public void DistractorEnded()
         {
+            if (lastDistractorCorrect)
+            {
+                stageDistractorHits++;
+                distractorHits++;
+            }
+            else
+            {
+                stageDistractorMiss++;
+                distractorMiss++;
+            }
             ResetDistractorTask();
         }
         
