@@ -204,22 +204,26 @@ namespace Program.Tests.Jobs
                     "type Assessment Name/Assessment Name Tone1", "click Add As Local/Add As Local", "click submitButton",
                     "click editStageButton", "wait 0.5", "type Maximum Trials/Maximum Trials 20",
                     "click transformsSettingsButton", "select Title Box/Stimuli Digit Sequence", "click Add Stimuli",
-                    "click stimulusSettingsButton", "type Title/Title Digits", "click saveButton");
+                    "click stimulusSettingsButton", "type Title/Title Digits", "select Digit Count/Title Box/Digit Count ControlledDigitCount",
+                    "click algorithmSettingsButton", "select Controller/Controller Simple Staircase", "click saveButton");
                 Assert.True(host.Shows("[Text] Main/modalDialog/Title \"Overwrite Assessment?\""));
                 host.Do("click Overwrite", "click OK");
 
                 string saved = File.ReadAllText(Path.Combine(host.DataFolder, "Assessments", "Tone1.json"));
                 Assert.Contains("\"TrialLimit\": 20", saved);
                 Assert.Contains("\"ItemTitle\": \"Digits\"", saved);
+                Assert.Contains("\"Controller\": \"Task Configuration.Algorithm\"", saved);
 
                 // Tested from the editor: after the warning that no level regulation is set, its task screen opens.
                 host.Do("click runButton", "wait 1");
                 Assert.True(host.Shows("[Text] InstructionsScene/headerText \"Level Regulation Warning\""));
                 host.Do("click continueButton", "wait 1");
                 Assert.True(host.Shows("[Button] DigitSequenceTaskScene/"));
-                // The added stimulus plays its three digits; the answer typed is logged against them.
-                host.Do("wait 5", "click 1", "click 2", "click 3", "click submitButton", "wait 3");
-                Assert.Contains(host.Log("_Tone1_"), line => line.StartsWith("{\"Trial\":0,\"Targets\":[") && line.Contains("\"Responses\":[1,2,3]"));
+                // The added stimulus plays its three digits; the answer typed (no digit played is 0) is logged against them,
+                // and the staircase that the digit count is linked to takes the next sequence down to two digits.
+                host.Do("wait 5", "click 0", "click 0", "click 0", "click submitButton", "wait 8");
+                Assert.Contains(host.Log("_Tone1_"), line => line.StartsWith("{\"Trial\":0,\"Targets\":[") && line.Contains("\"Responses\":[0,0,0]"));
+                Assert.True(host.Shows("[Text] DigitSequenceTaskScene/inputDisplay \"_ _\""));
             }
         }
 

@@ -72,6 +72,7 @@ namespace Stimuli
             VisualizePropertyGroup(stimulusCollection, parentTransform, () => SpawnPropertyWidgets(stimulusCollection, parentTransform));
         }
 
+        /// <summary>The assessment's algorithm, then each controlled parameter's template and the source it is linked to.</summary>
         public void VisualizeAlgorithm(AssessmentInfo assessment, Transform parentTransform)
         {
             VisualizePropertyGroup(assessment, parentTransform, () =>
@@ -82,6 +83,27 @@ namespace Stimuli
                 container.label.text = algorithm.GetSelectionTitle();
                 container.options.gameObject.SetActive(false);
                 SpawnPropertyWidgets(algorithm, container.propertyFrame.transform, container.titleBox, SpawningBehavior.AlwaysRender);
+
+                // Each controlled parameter's template, with the control source that drives it, by the path that
+                // InitializeAssessment looks the source up by.
+                var options = new List<string> { "Unassigned" };
+                var sourcePathIndices = new List<(string, int)> { ("", 0) };
+                foreach (IControlSource controlSource in assessment.GetAll<IControlSource>())
+                {
+                    for (int i = 0; i < controlSource.GetSourceCount(); i++)
+                    {
+                        options.Add(controlSource.GetSourcePathDisplayName(i));
+                        sourcePathIndices.Add((controlSource.GetGroupPath(), i));
+                    }
+                }
+                foreach (ControlledParameterTemplate template in assessment.GetTemplates())
+                {
+                    PropertyGroupContainer templateContainer = SpawnPropertyGroupContainer();
+                    templateContainer.transform.SetParent(parentTransform, false);
+                    templateContainer.label.text = template.GetAdaptiveTemplateTitle();
+                    templateContainer.options.gameObject.SetActive(false);
+                    SpawnParameterTemplateWidgets(template, options, sourcePathIndices, templateContainer);
+                }
             });
         }
     }
