@@ -68,8 +68,8 @@ namespace Host
             };
 
             // Magnitude comparison: a canvas above the cards; the engine's task (inside its task panel, which shows only while
-            // the practice or the test runs) and card stacks, each with its card prefab;
-            // the number sets to choose from, whole numbers and fractions.
+            // the practice or the test runs) and card stacks, each with its card prefab; the number sets to choose from,
+            // whole numbers and fractions.
             setups["MagnitudeComparisonTaskScene"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();
@@ -108,9 +108,10 @@ namespace Host
                 }
             };
 
-            // Number line: a canvas above; the engine's task, inside its task panel as magnitude comparison's, fills the screen, with the card stack 100 above its centre and a
-            // line 1000 wide centred below it (its left end its position, its border image over it); the card prefab; the
-            // number sets to choose from, whole numbers and fractions.
+            // Number line: a canvas above; the engine's task, inside its task panel as magnitude comparison's, fills the
+            // screen, with the card stack 100 above its centre and a line 1000 wide centred below it (its left end its
+            // position, its border image over it); the card prefab; the number sets to choose from, whole numbers and
+            // fractions.
             setups["NumberLineTaskScene"] = panel =>
             {
                 panel.gameObject.AddComponent<Canvas>();

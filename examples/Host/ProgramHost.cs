@@ -201,7 +201,8 @@ namespace Host
 
         /// <summary>
         /// Every active UI element, one a line: [Kind] path "label", then the colour or picture that the task has set on
-        /// it where that differs from how it rests. [Touch] is an element other than a control that takes presses, drags or drops.
+        /// it where that differs from how it rests. [Touch] is an element other than a control that takes presses, drags or
+        /// drops.
         /// </summary>
         public static List<string> Screen()
         {
