@@ -74,11 +74,7 @@ namespace Host
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<MagnitudeComparisonControllerViewElements>(panel, "controllerViewElements");
-                var engine = Fresh<MagnitudeComparisonEngine>(controller, "tempTaskEngine");
-                Into(engine, "taskPanel", "task");
-                var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
-                numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
-                numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
+                var engine = NumberSetEngine<MagnitudeComparisonEngine>(controller);
                 MagnitudeComparisonTask task = GetField<MagnitudeComparisonTask>(engine, "task");
                 foreach (string stack in new[] { "leftCardStack", "rightCardStack" })
                 {
@@ -116,11 +112,7 @@ namespace Host
             {
                 panel.gameObject.AddComponent<Canvas>();
                 var controller = GetField<NumberLineControllerViewElements>(panel, "controllerViewElements");
-                var engine = Fresh<NumberLineEngine>(controller, "tempTaskEngine");
-                Into(engine, "taskPanel", "task");
-                var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
-                numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
-                numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
+                var engine = NumberSetEngine<NumberLineEngine>(controller);
                 NumberLineTask task = GetField<NumberLineTask>(engine, "task");
                 task.gameObject.AddComponent<RectTransform>();
                 var stack = GetField<NumberLineCardStack>(task, "cardStack");
@@ -161,6 +153,18 @@ namespace Host
                 slot.AddComponent<Image>();
                 Relink(GetField<RunningSpanScrollView>(engine, "scrollView"), "inputSlot", slot);
             };
+        }
+
+        // The engine of a task on whole numbers or fractions, as magnitude comparison's and the number line's: fresh under
+        // the controller, its task inside its task panel, the number sets to choose from.
+        private static T NumberSetEngine<T>(Component controller) where T : Component
+        {
+            var engine = Fresh<T>(controller, "tempTaskEngine");
+            Into(engine, "taskPanel", "task");
+            var numberSet = GetField<TMP_Dropdown>(engine, "numberSetDropdown");
+            numberSet.options.Add(new TMP_Dropdown.OptionData("Whole Numbers"));
+            numberSet.options.Add(new TMP_Dropdown.OptionData("Fractions"));
+            return engine;
         }
 
         // The keyframes of each PASAT+ tutorial animation group, by the names the tutorial plays.

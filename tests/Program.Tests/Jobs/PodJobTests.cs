@@ -131,54 +131,19 @@ namespace Program.Tests.Jobs
         [Fact]
         public void AmbientNoiseMeasuresThePowerTheMicrophoneRecords()
         {
-            string wav = Path.Combine(Path.GetTempPath(), "noise-" + Guid.NewGuid().ToString("N") + ".wav");
-            WriteNoise(wav, 0.1);
-            string previous = Environment.GetEnvironmentVariable("PROGRAM_MICROPHONE");
-            Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", wav);
-            try
-            {
-                using (var host = new HostSession())
-                {
-                    host.RunBattery("Noise", Stage(new AmbientNoiseStageInfo()), Stage(new ScriptStageInfo()));
-                    host.Do("wait 4");
-
-                    string entry = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"Script\""));
-                    double power = double.Parse(Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
-                        CultureInfo.InvariantCulture);
-                    // The noise's power spread evenly up to 22.05 kHz: its density in dB (no microphone offset yet).
-                    Assert.Equal(10 * Math.Log10(0.01 / 22050), power, 0.5);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", previous);
-                File.Delete(wav);
-            }
-        }
-
-        // A second of white noise of the given RMS, as a 16-bit mono WAV at 44.1 kHz.
-        private static void WriteNoise(string path, double rms)
-        {
+            // A second of white noise of RMS 0.1.
             var random = new Random(1);
-            using (var writer = new BinaryWriter(File.Create(path)))
+            using (new MicrophoneSound(i => 0.1 * Math.Sqrt(3) * (2 * random.NextDouble() - 1)))
+            using (var host = new HostSession())
             {
-                const int rate = 44100;
-                writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-                writer.Write(36 + 2 * rate);
-                writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                writer.Write(16);
-                writer.Write((short)1);
-                writer.Write((short)1);
-                writer.Write(rate);
-                writer.Write(2 * rate);
-                writer.Write((short)2);
-                writer.Write((short)16);
-                writer.Write(Encoding.ASCII.GetBytes("data"));
-                writer.Write(2 * rate);
-                for (int i = 0; i < rate; i++)
-                {
-                    writer.Write((short)(32767 * rms * Math.Sqrt(3) * (2 * random.NextDouble() - 1)));
-                }
+                host.RunBattery("Noise", Stage(new AmbientNoiseStageInfo()), Stage(new ScriptStageInfo()));
+                host.Do("wait 4");
+
+                string entry = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"Script\""));
+                double power = double.Parse(Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
+                    CultureInfo.InvariantCulture);
+                // The noise's power spread evenly up to 22.05 kHz: its density in dB (no microphone offset yet).
+                Assert.Equal(10 * Math.Log10(0.01 / 22050), power, 0.5);
             }
         }
 

@@ -19,12 +19,13 @@ namespace Program.Tests.Jobs
     [Collection("ProgramEnvironment")]
     public class WordListJobTests
     {
-        private const int MicrophoneRate = 44100;
+        private const int MicrophoneRate = MicrophoneSound.Rate;
+        private const double ToneLevel = 0.25;
 
         [Fact]
         public void ShowWordsRecallAndRecognitionLogTheWordsTheRecordingAndARightAndAWrongAnswer()
         {
-            using (var microphone = new MicrophoneTone())
+            using (var microphone = MicrophoneTone())
             using (var host = new HostSession())
             {
                 var show = Stage<WordListShowWordsStageInfo>(s =>
@@ -66,7 +67,7 @@ namespace Program.Tests.Jobs
                 string name = Regex.Match(recording, "\"RecordingFilename\":\"([^\"]+\\.ogg)\"").Groups[1].Value;
                 float[] heard = ReadOgg(Directory.GetFiles(host.DataFolder, name, SearchOption.AllDirectories).Single());
                 Assert.Equal(length / 1000 * MicrophoneRate, heard.Length, 0.01 * MicrophoneRate);
-                Assert.Equal(MicrophoneTone.Level / Math.Sqrt(2), Math.Sqrt(heard.Average(x => x * x)), 0.02);
+                Assert.Equal(ToneLevel / Math.Sqrt(2), Math.Sqrt(heard.Average(x => x * x)), 0.02);
             }
         }
 
@@ -74,7 +75,7 @@ namespace Program.Tests.Jobs
         public void InstructionsMultipleChoiceAndAPlayedQuestionLogTheAnswersAndTheRecording()
         {
             using (var server = new ModuleServer())
-            using (var microphone = new MicrophoneTone())
+            using (var microphone = MicrophoneTone())
             using (var host = new HostSession())
             {
                 string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
@@ -122,7 +123,7 @@ namespace Program.Tests.Jobs
         public void WordPairTrainingAndRecallAndBostonImagesLogThePairsTheRecordingsAndAnUnansweredImage()
         {
             using (var server = new ModuleServer())
-            using (var microphone = new MicrophoneTone())
+            using (var microphone = MicrophoneTone())
             using (var host = new HostSession())
             {
                 host.Do("click modulesTab", "click actButton");
@@ -215,42 +216,8 @@ namespace Program.Tests.Jobs
             return stage;
         }
 
-        /// <summary>A second of a 440 Hz tone in a WAV that PROGRAM_MICROPHONE names while it lasts.</summary>
-        private sealed class MicrophoneTone : IDisposable
-        {
-            public const double Level = 0.25;
-            private readonly string path = Path.Combine(Path.GetTempPath(), "voice-" + Guid.NewGuid().ToString("N") + ".wav");
-            private readonly string previous = Environment.GetEnvironmentVariable("PROGRAM_MICROPHONE");
-
-            public MicrophoneTone()
-            {
-                using (var writer = new BinaryWriter(File.Create(path)))
-                {
-                    writer.Write(Encoding.ASCII.GetBytes("RIFF"));
-                    writer.Write(36 + 2 * MicrophoneRate);
-                    writer.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                    writer.Write(16);
-                    writer.Write((short)1);
-                    writer.Write((short)1);
-                    writer.Write(MicrophoneRate);
-                    writer.Write(2 * MicrophoneRate);
-                    writer.Write((short)2);
-                    writer.Write((short)16);
-                    writer.Write(Encoding.ASCII.GetBytes("data"));
-                    writer.Write(2 * MicrophoneRate);
-                    for (int i = 0; i < MicrophoneRate; i++)
-                    {
-                        writer.Write((short)(32767 * Level * Math.Sin(2 * Math.PI * 440 * i / MicrophoneRate)));
-                    }
-                }
-                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", path);
-            }
-
-            public void Dispose()
-            {
-                Environment.SetEnvironmentVariable("PROGRAM_MICROPHONE", previous);
-                File.Delete(path);
-            }
-        }
+        // A second of a 440 Hz tone on the microphone.
+        private static MicrophoneSound MicrophoneTone() =>
+            new MicrophoneSound(i => ToneLevel * Math.Sin(2 * Math.PI * 440 * i / MicrophoneRate));
     }
 }
