@@ -30,7 +30,9 @@ namespace Host
                 };
             }
 
-            // Flanker: the image panel holds the target (the middle arrow) between its flankers, two each side.
+            // Flanker: the image panel holds the target (the middle arrow) between its flankers, two each side; the task
+            // panel, shown only for each trial, holds the image panel and the answer buttons; the options panel, shown only
+            // before the task, its options.
             Action<Component> flankerPanels = setups["Flanker"];
             setups["Flanker"] = panel =>
             {
@@ -44,15 +46,35 @@ namespace Host
                 Into(panel, "imagePanel", "target");
                 GetField<Component>(panel, "target").transform.SetSiblingIndex(2);
                 SetField(panel, "distractors", distractors);
+                Into(panel, "taskPanel", "imagePanel", "leftButton", "rightButton");
+                GetField<GameObject>(panel, "taskPanel").SetActive(false);
+                Into(panel, "optionsPanel", "stimulusSelectDropdown", "cueDisplayTimeSlider", "cueDisplayTimeSliderNumber",
+                    "usingJitterToggle");
             };
 
-            // ER40: the image panel, shown only for each trial, holds the face.
+            // ER40: the task panel, shown only for each trial, holds the image panel with the face and the answer buttons.
             Action<Component> er40Panels = setups["ER40Scene"];
             setups["ER40Scene"] = panel =>
             {
                 er40Panels(panel);
                 Into(panel, "imagePanel", "target");
                 GetField<Component>(panel, "imagePanel").gameObject.SetActive(false);
+                Into(panel, "taskPanel", "imagePanel", "happyButton", "sadButton", "angryButton", "fearfulButton",
+                    "neutralButton");
+                GetField<GameObject>(panel, "taskPanel").SetActive(false);
+            };
+
+            // Rule switch: the task panel, shown only for each trial, holds the stimulus, the rule's name and the answer
+            // buttons with their shapes; the options panel, shown only before the task, its options.
+            Action<Component> ruleSwitchPanels = setups["RuleSwitch"];
+            setups["RuleSwitch"] = panel =>
+            {
+                ruleSwitchPanels(panel);
+                Into(panel, "leftButton", "leftShape");
+                Into(panel, "rightButton", "rightShape");
+                Into(panel, "taskPanel", "stim", "typeIndicator", "leftButton", "rightButton");
+                GetField<GameObject>(panel, "taskPanel").SetActive(false);
+                Into(panel, "optionsPanel", "stimulusSelectDropdown", "preTaskTimeSlider", "preTaskTimeSliderNumber");
             };
 
             // The n-back tutorial's image panel prefab: five stimulus slots, each an image on a backing with a caption.

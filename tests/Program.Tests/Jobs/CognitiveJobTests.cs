@@ -42,17 +42,19 @@ namespace Program.Tests.Jobs
             using (var host = new HostSession())
             {
                 host.RunBattery("Flanker", Stage<FlankerStageInfo>(s => { s.AssessmentRoundsPerStim = 2; s.UsingJitter = false; }));
+                // The answer buttons show only in a trial.
+                Assert.DoesNotContain(host.Screen, line => Regex.IsMatch(line, "/(left|right)Button "));
                 // Each assessment trial as the screen shows it: the middle arrow between two flankers each side, which point
                 // its way or the other; the practice answered by the middle arrow, the assessment by the flankers.
                 var seen = new List<(string target, bool congruent)>();
                 bool assessment = false;
                 for (int step = 0; step < 600 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
                 {
-                    string[] arrows = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] Flanker/imagePanel/\\w+ picture \"(left|right)Arrow\"$"))
+                    string[] arrows = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] Flanker/taskPanel/imagePanel/\\w+ picture \"(left|right)Arrow\"$"))
                         .Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
                     if (arrows.Length == 5)
                     {
-                        Assert.Contains("[Image] Flanker/imagePanel/target picture \"" + arrows[2] + "Arrow\"", host.Screen);
+                        Assert.Contains("[Image] Flanker/taskPanel/imagePanel/target picture \"" + arrows[2] + "Arrow\"", host.Screen);
                         if (assessment)
                         {
                             seen.Add((arrows[2] == "left" ? "Left" : "Right", arrows.All(a => a == arrows[2])));
@@ -85,6 +87,7 @@ namespace Program.Tests.Jobs
             using (var host = new HostSession())
             {
                 host.RunBattery("Switch", Stage<RuleSwitchStageInfo>(s => { s.ColorAssessmentSets = 1; s.ShapeAssessmentSets = 1; s.MixedAssessmentSets = 1; }));
+                Assert.DoesNotContain(host.Screen, line => Regex.IsMatch(line, "/(left|right)Button "));
                 PlayThrough(host, "playButton", "leftButton");
 
                 JsonObject[] trials = Trials(host.Log("RuleSwitchTrial"));
@@ -186,8 +189,8 @@ namespace Program.Tests.Jobs
                 }
                 host.Do("wait 0.5");
                 host.RunBattery("Faces", Stage<ER40StageInfo>(s => { s.EnableTutorial = false; s.AssessmentRoundsPerStim = 1; }));
-                // The face shows only in a trial.
-                Assert.DoesNotContain(host.Screen, line => line.Contains("/target "));
+                // The face and the answer buttons show only in a trial.
+                Assert.DoesNotContain(host.Screen, line => Regex.IsMatch(line, "/(target|(happy|sad|angry|fearful|neutral)Button) "));
                 PlayThrough(host, "playButton", "Continue", "happyButton");
 
                 JsonObject[] trials = Trials(host.Log("_ER40_"));
