@@ -58,7 +58,6 @@ namespace Host
             {
                 er40Panels(panel);
                 Into(panel, "imagePanel", "target");
-                GetField<Component>(panel, "imagePanel").gameObject.SetActive(false);
                 Into(panel, "taskPanel", "imagePanel", "happyButton", "sadButton", "angryButton", "fearfulButton",
                     "neutralButton");
                 GetField<GameObject>(panel, "taskPanel").SetActive(false);
