@@ -43,7 +43,7 @@ namespace PasatPlusTraining
 		public void DropMeteorite()
 		{
 			meteorite.gameObject.SetActive(true);
-			meteorite.transform.DOMove(new Vector3(numberLeft.transform.localPosition.x, numberLeft.transform.localPosition.y, numberLeft.transform.localPosition.z), 0.33f).SetEase(Ease.OutQuad);
+			meteorite.transform.DOMove(numberLeft.transform.position, 0.33f).SetEase(Ease.OutQuad);
 		}
 
 		public void StartDrop(int nextNum, float duration, Action dropDone = null)
