@@ -28,6 +28,7 @@ namespace KnowledgeBuilder
 					catch(Exception e)
 					{
 						Debug.Log($"Error while downloading question from URL. {e}");
+						LoadDone(null, e.Message, false);
 					}
 				},
 				s =>
