@@ -79,7 +79,7 @@ public class AmbientNoiseMonitorPanelUI : ModePanel
 
     void HandleRecording()
     {
-        float[] rawSamples = new float[recordingClip.samples];
+        float[] rawSamples = new float[recordingClip.samples * recordingClip.channels];
         recordingClip.GetData(rawSamples, 0);
         if (recordingClip.channels == 2)
         {

@@ -1846,7 +1846,7 @@ public class PodCalibrationPanel : SubFrame
 
     private double HandleRecording()
     {
-        var samples = new float[recordingClip.samples];
+        var samples = new float[recordingClip.samples * recordingClip.channels];
         recordingClip.GetData(samples, 0);
 
         if (recordingClip.channels == 2)
