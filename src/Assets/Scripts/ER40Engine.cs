@@ -492,6 +492,8 @@ public partial class ER40Engine : RALNOFEN.UI.Panels.ModePanel
 
         if (Time.time >= endTime)
         {
+            DisableResponseButtons();
+            happyButtonClicked = sadButtonClicked = angryButtonClicked = fearfulButtonClicked = neutralButtonClicked = false;
             responses.Add(Emotion.MAX);
             PostResponseTransition();
             LogResponse(Emotion.MAX);

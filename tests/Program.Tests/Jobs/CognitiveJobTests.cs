@@ -171,23 +171,8 @@ namespace Program.Tests.Jobs
         public void ER40ShowsTheDownloadedFacesAndScoresTheNamedEmotion()
         {
             using (var host = new HostSession())
-            using (var server = new ModuleServer())
+            using (DownloadFaces(host))
             {
-                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
-                try
-                {
-                    host.Do("click modulesTab", "click er40Button");
-                    for (int i = 0; i < 100 && !Stimuli.ER40.ER40Library.GetStimuliAvailable(); i++)
-                    {
-                        System.Threading.Thread.Sleep(50);
-                        host.Do("wait 0.05");
-                    }
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, null);
-                }
-                host.Do("wait 0.5");
                 host.RunBattery("Faces", Stage<ER40StageInfo>(s => { s.EnableTutorial = false; s.AssessmentRoundsPerStim = 1; }));
                 // The face and the answer buttons show only in a trial.
                 Assert.DoesNotContain(host.Screen, line => Regex.IsMatch(line, "/(target|(happy|sad|angry|fearful|neutral)Button) "));
@@ -199,6 +184,28 @@ namespace Program.Tests.Jobs
                 JsonObject entry = BatteryEntry(host, "ER40");
                 Assert.Equal(1, entry["TotalHits"].AsInteger);
                 Assert.Equal(4, entry["TotalMisses"].AsInteger);
+            }
+        }
+
+        [Fact]
+        public void ER40LeavesTheNextTrialToItsOwnAnswerAfterATapThatCameTooLate()
+        {
+            using (var host = new HostSession())
+            using (DownloadFaces(host))
+            {
+                host.RunBattery("Faces", Stage<ER40StageInfo>(s =>
+                {
+                    s.EnableTutorial = false;
+                    s.AssessmentRoundsPerStim = 1;
+                    s.CueTime = 5;
+                    s.ResponseTime = 5;
+                }));
+                // The first trial runs out of time; a tap comes before the next trial.
+                host.Do("click playButton", "wait 5.6");
+                Assert.Single(Trials(host.Log("_ER40_")));
+                host.Do("click happyButton", "wait 1");
+
+                Assert.Single(Trials(host.Log("_ER40_")));
             }
         }
 
@@ -295,6 +302,28 @@ namespace Program.Tests.Jobs
                 host.Do("wait 0.3");
             }
             Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the task did not end:\n" + string.Join("\n", host.Screen));
+        }
+
+        // The faces, downloaded from the module server as the Modules tab does; the server stays up for the test.
+        private static ModuleServer DownloadFaces(HostSession host)
+        {
+            var server = new ModuleServer();
+            Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
+            try
+            {
+                host.Do("click modulesTab", "click er40Button");
+                for (int i = 0; i < 100 && !Stimuli.ER40.ER40Library.GetStimuliAvailable(); i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                    host.Do("wait 0.05");
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, null);
+            }
+            host.Do("wait 0.5");
+            return server;
         }
 
         private static JsonObject Json(string line) => JsonValue.Parse(line).AsJsonObject;
