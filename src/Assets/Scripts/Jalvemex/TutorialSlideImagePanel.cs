@@ -83,7 +83,7 @@ namespace Jalvemex
                     else
                     {
                         highlightedPositionIndex = i;
-                        images[i].gameObject.SetActive(true);
+                        imageBackings[i].gameObject.SetActive(true);
                         backingColor = highlightedImageBackingColor;
                     }
                 }
