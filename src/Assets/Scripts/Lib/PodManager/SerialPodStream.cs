@@ -457,37 +457,43 @@ namespace Stimuli.Pod
 
         private void CheckPendingMessageTimeouts()
         {
-            for (int i = 0; i < pendingMessages.Count;)
+            lock (pendingMessages)
             {
-                if (pendingMessages[i].IsTimedOut())
+                for (int i = 0; i < pendingMessages.Count;)
                 {
-                    var timedOutMessage = pendingMessages[i];
-                    pendingMessages.RemoveAt(i);
-                    if (exhaustiveLogging)
+                    if (pendingMessages[i].IsTimedOut())
                     {
-                        LogWarning("Sent Pod message \"" + timedOutMessage.message + "\". Did not receive response before timeout.");
-                    }
+                        var timedOutMessage = pendingMessages[i];
+                        pendingMessages.RemoveAt(i);
+                        if (exhaustiveLogging)
+                        {
+                            LogWarning("Sent Pod message \"" + timedOutMessage.message + "\". Did not receive response before timeout.");
+                        }
 
-                    timedOutMessage.HandleTimeout();
-                }
-                else
-                {
-                    i++;
+                        timedOutMessage.HandleTimeout();
+                    }
+                    else
+                    {
+                        i++;
+                    }
                 }
             }
         }
 
         private void TimeoutAllMessages()
         {
-            while (pendingMessages.Count > 0)
+            lock (pendingMessages)
             {
-                var timedOutMessage = pendingMessages[0];
-                pendingMessages.RemoveAt(0);
-                if (exhaustiveLogging)
+                while (pendingMessages.Count > 0)
                 {
-                    LogWarning("Timing out message due to too many exceptions: \"" + timedOutMessage.message + "\"");
+                    var timedOutMessage = pendingMessages[0];
+                    pendingMessages.RemoveAt(0);
+                    if (exhaustiveLogging)
+                    {
+                        LogWarning("Timing out message due to too many exceptions: \"" + timedOutMessage.message + "\"");
+                    }
+                    timedOutMessage.HandleTimeout();
                 }
-                timedOutMessage.HandleTimeout();
             }
         }
 
@@ -501,13 +507,16 @@ namespace Stimuli.Pod
             }
 
             PendingMessage matchingMessage = null;
-            for (int i = 0; i < pendingMessages.Count; i++)
+            lock (pendingMessages)
             {
-                if (pendingMessages[i].MatchesResponsePattern(message[0]))
+                for (int i = 0; i < pendingMessages.Count; i++)
                 {
-                    matchingMessage = pendingMessages[i];
-                    pendingMessages.RemoveAt(i);
-                    break;
+                    if (pendingMessages[i].MatchesResponsePattern(message[0]))
+                    {
+                        matchingMessage = pendingMessages[i];
+                        pendingMessages.RemoveAt(i);
+                        break;
+                    }
                 }
             }
 
@@ -591,7 +600,10 @@ namespace Stimuli.Pod
 
             messagesToSend.Enqueue(message);
             PendingSynchronousMessage pending = new PendingSynchronousMessage(message, responsePattern, expectedReply, callback, timeoutMS);
-            pendingMessages.Add(pending);
+            lock (pendingMessages)
+            {
+                pendingMessages.Add(pending);
+            }
         }
 
         public Task<bool> SendSimpleMessageAsync(string message, string responsePattern, string expectedReply, int timeoutMS = READ_TIMEOUT_MS)
@@ -603,7 +615,10 @@ namespace Stimuli.Pod
 
             messagesToSend.Enqueue(message);
             PendingSimpleMessage pending = new PendingSimpleMessage(message, responsePattern, expectedReply, timeoutMS);
-            pendingMessages.Add(pending);
+            lock (pendingMessages)
+            {
+                pendingMessages.Add(pending);
+            }
             return pending.messageHandledTaskSource.Task;
         }
 
@@ -616,7 +631,10 @@ namespace Stimuli.Pod
 
             messagesToSend.Enqueue(message);
             PendingStringMessage pending = new PendingStringMessage(message, responsePattern, timeoutMS);
-            pendingMessages.Add(pending);
+            lock (pendingMessages)
+            {
+                pendingMessages.Add(pending);
+            }
             return pending.messageHandledTaskSource.Task;
         }
 
@@ -629,7 +647,10 @@ namespace Stimuli.Pod
 
             messagesToSend.Enqueue(message);
             PendingMultiMessage pending = new PendingMultiMessage(message, responsePattern, timeoutMS);
-            pendingMessages.Add(pending);
+            lock (pendingMessages)
+            {
+                pendingMessages.Add(pending);
+            }
             return pending.messageHandledTaskSource.Task;
         }
 
