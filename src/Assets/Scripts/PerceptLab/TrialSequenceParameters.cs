@@ -114,7 +114,7 @@ public class RovingResponseWindowDuration : RandomizingDoubleProperty, IResponse
 [DoubleFieldDisplay("BaseValue", "Base Duration", 3000.0, 0.0, 10000.0, "ms")]
 [DoubleFieldDisplay("ConvergenceValue", "Convergence Duration", 0.0, 0.0, 10000.0, "ms")]
 [DoubleFieldDisplay("Min", "Minimum Duration", 0.0, 0.0, 10000.0, "ms")]
-[DoubleFieldDisplay("Max", "Maximum Duration", 1500.0, 0.0, 10000.0, "ms")]
+[DoubleFieldDisplay("Max", "Maximum Duration", 10000.0, 0.0, 10000.0, "ms")]
 [DoubleFieldDisplay("BaseMajorFactor", "Base Major Factor", 2.0, 1.0, 100000.0, "")]
 [DoubleFieldDisplay("StepsToMajorFactor", "Steps To Major Factor", 10.0, 1.0, 10000.0, "")]
 [DoubleFieldDisplay("BaseStepSize", "Base Step Size", 2.0, 0.0, 10000.0, "ms")]
