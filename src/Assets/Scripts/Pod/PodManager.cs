@@ -157,6 +157,11 @@ namespace Stimuli.Pod
 
         public static async Task SetMuteStateAsync(AudioChannel channel, bool mute)
         {
+            if (!Initialized)
+            {
+                return;
+            }
+
             List<Task> awaitList = new List<Task>();
 
             if (podStream.LeftMute != mute)
