@@ -62,14 +62,14 @@ public class NumberLine : MonoBehaviour
         correctMark = Instantiate(mark, transform);
         correctMark.transform.localPosition = new Vector3(lineDistanceToCorrectSpot, 0, 0);
 
-        Selection = selectedLineDistance * UpperBound / GetComponent<RectTransform>().rect.width;
+        Selection = LowerBound + selectedLineDistance * (UpperBound - LowerBound) / GetComponent<RectTransform>().rect.width;
     }
 
     // Method computes how far along the line the correct answer lies
     public void SetCorrectAnswer(float answer)
     {
         float lineWidth = GetComponent<RectTransform>().rect.width;
-        float ratio = answer / UpperBound;
+        float ratio = (answer - LowerBound) / (UpperBound - LowerBound);
         lineDistanceToCorrectSpot = ratio * lineWidth;
     }
 
