@@ -609,7 +609,7 @@ namespace PL.Periphery {
                         } else {
                             clipPlayer.PlayStream( new SineWave( 1, CueToneSet[Math.Abs( targetPosition - peripheryTaskParameters.PeripheralTargetLocations / 2 )] )
                                 .Window( cueDuration, Function.Exponential )
-                                .Spatialize( 70 * Math.Cos( peripheryTaskParameters.FirstStimulusSlotAngle +
+                                .Spatialize( 70 * Math.Cos( peripheryTaskParameters.FirstStimulusSlotAngle * Math.PI +
                                                             2 * Math.PI * targetPosition / peripheryTaskParameters.PeripheralTargetLocations ) )
                                 .Normalize( 75, true ) );
                         }
@@ -622,7 +622,7 @@ namespace PL.Periphery {
                             var diff = (targetPosition + stimulusCircles.Length / 2) % stimulusCircles.Length;
                             clipPlayer.PlayStream( new SineWave( 1, CueToneSet[ Math.Abs( diff - peripheryTaskParameters.PeripheralTargetLocations / 2 )] )
                                 .Window( cueDuration, Function.Exponential )
-                                .Spatialize( 70 * Math.Cos( peripheryTaskParameters.FirstStimulusSlotAngle + Math.PI +
+                                .Spatialize( 70 * Math.Cos( peripheryTaskParameters.FirstStimulusSlotAngle * Math.PI + Math.PI +
                                                             2 * Math.PI * targetPosition / peripheryTaskParameters.PeripheralTargetLocations ) )
                                 .Normalize( 75, true ) );
                         }
