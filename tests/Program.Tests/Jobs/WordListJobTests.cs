@@ -120,6 +120,29 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void MultipleChoiceWhoseWordsFailToDownloadEndsWithNoAnswersAndTheBatteryGoesOn()
+        {
+            using (var server = new ModuleServer())
+            using (var host = new HostSession())
+            {
+                string previous = Environment.GetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable);
+                Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, server.Address);
+                try
+                {
+                    var choice = Stage<WordListMultipleChoiceStageInfo>(s => s.WordsJsonURL = "https://stimuli.example/PART/Images/Missing.json");
+                    host.RunBattery("Act", choice, Stage<WordListInstructionsStageInfo>(s => s.Instructions = "The end."));
+                    Until(host, () => host.Shows("[Text] WordListScene/instructionsText \"The end.\""));
+
+                    Assert.Contains("\"NumAnswers\":0", host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"WordListMultipleChoice\"")));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable(RALNOFEN.Web.Web.ServerVariable, previous);
+                }
+            }
+        }
+
+        [Fact]
         public void WordPairTrainingAndRecallAndBostonImagesLogThePairsTheRecordingsAndAnUnansweredImage()
         {
             using (var server = new ModuleServer())

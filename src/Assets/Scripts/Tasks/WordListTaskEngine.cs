@@ -584,7 +584,7 @@ public class WordListTaskEngine : PortraitModePanel
 				{
 					{ "NumCorrect", numCorrect },
 					{ "NumAnswers", numAnswers },
-					{ "PercentCorrect", numCorrect / (double) numAnswers },
+					{ "PercentCorrect", numAnswers > 0 ? numCorrect / (double) numAnswers : (double?) null },
 					{ "Parameters", baseStageInfo.Serialize() },
 					{ "Answered", answersJson }
 				});
@@ -1937,7 +1937,8 @@ public class WordListTaskEngine : PortraitModePanel
 			},
 			error =>
 			{
-				throw new Exception(error);
+				Debug.LogError($"Failed to download multiple choice word list: {error}");
+				finishTask = true;
 			});
 	}
 
@@ -2069,6 +2070,11 @@ public class WordListTaskEngine : PortraitModePanel
 
 			ansText.text = (string) choices[index];
 			ansBtn.gameObject.SetActive(true);
+		}
+
+		for (var index = choices.Count; index < answerButtons.Length; index++)
+		{
+			answerButtons[index].gameObject.SetActive(false);
 		}
 
 		ResetAnswerButtons();
