@@ -36,8 +36,8 @@ namespace Vision
 
         public static GridLocation operator -(in GridLocation value) => new(-value.x, -value.y);
 
-        public static bool operator ==(in GridLocation lhs, in GridLocation rhs) => lhs.x == rhs.x && lhs.y == rhs.y;
-        public static bool operator !=(in GridLocation lhs, in GridLocation rhs) => lhs.x != rhs.x || lhs.y != rhs.y;
+        public static bool operator ==(in GridLocation lhs, in GridLocation rhs) => ReferenceEquals(lhs, rhs) || (lhs is not null && rhs is not null && lhs.x == rhs.x && lhs.y == rhs.y);
+        public static bool operator !=(in GridLocation lhs, in GridLocation rhs) => !(lhs == rhs);
 
         public static GridLocation Clamp(in GridLocation value, in GridLocation min, in GridLocation max)
         {
