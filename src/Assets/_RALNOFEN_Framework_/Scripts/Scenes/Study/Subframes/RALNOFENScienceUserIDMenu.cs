@@ -891,13 +891,13 @@ public class RALNOFENScienceUserIDMenu : SubFrame
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.Ok, "Protocol Failure",
                                             "Failed to load or locate protocol set \"" + RALNOFENScience.ProtocolSet +
                                             "\".\n\nChange to valid value, like \"DefaultSet\", before proceeding.");
-                return true;
+                return false;
             case ProtocolStatus.InvalidProtocol:
                 Debug.LogError("Invalid Protocol");
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.Ok, "Protocol Failure",
                                             "Invalid protocolKey \"" + RALNOFENScience.ProtocolKey +
                                             "\".\n\nChange to a valid value before proceeding.");
-                return true;
+                return false;
             case ProtocolStatus.Ok:
             case ProtocolStatus.Finished:
                 return true;
@@ -910,7 +910,7 @@ public class RALNOFENScienceUserIDMenu : SubFrame
             default:
                 Debug.LogError(string.Format("Unexpected ProtocolStatus: {0}", status));
                 ModalDialog.ShowSimpleModal(ModalDialog.Mode.Ok, "Load user error", string.Format("There was an error - unable to Initiate Study.  Error code: {0}", status));
-                return true;
+                return false;
         }
     }
     void UpdateUI()
