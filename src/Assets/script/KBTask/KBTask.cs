@@ -37,7 +37,7 @@ namespace KnowledgeBuilder
 
             // Get the next question
             _trialRecord = 
-                _config.dataSource.Question(kbDifficultyAlgorithmValue.DifficultyIndex,kbDifficultyAlgorithmValue.SequenceIndex);
+                (DataSource as KBDataSource).Question(kbDifficultyAlgorithmValue.DifficultyIndex,kbDifficultyAlgorithmValue.SequenceIndex);
 
             int imageIndex = -1;
             if ( _trialRecord.prompt.imageName != null)
