@@ -147,6 +147,29 @@ namespace Program.Tests.Jobs
             }
         }
 
+        [Fact]
+        public void AmbientNoiseMeasuresABandThatReachesPastTheHighestRecordedFrequency()
+        {
+            var random = new Random(1);
+            using (new MicrophoneSound(i => 0.1 * Math.Sqrt(3) * (2 * random.NextDouble() - 1)))
+            using (var host = new HostSession())
+            {
+                // An octave around 16 kHz: its top, 22.6 kHz, lies above the recording's 22.05 kHz.
+                var band = new NarrowMonitorBand();
+                band.InitializeProperties();
+                band.Frequency = 16000;
+                var stage = Stage(new AmbientNoiseStageInfo());
+                stage.MonitorBand = band;
+                host.RunBattery("Noise", stage, Stage(new ScriptStageInfo()));
+                host.Do("wait 4");
+
+                string entry = host.Log("_Battery_").Single(line => line.Contains("\"Task\":\"Script\""));
+                double power = double.Parse(Regex.Match(entry, "\"AmbientNoisePower\":([-0-9.eE]+)").Groups[1].Value,
+                    CultureInfo.InvariantCulture);
+                Assert.Equal(10 * Math.Log10(0.01 / 22050), power, 0.5);
+            }
+        }
+
         // A staircase of two trials that steps on each answer.
         private static SimpleStaircaseAlgorithm TwoTrialStaircase()
         {

@@ -92,6 +92,7 @@ namespace Stimuli
             bin_lo = Math.Max(2, bin_lo);
             if(bin_lo >= bin_hi)
                 bin_hi = bin_lo + 1;
+            bin_hi = Math.Min(bin_hi, psd.Length);
             
             double median = 0;
             int count = 0;
