@@ -102,6 +102,11 @@ public class Gabor : VisualStimulus
     {
         if (texture == null || texture.width != size.x || texture.height != size.y)
         {
+            if (texture != null)
+            {
+                Destroy(Image.sprite);
+                Destroy(texture);
+            }
             texture = new Texture2D(size.x, size.y, TextureFormat.RGBA32, false);
             texture.name = "Gabor";
             Image.sprite = Sprite.Create(texture, new Rect(0f, 0f, size.x, size.y), new Vector2(0.5f, 0.5f));

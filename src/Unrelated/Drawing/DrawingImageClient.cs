@@ -372,6 +372,10 @@ public class DrawingImageClient : MonoBehaviour, IPointerDownHandler, IDragHandl
         }
         if (texture == null || texture.width != size.x || texture.height != size.y)
         {
+            if (texture != null)
+            {
+                Destroy(texture);
+            }
             texture = new Texture2D(size.x, size.y, TextureFormat.RGBA32, false);
             texture.name = "Drawing";
             canvas = new Color[size.x * size.y];

@@ -32,6 +32,11 @@ namespace PL
             Image image = GetComponent<Image>();
             if (texture == null || texture.width != width || texture.height != height)
             {
+                if (texture != null)
+                {
+                    Destroy(image.sprite);
+                    Destroy(texture);
+                }
                 texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
                 texture.name = "Noise";
                 image.sprite = Sprite.Create(texture, new Rect(0f, 0f, width, height), new Vector2(0.5f, 0.5f));
