@@ -61,7 +61,11 @@ public abstract class VisualStimulus : MonoBehaviour
         {
             if (lerpHandler == null)
             {
-                lerpHandler = GetComponent<VisualStimulusLerpedActionChannel>() ?? gameObject.AddComponent<VisualStimulusLerpedActionChannel>();
+                lerpHandler = GetComponent<VisualStimulusLerpedActionChannel>();
+                if (lerpHandler == null)
+                {
+                    lerpHandler = gameObject.AddComponent<VisualStimulusLerpedActionChannel>();
+                }
             }
             return lerpHandler;
         }
