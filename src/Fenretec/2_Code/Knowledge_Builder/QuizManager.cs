@@ -129,7 +129,7 @@ public class QuizManager : ModePanel
 
                 break;
             case Instructions.HowToPlay2:
-                if (nextButtonClicked)
+                if (nextButtonClicked && questionJson != null)
                 {
                     nextButtonClicked = false;
                     StartGame();
