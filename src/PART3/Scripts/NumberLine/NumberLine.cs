@@ -116,7 +116,7 @@ namespace EvvoNexNumberLine
 
         public float GetRectTransformTopBorder()
         {
-            return imageBorderRT.position.y + (imageBorderRT.rect.height / 2);
+            return imageBorderRT.position.y + (imageBorderRT.rect.height * canvas.scaleFactor / 2);
         }
 
         public float GetRectTransformLeftBorder()
