@@ -27,6 +27,7 @@ namespace RALNOFEN.Audio
         private bool disposeWhenComplete;
         private PlaybackState state = PlaybackState.Empty;
         private int playbackId;
+        private AudioClip renderedClip;
 
         public virtual bool IsPlaying => state == PlaybackState.Playing;
 
@@ -57,7 +58,7 @@ namespace RALNOFEN.Audio
 
             this.stream = stream;
             this.disposeWhenComplete = disposeWhenComplete;
-            Source.clip = RenderClip(stream);
+            ReplaceClip(RenderClip(stream));
             state = stream == null ? PlaybackState.Empty : PlaybackState.Ready;
         }
 
@@ -105,7 +106,7 @@ namespace RALNOFEN.Audio
                 Halt();
             }
             ReleaseStream();
-            Source.clip = null;
+            ReplaceClip(null);
             state = PlaybackState.Empty;
             playbackEndedNotifier = null;
         }
@@ -135,6 +136,16 @@ namespace RALNOFEN.Audio
                 stream.Dispose();
             }
             stream = null;
+        }
+
+        private void ReplaceClip(AudioClip clip)
+        {
+            if (renderedClip != null)
+            {
+                Destroy(renderedClip);
+            }
+            renderedClip = clip;
+            Source.clip = clip;
         }
 
         private IEnumerator WatchPlayback(int id, bool endless)
