@@ -24,6 +24,13 @@ namespace UnityEngine.UI
             Custom
         }
 
+        // Whether Enter ends the edit or adds a new line; the host types one line at a time, so nothing reads it.
+        public enum LineType
+        {
+            SingleLine,
+            MultiLineNewline
+        }
+
         [Serializable]
         public class OnChangeEvent : UnityEvent<string>
         {
@@ -68,6 +75,8 @@ namespace UnityEngine.UI
                 text = m_Text;
             }
         }
+
+        public LineType lineType { get; set; }
 
         public OnChangeEvent onValueChanged
         {

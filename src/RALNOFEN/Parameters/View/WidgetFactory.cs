@@ -44,6 +44,7 @@ namespace RALNOFEN.Parameters.View
         public InputField CreateLargeInputFieldWidget(GameObject parent, string value, Action<string> onSubmit)
         {
             InputField field = NewObject("Text Box", parent.transform).AddComponent<InputField>();
+            field.lineType = InputField.LineType.MultiLineNewline;
             field.text = value ?? "";
             field.gameObject.AddComponent<LayoutElement>().minHeight = LargeInputHeight;
             field.onEndEdit.AddListener(text => onSubmit(text));
