@@ -78,6 +78,9 @@ namespace UnityEngine.UI
 
         public LineType lineType { get; set; }
 
+        // The Text that shows what is typed; nothing is drawn here.
+        public Text textComponent { get; set; }
+
         public OnChangeEvent onValueChanged
         {
             get { return m_OnValueChanged; }

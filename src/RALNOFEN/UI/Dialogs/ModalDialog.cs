@@ -152,7 +152,9 @@ namespace RALNOFEN.UI.Dialogs
             {
                 if (instance == null)
                 {
-                    new GameObject("ModalDialog").AddComponent<ModalDialog>().Initialize();
+                    GameObject host = new GameObject("ModalDialog", typeof(Canvas), typeof(GraphicRaycaster));
+                    host.GetComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+                    host.AddComponent<ModalDialog>().Initialize();
                 }
 
                 return instance;
@@ -411,6 +413,8 @@ namespace RALNOFEN.UI.Dialogs
             titleText = CreatePart<Text>("Title", new Vector2(0.1f, 0.75f), new Vector2(0.9f, 0.9f));
             messageText = CreatePart<Text>("Message", new Vector2(0.1f, 0.45f), new Vector2(0.9f, 0.75f));
             inputField = CreatePart<InputField>("Input", new Vector2(0.1f, 0.35f), new Vector2(0.9f, 0.45f));
+            Text inputText = CreateChild<Text>(inputField.transform, "Text", Vector2.zero, Vector2.one);
+            inputField.textComponent = inputText;
             toggle = CreatePart<Toggle>("Toggle", new Vector2(0.1f, 0.25f), new Vector2(0.9f, 0.35f));
             toggleLabel = CreateChild<Text>(toggle.transform, "Label", Vector2.zero, Vector2.one);
 
