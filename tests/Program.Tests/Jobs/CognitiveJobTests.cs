@@ -82,6 +82,47 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void FlankerWithCatsAndDogsLogsTheAnimalThatEachTrialShows()
+        {
+            using (var host = new HostSession())
+            {
+                host.RunBattery("Flanker", Stage<FlankerStageInfo>(s =>
+                {
+                    s.StimType = FlankerEngine.StimType.CatsAndDogs;
+                    s.AssessmentRoundsPerStim = 1;
+                    s.UsingJitter = false;
+                }));
+                // Each assessment trial's middle animal as the screen shows it, e.g. picture "leftFacingCat".
+                var seen = new List<string>();
+                bool assessment = false;
+                for (int step = 0; step < 600 && !host.Shows("[Button] BatteryEditorScene/runButton"); step++)
+                {
+                    Match target = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] Flanker/taskPanel/imagePanel/target picture \"(left|right)Facing(Cat|Dog)\"$"))
+                        .FirstOrDefault(m => m.Success);
+                    if (target != null)
+                    {
+                        if (assessment)
+                        {
+                            seen.Add((target.Groups[1].Value == "left" ? "Left" : "Right") + " Facing " + target.Groups[2].Value);
+                        }
+                        host.Do("click " + target.Groups[1].Value + "Button");
+                    }
+                    else if (host.Shows("[Button] Flanker/playButton"))
+                    {
+                        assessment = host.Shows("[Button] Flanker/playButton \"Play\"");
+                        host.Do("click playButton");
+                    }
+                    host.Do("wait 0.2");
+                }
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the task did not end:\n" + string.Join("\n", host.Screen));
+
+                Assert.Equal(seen, Trials(host.Log("_Flanker_")).Select(t => t["Target"].AsString));
+                Assert.Contains(seen, t => t.EndsWith("Cat"));
+                Assert.Contains(seen, t => t.EndsWith("Dog"));
+            }
+        }
+
+        [Fact]
         public void RuleSwitchScoresEachAssessmentTrialByTheCuedRule()
         {
             using (var host = new HostSession())

@@ -361,7 +361,7 @@ public partial class FlankerEngine : ModePanel
             {
                 case FlankerSetMaker.Direction.Left:
                     direction = "Left";
-                    if (dogOrCatCounter % 2 == 1)
+                    if (dogOrCatCounter % 2 == 0)
                     {
                         animal = "Cat";
                     }
@@ -372,7 +372,7 @@ public partial class FlankerEngine : ModePanel
                     break;
                 case FlankerSetMaker.Direction.Right:
                     direction = "Right";
-                    if (dogOrCatCounter % 2 == 1)
+                    if (dogOrCatCounter % 2 == 0)
                     {
                         animal = "Cat";
                     }
@@ -723,6 +723,10 @@ public partial class FlankerEngine : ModePanel
         // If no action is taken by stimout, that means no responses, so we move on to next trial and log an unaltered response.
         if (Time.time >= endTime)
         {
+            leftButton.interactable = false;
+            rightButton.interactable = false;
+            leftButtonClicked = false;
+            rightButtonClicked = false;
             responses.Add(FlankerSetMaker.Direction.MAX);
             PostResponseTransition();
             LogResponse(FlankerSetMaker.Direction.MAX);
