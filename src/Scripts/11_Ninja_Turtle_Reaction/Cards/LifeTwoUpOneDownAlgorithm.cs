@@ -27,7 +27,7 @@ public class LifeTwoUpOneDownAlgorithm {
     public void CorrectAnswer() {
         lastResponsesCorrect.Add(true);
         if (TargetNumShouldIncrease()) {
-            BestScoreRecord = numOfTargets;
+            BestScoreRecord = Mathf.Max(BestScoreRecord, numOfTargets);
             numOfTargets += 1;
             lastResponsesCorrect.Clear();
         }
