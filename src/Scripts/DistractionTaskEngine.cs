@@ -230,6 +230,7 @@ public class DistractionTaskEngine : MonoBehaviour
 
     public void StartDistraction()
     {
+        isDistractionCorrect = false;
         StartDistractionTimer();
         SetToolTypes();
 
