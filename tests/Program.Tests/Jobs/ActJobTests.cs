@@ -71,6 +71,9 @@ namespace Program.Tests.Jobs
                     s.HasCompletedKey = "completed";
                 });
                 host.RunBattery("Trail", stage, Stage<ScriptStageInfo>(s => { }));
+                // The first circle is marked where to begin, the last where to end.
+                Assert.Contains(host.Screen, line => line.StartsWith("[Text] ") && line.EndsWith(" \"Begin\""));
+                Assert.Contains(host.Screen, line => line.StartsWith("[Text] ") && line.EndsWith(" \"End\""));
 
                 // 1 to 2, then 4 instead of 3 (an error), back from 2 on to the end.
                 Trace(host, "1", "2", "4");

@@ -1003,8 +1003,10 @@ public class TrailMakingTaskEngine : PortraitModePanel {
             if(circleGameObjects.Count > 1) {
                beginText.transform.SetParent(circleGameObjects.First().GetComponent<RectTransform>(), false);
                beginText.GetComponent<LocalizedText>().SetText(configurationOptions.BeginText);
+               beginText.SetActive(true);
                endText.transform.SetParent(circleGameObjects.Last().GetComponent<RectTransform>(), false);
                endText.GetComponent<LocalizedText>().SetText(configurationOptions.EndText);
+               endText.SetActive(true);
             }
          }
 
@@ -1286,7 +1288,7 @@ public class TrailMakingTaskEngine : PortraitModePanel {
 
          fromIndex++;
          toIndex++;
-      } while(taskStageInfo.DemonstrateAllAtStart && fromIndex + 1 < taskStageInfo.DemonstrateCount);
+      } while(taskStageInfo.DemonstrateAllAtStart && fromIndex + 1 < taskStageInfo.DemonstrateCount && toIndex < circleGrid.Circles.Length);
    }
 
    bool safeAreaEnabled = false;
