@@ -68,6 +68,7 @@ namespace Pod {
                         ResponseClicked();
                     }
                 } else if (Time.time > stateTimer) {
+                    taskButton.interactable = false;
                     if (HandleTimeout()) {
                         newTaskState = TaskState.LapseAdmonishment;
                     } else {

@@ -190,6 +190,7 @@ public class OpenIntervalTaskEngine : ModePanel {
             case TaskState.ResponseWindow:
                 // if the response window timeout occurs generate a miss trial
                 if (Time.time > stateTimer) {
+                    taskButton.interactable = false;
                     if (HandleTimeout ())
                         newTaskState = TaskState.LapseAdmonishment;
                     else
