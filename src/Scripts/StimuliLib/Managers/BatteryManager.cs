@@ -374,7 +374,7 @@ public static class BatteryManager
             }
             else
             {
-                WindowManager.Instance.AllowFullscreen = false;
+                if (WindowManager.Instance != null) WindowManager.Instance.AllowFullscreen = false;
                 Screen.fullScreenMode = FullScreenMode.Windowed;
             }
         }
