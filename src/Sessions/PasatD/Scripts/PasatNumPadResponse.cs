@@ -21,8 +21,14 @@ public class PasatNumPadResponse : MonoBehaviour
 		}
 	}
 
+	private bool buttonsEnabled = true;
+
 	private void NumPadButtonPressed(TMP_Text text)
 	{
+		if (!buttonsEnabled)
+		{
+			return;
+		}
 		Response += text.text;
 		inputDisplay.text = Response;
 	}
@@ -43,6 +49,7 @@ public class PasatNumPadResponse : MonoBehaviour
     /// </summary>
     public void EnableAllButtons(bool enabled)
     {
+        buttonsEnabled = enabled;
         foreach (var b in numPadButtons)
         {
             b.enabled = enabled;
