@@ -391,8 +391,8 @@ namespace PL.TL
 
                     if (postPresentationDuration == 0)
                     {
-                        newTaskState = TaskState.ResponseWindow;
-                        goto case TaskState.ResponseWindow;
+                        newTaskState = TaskState.Mask;
+                        goto case TaskState.Mask;
                     }
 
                     break;
