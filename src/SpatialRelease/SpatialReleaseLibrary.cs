@@ -106,7 +106,8 @@ namespace Stimuli.SpatialRelease
 
         public static bool GetCRMTalkerAvailable(Talker talker, TalkerLanguage language)
         { 
-            return Directory.Exists(Path.Combine(CRMModuleDirectory, talker.ToAssetName(language)));
+            string talkerDirectory = Path.Combine(CRMModuleDirectory, talker.ToAssetName(language));
+            return Directory.Exists(talkerDirectory) && Directory.GetFiles(talkerDirectory).Length > 0;
         }
 
         public static bool GetCRMAvailable(TalkerLanguage language)
