@@ -69,6 +69,8 @@ namespace Vision
 
                 if (!success && !ContourSpawnCommand.TrySpawnTarget(i, forceSpawn: true))
                     failures++;
+                else if (!success)
+                    spawnedTargets++;
             }
 
             if (failures > 0)
@@ -99,6 +101,8 @@ namespace Vision
 
                 if (!success && !ContourSpawnCommand.TrySpawnDistractor(i, forceSpawn: true))
                     failures++;
+                else if (!success)
+                    spawnedDistractors++;
             }
 
             if (failures > 0)
