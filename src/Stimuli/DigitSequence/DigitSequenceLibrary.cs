@@ -44,7 +44,7 @@ namespace Stimuli.DigitSequence
                     break;
                 default:
                     UnityEngine.Debug.LogError($"Unknown language downloaded");
-                    break;
+                    return;
             }
             string localArchiveName = Path.Combine(DigitsModuleDirectory, archiveName + ".zip");
 
