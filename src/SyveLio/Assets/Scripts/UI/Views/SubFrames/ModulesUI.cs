@@ -723,6 +723,7 @@ public class ModulesUI : SubFrame
                                                                                         ModalDialog.Mode.MESSAGE_BOX,
                                                                                         $"Download Error {code}",
                                                                                         $"There was an error downloading batteries.\n{message}");
+                                                             batteryDownloadState = BatteryDownloadState.Available;
                                                              UpdateButtonStates();
                                                          });
         }
@@ -742,6 +743,7 @@ public class ModulesUI : SubFrame
                                                                                         ModalDialog.Mode.MESSAGE_BOX,
                                                                                         $"Download Error {code}",
                                                                                         $"There was an error downloading Assessments.\n{message}");
+                                                            batteryDownloadState = BatteryDownloadState.Available;
                                                             UpdateButtonStates();
 													    });
            
@@ -861,7 +863,10 @@ public class ModulesUI : SubFrame
 
             if (result.ErrorMessage != null)
             {
-                throw new Exception($"Downloads failed to finish without errors over {numAttempts} attempts. Last Error:\n{result.ErrorMessage}");
+                ModalDialog.ShowSimpleModal(ModalDialog.Mode.MESSAGE_BOX,
+                                                 "Download Error",
+                                                 $"Downloads failed to finish without errors over {numAttempts} attempts. Last Error:\n{result.ErrorMessage}");
+                return;
             }
 
             BatterySerialization.DeserializeAll();
