@@ -102,7 +102,7 @@ namespace Stimuli.Pod {
             public Builder Pulse(int pulsePresentTimeMS, int pulseMuteTimeMS, int pulseCount) {
                 this.pulsePresentTimeMS = FixPulseTimeMS(pulsePresentTimeMS);
                 this.pulseMuteTimeMS = FixPulseTimeMS(pulseMuteTimeMS);
-                this.durationMS = (double)(this.pulsePresentTimeMS + this.pulseMuteTimeMS) * (pulseCount - 1);
+                this.durationMS = (double)(this.pulsePresentTimeMS + this.pulseMuteTimeMS) * pulseCount;
                 pulsing = true;
                 return this;
             }
