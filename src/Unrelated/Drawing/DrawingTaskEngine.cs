@@ -672,7 +672,7 @@ public class DrawingTaskEngine : PortraitModePanel
 
     void FinishTask()
     {
-        if(leftHandButton.gameObject.activeSelf)
+        if(leftHandButton.gameObject.activeSelf && !quitting)
         {
             HideAllUI();
             PortraitAcquired();

@@ -108,6 +108,24 @@ namespace Program.Tests.Jobs
         }
 
         [Fact]
+        public void QuittingACopyDrawingWhileTheHandIsChosenEndsTheBattery()
+        {
+            using (var host = new HostSession())
+            {
+                var landscape = new DrawingTaskEngine.ConfigurationOptions();
+                landscape.InitializeProperties();
+                landscape.Landscape = true;
+                host.RunBattery("Copy", Stage<ConfigurationStageInfo>(s => s.BatteryStageConfiguration = landscape),
+                    Stage<DrawingCopyStageInfo>(s => { }));
+                // A new user is first asked which hand they draw with.
+                Assert.True(host.Shows("[Button] DrawingScene/leftHandButton"), string.Join("\n", host.Screen));
+
+                host.Do("click quitButton", "click Yes", "wait 0.5");
+                Assert.True(host.Shows("[Button] BatteryEditorScene/runButton"), "the battery did not end:\n" + string.Join("\n", host.Screen));
+            }
+        }
+
+        [Fact]
         public void AvdatScoresAWrongHeardSeriesAndARightSeenOne()
         {
             using (var server = new ModuleServer())
