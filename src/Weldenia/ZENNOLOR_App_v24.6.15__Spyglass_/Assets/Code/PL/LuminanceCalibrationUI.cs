@@ -66,6 +66,7 @@ namespace PL
 						luminances.Add(start * Math.Pow(size, -i / factor));
 					}
 				}
+				if (luminances.Count == 0) return;
 				testIndex = 0;
 				luminanceTester.gameObject.SetActive(true);
 			}
