@@ -213,6 +213,9 @@ namespace IxtaVo
             nextButton.onClick.AddListener(NextButtonClick);
             keyboard.ListenForKeystroke(UpdateInputDisplay);
             conditionOffset = ProtocolManager.SessionNumber;
+            stimulusSet = overrideStimset != RunningSpanStimulusSet.MAX
+                ? overrideStimset
+                : (RunningSpanStimulusSet)(Math.Abs(conditionOffset) % (int)RunningSpanStimulusSet.MAX);
 
             algorithm = new RunningSpanAlgorithm(this, block1Span: 2, block2Span: 3);
 
