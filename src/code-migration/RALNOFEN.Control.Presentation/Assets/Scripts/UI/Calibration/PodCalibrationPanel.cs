@@ -618,7 +618,7 @@ public class PodCalibrationPanel : SubFrame
 
         // Any nonzero result will prevent the calibration process from continuing
         var result = await PodManager.Initialize();
-        if (calibrationCancellationSource.IsCancellationRequested)
+        if (calibrationCancellationSource?.IsCancellationRequested ?? true)
         {
             errorText = "Calibration cancelled.";
             errorIsCancellation = true;
@@ -650,7 +650,7 @@ public class PodCalibrationPanel : SubFrame
         
         
         // Calibration routine has failed for any of the acceptable reasons
-        if (!completed || calibrationCancellationSource.IsCancellationRequested)
+        if (!completed || (calibrationCancellationSource?.IsCancellationRequested ?? true))
         {
             errorText = "Failed to connect to SLM";
             newPhase = Phase.DisplayError;
@@ -835,7 +835,7 @@ public class PodCalibrationPanel : SubFrame
             presentationCeilingSPL = 20 + await soundLevelMeter.GetToneLevelSPL(
                 frequency,
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
             presentationCeilingSPL = Math.Min(presentationCeilingSPL, MAX_LEVEL_SPL);
             StopTone();
             await Task.Delay(200);
@@ -892,7 +892,7 @@ public class PodCalibrationPanel : SubFrame
             var measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(
                 frequency, 
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
             StopTone();
             await Task.Delay(200);
@@ -954,7 +954,7 @@ public class PodCalibrationPanel : SubFrame
             presentationCeilingSPL = 20 + await soundLevelMeter.GetToneLevelSPL(
                 frequency,
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
             presentationCeilingSPL = Math.Min(presentationCeilingSPL, MAX_LEVEL_SPL);
             StopTone();
             await Task.Delay(200);
@@ -1011,7 +1011,7 @@ public class PodCalibrationPanel : SubFrame
             var measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(
                 frequency, 
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
             StopTone();
             await Task.Delay(200);
@@ -1083,7 +1083,7 @@ public class PodCalibrationPanel : SubFrame
                 lowerFrequency,
                 upperFrequency,
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
             presentationCeilingSPL = Math.Min(presentationCeilingSPL, MAX_LEVEL_SPL);
             StopTone();
             await Task.Delay(200);
@@ -1141,7 +1141,7 @@ public class PodCalibrationPanel : SubFrame
                 lowerFrequency,
                 upperFrequency,
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
             StopTone();
             await Task.Delay(200);
@@ -1204,7 +1204,7 @@ public class PodCalibrationPanel : SubFrame
             await clipPlayer.PlayStreamAsync(calibrationBandSound.BuildStream(true));
             presentationCeilingSPL = 20 + await soundLevelMeter.GetBroadBandLevelSPL(
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
             presentationCeilingSPL = Math.Min(presentationCeilingSPL, MAX_LEVEL_SPL);
             StopTone();
             await Task.Delay(200);
@@ -1259,7 +1259,7 @@ public class PodCalibrationPanel : SubFrame
 
             var measuredLevelSPL = await soundLevelMeter.GetBroadBandLevelSPL(
                 MEASURE_SLM_TIME,
-                calibrationCancellationSource.Token);
+                calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
             StopTone();
             await Task.Delay(200);
@@ -1332,7 +1332,7 @@ public class PodCalibrationPanel : SubFrame
         var measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(
             frequency, 
             MEASURE_SLM_TIME,
-            calibrationCancellationSource.Token);
+            calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
         StopTone();
         await Task.Delay(200);
@@ -1401,7 +1401,7 @@ public class PodCalibrationPanel : SubFrame
         var measuredLevelSPL = await soundLevelMeter.GetToneLevelSPL(
             frequency, 
             MEASURE_SLM_TIME,
-            calibrationCancellationSource.Token);
+            calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
         StopTone();
         await Task.Delay(200);
@@ -1478,7 +1478,7 @@ public class PodCalibrationPanel : SubFrame
             lowerFrequency,
             upperFrequency,
             MEASURE_SLM_TIME,
-            calibrationCancellationSource.Token);
+            calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
         StopTone();
         await Task.Delay(200);
@@ -1548,7 +1548,7 @@ public class PodCalibrationPanel : SubFrame
 
         var measuredLevelSPL = await soundLevelMeter.GetBroadBandLevelSPL(
             MEASURE_SLM_TIME,
-            calibrationCancellationSource.Token);
+            calibrationCancellationSource?.Token ?? new CancellationToken(true));
 
         StopTone();
         await Task.Delay(200);
