@@ -42,7 +42,7 @@ public abstract class AlgorithmBase
     set
     {
       int beginLevel = currentNLevel;
-      currentNLevel = Math.Max(MinLevel, value);
+      currentNLevel = Math.Max(MinLevel, Math.Min(MaxLevel, value));
       if (beginLevel != currentNLevel)
       {
         BroadcastUpdates(currentNLevel);
