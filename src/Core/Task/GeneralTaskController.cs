@@ -178,7 +178,7 @@ namespace KBGeneralTask.Task
         {
             TrialLogger?.Finalize();
             SummaryLogger?.Finalize(new GeneralSummaryLoggerRecord(){
-                accumulatorOutput = TaskAccumulator.Output()
+                accumulatorOutput = TaskAccumulator?.Output()
             });
         }
 
