@@ -170,7 +170,7 @@ namespace GeneralTask.Task
             if (SummaryLogger != null)
             {
                 GeneralSummaryLoggerRecord record = new GeneralSummaryLoggerRecord { };
-                record.accumulatorOutput = TaskAccumulator.Output();
+                if (TaskAccumulator != null) { record.accumulatorOutput = TaskAccumulator.Output(); }
                 SummaryLogger.Finalize(record);
             }
         }
