@@ -150,7 +150,7 @@ namespace Serialization
         public static bool HasUnsavedChanges(BatteryInfo info)
         {
             // Battery is new, i.e., unsaved, unless nothing has been entered yet
-            if (!batteries.ContainsKey(info.Name))
+            if (!HasBattery(info.Name))
                 return !string.IsNullOrEmpty(info.Name) || !string.IsNullOrEmpty(info.Description) || info.StageCount > 0;
 
             string serializedInfo = info.Serialize().ToString(false);
