@@ -46,7 +46,7 @@ namespace Vision
             subType = SubType.General;
 
             this.deviation = deviation;
-            rotation = Quaternion.Euler(0f, 0f, 57.295776f * (float)Math.Atan2(direction.y, direction.x));
+            rotation = Quaternion.Euler(0f, 0f, Mathf.Rad2Deg * (float)Math.Atan2(direction.y, direction.x));
         }
 
         private static float RandomSign { get { return UnityEngine.Random.value < 0.5f ? -1f : 1f; } }
