@@ -138,7 +138,7 @@ namespace Stimuli
             return base.CurrentValuesValid();
         }
 
-        public override void UpdateStateVarRectifier(RALNOFEN.Parameters.InputRectificationContainer a)
+        public override void UpdateStateVarRectifier(RALNOFEN.Parameters.InputRectificationContainer rectifier)
         {
 
         }

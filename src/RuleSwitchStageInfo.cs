@@ -49,7 +49,7 @@ namespace Stimuli
             return true;
         }
 
-        public override void UpdateStateVarRectifier(RALNOFEN.Parameters.InputRectificationContainer a)
+        public override void UpdateStateVarRectifier(RALNOFEN.Parameters.InputRectificationContainer rectifier)
         {
             
         }

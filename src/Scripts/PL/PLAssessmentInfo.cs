@@ -72,9 +72,9 @@ namespace Stimuli.PL
                     jsonObject.Add("Value", x.GetValueString());
                     return new JsonValue(jsonObject);
                 });
-            var jsonObject2 = new JsonObject();
-            jsonObject2.Add("Target", new JsonArray(leveledParameters.ToArray()));
-            return jsonObject2;
+            var loggedParameters = new JsonObject();
+            loggedParameters.Add("Target", new JsonArray(leveledParameters.ToArray()));
+            return loggedParameters;
         }
         public void InitializeScripts(GlobalRuntimeContext globalContext)
         {
@@ -149,16 +149,15 @@ namespace Stimuli.PL
                 template.PopulateScriptContextOutputs(scriptContext);
             }
 
-            var jsonArray2 = new JsonArray();
+            var thresholds = new JsonArray();
             foreach (var template in Templates)
             {
-                var jsonArray = jsonArray2;
                 var jsonObject = new JsonObject();
                 jsonObject.Add("Parameter", template.GetSelectionTitle());
                 jsonObject.Add("Threshold", template.GetThresholdEstimate());
-                jsonArray.Add(jsonObject);
+                thresholds.Add(jsonObject);
             }
-            return jsonArray2;
+            return thresholds;
         }
         public IEnumerable<string> GetControlledParameterLines()
         {

@@ -119,7 +119,7 @@ namespace EvvoNexNumberLine
 
       DB.AutoRefill = true;
 
-      List<string> pstuff = new List<string>();
+      List<string> cardValues = new List<string>();
 
       if (engine.IsPracticeStage)
       {
@@ -127,20 +127,20 @@ namespace EvvoNexNumberLine
 
         for (int i = 0; i < totalNumberOfPracticeTrials; i++)
         {
-          pstuff.Add(practiceSet[i]);
+          cardValues.Add(practiceSet[i]);
         }
       }
       else
       {
         progressBar.gameObject.SetActive(true);
 
-        for (int i = 0; i < 22; i++)
+        for (int i = 0; i < totalNumberOfTrials; i++)
         {
-          pstuff.Add(DB.PopNext());
+          cardValues.Add(DB.PopNext());
         }
       }
 
-      cardStack.LoadStack(pstuff, numberLine, engine.SubmitMode, customCardImage);
+      cardStack.LoadStack(cardValues, numberLine, engine.SubmitMode, customCardImage);
 
       gameObject.SetActive(true);
       donePanel.SetActive(false);

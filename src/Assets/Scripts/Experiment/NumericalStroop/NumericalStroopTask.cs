@@ -107,96 +107,96 @@ public class NumericalStroopTask : MonoBehaviour
         for (int i = 0; i < numberOfTrialsPerCondition / 2; i++)
         {
             ProblemType pt    = ProblemType.Congruent;
-            StimulusSize lszz = StimulusSize.Large;
-            StimulusSize lszo = StimulusSize.Small;
+            StimulusSize leftStimSize = StimulusSize.Large;
+            StimulusSize rightStimSize = StimulusSize.Small;
             var pair = congruentNoParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            congruentBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            congruentBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 10 congruent pairs with the larger number shown larger on the right.
         for (int i = 0; i < numberOfTrialsPerCondition / 2; i++)
         {
             ProblemType pt    = ProblemType.Congruent;
-            StimulusSize lszz = StimulusSize.Small;
-            StimulusSize lszo = StimulusSize.Large;
+            StimulusSize leftStimSize = StimulusSize.Small;
+            StimulusSize rightStimSize = StimulusSize.Large;
             var pair = congruentParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            congruentBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            congruentBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 10 incongruent pairs with the larger number shown smaller on the left.
         for (int i = 0; i < numberOfTrialsPerCondition / 2; i++)
         {
             ProblemType pt    = ProblemType.Incongruent;
-            StimulusSize lszz = StimulusSize.Small;
-            StimulusSize lszo = StimulusSize.Large;
+            StimulusSize leftStimSize = StimulusSize.Small;
+            StimulusSize rightStimSize = StimulusSize.Large;
             var pair = congruentNoParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            incongruentBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            incongruentBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 10 incongruent pairs with the larger number shown smaller on the right.
         for (int i = 0; i < numberOfTrialsPerCondition / 2; i++)
         {
             ProblemType pt    = ProblemType.Incongruent;
-            StimulusSize lszz = StimulusSize.Large;
-            StimulusSize lszo = StimulusSize.Small;
+            StimulusSize leftStimSize = StimulusSize.Large;
+            StimulusSize rightStimSize = StimulusSize.Small;
             var pair = congruentParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            incongruentBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            incongruentBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 5 small neutral pairs with the larger number on the left.
         for (int i = 0; i < numberOfTrialsPerCondition / 4; i++)
         {
             ProblemType pt    = ProblemType.Neutral;
-            StimulusSize lszz = StimulusSize.Small;
-            StimulusSize lszo = StimulusSize.Small;
+            StimulusSize leftStimSize = StimulusSize.Small;
+            StimulusSize rightStimSize = StimulusSize.Small;
             var pair = congruentNoParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            neutralBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            neutralBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 5 large neutral pairs with the larger number on the left.
         for (int i = 0; i < numberOfTrialsPerCondition / 4; i++)
         {
             ProblemType pt    = ProblemType.Neutral;
-            StimulusSize lszz = StimulusSize.Large;
-            StimulusSize lszo = StimulusSize.Large;
+            StimulusSize leftStimSize = StimulusSize.Large;
+            StimulusSize rightStimSize = StimulusSize.Large;
             var pair = congruentNoParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            neutralBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            neutralBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }     
 
         // add 5 small neutral pairs with the larger number on the right.
         for (int i = 0; i < numberOfTrialsPerCondition / 4; i++)
         {
             ProblemType pt    = ProblemType.Neutral;
-            StimulusSize lszz = StimulusSize.Small;
-            StimulusSize lszo = StimulusSize.Small;
+            StimulusSize leftStimSize = StimulusSize.Small;
+            StimulusSize rightStimSize = StimulusSize.Small;
             var pair = congruentParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            neutralBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            neutralBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // add 5 large neutral pairs with the larger number on the right.
         for (int i = 0; i < numberOfTrialsPerCondition / 4; i++)
         {
             ProblemType pt    = ProblemType.Neutral;
-            StimulusSize lszz = StimulusSize.Large;
-            StimulusSize lszo = StimulusSize.Large;
+            StimulusSize leftStimSize = StimulusSize.Large;
+            StimulusSize rightStimSize = StimulusSize.Large;
             var pair = congruentParityBag.PopNext();
             var num1 = pair.Item1;
             var num2 = pair.Item2;
-            neutralBag.Add( new CardPair(pt, num1, num2, lszz, lszo) );
+            neutralBag.Add( new CardPair(pt, num1, num2, leftStimSize, rightStimSize) );
         }
 
         // reset the bags 
