@@ -157,7 +157,7 @@ namespace Stimuli.LetterNumber
 			}
 
 			var loadResult = WaveEncoding.LoadRALNOFENStream(Path.Combine( LetterNumberModuleDirectory, 
-				(int) audioGender == 0 ? LetterNumberMaleDirectory : LetterNumberFemaleDirectory, $"{letterNumberIndex}.wav" ), out IBGCStream stream);
+				audioGender == LetterNumberGender.Male ? LetterNumberMaleDirectory : LetterNumberFemaleDirectory, $"{letterNumberIndex}.wav" ), out IBGCStream stream);
 			if ( loadResult == false )
 			{
 				return null;

@@ -141,9 +141,8 @@ namespace ACT
             }
 
             var order = wordPairTrainOrders[wordPairOrderIndex];
-            foreach (var o in order)
+            foreach (var index in order)
             {
-                var index = o;
                 var wordPair0 = GetWordPairTrack(index, 0);
                 var wordPair1 = GetWordPairTrack(index, 1);
                 yield return (wordPair0, wordPair1);
@@ -158,9 +157,8 @@ namespace ACT
             }
 
             var order = wordPairRecallOrders[wordPairOrderIndex];
-            foreach (var o in order)
+            foreach (var index in order)
             {
-                var index = o;
                 var word = GetWordPairTrack(index, 0);
                 var words = Path.GetFileNameWithoutExtension(GetWordPairPath(index, 1));
                 yield return (word, words);

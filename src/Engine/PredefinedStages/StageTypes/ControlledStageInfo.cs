@@ -189,7 +189,7 @@ namespace Stimuli
 				{
 					return new JsonValue(new JsonObject()
 					{
-						{ "Title", ((PropertyLabelAttribute)x.GetGroupAttribute()).title },
+						{ "Title", x.GetGroupAttribute().title },
 						{ "Path", x.GetGroupPath(true) },
 						{ "Value", x.GetValueString() }
 					});

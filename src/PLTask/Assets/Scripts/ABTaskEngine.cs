@@ -398,7 +398,7 @@ namespace PL
 					trialObject.Add ("FixationTime", fixationTime);
 					trialObject.Add ("PresentationTime", presentationTime);
 					trialObject.Add ("ResponseTime", responseTime);
-					trialObject.Add ("FeedbackTime", (double)Epoch.Time);
+					trialObject.Add ("FeedbackTime", Epoch.Time);
 					trialObject.Add ("Parameters", assessment.GetLoggedParameters ());
 					log.LogJsonObject(trialObject);
 

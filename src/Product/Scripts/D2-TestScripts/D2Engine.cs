@@ -772,11 +772,10 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
 
     protected void LogAction(int action, string stimSelected)
     {
-        var logProto = eventLog;
         var logData = new JsonObject();
         logData.Add("Event", "Action");
         logData.Add("stateName", d2stateMachine.CurrentState.Name);
-        logData.Add("action", (int)action);
+        logData.Add("action", action);
         logData.Add("row", row);
         logData.Add("characterPosition", -1);
         logData.Add("itemsProcessedSinceLastAction", -1);
@@ -785,7 +784,7 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
         logData.Add("selectionIsTarget", false);
         logData.Add("actionTime", Epoch.Time);
 
-        logProto.LogJsonObject(logData);
+        eventLog.LogJsonObject(logData);
     }
 
     #region Button Clicks

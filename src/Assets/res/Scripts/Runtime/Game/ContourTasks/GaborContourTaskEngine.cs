@@ -161,7 +161,7 @@ namespace Vision {
             min = Vector2.Min(pos, min);
 
             var gaborOffset = subContour.GetPosition(t) - subContour.GetPosition(previousT);
-            var distance = (float)gaborOffset.magnitude;
+            var distance = gaborOffset.magnitude;
             totalDistance += distance;
           }
         }
@@ -183,7 +183,7 @@ namespace Vision {
             var t = previousT + delta;
 
             var gaborOffset = subContour.GetPosition(t) - subContour.GetPosition(previousT);
-            var distance = (float)gaborOffset.magnitude;
+            var distance = gaborOffset.magnitude;
             totalSoFar += distance;
 
             if (totalSoFar >= nextInPath + emitter * targetSpacing) {
@@ -396,9 +396,8 @@ namespace Vision {
       }
 
       var requestedCount = contour.TranslateRequestedCount(DEFAULT_GABOR_COUNT);
-      var totalDistance = totalLength;
       totalSoFarLocal = 0;
-      var targetSpacing = totalDistance / requestedCount;
+      var targetSpacing = totalLength / requestedCount;
       var jitterMargin = 0.95f * targetSpacing;
       var nextInPath = UnityEngine.Random.Range(0, jitterMargin);
       var emitter = 0;

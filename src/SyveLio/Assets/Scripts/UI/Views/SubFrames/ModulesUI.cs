@@ -671,7 +671,7 @@ public class ModulesUI : SubFrame
         try
         {
             onlineManifest = (JsonObject)response.DownloadAsJsonValue;
-            if (SystemSettings.StandardDataVersion < ((JsonObject)onlineManifest)["Version"].AsInteger)
+            if (SystemSettings.StandardDataVersion < onlineManifest["Version"].AsInteger)
             {
                 batteryDownloadState = BatteryDownloadState.Available;
             }
@@ -703,8 +703,8 @@ public class ModulesUI : SubFrame
         standardBatteriesButton.interactable = false;
         batteryDownloadState = BatteryDownloadState.Downloading;
 
-        var batteryList = ((JsonObject)onlineManifest)["Batteries"].AsJsonArray.Select(x => x.AsString + ".json").ToArray();
-        var assessmentsList = ((JsonObject)onlineManifest)["Assessments"].AsJsonArray.Select(x => x.AsString + ".json").ToArray();
+        var batteryList = onlineManifest["Batteries"].AsJsonArray.Select(x => x.AsString + ".json").ToArray();
+        var assessmentsList = onlineManifest["Assessments"].AsJsonArray.Select(x => x.AsString + ".json").ToArray();
         downloadedAssessments = true;
         downloadedBatteries = true;
 
@@ -732,7 +732,7 @@ public class ModulesUI : SubFrame
         if (assessmentsList.Length > 0)
         {
             downloadedAssessments = false;
-            AssessmentSerialization.DownloadAssessments(((JsonObject)onlineManifest)["Assessments"].AsJsonArray.Select(x => x.AsString + ".json"), () =>
+            AssessmentSerialization.DownloadAssessments(onlineManifest["Assessments"].AsJsonArray.Select(x => x.AsString + ".json"), () =>
                                                         {
                                                             downloadedAssessments = true;
                                                             UpdateButtonStates();
@@ -1068,7 +1068,7 @@ public class ModulesUI : SubFrame
 
     private void CompleteBatteryDownloads()
     {
-        SystemSettings.StandardDataVersion = ((JsonObject)onlineManifest)["Version"].AsInteger;
+        SystemSettings.StandardDataVersion = onlineManifest["Version"].AsInteger;
         SystemSettings.Serialize();
         onlineManifest = null;
         batteryDownloadState = BatteryDownloadState.UpToDate;
