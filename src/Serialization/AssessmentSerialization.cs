@@ -52,7 +52,7 @@ namespace Serialization
             FileReader.ReadJsonFile(filePath,
                 (assessmentData) =>
                 {
-                    if (assessmentData["Version"].AsInteger < 4)
+                    if (assessmentData["Version"].AsInteger < DataFormatVersion)
                     {
                         ApplyAssessmentDataUpdates(assessmentData);
                         // saving updates to disk

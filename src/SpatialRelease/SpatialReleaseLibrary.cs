@@ -132,7 +132,7 @@ namespace Stimuli.SpatialRelease
             WaveEncoding.LoadRALNOFENStream(fullFileName, out IBGCStream clip);
 
             int windowSize = (int)(WINDOW_DURATION * clip.SamplingRate);
-            return clip.StandardizeRMS(0.0078125).Window(Function.Hanning, windowSize).
+            return clip.StandardizeRMS(StreamOperations.DefaultRMS).Window(Function.Hanning, windowSize).
                 Center(MONO_SILENT_SAMPLES, MONO_SILENT_SAMPLES);
         }
     }

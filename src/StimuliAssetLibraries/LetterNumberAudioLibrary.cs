@@ -163,7 +163,7 @@ namespace Stimuli.LetterNumber
 				return null;
 			}
 			
-			return stream.StandardizeRMS( 0.0078125 ).Window( Function.Hann, (int) (WINDOW_DURATION * stream.SamplingRate) ).Center( MONO_SILENT_SAMPLES, MONO_SILENT_SAMPLES );
+			return stream.StandardizeRMS( StreamOperations.DefaultRMS ).Window( Function.Hann, (int) (WINDOW_DURATION * stream.SamplingRate) ).Center( MONO_SILENT_SAMPLES, MONO_SILENT_SAMPLES );
 
 		}
 	}

@@ -174,7 +174,7 @@ public class CalibrationPanel : SubFrame {
         calibrationStim.StimulusType = currentStimulusType;
         calibrationStim.PresentationChannel = currentCalibrationChannel;
         calibrationStim.StimulusFrequency = currentCalibrationFrequency;
-        calibrationStim.StimulusRMS = 0.03125;
+        calibrationStim.StimulusRMS = Calibration.ReferenceRMS;
         
         clipPlayer.PlayStream(calibrationSound.BuildStream());
         status = PlaybackStatus.Playing;

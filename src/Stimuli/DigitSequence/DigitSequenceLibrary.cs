@@ -170,7 +170,7 @@ namespace Stimuli.DigitSequence
                 return null;
             }
 
-            return result.StandardizeRMS(0.0078125).Window(Function.Hann, (int)(WINDOW_DURATION * result.SamplingRate)).Center(MONO_SILENT_SAMPLES, MONO_SILENT_SAMPLES);
+            return result.StandardizeRMS(StreamOperations.DefaultRMS).Window(Function.Hann, (int)(WINDOW_DURATION * result.SamplingRate)).Center(MONO_SILENT_SAMPLES, MONO_SILENT_SAMPLES);
         }
     }
 }

@@ -629,7 +629,7 @@ public class PipesTaskEngine : ModePanel
         // Change it's rect to the correct position in the grid
         SetRectTransform(label, colorIndex, valueIndex);
 
-        if (colorIndex >= 0 && colorIndex < 4)
+        if (colorIndex >= 0 && colorIndex < NUM_COLORS)
         {
             textComp.color = colorInfo[colorIndex].Color;
             textComp.text = colorInfo[colorIndex].Name.ToUpperInvariant();

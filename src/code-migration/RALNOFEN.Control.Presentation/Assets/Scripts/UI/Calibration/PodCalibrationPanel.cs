@@ -1002,7 +1002,7 @@ public class PodCalibrationPanel : SubFrame
             }
             if (double.IsNaN(estimateRMS))
             {
-                estimateRMS = 0.03125 * Math.Pow(10, (levelHL - 91) / 20);
+                estimateRMS = Calibration.ReferenceRMS * Math.Pow(10, (levelHL - Calibration.DefaultLevel) / 20);
             }
 
             this.calibrationToneStim.TargetRMS = estimateRMS;
@@ -1131,7 +1131,7 @@ public class PodCalibrationPanel : SubFrame
             }
             if (double.IsNaN(estimateRMS))
             {
-                estimateRMS = 0.03125 * Math.Pow(10, (levelHL - 91) / 20);
+                estimateRMS = Calibration.ReferenceRMS * Math.Pow(10, (levelHL - Calibration.DefaultLevel) / 20);
             }
 
             this.calibrationBandStim.TargetRMS = estimateRMS;
@@ -1251,7 +1251,7 @@ public class PodCalibrationPanel : SubFrame
             }
             if (double.IsNaN(estimateRMS))
             {
-                estimateRMS = 0.03125 * Math.Pow(10, (levelHL - 91) / 20);
+                estimateRMS = Calibration.ReferenceRMS * Math.Pow(10, (levelHL - Calibration.DefaultLevel) / 20);
             }
 
             this.calibrationBandStim.TargetRMS = estimateRMS;
