@@ -1280,23 +1280,23 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 		Color twoC = new Color(1, 0.5F, 0.5F, 1);
 		Color threeC = new Color(0, 0.35F, 1, 1);
 
-		var charlieDis = charlieRacer.GetComponent<RectTransform>().localPosition;
-		var tigerDis = tigerRacer.GetComponent<RectTransform>().localPosition;
-		var baronDis = baronRacer.GetComponent<RectTransform>().localPosition;
+		var charlieFrom = charlieRacer.GetComponent<RectTransform>().localPosition;
+		var tigerFrom = tigerRacer.GetComponent<RectTransform>().localPosition;
+		var baronFrom = baronRacer.GetComponent<RectTransform>().localPosition;
 
-		Vector3 charlieOra = charlieRacer.GetComponent<RectTransform>().localPosition;
-		Vector3 tigerOra = tigerRacer.GetComponent<RectTransform>().localPosition;
-		Vector3 baronOra = baronRacer.GetComponent<RectTransform>().localPosition;
+		Vector3 charlieTo = charlieRacer.GetComponent<RectTransform>().localPosition;
+		Vector3 tigerTo = tigerRacer.GetComponent<RectTransform>().localPosition;
+		Vector3 baronTo = baronRacer.GetComponent<RectTransform>().localPosition;
 
 		var streakChan0 = streakEffectCharlie.GetComponent<ParticleSystem>().main;
 		var streakChan1 = streakEffectTiger.GetComponent<ParticleSystem>().main;
 		var streakChan2 = streakEffectBaron.GetComponent<ParticleSystem>().main;
 
-		float charSpr = 0.4F;
-		float tigSpr = 0.5F;
-		float barSpr = 1.2F;
+		float noneLifetime = 0.4F;
+		float oneLifetime = 0.5F;
+		float twoLifetime = 1.2F;
 
-		float cast = 1.5F;
+		float threeLifetime = 1.5F;
 
 		float moveAmtC = 0;
 		float moveAmtT = 0;
@@ -1315,11 +1315,11 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 		switch (streakCnt) {
 			case 0:
 				streakChan0.startColor = noneC;
-				streakChan0.startLifetime = charSpr;
+				streakChan0.startLifetime = noneLifetime;
 				streakChan1.startColor = threeC;
-				streakChan1.startLifetime = cast;
+				streakChan1.startLifetime = threeLifetime;
 				streakChan2.startColor = threeC;
-				streakChan2.startLifetime = cast;
+				streakChan2.startLifetime = threeLifetime;
 
 				//Charlie decrease tiger/baron increase
 				moveAmtC += (3 * streakCnt);
@@ -1330,11 +1330,11 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 				break;
 			case 1:
 				streakChan0.startColor = oneC;
-				streakChan0.startLifetime = tigSpr;
+				streakChan0.startLifetime = oneLifetime;
 				streakChan1.startColor = twoC;
-				streakChan1.startLifetime = barSpr;
+				streakChan1.startLifetime = twoLifetime;
 				streakChan2.startColor = twoC;
-				streakChan2.startLifetime = barSpr;
+				streakChan2.startLifetime = twoLifetime;
 
 				//Charlie decrease tiger/baron increase
 				moveAmtC += (3 * streakCnt);
@@ -1345,11 +1345,11 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 				break;
 			case 2:
 				streakChan0.startColor = twoC;
-				streakChan0.startLifetime = barSpr;
+				streakChan0.startLifetime = twoLifetime;
 				streakChan1.startColor = oneC;
-				streakChan1.startLifetime = tigSpr;
+				streakChan1.startLifetime = oneLifetime;
 				streakChan2.startColor = oneC;
-				streakChan2.startLifetime = tigSpr;
+				streakChan2.startLifetime = oneLifetime;
 
 				//Charlie decrease tiger/baron increase
 				moveAmtC += (3 * streakCnt);
@@ -1360,11 +1360,11 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 				break;
 			case 3:
 				streakChan0.startColor = threeC;
-				streakChan0.startLifetime = cast;
+				streakChan0.startLifetime = threeLifetime;
 				streakChan1.startColor = noneC;
-				streakChan1.startLifetime = charSpr;
+				streakChan1.startLifetime = noneLifetime;
 				streakChan2.startColor = noneC;
-				streakChan2.startLifetime = charSpr;
+				streakChan2.startLifetime = noneLifetime;
 
 				//Charlie decrease tiger/baron increase
 				moveAmtC += (3 * streakCnt);
@@ -1377,21 +1377,21 @@ public class SpaceRaceEngine : RALNOFEN.UI.Panels.ModePanel {
 				//Want to return with blank racers
 				if (listenState == ListenState.Initializing || listenState == ListenState.Complete) {
 					streakChan0.startColor = noneC;
-					streakChan0.startLifetime = charSpr;
+					streakChan0.startLifetime = noneLifetime;
 					streakChan1.startColor = noneC;
-					streakChan1.startLifetime = charSpr;
+					streakChan1.startLifetime = noneLifetime;
 					streakChan2.startColor = noneC;
-					streakChan2.startLifetime = charSpr;
+					streakChan2.startLifetime = noneLifetime;
 					return;
 				}
 				break;
 		}
 
-		charlieOra = new Vector3(charlieOra.x, charlieOra.y + moveAmtC, charlieOra.z);
-		tigerOra = new Vector3(tigerOra.x, tigerOra.y + moveAmtB, tigerOra.z);
-		baronOra = new Vector3(baronOra.x, baronOra.y + moveAmtT, baronOra.z);
+		charlieTo = new Vector3(charlieTo.x, charlieTo.y + moveAmtC, charlieTo.z);
+		tigerTo = new Vector3(tigerTo.x, tigerTo.y + moveAmtB, tigerTo.z);
+		baronTo = new Vector3(baronTo.x, baronTo.y + moveAmtT, baronTo.z);
 
-		racerMovementScript.AssignVectors(charlieDis, tigerDis, baronDis, charlieOra, tigerOra, baronOra);
+		racerMovementScript.AssignVectors(charlieFrom, tigerFrom, baronFrom, charlieTo, tigerTo, baronTo);
 		racerMovementScript.UpdateRaceProgress();
 
 		return;
