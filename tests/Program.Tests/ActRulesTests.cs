@@ -5,6 +5,8 @@ using ACT.TrailMaking;
 using ACT.WordList;
 using NVorbis;
 using RALNOFEN.Audio;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Program.Tests
@@ -37,6 +39,25 @@ namespace Program.Tests
         public void TrailMakingIgnoringErrorsNeverStops()
         {
             Assert.Equal(TrailMakingStopType.Continue, new TrailMakingErrorBehaviorIgnore().ShouldStop(1e6, 1000, out _));
+        }
+
+        [Fact]
+        public void TrailMakingPartBRunsFromOneToThirteenThroughTheLettersAToL()
+        {
+            string[] circles = CircleGrid.GetCircleGridByLabel("Part B v2").Circles.Select(c => c.label).ToArray();
+
+            Assert.Equal(CircleGrid.GetCircleGridByLabel("Part B").Circles.Select(c => c.label), circles);
+            Assert.Equal(25, circles.Length);
+        }
+
+        [Fact]
+        public void TrailMakingFadeMadeFasterGoesOnFromTheColourThatItHasReached()
+        {
+            var fade = new FadingImage(new GameObject("Circle").AddComponent<Image>(), Color.white, Color.black, 1000);
+            System.Threading.Thread.Sleep(300);
+            fade.StartNewFade(100);
+
+            Assert.InRange(fade.CurrentColor.r, 0.5f, 0.8f);
         }
 
         [Fact]

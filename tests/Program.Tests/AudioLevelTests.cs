@@ -72,6 +72,24 @@ namespace Program.Tests
             Assert.Equal(100, collection.ApplyTransforms(Ones(100), false).ChannelSamples);
         }
 
+        [Fact]
+        public void TimeShiftDelaysByAFractionOfASampleShorterThanItsKernel()
+        {
+            // A 1 kHz tone delayed by 0.1 ms (4.41 samples): in its middle, the tone 4.41 samples later.
+            var delay = new DelayTransform
+            {
+                IDelayStrategy = new TimeShiftDelayStrategy { TimeDelay = new FixedTimeDelay { Value = 0.1 } }
+            };
+            var collection = new TransformCollection { Transforms = new List<TransformBase> { delay } };
+
+            float[] output = RALNOFENStream.ReadAll(collection.ApplyTransforms(new SineWave(1.0, 1000.0).Truncate(4410), true));
+
+            for (int i = 2000; i < 2100; i++)
+            {
+                Assert.Equal(Math.Cos(2.0 * Math.PI * 1000.0 * (i - 4.41) / Rate), output[i], 0.01);
+            }
+        }
+
         // Levels
 
         [Fact]

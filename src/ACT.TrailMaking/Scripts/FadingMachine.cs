@@ -33,8 +33,8 @@ namespace ACT.TrailMaking
 
 		public void StartNewFade(long fadeTime)
 		{
-			this.fadeTime = fadeTime;
 			startColor = CurrentColor;
+			this.fadeTime = fadeTime;
 			fadeTimer.Restart();
 		}
 

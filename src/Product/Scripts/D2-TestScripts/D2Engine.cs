@@ -751,6 +751,9 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
                         case StimulusType.Letter:
                             d2stateMachine.ActivateTriggerImmediate(D2StateEnums.StateTrigger.NextLetterPracticeState);
                             break;
+                        case StimulusType.Mixed:
+                            d2stateMachine.ActivateTriggerImmediate(D2StateEnums.StateTrigger.NextMixedPracticeState);
+                            break;
                     }
                 }
             }

@@ -1,5 +1,6 @@
 using System;
 using RALNOFEN.Audio;
+using RALNOFEN.Audio.Filters;
 using RALNOFEN.Parameters;
 
 namespace Stimuli.Transforms.Delay
@@ -24,17 +25,12 @@ namespace Stimuli.Transforms.Delay
                 return stream.Center(wholeSamples, 0);
             }
 
-            // The kernel delays by KernelRadius + fraction; the padding makes up the rest of the whole samples.
+            // The kernel delays by KernelRadius + fraction; the padding makes up the rest of the whole samples. A shorter
+            // delay keeps the whole kernel and cuts the samples that it delays too far from the front.
             int padding = wholeSamples - KernelRadius;
-            double kernelDelay = KernelRadius + fraction;
-            if (padding < 0)
-            {
-                kernelDelay += padding;
-                padding = 0;
-            }
-
             IBGCStream padded = padding > 0 ? stream.Center(padding, 0) : stream;
-            return padded.Convolve(FractionalDelay.Kernel(kernelDelay, KernelRadius));
+            IBGCStream delayed = padded.Convolve(FractionalDelay.Kernel(KernelRadius + fraction, KernelRadius));
+            return padding < 0 ? new CyclicalRotationFilter(delayed, -padding).Truncate(delayed.ChannelSamples + padding) : delayed;
         }
     }
 }

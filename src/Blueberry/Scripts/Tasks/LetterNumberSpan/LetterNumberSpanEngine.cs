@@ -567,7 +567,7 @@ public class LetterNumberSpanEngine : ModePanel
                         currentText.text = currentText.text.Substring(0, currentText.text.Length - 1);
 
                         keypressData.Add(new KeypressData(Epoch.Time,"Delete",false));
-                        if (sequenceIndex >= 0)
+                        if (sequenceIndex > 0)
                         {
                             sequenceIndex--;
                         }
