@@ -92,8 +92,7 @@ namespace Program.Tests.Jobs
 
                 // The practice row's pictures as the screen shows them, tapped from left to right: its dogs and the first
                 // lookalike, which is marked wrong while each dog is marked right.
-                var row = host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/picture picture \"(\\w+)\"$"))
-                    .Where(m => m.Success).Select(m => (button: m.Groups[1].Value, picture: m.Groups[2].Value)).ToList();
+                var row = PracticeRow(host);
                 Assert.Contains(row, b => b.picture == "DogTarget");
                 var lookalike = row.First(b => b.picture != "DogTarget");
                 host.Do(row.Where(b => b.picture == "DogTarget" || b == lookalike).Select(b => "click " + b.button).ToArray());
@@ -101,6 +100,36 @@ namespace Program.Tests.Jobs
                     "[Image] D2/assessmentPanel/D2Row/" + b.button + "/feedback picture \"" + (b == lookalike ? "sad" : "happy") + "\"")));
             }
         }
+
+        [Fact]
+        public void DogsPracticeWithALookalikeTappedInEveryRowIsPractisedAgain()
+        {
+            using (var host = new HostSession())
+            {
+                var stage = new CancellationTaskStageInfo();
+                stage.InitializeProperties();
+                host.RunBattery("Pets", stage);
+                D2Engine engine = Host.ProgramHost.Find("D2").GetComponent<D2Engine>();
+                host.Do("wait 8", "click playButton", "wait 8", "click playButton", "wait 1");
+                for (int rows = 0; rows < 10 && engine.CurrentState.Name == D2Engine.dogPracticeStateName; rows++)
+                {
+                    var row = PracticeRow(host);
+                    var lookalike = row.First(b => b.picture != "DogTarget");
+                    host.Do(row.Where(b => b.picture == "DogTarget" || b == lookalike).Select(b => "click " + b.button)
+                        .Append("click nextButton").Append("wait 1.5").ToArray());
+                }
+                Assert.Equal(D2Engine.sadDogStateName, engine.CurrentState.Name);
+
+                host.Do("wait 8", "click playButton", "wait 8", "click playButton", "wait 1");
+                Assert.Equal(D2Engine.dogPracticeStateName, engine.CurrentState.Name);
+                Assert.Contains(PracticeRow(host), b => b.picture == "DogTarget");
+            }
+        }
+
+        // The pictures of the row on screen, from left to right, with their buttons.
+        private static List<(string button, string picture)> PracticeRow(HostSession host) =>
+            host.Screen.Select(l => Regex.Match(l, "^\\[Image\\] D2/assessmentPanel/D2Row/(d2Button\\(Clone\\)#[0-9]+)/picture picture \"(\\w+)\"$"))
+                .Where(m => m.Success).Select(m => (button: m.Groups[1].Value, picture: m.Groups[2].Value)).ToList();
 
         private static JsonObject Json(string line) => JsonValue.Parse(line).AsJsonObject;
     }

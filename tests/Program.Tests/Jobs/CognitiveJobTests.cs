@@ -189,6 +189,7 @@ namespace Program.Tests.Jobs
                 Assert.Equal(new[] { true, false, true, true, true },
                     trials.Where(t => t["Stage"].AsString == "Practice").Select(t => t["IsCorrect"].AsBoolean));
                 Assert.Equal("LT", trials[3]["LetterInput"].AsString);
+                Assert.All(trials, t => Assert.InRange(t["LetterStartTime"].AsNumber, t["NumberEndTime"].AsNumber, t["LetterEndTime"].AsNumber));
                 Assert.DoesNotContain(trials.Skip(5), t => t["IsCorrect"].AsBoolean);
                 JsonObject entry = BatteryEntry(host, "LetterNumber");
                 Assert.Equal(0, entry["Hit"].AsInteger);

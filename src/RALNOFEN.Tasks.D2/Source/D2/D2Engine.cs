@@ -234,8 +234,8 @@ public partial class D2Engine : ModePanel, IPointerClickHandler
 
             trialBuilder.BuildTrial();
 
-            // skip practice when no practice rows are configured
-            if (practiceBlockAmount <= 0)
+            // skip practice when no practice rows are configured, but not the remedial practice
+            if (practiceBlockAmount <= 0 && !remedial)
             {
                 d2stateMachine.ActivateTriggerImmediate(D2StateEnums.StateTrigger.NextState);
             }

@@ -504,13 +504,13 @@ public class LetterNumberSpanEngine : ModePanel
                 break;
             case State.ReportLetters:
                 numberEndTime = Epoch.Time;
-                letterEndTime = Epoch.Time;
+                letterStartTime = Epoch.Time;
                 keyboard.OpenLetters();
                 lastInputText = "";
                 break;
             case State.Submit:
                 updateTime = Time.time + submitPause;
-                letterStartTime = Epoch.Time;
+                letterEndTime = Epoch.Time;
                 keyboard.ResetDone();
                 keyboard.Close();
                 break;
