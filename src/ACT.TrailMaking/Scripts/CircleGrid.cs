@@ -255,7 +255,7 @@ namespace ACT.TrailMaking
 				new Circle("K", new Vector2(0.936f, 0.073f)),
 				new Circle("12", new Vector2(0.487f, 0.057f)),
 				new Circle("L", new Vector2(0.748f, 0.171f)),
-				new Circle("13", new Vector2(0.690f, 0.060f)),
+				new Circle("13", new Vector2(0.833f, 0.167f)),
 				}
 			),
 		};
