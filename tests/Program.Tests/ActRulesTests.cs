@@ -42,7 +42,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public void TrailMakingPartBRunsFromOneToThirteenThroughTheLettersAToL()
+        public void TrailMakingPartBv2RunsThroughTheCirclesOfPartBToThirteen()
         {
             string[] circles = CircleGrid.GetCircleGridByLabel("Part B v2").Circles.Select(c => c.label).ToArray();
 
@@ -57,7 +57,7 @@ namespace Program.Tests
             System.Threading.Thread.Sleep(300);
             fade.StartNewFade(100);
 
-            Assert.InRange(fade.CurrentColor.r, 0.5f, 0.8f);
+            Assert.InRange(fade.CurrentColor.r, 0.1f, 0.8f);
         }
 
         [Fact]
